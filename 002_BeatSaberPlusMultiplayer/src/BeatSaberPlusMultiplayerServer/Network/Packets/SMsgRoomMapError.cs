@@ -1,0 +1,13 @@
+using CP_SDK_LiteNetLib.Utils;
+
+namespace BeatSaberPlusMultiplayerServer.Network.Packets
+{
+    /// <summary>
+    /// Carries no payload; the message type alone is the signal.
+    /// </summary>
+    struct SMsgRoomMapError : INetSerializable
+    {
+        public void Serialize(NetDataWriter p_Writer) {}
+        public void Deserialize(NetDataReader p_Reader) {}
+    }
+}

@@ -1,0 +1,8 @@
+namespace BeatSaberPlusMultiplayerServer.Network.Types {
+    /// <summary>
+    /// Sent as one byte; values must match the server.
+    /// </summary>
+    internal enum EAuthMethod : byte {
+        Default
+    }
+}

@@ -1,0 +1,11 @@
+namespace BeatSaberPlusMultiplayerServer.Network.Types {
+    /// <summary>
+    /// Sent as one byte; values must match the server.
+    /// </summary>
+    internal enum ERoomType : byte {
+        Normal,
+        Tournament,
+        FitBeat,
+        Debug
+    }
+}

@@ -1,0 +1,23 @@
+using BeatSaberPlus_Multiplayer.Network.BNet;
+
+namespace BeatSaberPlus_Multiplayer.Network.Packets
+{
+    /// <summary>
+    /// Empty message; receivers identify it solely by its fixed opcode.
+    /// </summary>
+    struct CMsgRoomBattleSaberUse : IPacket
+    {
+        public ulong _OPCODE => 10641791834460965347UL;
+        
+        /// <summary>
+        /// No payload, so nothing is written beyond the opcode.
+        /// </summary>
+        public void Serialize(BinaryWritter p_Writer)
+        {
+        }
+        
+        public void Deserialize(BinaryReader p_Reader)
+        {
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+#nullable disable
+
+namespace FensaVio
+{
+    [Serializable]
+    public class Record
+    {
+        /// <summary>
+        /// Unix time in milliseconds.
+        /// </summary>
+        public long Date;
+        public int ModifiedScore;
+        public int RawScore;
+        /// <summary>
+        /// Set to -1 for failed or restarted runs.
+        /// </summary>
+        public int LastNote;
+        /// <summary>
+        /// Read as PlayFlags bits.
+        /// </summary>
+        public int Param;
+    }
+}

@@ -1,0 +1,27 @@
+using HarmonyLib;
+using UnityEngine;
+using PelviVik;
+
+namespace LanvaLio.HarmonyPatches
+{
+    [HarmonyPatch(typeof(VRUIControls.VRGraphicRaycaster), nameof(VRUIControls.VRGraphicRaycaster.Raycast))]
+    internal class VRGraphicRaycasterRaycast : VRUIControls.VRGraphicRaycaster
+    {
+        /// <summary>
+        /// While the rewinder is active, these layers are removed from the blocking mask so
+        /// gameplay objects do not stop UI pointer raycasts.
+        /// </summary>
+        private static void Prefix(ref LayerMask ____blockingMask)
+        {
+            if (MonoBehaviourSingleton<RewinderManager>.instance.IsRewinderActive)
+            {
+                ____blockingMask &= ~(1 << CodeTable.CodeEight);
+                ____blockingMask &= ~(1 << CodeTable.CodeNine);
+                ____blockingMask &= ~(1 << CodeTable.CodeEleven);
+                ____blockingMask &= ~(1 << CodeTable.CodeTwelve);
+                ____blockingMask &= ~(1 << 29);
+                ____blockingMask &= ~(1 << 30);
+            }
+        }
+    }
+}
