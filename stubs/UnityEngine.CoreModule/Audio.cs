@@ -22,21 +22,13 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
 
-        public float volume { get; set; } = 1f;
-
         public float pitch { get; set; } = 1f;
-
-        public bool loop { get; set; }
 
         public float time { get; set; }
 
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
-
-        public void Pause() => isPlaying = false;
-
-        public void UnPause() => Play();
 
         public void Stop()
         {
@@ -53,14 +45,7 @@ namespace UnityEngine
             time += deltaTime * pitch;
             if (time >= clip.length)
             {
-                if (loop)
-                {
-                    time %= clip.length;
-                }
-                else
-                {
-                    Stop();
-                }
+                Stop();
             }
         }
     }

@@ -102,7 +102,7 @@ namespace UnityEngine
             }
         }
 
-        internal void SendMessage(string methodName)
+        internal void RunMessage(string methodName)
         {
             Type type = GetType();
             if (!_messages.TryGetValue((type, methodName), out MethodInfo method))
@@ -123,11 +123,11 @@ namespace UnityEngine
             }
         }
 
-        internal override void OnAwake() => SendMessage("Awake");
+        internal override void OnAwake() => RunMessage("Awake");
 
-        internal override void OnEnabled() => SendMessage("OnEnable");
+        internal override void OnEnabled() => RunMessage("OnEnable");
 
-        internal override void OnDisabled() => SendMessage("OnDisable");
+        internal override void OnDisabled() => RunMessage("OnDisable");
 
         internal override void Deactivate()
         {
@@ -140,7 +140,7 @@ namespace UnityEngine
             base.OnDestroyObject();
             if (awoken)
             {
-                SendMessage("OnDestroy");
+                RunMessage("OnDestroy");
             }
         }
     }

@@ -68,8 +68,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject gameObject => this;
-
         public Scene scene => transform.root.gameObject.sceneOf;
 
         public bool activeSelf => _activeSelf;
@@ -185,10 +183,6 @@ namespace UnityEngine
         public Transform parent { get; private set; }
 
         public Transform root => parent == null ? this : parent.root;
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform parent)
         {

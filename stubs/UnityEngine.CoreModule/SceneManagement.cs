@@ -61,32 +61,9 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event UnityAction<Scene> sceneUnloaded;
-
-        public static int sceneCount => loaded.Count;
-
         internal static Scene dontDestroyOnLoadScene => _dontDestroyOnLoad.IsValid() ? _dontDestroyOnLoad : _dontDestroyOnLoad = NewScene("DontDestroyOnLoad");
 
         public static Scene GetActiveScene() => _active;
-
-        public static Scene GetSceneAt(int index) => new Scene { handle = loaded[index] };
-
-        public static Scene GetSceneByName(string name) => new Scene { handle = loaded.FirstOrDefault(h => names[h] == name) };
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded)
-            {
-                return false;
-            }
-            Scene previous = _active;
-            _active = scene;
-            if (previous != scene)
-            {
-                activeSceneChanged?.Invoke(previous, scene);
-            }
-            return true;
-        }
 
         /// <summary>The stand-in's own: what the scene of this name holds, built when it loads.</summary>
         public static void SetSceneContents(string sceneName, Action build) => _contents[sceneName] = build;
@@ -119,14 +96,13 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(scene, mode);
         }
 
-        public static void UnloadScene(Scene scene)
+        private static void UnloadScene(Scene scene)
         {
             foreach (GameObject root in scene.GetRootGameObjects())
             {
                 Object.Destroy(root);
             }
             loaded.Remove(scene.handle);
-            sceneUnloaded?.Invoke(scene);
         }
 
         private static Scene NewScene(string name)

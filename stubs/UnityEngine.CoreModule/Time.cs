@@ -39,8 +39,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
     }
 
@@ -61,7 +59,7 @@ namespace UnityEngine
             foreach (MonoBehaviour script in scripts.Where(s => s.isActiveAndEnabled && !s.started))
             {
                 script.started = true;
-                script.SendMessage("Start");
+                script.RunMessage("Start");
             }
             Send(scripts, "Update");
             ResumeCoroutines(scripts, false);
@@ -87,7 +85,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour script in scripts.Where(s => s.isActiveAndEnabled && s.started))
             {
-                script.SendMessage(message);
+                script.RunMessage(message);
             }
         }
 
