@@ -35,10 +35,11 @@ namespace IPA.Loader
         /// <summary>Loads every assembly of the folder that holds a [Plugin] class and builds its plug-in.</summary>
         public static void LoadPlugins(string folder)
         {
+            string loader = typeof(PluginLoader).Assembly.GetName().Name;
             List<Assembly> assemblies = Directory.GetFiles(folder, "*.dll")
-                .Where(path => AssemblyName.GetAssemblyName(path).Name != typeof(PluginLoader).Assembly.GetName().Name)
+                .Where(path => AssemblyName.GetAssemblyName(path).Name != loader)
                 .Select(Assembly.LoadFrom)
-                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(PluginLoader).Assembly.GetName().Name))
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == loader))
                 .ToList();
             List<Assembly> ordered = new List<Assembly>();
             foreach (Assembly assembly in assemblies)

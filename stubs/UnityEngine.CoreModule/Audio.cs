@@ -49,9 +49,4 @@ namespace UnityEngine
             }
         }
     }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = typeof(T).Name };
-    }
 }

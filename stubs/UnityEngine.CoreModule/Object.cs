@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.CoreModule (Object, GameObject, Component, Transform): the object model
+// Stand-in for Unity's UnityEngine.CoreModule (Object, ScriptableObject, GameObject, Component, Transform): the object model
 // that the mods rely on, plain. A destroyed object compares equal to null.
 using System;
 using System.Collections.Generic;
@@ -38,13 +38,21 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component component ? component.gameObject : target as GameObject;
-            go?.transform.root.gameObject.MoveToScene(SceneManager.dontDestroyOnLoadScene);
+            if (go != null)
+            {
+                go.transform.root.gameObject.sceneOf = SceneManager.dontDestroyOnLoadScene;
+            }
         }
 
         internal virtual void OnDestroyObject()
         {
             destroyed = true;
         }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = typeof(T).Name };
     }
 
     public sealed class GameObject : Object
@@ -62,7 +70,7 @@ namespace UnityEngine
             this.name = name;
             transform = new Transform { gameObject = this, name = name };
             _components.Add(transform);
-            MoveToScene(SceneManager.GetActiveScene());
+            sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
         }
 
@@ -129,11 +137,6 @@ namespace UnityEngine
             }
         }
 
-        internal void MoveToScene(Scene scene)
-        {
-            sceneOf = scene;
-        }
-
         internal override void OnDestroyObject()
         {
             foreach (Transform child in transform.children.ToArray())
@@ -191,7 +194,7 @@ namespace UnityEngine
             parent?.children.Add(this);
             if (parent != null)
             {
-                gameObject.MoveToScene(parent.gameObject.scene);
+                gameObject.sceneOf = parent.gameObject.scene;
             }
         }
     }
