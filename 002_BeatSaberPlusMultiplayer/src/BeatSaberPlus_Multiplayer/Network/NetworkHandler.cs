@@ -97,7 +97,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             m_Client.Connect(m_Host, m_Port, m_ConnectionKey);
 
             // Thread loop
-            long l_LastTime = Misc.Time.UnixTimeNowMS();
+            long l_LastTime = Time.UnixTimeNowMS();
             int l_UpdateSleepMS = 0;
             while (m_ThreadCond)
             {
@@ -111,7 +111,7 @@ namespace BeatSaberPlus_Multiplayer.Network
                 }
 
                 // Timing
-                long l_CurTime = Misc.Time.UnixTimeNowMS();
+                long l_CurTime = Time.UnixTimeNowMS();
                 long l_DeltaTime = l_CurTime - l_LastTime;
                 l_LastTime = l_CurTime;
 
@@ -166,7 +166,7 @@ namespace BeatSaberPlus_Multiplayer.Network
                 }
 
                 // Call update
-                l_CurTime = Misc.Time.UnixTimeNowMS();
+                l_CurTime = Time.UnixTimeNowMS();
                 try { MT_OnUpdate?.Invoke(l_CurTime, l_DeltaTime); }
                 catch (Exception l_Exception)
                 {
@@ -175,7 +175,7 @@ namespace BeatSaberPlus_Multiplayer.Network
                 }
 
                 // Calculate interval
-                l_CurTime = Misc.Time.UnixTimeNowMS();
+                l_CurTime = Time.UnixTimeNowMS();
                 // The next sleep is what remains of the interval since this tick began; a negative
                 // value means no wait.
                 l_UpdateSleepMS = (int)(l_LastTime + m_UpdateInterval - l_CurTime);

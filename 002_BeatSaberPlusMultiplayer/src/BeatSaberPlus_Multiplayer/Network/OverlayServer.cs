@@ -224,7 +224,7 @@ namespace BeatSaberPlus_Multiplayer.Network
         {
             // A close only emits a leave event if a join was seen, so repeated close statuses
             // produce a single leave.
-            if (p_Status == ENetworkStatus.Closed && m_WasInRoom == true)
+            if (p_Status == ENetworkStatus.Disconnected && m_WasInRoom == true)
             {
                 var l_Event = MTGenericPool<Event>.Get();
 

@@ -21,7 +21,7 @@ namespace BeatSaberPlus_Multiplayer.Network.BNet
         /// <summary>
         /// Never read or written by this class; it is free for callers.
         /// </summary>
-        public int UserData;
+        public object UserData;
 
         public BinaryWritter()
         {

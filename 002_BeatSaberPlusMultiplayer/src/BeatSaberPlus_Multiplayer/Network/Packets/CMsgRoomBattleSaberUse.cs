@@ -7,7 +7,7 @@ namespace BeatSaberPlus_Multiplayer.Network.Packets
     /// </summary>
     struct CMsgRoomBattleSaberUse : IPacket
     {
-        public ulong _OPCODE => 10641791834460965347UL;
+        public EOpcode _OPCODE => EOpcode.CMsgRoomBattleSaberUse;
         
         /// <summary>
         /// No payload, so nothing is written beyond the opcode.

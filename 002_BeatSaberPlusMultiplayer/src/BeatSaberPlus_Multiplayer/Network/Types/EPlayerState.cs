@@ -1,4 +1,4 @@
-namespace BeatSaberPlusMultiplayerServer.Network.Types {
+namespace BeatSaberPlus_Multiplayer.Network.Types {
     /// <summary>
     /// Per-player progress, sent as one byte; order must match the server.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace BeatSaberPlusMultiplayerServer.Network.Types {
+namespace BeatSaberPlus_Multiplayer.Network.Types {
     /// <summary>
     /// Sent as one byte; values must match the server.
     /// </summary>

@@ -1,8 +1,8 @@
 using System;
 
-namespace BeatSaberPlusMultiplayerServer.Network.Types {
+namespace BeatSaberPlus_Multiplayer.Network.Types {
     /// <summary>
-    /// Bit values are wire-visible and must match the server. The gap between 32 and 1024 is
+    /// Bit values are wire-visible and must match the server. The gap between 64 and 1024 is
     /// reserved.
     /// </summary>
     [Flags]
@@ -13,7 +13,8 @@ namespace BeatSaberPlusMultiplayerServer.Network.Types {
         FreeModifiers = 4,
         IKEnabled = 8,
         SpecialFeatures = 16,
-        BattleSabers = 32,
+        BattleSaber = 32,
+        ForceHideSpectatingAvatars = 64,
         ForceDisableInGameRank = 1024,
         ForceDisableArenaMode = 2048,
         ForceDisableHostChat = 4096,
