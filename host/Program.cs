@@ -2,6 +2,9 @@
 // menu, plays the level file given (if any), prints the results and quits.
 using System;
 using System.Linq;
+using BeatSaberMarkupLanguage.GameplaySetup;
+using BeatSaberMarkupLanguage.MenuButtons;
+using BeatSaberMarkupLanguage.Settings;
 using IPA.Loader;
 
 public static class Program
@@ -22,6 +25,9 @@ public static class Program
         Console.WriteLine($"[host] loaded: {string.Join(", ", PluginLoader.Plugins.Select(p => $"{p.Name} {p.HVersion}"))}");
         PluginLoader.StartPlugins();
         Game.Boot();
+        Console.WriteLine($"[host] menu buttons: {string.Join(", ", MenuButtons.instance.buttons.Select(b => b.Text))}");
+        Console.WriteLine($"[host] settings menus: {string.Join(", ", BSMLSettings.instance.menus)}");
+        Console.WriteLine($"[host] gameplay setup tabs: {string.Join(", ", GameplaySetup.instance.tabs)}");
     }
 
     public static void Quit()

@@ -48,6 +48,7 @@ namespace PelviVik
         [OnEnable]
         public void OnEnable()
         {
+            HarmonyHelper.ApplyHarmonyPatches();
             // Registers the settings tab each time the plugin is enabled, while OnDisable does
             // nothing to remove it.
             Setting.RegisterTab();
@@ -56,6 +57,7 @@ namespace PelviVik
         [OnDisable]
         public void OnDisable()
         {
+            HarmonyHelper.RemoveHarmonyPatches();
         }
 
         #endregion

@@ -29,13 +29,23 @@ namespace IPA.Logging
 
         public void Trace(string message) => Log(Level.Trace, message);
 
+        public void Trace(Exception exception) => Log(Level.Trace, exception);
+
         public void Debug(string message) => Log(Level.Debug, message);
+
+        public void Debug(Exception exception) => Log(Level.Debug, exception);
 
         public void Info(string message) => Log(Level.Info, message);
 
+        public void Info(Exception exception) => Log(Level.Info, exception);
+
         public void Notice(string message) => Log(Level.Notice, message);
 
+        public void Notice(Exception exception) => Log(Level.Notice, exception);
+
         public void Warn(string message) => Log(Level.Warning, message);
+
+        public void Warn(Exception exception) => Log(Level.Warning, exception);
 
         public void Error(string message) => Log(Level.Error, message);
 

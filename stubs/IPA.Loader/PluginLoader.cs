@@ -26,9 +26,15 @@ namespace IPA.Loader
         public Assembly Assembly { get; }
     }
 
+    public static class PluginManager
+    {
+        public static IEnumerable<PluginMetadata> EnabledPlugins => PluginLoader.Plugins;
+    }
+
     public static class PluginLoader
     {
         private static readonly List<(PluginMetadata metadata, object plugin)> _plugins = new List<(PluginMetadata, object)>();
+        private static readonly Dictionary<string, Config.Config> _configs = new Dictionary<string, Config.Config>();
 
         public static IEnumerable<PluginMetadata> Plugins => _plugins.Select(p => p.metadata);
 
@@ -110,9 +116,19 @@ namespace IPA.Loader
         {
             return method.GetParameters().Select(p =>
                 p.ParameterType == typeof(Logger) ? new Logger(metadata.Name)
-                : p.ParameterType == typeof(Config.Config) ? new Config.Config(metadata.Name)
+                : p.ParameterType == typeof(Config.Config) ? ConfigOf(metadata.Name)
                 : p.ParameterType == typeof(PluginMetadata) ? (object)metadata
                 : throw new InvalidOperationException($"{metadata.Name}: [Init] asks for a {p.ParameterType}, which the loader does not give")).ToArray();
+        }
+
+        /// <summary>A plug-in keeps its one config, also when it is loaded again in the same process.</summary>
+        private static Config.Config ConfigOf(string name)
+        {
+            if (!_configs.TryGetValue(name, out Config.Config config))
+            {
+                _configs[name] = config = new Config.Config(name);
+            }
+            return config;
         }
 
         private static void Call<T>(object plugin) where T : Attribute

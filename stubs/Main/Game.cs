@@ -1,60 +1,155 @@
 // Stand-in for the game's own flow, plain: boot (PCInit), the main menu (MainMenu), a level (GameCore) played
-// from a small JSON level file in which the player's cut or miss of each note is written, and back to the
-// menu with the results. It logs what a player would see or hear as "[Game] ..." lines.
+// from a small JSON level file in which the player's cut or miss of each note, and each pause, is written,
+// and back to the menu with the results. It logs what a player would see or hear as "[Game] ..." lines.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using HMUI;
+using Libraries.HM.HMLib.VR;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.XR;
+using VRUIControls;
+using Object = UnityEngine.Object;
 
 public static class Game
 {
     private static readonly AudioManagerSO _audioManager = ScriptableObject.CreateInstance<AudioManagerSO>();
-    private static GameplayCoreSceneSetupData _sceneSetupData;
+    private static readonly StandardLevelScenesTransitionSetupDataSO _standardLevelSetupData = ScriptableObject.CreateInstance<StandardLevelScenesTransitionSetupDataSO>();
+    private static readonly MissionLevelScenesTransitionSetupDataSO _missionLevelSetupData = ScriptableObject.CreateInstance<MissionLevelScenesTransitionSetupDataSO>();
+    private static readonly MultiplayerLevelScenesTransitionSetupDataSO _multiplayerLevelSetupData = ScriptableObject.CreateInstance<MultiplayerLevelScenesTransitionSetupDataSO>();
+    private static readonly MenuScenesTransitionSetupDataSO _menuSetupData = ScriptableObject.CreateInstance<MenuScenesTransitionSetupDataSO>();
+    private static readonly BeatmapCharacteristicSO _standardCharacteristic = ScriptableObject.CreateInstance<BeatmapCharacteristicSO>();
+    private static GameScenesManager _gameScenesManager;
+    private static PlayerDataModel _playerDataModel;
+    private static LevelFile _level;
     private static LevelCompletionResults _results;
 
     static Game()
     {
-        SceneManager.SetSceneContents("GameCore", () =>
-            new GameObject("GameplayCore").AddComponent<GameplayCoreInstaller>().Setup(_sceneSetupData, _audioManager));
+        _standardCharacteristic.serializedName = "Standard";
+        SceneManager.SetSceneContents("PCInit", BuildProjectContext);
+        SceneManager.SetSceneContents("MainMenu", BuildMenu);
+        SceneManager.SetSceneContents("GameCore", BuildGameCore);
     }
+
+    public static MainFlowCoordinator mainFlowCoordinator { get; private set; }
 
     public static void Boot()
     {
         SceneManager.LoadScene("PCInit");
         Log($"started on {DateTime.Now:yyyy-MM-dd}");
         FrameLoop.Step();
-        SceneManager.LoadScene("MainMenu");
-        FrameLoop.Step();
+        _gameScenesManager.Transition("MainMenu", _menuSetupData);
     }
 
-    /// <summary>Plays the level of the file to its end or failure, then goes back to the menu.</summary>
+    /// <summary>Plays the level of the file from the menu to its end, failure or quit, then goes back to the menu's results.</summary>
     public static LevelCompletionResults PlayLevel(string levelFile)
     {
-        LevelFile level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
-        _sceneSetupData = new GameplayCoreSceneSetupData(level, new GameplayModifiers(level.songSpeed));
+        _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
         _results = null;
-        SceneManager.LoadScene("GameCore");
-        FrameLoop.RunUntil(() => _results != null, level.songLength / level.songSpeed + 10f);
-        SceneManager.LoadScene("MainMenu");
-        FrameLoop.Step();
-        Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, energy {_results.energy:0.00}");
+        CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
+        CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
+        FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
+        Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
+        _standardLevelSetupData.Finish(_results);
+        PlayerLevelStatsData stats = _playerDataModel.playerData.GetPlayerLevelStatsData(difficultyBeatmap);
+        bool newHighScore = _results.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared && _results.modifiedScore > stats.highScore;
+        if (newHighScore)
+        {
+            stats.highScore = _results.modifiedScore;
+        }
+        _gameScenesManager.Transition("MainMenu", _menuSetupData);
+        if (_results.levelEndAction != LevelCompletionResults.LevelEndAction.Quit)
+        {
+            mainFlowCoordinator.ShowResults(_results, difficultyBeatmap, newHighScore);
+        }
         return _results;
     }
 
     internal static void LevelFinished(LevelCompletionResults results) => _results = results;
 
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
+
+    private static GameObject NewObject(string name, Transform parent = null)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent);
+        return go;
+    }
+
+    private static void BuildProjectContext()
+    {
+        if (_gameScenesManager != null)
+        {
+            return;
+        }
+        _gameScenesManager = NewObject("ProjectContext(Clone)").AddComponent<GameScenesManager>();
+        _playerDataModel = NewObject("PlayerDataModel(Clone)").AddComponent<PlayerDataModel>();
+        PlatformLeaderboardsModel leaderboards = NewObject("PlatformLeaderboardsModel(Clone)").AddComponent<PlatformLeaderboardsModel>();
+        leaderboards.Init(ScriptableObject.CreateInstance<GameplayModifiersModelSO>(), new LocalPlatformUserModel());
+        Object.DontDestroyOnLoad(_gameScenesManager);
+        Object.DontDestroyOnLoad(_playerDataModel);
+        Object.DontDestroyOnLoad(leaderboards);
+    }
+
+    private static void BuildMenu()
+    {
+        GameObject menuCore = NewObject("MenuCore", NewObject("Wrapper").transform);
+        NewObject("MenuPlayerController", menuCore.transform).AddComponent<MenuPlayerController>();
+        GameObject camera = NewObject("MainCamera", menuCore.transform);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        NewObject("MenuTransitionsHelper").AddComponent<MenuTransitionsHelper>().Init(_standardLevelSetupData, _missionLevelSetupData, _multiplayerLevelSetupData, _gameScenesManager);
+        GameObject eventSystem = NewObject("EventSystem");
+        VRController left = NewObject("ControllerLeft", menuCore.transform).AddComponent<VRController>();
+        VRController right = NewObject("ControllerRight", menuCore.transform).AddComponent<VRController>();
+        IVRPlatformHelper platformHelper = new OpenVRHelper();
+        left.Init(XRNode.LeftHand, platformHelper);
+        right.Init(XRNode.RightHand, platformHelper);
+        eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
+        eventSystem.AddComponent<VRPointer>().Init(left, right);
+        eventSystem.AddComponent<EventSystem>();
+        GameObject screens = NewObject("ScreenSystem");
+        MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
+        ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
+        results.gameObject.SetActive(false);
+        mainFlowCoordinator = NewObject("MainFlowCoordinator", screens.transform).AddComponent<MainFlowCoordinator>();
+        mainFlowCoordinator.Init(mainMenu, results);
+        mainFlowCoordinator.PresentedOnScreen();
+    }
+
+    private static void BuildGameCore()
+    {
+        PracticeSettings practice = _standardLevelSetupData.practiceSettings;
+        float songSpeed = practice?.songSpeedMul ?? _level.songSpeed;
+        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, new GameplayModifiers(songSpeed));
+        NewObject("StandardGameplay", NewObject("Wrapper").transform).AddComponent<GameplayCoreInstaller>().Setup(sceneSetupData, _audioManager);
+        GameObject environment = NewObject("Environment");
+        NewObject("CoreGameHUD", environment.transform).AddComponent<CoreGameHUDController>();
+        NewObject("FlyingGameHUD", environment.transform).AddComponent<FlyingGameHUDRotation>();
+        NewObject("EnergyPanel", environment.transform).AddComponent<GameEnergyUIPanel>();
+        NewObject("NoteCutScoreSpawner(Clone)").AddComponent<NoteCutScoreSpawner>();
+        GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
+        missed.AddComponent<MissedNoteEffectSpawner>();
+        missed.AddComponent<FlyingSpriteSpawner>();
+    }
 }
 
-/// <summary>The level file: the song, its speed, and its notes with what the player does with each.</summary>
+/// <summary>The level file: the song, its speed, its notes with what the player does with each, and the player's pauses.</summary>
 public class LevelFile
 {
     public string songName = "Song";
     public float songLength;
     public float songSpeed = 1f;
+    public BeatmapDifficulty difficulty = BeatmapDifficulty.Expert;
     public List<Note> notes = new List<Note>();
+    public List<Pause> pauses = new List<Pause>();
+    public List<string> requirements = new List<string>();
 
     public class Note
     {
@@ -67,5 +162,64 @@ public class LevelFile
         GoodCut,
         BadCut,
         Miss
+    }
+
+    /// <summary>At song time "time" the player pauses; "after" seconds later presses continue or menu.</summary>
+    public class Pause
+    {
+        public float time;
+        public float after = 1f;
+        public PauseAction then;
+    }
+
+    public enum PauseAction
+    {
+        Continue,
+        Menu
+    }
+}
+
+/// <summary>The stand-in's own: the player of the level file, who pauses and presses the pause menu's buttons when it says.</summary>
+public class PlayerInput : MonoBehaviour
+{
+    private readonly Queue<LevelFile.Pause> _pauses = new Queue<LevelFile.Pause>();
+    private PauseController _pauseController;
+    private PauseMenuManager _pauseMenuManager;
+    private AudioTimeSyncController _audioTimeSyncController;
+    private LevelFile.Pause _current;
+    private float _pausedAt;
+
+    internal void Init(LevelFile level, PauseController pauseController, PauseMenuManager pauseMenuManager, AudioTimeSyncController audioTimeSyncController)
+    {
+        foreach (LevelFile.Pause pause in level.pauses.OrderBy(p => p.time))
+        {
+            _pauses.Enqueue(pause);
+        }
+        _pauseController = pauseController;
+        _pauseMenuManager = pauseMenuManager;
+        _audioTimeSyncController = audioTimeSyncController;
+    }
+
+    private void Update()
+    {
+        if (_current == null && _pauses.Count > 0 && _audioTimeSyncController.state == AudioTimeSyncController.State.Playing && _audioTimeSyncController.songTime >= _pauses.Peek().time)
+        {
+            _current = _pauses.Dequeue();
+            _pausedAt = Time.unscaledTime;
+            _pauseController.Pause();
+        }
+        else if (_current != null && Time.unscaledTime >= _pausedAt + _current.after)
+        {
+            LevelFile.PauseAction action = _current.then;
+            _current = null;
+            if (action == LevelFile.PauseAction.Menu)
+            {
+                _pauseMenuManager.MenuButtonPressed();
+            }
+            else
+            {
+                _pauseMenuManager.ContinueButtonPressed();
+            }
+        }
     }
 }

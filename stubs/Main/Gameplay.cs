@@ -7,16 +7,6 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-public class GameplayModifiers
-{
-    public GameplayModifiers(float songSpeedMul)
-    {
-        this.songSpeedMul = songSpeedMul;
-    }
-
-    public float songSpeedMul { get; }
-}
-
 public class GameplayCoreSceneSetupData
 {
     public GameplayCoreSceneSetupData(LevelFile level, GameplayModifiers gameplayModifiers)
@@ -61,9 +51,31 @@ public class GameplayCoreInstaller : MonoBehaviour
         audioTimeSyncController.Init(AudioClip.Create(level.songName, (int)(level.songLength * 44100), 2, 44100, false), songSpeedMul, _audioManager);
         beatmapObjectManager.Init(audioTimeSyncController, level.notes);
         gameEnergyCounter.Init(beatmapObjectManager);
+        ScoreController scoreController = gameObject.AddComponent<ScoreController>();
+        scoreController.Init(beatmapObjectManager);
+        ComboController comboController = gameObject.AddComponent<ComboController>();
+        comboController.Init(beatmapObjectManager);
+        BeatmapData beatmapData = new BeatmapData(level.notes.Select(n => new NoteData(n.time)));
         PrepareLevelCompletionResults prepareLevelCompletionResults = gameObject.AddComponent<PrepareLevelCompletionResults>();
-        prepareLevelCompletionResults.Init(beatmapObjectManager, gameEnergyCounter, audioTimeSyncController);
-        gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults);
+        prepareLevelCompletionResults.Init(beatmapObjectManager, gameEnergyCounter, audioTimeSyncController, scoreController, comboController, beatmapData, _sceneSetupData.gameplayModifiers);
+        PauseMenuManager pauseMenuManager = NewChild("PauseMenu").AddComponent<PauseMenuManager>();
+        PauseController pauseController = gameObject.AddComponent<PauseController>();
+        pauseController.Init(pauseMenuManager, audioTimeSyncController);
+        gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults, pauseController, pauseMenuManager);
+        gameObject.AddComponent<PlayerTransforms>().Init(NewChild("Head").transform);
+        gameObject.AddComponent<SaberManager>();
+        gameObject.AddComponent<CuttingManager>();
+        ColorManager colorManager = gameObject.AddComponent<ColorManager>();
+        gameObject.AddComponent<NoteCutCoreEffectsSpawner>().Init(gameObject.AddComponent<NoteDebrisSpawner>(), colorManager, beatmapObjectManager);
+        gameObject.AddComponent<BeatmapObjectSpawnController>().Init(gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData));
+        gameObject.AddComponent<PlayerInput>().Init(level, pauseController, pauseMenuManager, audioTimeSyncController);
+    }
+
+    private GameObject NewChild(string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(transform);
+        return child;
     }
 }
 
@@ -106,6 +118,18 @@ public class AudioTimeSyncController : MonoBehaviour
         Game.Log($"'{_audioSource.clip.name}' plays at song speed {_timeScale:0.00}, heard at pitch {_audioSource.pitch * _audioManager.musicPitch:0.00}");
     }
 
+    public void Pause()
+    {
+        _audioSource.Pause();
+        state = State.Paused;
+    }
+
+    public void Resume()
+    {
+        _audioSource.UnPause();
+        state = State.Playing;
+    }
+
     public void StopSong()
     {
         _audioSource.Stop();
@@ -121,14 +145,19 @@ public class AudioTimeSyncController : MonoBehaviour
     }
 }
 
-public class NoteData
+public class NoteData : BeatmapObjectData
 {
-    public NoteData(float time)
+    public NoteData(float time) : base(time)
     {
-        this.time = time;
     }
 
-    public float time { get; }
+    public enum GameplayType
+    {
+        Normal,
+        Bomb
+    }
+
+    public GameplayType gameplayType => GameplayType.Normal;
 }
 
 public class NoteController : MonoBehaviour
@@ -246,6 +275,10 @@ public class LevelCompletionResults
     public int badCutsCount;
     public int missedCount;
     public int maxCombo;
+    public bool fullCombo;
+    public int multipliedScore;
+    public int modifiedScore;
+    public RankModel.Rank rank;
     public float energy;
     public float endSongTime;
 
@@ -264,40 +297,47 @@ public class LevelCompletionResults
     }
 }
 
-/// <summary>Counts the level's cuts, misses and combo, and fills the results when the level ends.</summary>
+/// <summary>Counts the level's cuts and misses, and fills the results when the level ends.</summary>
 public class PrepareLevelCompletionResults : MonoBehaviour
 {
     private GameEnergyCounter _gameEnergyCounter;
     private AudioTimeSyncController _audioTimeSyncController;
-    private int _goodCuts, _badCuts, _missed, _combo, _maxCombo;
+    private ScoreController _scoreController;
+    private ComboController _comboController;
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+    private GameplayModifiers _gameplayModifiers;
+    private IReadonlyBeatmapData _beatmapData;
+    private int _goodCuts, _badCuts, _missed;
 
-    internal void Init(BeatmapObjectManager beatmapObjectManager, GameEnergyCounter gameEnergyCounter, AudioTimeSyncController audioTimeSyncController)
+    internal void Init(BeatmapObjectManager beatmapObjectManager, GameEnergyCounter gameEnergyCounter, AudioTimeSyncController audioTimeSyncController, ScoreController scoreController, ComboController comboController, IReadonlyBeatmapData beatmapData, GameplayModifiers gameplayModifiers)
     {
         _gameEnergyCounter = gameEnergyCounter;
         _audioTimeSyncController = audioTimeSyncController;
+        _scoreController = scoreController;
+        _comboController = comboController;
+        _beatmapData = beatmapData;
+        _gameplayModifiers = gameplayModifiers;
+        _gameplayModifiersModel = ScriptableObject.CreateInstance<GameplayModifiersModelSO>();
         beatmapObjectManager.noteWasCutEvent += (NoteController _, in NoteCutInfo info) =>
         {
             if (info.allIsOK)
             {
                 _goodCuts++;
-                _maxCombo = Math.Max(_maxCombo, ++_combo);
             }
             else
             {
                 _badCuts++;
-                _combo = 0;
             }
         };
-        beatmapObjectManager.noteWasMissedEvent += _ =>
-        {
-            _missed++;
-            _combo = 0;
-        };
+        beatmapObjectManager.noteWasMissedEvent += _ => _missed++;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public LevelCompletionResults FillLevelCompletionResults(LevelCompletionResults.LevelEndStateType levelEndStateType, LevelCompletionResults.LevelEndAction levelEndAction)
     {
+        List<GameplayModifierParamsSO> modifierParams = _gameplayModifiersModel.CreateModifierParamsList(_gameplayModifiers);
+        int modifiedScore = _gameplayModifiersModel.GetModifiedScoreForGameplayModifiers(_scoreController.multipliedScore, modifierParams, _gameEnergyCounter.energy);
+        int maxModifiedScore = _gameplayModifiersModel.GetModifiedScoreForGameplayModifiers(ScoreModel.ComputeMaxMultipliedScoreForBeatmap(_beatmapData), modifierParams, 1f);
         return new LevelCompletionResults
         {
             levelEndStateType = levelEndStateType,
@@ -305,14 +345,21 @@ public class PrepareLevelCompletionResults : MonoBehaviour
             goodCutsCount = _goodCuts,
             badCutsCount = _badCuts,
             missedCount = _missed,
-            maxCombo = _maxCombo,
+            maxCombo = _comboController.maxCombo,
+            fullCombo = _badCuts == 0 && _missed == 0,
+            multipliedScore = _scoreController.multipliedScore,
+            modifiedScore = modifiedScore,
+            rank = RankModel.GetRankForScore(modifiedScore, maxModifiedScore),
             energy = _gameEnergyCounter.energy,
             endSongTime = _audioTimeSyncController.songTime
         };
     }
 }
 
-/// <summary>Starts the song, and ends the level when the song is over (cleared) or the energy is gone (failed).</summary>
+/// <summary>
+/// Starts the song, and ends the level when the song is over (cleared), the energy is gone (failed) or the
+/// player leaves from the pause menu (quit).
+/// </summary>
 public class StandardLevelGameplayManager : MonoBehaviour
 {
     private AudioTimeSyncController _audioTimeSyncController;
@@ -320,35 +367,36 @@ public class StandardLevelGameplayManager : MonoBehaviour
     private PrepareLevelCompletionResults _prepareLevelCompletionResults;
     private bool _finished;
 
-    internal void Init(AudioTimeSyncController audioTimeSyncController, GameEnergyCounter gameEnergyCounter, PrepareLevelCompletionResults prepareLevelCompletionResults)
+    internal void Init(AudioTimeSyncController audioTimeSyncController, GameEnergyCounter gameEnergyCounter, PrepareLevelCompletionResults prepareLevelCompletionResults, PauseController pauseController, PauseMenuManager pauseMenuManager)
     {
         _audioTimeSyncController = audioTimeSyncController;
         _gameEnergyCounter = gameEnergyCounter;
         _prepareLevelCompletionResults = prepareLevelCompletionResults;
+        pauseMenuManager.didPressMenuButtonEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
     }
 
     private void Start() => _audioTimeSyncController.StartSong();
 
     private void Update()
     {
-        if (_finished)
+        if (_finished || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
         {
             return;
         }
         if (_gameEnergyCounter.energy <= 0f)
         {
-            Finish(LevelCompletionResults.LevelEndStateType.Failed);
+            Finish(LevelCompletionResults.LevelEndStateType.Failed, LevelCompletionResults.LevelEndAction.None);
         }
         else if (_audioTimeSyncController.songTime >= _audioTimeSyncController.songLength)
         {
-            Finish(LevelCompletionResults.LevelEndStateType.Cleared);
+            Finish(LevelCompletionResults.LevelEndStateType.Cleared, LevelCompletionResults.LevelEndAction.None);
         }
     }
 
-    private void Finish(LevelCompletionResults.LevelEndStateType levelEndStateType)
+    private void Finish(LevelCompletionResults.LevelEndStateType levelEndStateType, LevelCompletionResults.LevelEndAction levelEndAction)
     {
         _finished = true;
         _audioTimeSyncController.StopSong();
-        Game.LevelFinished(_prepareLevelCompletionResults.FillLevelCompletionResults(levelEndStateType, LevelCompletionResults.LevelEndAction.None));
+        Game.LevelFinished(_prepareLevelCompletionResults.FillLevelCompletionResults(levelEndStateType, levelEndAction));
     }
 }

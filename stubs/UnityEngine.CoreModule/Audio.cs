@@ -30,6 +30,10 @@ namespace UnityEngine
 
         public void Play() => isPlaying = clip != null;
 
+        public void Pause() => isPlaying = false;
+
+        public void UnPause() => Play();
+
         public void Stop()
         {
             isPlaying = false;

@@ -1,6 +1,7 @@
-// Stand-in for Unity's UnityEngine.CoreModule (Object, ScriptableObject, GameObject, Component, Transform): the object model
-// that the mods rely on, plain. A destroyed object compares equal to null.
+// Stand-in for Unity's UnityEngine.CoreModule (Object, ScriptableObject, GameObject, Component, Transform, Resources): the
+// object model that the mods rely on, plain. A destroyed object compares equal to null.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
@@ -11,7 +12,12 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public string name { get; set; }
+        public Object()
+        {
+            LiveObjects.objects.Add(this);
+        }
+
+        public virtual string name { get; set; }
 
         public static implicit operator bool(Object obj) => !IsNull(obj);
 
@@ -44,10 +50,24 @@ namespace UnityEngine
             }
         }
 
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        /// <summary>The live objects of a type, leaving out components and objects that are inactive.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object => LiveObjects.objects.OfType<T>()
+            .Where(o => o switch { Behaviour b => b.isActiveAndEnabled, Component c => c.gameObject.activeInHierarchy, GameObject go => go.activeInHierarchy, _ => true })
+            .ToArray();
+
         internal virtual void OnDestroyObject()
         {
             destroyed = true;
+            LiveObjects.objects.Remove(this);
         }
+    }
+
+    public static class Resources
+    {
+        /// <summary>Every live object of a type, inactive ones and assets included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => LiveObjects.objects.OfType<T>().ToArray();
     }
 
     public class ScriptableObject : Object
@@ -68,13 +88,15 @@ namespace UnityEngine
         public GameObject(string name)
         {
             this.name = name;
-            transform = new Transform { gameObject = this, name = name };
+            transform = new Transform { gameObject = this };
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
         }
 
         public Transform transform { get; }
+
+        public string tag { get; set; } = "Untagged";
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -88,7 +110,6 @@ namespace UnityEngine
         {
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
-            component.name = name;
             _components.Add(component);
             if (activeInHierarchy)
             {
@@ -98,6 +119,39 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => _components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+
+        public Component GetComponent(Type type) => _components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+
+        public Component GetComponent(string type) => _components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
+        /// <summary>This object's components and its descendants', depth first; inactive objects only if asked.</summary>
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                return new T[0];
+            }
+            return GetComponents<T>().Concat(transform.children.ToArray().SelectMany(child => child.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
+        }
+
+        public T GetComponentInParent<T>() => transform.parent == null || GetComponent<T>() != null ? GetComponent<T>() : transform.parent.gameObject.GetComponentInParent<T>();
+
+        /// <summary>An active object by name, or by a path of names from a root ("A/B").</summary>
+        public static GameObject Find(string name)
+        {
+            List<GameObject> live = LiveObjects.gameObjects.Where(go => go.activeInHierarchy && go.scene.isLoaded).ToList();
+            if (name.Contains('/'))
+            {
+                string path = name.TrimStart('/');
+                string first = path.Split('/')[0];
+                return live.Where(go => go.transform.parent == null && go.name == first)
+                    .Select(go => path == first ? go.transform : go.transform.Find(path.Substring(first.Length + 1)))
+                    .FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy)?.gameObject;
+            }
+            return live.FirstOrDefault(go => go.name == name);
+        }
 
         public T[] GetComponents<T>() => _components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
@@ -157,9 +211,23 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
+        public override string name
+        {
+            get => gameObject.name;
+            set => gameObject.name = value;
+        }
+
         public Transform transform => gameObject.transform;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
         internal virtual void Activate()
         {
@@ -179,18 +247,87 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent { get; private set; }
+        private Transform _parent;
+
+        public Transform parent
+        {
+            get => _parent;
+            set => SetParent(value);
+        }
 
         public Transform root => parent == null ? this : parent.root;
+
+        public Vector3 localPosition { get; set; }
+
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        public Vector3 position
+        {
+            get => parent == null ? localPosition : parent.TransformPoint(localPosition);
+            set => localPosition = parent == null ? value : Quaternion.Inverse(parent.rotation) * (value - parent.position);
+        }
+
+        public Quaternion rotation
+        {
+            get => parent == null ? localRotation : parent.rotation * localRotation;
+            set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get => localRotation.eulerAngles;
+            set => localRotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 forward => rotation * Vector3.forward;
+
+        public int childCount => children.Count;
+
+        public Transform GetChild(int index) => children[index];
+
+        public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(localScale, point);
+
+        /// <summary>A descendant by name, or by a path of names ("A/B").</summary>
+        public Transform Find(string path)
+        {
+            Transform found = this;
+            foreach (string name in path.Split('/'))
+            {
+                found = found?.children.FirstOrDefault(child => child.name == name);
+            }
+            return found;
+        }
+
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
+            Vector3 position = this.position;
+            Quaternion rotation = this.rotation;
+            SetParent(parent);
+            if (worldPositionStays)
+            {
+                this.position = position;
+                this.rotation = rotation;
+            }
+        }
 
         public void SetParent(Transform parent)
         {
             this.parent?.children.Remove(this);
-            this.parent = parent;
+            _parent = parent;
             parent?.children.Add(this);
             if (parent != null)
             {
@@ -202,5 +339,6 @@ namespace UnityEngine
     internal static class LiveObjects
     {
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
+        internal static readonly List<Object> objects = new List<Object>();
     }
 }

@@ -14,6 +14,14 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }
 
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone => true;
+    }
+}
+
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
@@ -28,7 +36,7 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.names.TryGetValue(handle, out string name) ? name : null;
 
-        public bool isLoaded => SceneManager.loaded.Contains(handle);
+        public bool isLoaded => SceneManager.loaded.Contains(handle) || (handle != 0 && this == SceneManager.dontDestroyOnLoadScene);
 
         public bool IsValid() => handle != 0;
 
@@ -64,6 +72,31 @@ namespace UnityEngine.SceneManagement
         internal static Scene dontDestroyOnLoadScene => _dontDestroyOnLoad.IsValid() ? _dontDestroyOnLoad : _dontDestroyOnLoad = NewScene("DontDestroyOnLoad");
 
         public static Scene GetActiveScene() => _active;
+
+        public static int sceneCount => loaded.Count;
+
+        public static Scene GetSceneAt(int index) => new Scene { handle = loaded[index] };
+
+        public static Scene GetSceneByName(string name) => new Scene { handle = loaded.LastOrDefault(h => names[h] == name) };
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.isLoaded)
+            {
+                return false;
+            }
+            Scene previous = _active;
+            _active = scene;
+            activeSceneChanged?.Invoke(previous, scene);
+            return true;
+        }
+
+        /// <summary>Unloads at once; the operation returned is already done.</summary>
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            UnloadScene(scene);
+            return new AsyncOperation();
+        }
 
         /// <summary>The stand-in's own: what the scene of this name holds, built when it loads.</summary>
         public static void SetSceneContents(string sceneName, Action build) => _contents[sceneName] = build;

@@ -32,11 +32,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Mathf
-    {
-        public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
-    }
-
     public static class Debug
     {
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);

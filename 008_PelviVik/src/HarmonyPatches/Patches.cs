@@ -19,8 +19,8 @@ namespace PelviVik.HarmonyPatches
 				// pause and resumes play.
 				if (PelviVik.BeatSaber.inPause)
 				{
-					PelviVik.BeatSaber.ExitPause();
-					PelviVik.BeatSaber.ResumeGame();
+					PelviVik.BeatSaber.OnPauseWillResume();
+					PelviVik.BeatSaber.OnPauseResume();
 				}
 			}
 			catch (System.Exception ex)
@@ -94,7 +94,7 @@ namespace PelviVik.HarmonyPatches
 			try
 			{
 				// after modifierSongScore/modifiedScore are calculated
-				PelviVik.BeatSaber.SetCorrectSongScore(ref __result);
+				PelviVik.BeatSaber.PrepareLevelCompletionResults(ref __result);
 			}
 			catch (System.Exception ex)
 			{
@@ -193,7 +193,7 @@ namespace PelviVik.HarmonyPatches
 		{
 			try
 			{
-				BeatSaber.OnLevelScenesTransitionInit(__instance, gameMode, previewBeatmapLevel,
+				BeatSaber.OnLevelInit(__instance, gameMode, previewBeatmapLevel,
 					difficultyBeatmap, gameplayModifiers, practiceSettings);
 			}
 			catch (System.Exception ex)
@@ -212,7 +212,7 @@ namespace PelviVik.HarmonyPatches
 		{
 			try
 			{
-				BeatSaber.OnLevelScenesTransitionInit(__instance, gameMode, previewBeatmapLevel,
+				BeatSaber.OnLevelInit(__instance, gameMode, previewBeatmapLevel,
 					difficultyBeatmap, gameplayModifiers, practiceSettings);
 			}
 			catch (System.Exception ex)
@@ -233,7 +233,7 @@ namespace PelviVik.HarmonyPatches
 			{
 				// Missions pass their mission id in the game-mode slot and have no practice
 				// settings.
-				BeatSaber.OnLevelScenesTransitionInit(__instance, missionId, previewBeatmapLevel,
+				BeatSaber.OnLevelInit(__instance, missionId, previewBeatmapLevel,
 					difficultyBeatmap, gameplayModifiers, null);
 			}
 			catch (System.Exception ex)
@@ -252,7 +252,7 @@ namespace PelviVik.HarmonyPatches
 			{
 				// The tutorial has no mode, level, difficulty, modifiers or practice settings, so
 				// empty and null values are passed.
-				BeatSaber.OnLevelScenesTransitionInit(__instance, "", null, null, null, null);
+				BeatSaber.OnLevelInit(__instance, "", null, null, null, null);
 			}
 			catch (System.Exception ex)
 			{

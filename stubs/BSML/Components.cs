@@ -1,0 +1,152 @@
+// Stand-in for the UI library's (BSML) controls, plain: each setting holds its value and label, tells its
+// on-change action when the player changes it, and writes to or reads from the host's bound member. Setting
+// Value is the player's change; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using BeatSaberMarkupLanguage.Parser;
+using UnityEngine;
+
+namespace BeatSaberMarkupLanguage.Components
+{
+    /// <summary>A window shown over a view; hidden until shown.</summary>
+    public class ModalView : MonoBehaviour
+    {
+        public bool isShown { get; private set; }
+
+        public void Show(bool animated, bool moveToCenter = false, Action finishedCallback = null)
+        {
+            isShown = true;
+            gameObject.SetActive(true);
+            finishedCallback?.Invoke();
+        }
+
+        public void Hide(bool animated, Action finishedCallback = null)
+        {
+            isShown = false;
+            gameObject.SetActive(false);
+            finishedCallback?.Invoke();
+        }
+    }
+
+    public class Tab : MonoBehaviour
+    {
+        public string TabName { get; set; }
+
+        public bool IsVisible
+        {
+            get => gameObject.activeSelf;
+            set => gameObject.SetActive(value);
+        }
+    }
+
+    /// <summary>Components of a control that live on other objects, found by type as if they were its own.</summary>
+    public class ExternalComponents : MonoBehaviour
+    {
+        public List<Component> components = new List<Component>();
+    }
+}
+
+namespace BeatSaberMarkupLanguage.Components.Settings
+{
+    public abstract class GenericSetting : MonoBehaviour
+    {
+        public BSMLAction formatter;
+        public BSMLAction onChange;
+        public BSMLValue associatedValue;
+        public bool updateOnChange;
+
+        public string Text { get; set; }
+
+        public abstract void Setup();
+
+        public abstract void ApplyValue();
+
+        public abstract void ReceiveValue();
+    }
+
+    public abstract class GenericInteractableSetting : GenericSetting
+    {
+        public virtual bool interactable { get; set; } = true;
+    }
+
+    /// <summary>A setting of one value: the player's change tells on-change, and is applied at once with apply-on-change.</summary>
+    public abstract class GenericValueSetting<T> : GenericInteractableSetting
+    {
+        private T _value;
+
+        public T Value
+        {
+            get => _value;
+            set
+            {
+                _value = Accept(value);
+                onChange?.Invoke(_value);
+                if (updateOnChange)
+                {
+                    ApplyValue();
+                }
+            }
+        }
+
+        /// <summary>The value as the control shows it, through the formatter if one is bound.</summary>
+        public string valueText => formatter != null ? (string)formatter.Invoke(_value) : Convert.ToString(_value, CultureInfo.InvariantCulture);
+
+        public override void Setup() => ReceiveValue();
+
+        public override void ApplyValue() => associatedValue?.SetValue(_value);
+
+        public override void ReceiveValue()
+        {
+            if (associatedValue != null)
+            {
+                object value = associatedValue.GetValue();
+                _value = value is T same ? same : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            }
+        }
+
+        protected virtual T Accept(T value) => value;
+    }
+
+    public class ToggleSetting : GenericValueSetting<bool>
+    {
+    }
+
+    public class StringSetting : GenericValueSetting<string>
+    {
+    }
+
+    /// <summary>A number the player steps or slides between a minimum and a maximum.</summary>
+    public class IncrementSetting : GenericValueSetting<float>
+    {
+        public float minValue = float.MinValue;
+        public float maxValue = float.MaxValue;
+        public float increments = 1f;
+        public bool isInt;
+
+        protected override float Accept(float value)
+        {
+            value = Mathf.Clamp(value, minValue, maxValue);
+            return isInt ? Mathf.Round(value) : value;
+        }
+
+        public void IncButtonPressed() => Value += increments;
+
+        public void DecButtonPressed() => Value -= increments;
+    }
+
+    public class SliderSetting : IncrementSetting
+    {
+    }
+
+    /// <summary>A choice among values.</summary>
+    public class ListSetting : GenericValueSetting<object>
+    {
+        public List<object> values = new List<object>();
+    }
+
+    public class DropDownListSetting : ListSetting
+    {
+    }
+}

@@ -1,0 +1,62 @@
+// Stand-in for the mod loader's utilities: the game's version and user-data folder, the version type the mods
+// compare, and the main-thread scheduler.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace IPA.Utilities
+{
+    public static class UnityGame
+    {
+        /// <summary>The version of the game stand-in.</summary>
+        public static AlmostVersion GameVersion { get; set; } = new AlmostVersion("1.29.4");
+
+        public static string UserDataPath => Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+    }
+
+    /// <summary>A version such as "1.29.4"; missing parts count as 0.</summary>
+    public class AlmostVersion : IComparable<AlmostVersion>
+    {
+        private readonly string _text;
+        private readonly int[] _parts;
+
+        public AlmostVersion(string version)
+        {
+            _text = version;
+            _parts = version.Split('.').Select(p => int.TryParse(new string(p.TakeWhile(char.IsDigit).ToArray()), out int n) ? n : 0).ToArray();
+        }
+
+        public int CompareTo(AlmostVersion other)
+        {
+            for (int i = 0; i < Math.Max(_parts.Length, other._parts.Length); i++)
+            {
+                int compare = _parts.ElementAtOrDefault(i).CompareTo(other._parts.ElementAtOrDefault(i));
+                if (compare != 0)
+                {
+                    return compare;
+                }
+            }
+            return 0;
+        }
+
+        public static bool operator <(AlmostVersion a, AlmostVersion b) => a.CompareTo(b) < 0;
+
+        public static bool operator >(AlmostVersion a, AlmostVersion b) => a.CompareTo(b) > 0;
+
+        public static bool operator <=(AlmostVersion a, AlmostVersion b) => a.CompareTo(b) <= 0;
+
+        public static bool operator >=(AlmostVersion a, AlmostVersion b) => a.CompareTo(b) >= 0;
+
+        public override string ToString() => _text;
+    }
+}
+
+namespace IPA.Utilities.Async
+{
+    /// <summary>Runs work for the main thread. Only the mods' unused file watcher names it; here it runs on the thread pool.</summary>
+    public static class UnityMainThreadTaskScheduler
+    {
+        public static TaskFactory Factory { get; } = new TaskFactory();
+    }
+}

@@ -1,0 +1,413 @@
+// Stand-in for the game's boot and menu parts, plain: the scene transitions (GameScenesManager), the level
+// setup data a level starts from, the player's data and high scores, the leaderboard model, the menu's
+// flow coordinator, and the results screen shown when a level ends.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using HMUI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+/// <summary>Moves between the menu and a level: tells who listens when a transition starts and when it is done.</summary>
+public class GameScenesManager : MonoBehaviour
+{
+    private readonly DiContainer _container = new DiContainer();
+
+    public event Action<float> transitionDidStartEvent;
+
+    public event Action<ScenesTransitionSetupDataSO, DiContainer> transitionDidFinishEvent;
+
+    /// <summary>
+    /// A level's scene is loaded beside the menu, whose objects wait inactive until the level's scene is
+    /// unloaded again; any other scene replaces all.
+    /// </summary>
+    internal void Transition(string sceneName, ScenesTransitionSetupDataSO setupData)
+    {
+        transitionDidStartEvent?.Invoke(0.7f);
+        Scene menu = SceneManager.GetSceneByName("MainMenu");
+        Scene level = SceneManager.GetSceneByName("GameCore");
+        if (sceneName == "GameCore" && menu.IsValid())
+        {
+            SetRootsActive(menu, false);
+            SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneName));
+        }
+        else if (sceneName == "MainMenu" && menu.IsValid() && level.IsValid())
+        {
+            SceneManager.UnloadSceneAsync(level);
+            SetRootsActive(menu, true);
+            SceneManager.SetActiveScene(menu);
+        }
+        else
+        {
+            SceneManager.LoadScene(sceneName);
+        }
+        FrameLoop.Step();
+        transitionDidFinishEvent?.Invoke(setupData, _container);
+    }
+
+    private static void SetRootsActive(Scene scene, bool active)
+    {
+        foreach (GameObject root in scene.GetRootGameObjects())
+        {
+            root.SetActive(active);
+        }
+    }
+}
+
+public class ScenesTransitionSetupDataSO : ScriptableObject
+{
+}
+
+public class MenuScenesTransitionSetupDataSO : ScenesTransitionSetupDataSO
+{
+}
+
+public class StandardLevelScenesTransitionSetupDataSO : ScenesTransitionSetupDataSO
+{
+    public event Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> didFinishEvent;
+
+    public string gameMode { get; private set; }
+
+    public IDifficultyBeatmap difficultyBeatmap { get; private set; }
+
+    public IPreviewBeatmapLevel previewBeatmapLevel { get; private set; }
+
+    public GameplayModifiers gameplayModifiers { get; private set; }
+
+    public PracticeSettings practiceSettings { get; set; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Init(string gameMode, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, PracticeSettings practiceSettings, string backButtonText)
+    {
+        this.gameMode = gameMode;
+        this.difficultyBeatmap = difficultyBeatmap;
+        this.previewBeatmapLevel = previewBeatmapLevel;
+        this.gameplayModifiers = gameplayModifiers;
+        this.practiceSettings = practiceSettings;
+    }
+
+    public void Finish(LevelCompletionResults levelCompletionResults) => didFinishEvent?.Invoke(this, levelCompletionResults);
+}
+
+public class MissionLevelScenesTransitionSetupDataSO : ScenesTransitionSetupDataSO
+{
+    public event Action<MissionLevelScenesTransitionSetupDataSO, MissionCompletionResults> didFinishEvent;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Init(string missionId, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, string backButtonText)
+    {
+    }
+}
+
+public class MultiplayerLevelScenesTransitionSetupDataSO : ScenesTransitionSetupDataSO
+{
+    public event Action<MultiplayerLevelScenesTransitionSetupDataSO, MultiplayerResultsData> didFinishEvent;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Init(string gameMode, IPreviewBeatmapLevel previewBeatmapLevel, IDifficultyBeatmap difficultyBeatmap, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, PracticeSettings practiceSettings)
+    {
+    }
+}
+
+public class TutorialScenesTransitionSetupDataSO : ScenesTransitionSetupDataSO
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Init(PlayerSpecificSettings playerSpecificSettings)
+    {
+    }
+}
+
+public class MissionCompletionResults
+{
+    public LevelCompletionResults levelCompletionResults;
+}
+
+public class MultiplayerLevelCompletionResults
+{
+    public LevelCompletionResults levelCompletionResults;
+}
+
+public class MultiplayerPlayerResultsData
+{
+    public MultiplayerLevelCompletionResults multiplayerLevelCompletionResults;
+}
+
+public class MultiplayerResultsData
+{
+    public MultiplayerPlayerResultsData localPlayerResultData;
+}
+
+public class MultiplayerController : MonoBehaviour
+{
+    public enum State
+    {
+        None,
+        LoadingSong,
+        Intro,
+        Gameplay,
+        Outro,
+        Finished
+    }
+
+    public event Action<State> stateChangedEvent;
+}
+
+public class MultiplayerLocalActivePlayerInGameMenuViewController : MonoBehaviour
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HideMenu()
+    {
+    }
+}
+
+/// <summary>Starts levels from the menu with the setup data kept by the game.</summary>
+public class MenuTransitionsHelper : MonoBehaviour
+{
+    private StandardLevelScenesTransitionSetupDataSO _standardLevelScenesTransitionSetupData;
+    private MissionLevelScenesTransitionSetupDataSO _missionLevelScenesTransitionSetupData;
+    private MultiplayerLevelScenesTransitionSetupDataSO _multiplayerLevelScenesTransitionSetupData;
+    private GameScenesManager _gameScenesManager;
+
+    internal void Init(StandardLevelScenesTransitionSetupDataSO standard, MissionLevelScenesTransitionSetupDataSO mission, MultiplayerLevelScenesTransitionSetupDataSO multiplayer, GameScenesManager gameScenesManager)
+    {
+        _standardLevelScenesTransitionSetupData = standard;
+        _missionLevelScenesTransitionSetupData = mission;
+        _multiplayerLevelScenesTransitionSetupData = multiplayer;
+        _gameScenesManager = gameScenesManager;
+    }
+
+    public void StartStandardLevel(string gameMode, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, PracticeSettings practiceSettings, string backButtonText)
+    {
+        _standardLevelScenesTransitionSetupData.Init(gameMode, difficultyBeatmap, previewBeatmapLevel, gameplayModifiers, playerSpecificSettings, practiceSettings, backButtonText);
+        _gameScenesManager.Transition("GameCore", _standardLevelScenesTransitionSetupData);
+    }
+}
+
+public class MenuPlayerController : MonoBehaviour
+{
+    private Transform _headTransform;
+
+    private void Awake() => _headTransform = new GameObject("MenuMainCamera").transform;
+}
+
+public class PlayerSpecificSettings
+{
+    public bool noTextsAndHuds { get; internal set; }
+}
+
+public class PlayerLevelStatsData
+{
+    public int highScore { get; internal set; }
+}
+
+public class PlayerData
+{
+    private readonly Dictionary<string, PlayerLevelStatsData> _levelsStatsData = new Dictionary<string, PlayerLevelStatsData>();
+
+    public PlayerSpecificSettings playerSpecificSettings { get; } = new PlayerSpecificSettings();
+
+    public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap)
+    {
+        string key = difficultyBeatmap.level.levelID + difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName + difficultyBeatmap.difficulty;
+        if (!_levelsStatsData.TryGetValue(key, out PlayerLevelStatsData stats))
+        {
+            _levelsStatsData[key] = stats = new PlayerLevelStatsData();
+        }
+        return stats;
+    }
+}
+
+public class PlayerDataModel : MonoBehaviour
+{
+    public PlayerData playerData { get; } = new PlayerData();
+}
+
+public interface IPlatformUserModel
+{
+}
+
+/// <summary>The local player, signed in to no platform.</summary>
+public class LocalPlatformUserModel : IPlatformUserModel
+{
+}
+
+public class GameplayModifierParamsSO : ScriptableObject
+{
+    public float multiplier { get; internal set; }
+}
+
+public class GameplayModifiersModelSO : ScriptableObject
+{
+    public List<GameplayModifierParamsSO> CreateModifierParamsList(GameplayModifiers gameplayModifiers)
+    {
+        float multiplier = gameplayModifiers.songSpeed switch
+        {
+            GameplayModifiers.SongSpeed.Faster => 0.08f,
+            GameplayModifiers.SongSpeed.SuperFast => 0.1f,
+            GameplayModifiers.SongSpeed.Slower => -0.3f,
+            _ => 0f
+        };
+        List<GameplayModifierParamsSO> list = new List<GameplayModifierParamsSO>();
+        if (multiplier != 0f)
+        {
+            GameplayModifierParamsSO songSpeed = CreateInstance<GameplayModifierParamsSO>();
+            songSpeed.multiplier = multiplier;
+            list.Add(songSpeed);
+        }
+        return list;
+    }
+
+    public int GetModifiedScoreForGameplayModifiers(int multipliedScore, List<GameplayModifierParamsSO> modifierParams, float energy)
+    {
+        return (int)Math.Round(multipliedScore * Math.Max(0f, 1f + modifierParams.Sum(p => p.multiplier)));
+    }
+}
+
+public class PlatformLeaderboardsModel : MonoBehaviour
+{
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+    private IPlatformUserModel _platformUserModel;
+
+    internal void Init(GameplayModifiersModelSO gameplayModifiersModel, IPlatformUserModel platformUserModel)
+    {
+        _gameplayModifiersModel = gameplayModifiersModel;
+        _platformUserModel = platformUserModel;
+    }
+}
+
+public static class ScoreFormatter
+{
+    public static string Format(int score) => score.ToString("N0", CultureInfo.InvariantCulture).Replace(',', ' ');
+}
+
+public static class RankModel
+{
+    public enum Rank
+    {
+        E,
+        D,
+        C,
+        B,
+        A,
+        S,
+        SS,
+        SSS
+    }
+
+    public static string GetRankName(Rank rank) => rank.ToString();
+
+    public static Rank GetRankForScore(int modifiedScore, int maxModifiedScore)
+    {
+        float ratio = maxModifiedScore > 0 ? modifiedScore / (float)maxModifiedScore : 0f;
+        return ratio >= 1f ? Rank.SSS : ratio > 0.9f ? Rank.SS : ratio > 0.8f ? Rank.S : ratio > 0.65f ? Rank.A : ratio > 0.5f ? Rank.B : ratio > 0.35f ? Rank.C : ratio > 0.2f ? Rank.D : Rank.E;
+    }
+}
+
+public class MainMenuViewController : ViewController
+{
+}
+
+/// <summary>The menu's root screen: the main menu, and the level's results after a level.</summary>
+public class MainFlowCoordinator : FlowCoordinator
+{
+    private MainMenuViewController _mainMenuViewController;
+    private ResultsViewController _resultsViewController;
+
+    internal void Init(MainMenuViewController mainMenuViewController, ResultsViewController resultsViewController)
+    {
+        _mainMenuViewController = mainMenuViewController;
+        _resultsViewController = resultsViewController;
+    }
+
+    protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
+    {
+        SetTitle("Main Menu");
+        ProvideInitialViewControllers(_mainMenuViewController);
+    }
+
+    internal void ShowResults(LevelCompletionResults results, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
+    {
+        _mainMenuViewController.Deactivate(false);
+        _resultsViewController.Init(results, difficultyBeatmap, newHighScore);
+        _resultsViewController.Activate(true);
+    }
+}
+
+/// <summary>The results of a level: the banner (cleared or failed), score, rank, good cuts and combo.</summary>
+public class ResultsViewController : ViewController
+{
+    private TextMeshProUGUI _rankText;
+    private TextMeshProUGUI _scoreText;
+    private TextMeshProUGUI _goodCutsPercentageText;
+    private TextMeshProUGUI _comboText;
+    private GameObject _clearedBannerGo;
+    private GameObject _failedBannerGo;
+    private GameObject _clearedPanel;
+    private GameObject _newHighScoreText;
+    private LevelCompletionResults _levelCompletionResults;
+    private IDifficultyBeatmap _difficultyBeatmap;
+    private bool _newHighScore;
+
+    private void Awake()
+    {
+        _rankText = NewText("RankText");
+        _scoreText = NewText("ScoreText");
+        _goodCutsPercentageText = NewText("GoodCutsPercentageText");
+        _comboText = NewText("ComboText");
+        _clearedBannerGo = NewBanner("ClearedBanner", "Level Cleared");
+        _failedBannerGo = NewBanner("FailedBanner", "Level Failed");
+        _clearedPanel = NewChild("ClearedPanel", transform);
+        _newHighScoreText = NewText("NewHighScoreText").gameObject;
+    }
+
+    public void Init(LevelCompletionResults levelCompletionResults, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
+    {
+        _levelCompletionResults = levelCompletionResults;
+        _difficultyBeatmap = difficultyBeatmap;
+        _newHighScore = newHighScore;
+    }
+
+    protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
+    {
+        SetDataToUI();
+        GameObject banner = _clearedBannerGo.activeSelf ? _clearedBannerGo : _failedBannerGo;
+        Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SetDataToUI()
+    {
+        bool cleared = _levelCompletionResults.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared;
+        _clearedBannerGo.SetActive(cleared);
+        _failedBannerGo.SetActive(!cleared);
+        _clearedPanel.SetActive(cleared);
+        _newHighScoreText.SetActive(cleared && _newHighScore);
+        _scoreText.text = ScoreFormatter.Format(_levelCompletionResults.modifiedScore);
+        _rankText.text = RankModel.GetRankName(_levelCompletionResults.rank);
+        int notes = _levelCompletionResults.goodCutsCount + _levelCompletionResults.badCutsCount + _levelCompletionResults.missedCount;
+        _goodCutsPercentageText.text = $"{_levelCompletionResults.goodCutsCount}<size=50%> / {notes}</size>";
+        _comboText.text = _levelCompletionResults.fullCombo ? Polyglot.Localization.Get("STATS_FULL_COMBO") : Polyglot.Localization.Get("STATS_MAX_COMBO") + " " + _levelCompletionResults.maxCombo;
+    }
+
+    private static GameObject NewChild(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent);
+        return go;
+    }
+
+    private TextMeshProUGUI NewText(string name) => NewChild(name, transform).AddComponent<TextMeshProUGUI>();
+
+    private GameObject NewBanner(string name, string text)
+    {
+        GameObject banner = NewChild(name, transform);
+        NewChild("BG", banner.transform);
+        NewChild("Text", banner.transform).AddComponent<CurvedTextMeshPro>().text = text;
+        return banner;
+    }
+}
