@@ -69,7 +69,7 @@ namespace CP_SDK
 
         protected abstract void OnEnable();
         protected abstract void OnDisable();
-        protected abstract (UI.IViewController, UI.IViewController, UI.IViewController) GetSettingsViewControllersImplementation();
+        protected abstract (UI.IViewController p_MainMenu, UI.IViewController p_LeftMenu, UI.IViewController p_RightMenu) GetSettingsViewControllersImplementation();
 
         public bool IsActive { get; private set; }
 

@@ -65,58 +65,43 @@ namespace CP_SDK.UI
         public abstract void HideTooltip();
     }
 
-    /// <summary>The SDK's view: builds itself on first activation, then hosts its modals in a container.</summary>
-    public abstract class ViewController<T> : IViewController where T : ViewController<T>
+    /// <summary>A view's modal host: keeps the view's modals in a container and shows one of each kind on demand.</summary>
+    public class ModalHost : IViewController
     {
-        public static T Instance { get; private set; }
-
         private RectTransform m_ModalContainer;
         private readonly Dictionary<Type, IModal> m_Modals = new Dictionary<Type, IModal>();
-        private string m_Tooltip;
 
-        public bool UICreated { get; private set; }
+        public string Tooltip { get; private set; }
 
         public override RectTransform RTransform => transform as RectTransform;
-        public override RectTransform ModalContainerRTransform => m_ModalContainer;
-        public override CanvasGroup CGroup => GetComponent<CanvasGroup>();
+        public override CanvasGroup CGroup => GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
         public override IScreen CurrentScreen => null;
 
-        protected virtual void OnViewCreation() { }
-        protected virtual void OnViewActivation() { }
-        protected virtual void OnViewDeactivation() { }
-
-        protected virtual void Awake()
+        public override RectTransform ModalContainerRTransform
         {
-            Instance = (T)this;
-            if (GetComponent<CanvasGroup>() == null)
-                gameObject.AddComponent<CanvasGroup>();
-            m_ModalContainer = new GameObject("ModalContainer", typeof(RectTransform)).transform as RectTransform;
-            m_ModalContainer.SetParent(transform, false);
-        }
-
-        /// <summary>Builds the view on its first activation, then runs the view's activation.</summary>
-        public override void __Activate(IScreen p_Screen)
-        {
-            gameObject.SetActive(true);
-            if (!UICreated)
+            get
             {
-                UICreated = true;
-                OnViewCreation();
+                if (m_ModalContainer == null)
+                {
+                    m_ModalContainer = new GameObject("ModalContainer", typeof(RectTransform)).transform as RectTransform;
+                    m_ModalContainer.SetParent(transform, false);
+                }
+                return m_ModalContainer;
             }
-            OnViewActivation();
         }
+
+        public override void __Activate(IScreen p_Screen) => gameObject.SetActive(true);
 
         public override void __Deactivate()
         {
             CloseAllModals();
-            OnViewDeactivation();
             gameObject.SetActive(false);
         }
 
         public t_ModalType CreateModal<t_ModalType>() where t_ModalType : IModal
         {
             var l_Modal = new GameObject(typeof(t_ModalType).FullName, typeof(RectTransform)).AddComponent<t_ModalType>();
-            l_Modal.RTransform.SetParent(m_ModalContainer, false);
+            l_Modal.RTransform.SetParent(ModalContainerRTransform, false);
             l_Modal.gameObject.SetActive(false);
             return l_Modal;
         }
@@ -140,9 +125,12 @@ namespace CP_SDK.UI
 
         public override void CloseAllModals()
         {
-            foreach (IModal l_Modal in m_ModalContainer.GetComponentsInChildren<IModal>(true))
+            foreach (IModal l_Modal in ModalContainerRTransform.GetComponentsInChildren<IModal>(true))
                 CloseModal(l_Modal);
         }
+
+        /// <summary>The modal of the kind shown now, if one is.</summary>
+        public t_ModalType ShownModal<t_ModalType>() where t_ModalType : IModal => ModalContainerRTransform.GetComponentsInChildren<t_ModalType>(true).FirstOrDefault(x => x.gameObject.activeSelf);
 
         private t_ModalType Modal<t_ModalType>() where t_ModalType : IModal
         {
@@ -177,8 +165,42 @@ namespace CP_SDK.UI
         public override void CloseLoadingModal() => CloseModal(Modal<Loading>());
         public override void CloseMessageModal() => CloseModal(Modal<Message>());
 
-        public override void ShowTooltip(Vector3 p_Position, string p_Text) => m_Tooltip = p_Text;
-        public override void HideTooltip() => m_Tooltip = null;
+        public override void ShowTooltip(Vector3 p_Position, string p_Text) => Tooltip = p_Text;
+        public override void HideTooltip() => Tooltip = null;
+    }
+
+    /// <summary>The SDK's view: builds itself on its first activation and hosts its modals.</summary>
+    public abstract class ViewController<T> : ModalHost where T : ViewController<T>
+    {
+        public static T Instance { get; private set; }
+
+        public bool UICreated { get; private set; }
+
+        protected virtual void OnViewCreation() { }
+        protected virtual void OnViewActivation() { }
+        protected virtual void OnViewDeactivation() { }
+
+        protected ViewController()
+        {
+            Instance = (T)this;
+        }
+
+        public override void __Activate(IScreen p_Screen)
+        {
+            base.__Activate(p_Screen);
+            if (!UICreated)
+            {
+                UICreated = true;
+                OnViewCreation();
+            }
+            OnViewActivation();
+        }
+
+        public override void __Deactivate()
+        {
+            OnViewDeactivation();
+            base.__Deactivate();
+        }
     }
 
     public abstract class IModal : MonoBehaviour
@@ -478,5 +500,13 @@ namespace CP_SDK.UI.Data
         public override float GetCellHeight() => 5f;
 
         protected override IListCell AddSelfComponent(GameObject p_Target) => p_Target.GetComponent<TextListCell>() ?? p_Target.AddComponent<TextListCell>();
+    }
+}
+
+namespace CP_SDK.UI.Components.Settings
+{
+    /// <summary>The SDK's settings controls; the mod imports the namespace and uses none.</summary>
+    public abstract class CSettingBase : MonoBehaviour
+    {
     }
 }

@@ -372,7 +372,7 @@ public class StandardLevelGameplayManager : MonoBehaviour
         _audioTimeSyncController = audioTimeSyncController;
         _gameEnergyCounter = gameEnergyCounter;
         _prepareLevelCompletionResults = prepareLevelCompletionResults;
-        pauseMenuManager.didPressMenuButtonEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
+        pauseController.didReturnToMenuEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
     }
 
     private void Start() => _audioTimeSyncController.StartSong();

@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>The score: a good cut scores 115 times the multiplier, which rises 1, 2, 4, 8 with good cuts and drops a step on a bad cut or a miss.</summary>
 public class ScoreController : MonoBehaviour
@@ -92,23 +94,52 @@ public class ComboController : MonoBehaviour
 /// <summary>The pause menu's buttons, as the player presses them.</summary>
 public class PauseMenuManager : MonoBehaviour
 {
+    private float _disabledInteractionRemainingTime;
+    private PauseAnimationController _pauseAnimationController;
+    private Transform _pauseContainerTransform;
+    private EnvironmentSpawnRotation _environmentSpawnRotation;
+    private Button _backButton;
+    private Button _restartButton;
+    private Button _continueButton;
+    public InitData _initData = new InitData();
+
+    public class InitData
+    {
+        public readonly bool showRestartButton = true;
+    }
+
     public event Action didPressContinueButtonEvent;
 
     public event Action didPressMenuButtonEvent;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     internal void ShowMenu() => gameObject.SetActive(true);
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ContinueButtonPressed()
     {
         gameObject.SetActive(false);
         didPressContinueButtonEvent?.Invoke();
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void MenuButtonPressed()
     {
         gameObject.SetActive(false);
         didPressMenuButtonEvent?.Invoke();
     }
+}
+
+public class PauseAnimationController : MonoBehaviour
+{
+    public void StartEnterPauseAnimation()
+    {
+    }
+}
+
+public class EnvironmentSpawnRotation : MonoBehaviour
+{
+    public float targetRotation { get; set; }
 }
 
 /// <summary>Pauses the song and shows the pause menu; the menu's continue button resumes.</summary>
@@ -121,7 +152,23 @@ public class PauseController : MonoBehaviour
 
     public event Action didResumeEvent;
 
-    public bool paused { get; private set; }
+    public event Action didReturnToMenuEvent;
+
+    public event Action<Action<bool>> canPauseEvent;
+
+    public enum PauseState
+    {
+        Unpaused,
+        Paused
+    }
+
+    public PauseState _paused;
+
+    public bool paused
+    {
+        get => _paused != PauseState.Unpaused;
+        private set => _paused = value ? PauseState.Paused : PauseState.Unpaused;
+    }
 
     internal void Init(PauseMenuManager pauseMenuManager, AudioTimeSyncController audioTimeSyncController)
     {
@@ -129,11 +176,14 @@ public class PauseController : MonoBehaviour
         _audioTimeSyncController = audioTimeSyncController;
         pauseMenuManager.gameObject.SetActive(false);
         pauseMenuManager.didPressContinueButtonEvent += HandlePauseMenuManagerDidPressContinueButton;
+        pauseMenuManager.didPressMenuButtonEvent += HandlePauseMenuManagerDidPressMenuButton;
     }
 
     public void Pause()
     {
-        if (paused || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
+        bool canPause = true;
+        canPauseEvent?.Invoke(value => canPause &= value);
+        if (paused || !canPause || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
         {
             return;
         }
@@ -143,6 +193,14 @@ public class PauseController : MonoBehaviour
         Game.Log($"paused at {_audioTimeSyncController.songTime:0.00} s");
         didPauseEvent?.Invoke();
     }
+
+    /// <summary>Nothing here asks to start a level paused (the game does when the headset is off).</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void PauseGameOnStartupIfItShouldBePaused()
+    {
+    }
+
+    public void HandlePauseMenuManagerDidPressMenuButton() => didReturnToMenuEvent?.Invoke();
 
     private void HandlePauseMenuManagerDidPressContinueButton() => StartCoroutine(ResumeAfterCountdown());
 

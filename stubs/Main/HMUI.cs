@@ -29,6 +29,8 @@ namespace HMUI
 
         public bool isActivated { get; private set; }
 
+        public bool isInViewControllerHierarchy => isActivated;
+
         protected virtual void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
         {
         }
@@ -97,6 +99,12 @@ namespace HMUI
         {
             _views.Clear();
             _views.AddRange(new[] { mainViewController, leftScreenViewController, rightScreenViewController, bottomScreenViewController, topScreenViewController }.Where(v => v != null));
+        }
+
+        protected void ReplaceTopViewController(ViewController viewController, Action finishedCallback = null, ViewController.AnimationType animationType = ViewController.AnimationType.In, ViewController.AnimationDirection animationDirection = ViewController.AnimationDirection.Horizontal)
+        {
+            ReplaceView(0, viewController);
+            finishedCallback?.Invoke();
         }
 
         protected void SetLeftScreenViewController(ViewController viewController, ViewController.AnimationType animationType) => ReplaceView(1, viewController);

@@ -40,6 +40,8 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
 
+        public Texture mainTexture { get; set; }
+
         internal static Material defaultCanvasMaterial => _defaultCanvasMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
     }
 

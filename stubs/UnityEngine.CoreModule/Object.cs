@@ -85,18 +85,29 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, Type.EmptyTypes)
+        {
+        }
+
+        /// <summary>With RectTransform among the components, the object's transform is a RectTransform (a UI object).</summary>
+        public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transform = new Transform { gameObject = this };
+            transform = components.Contains(typeof(RectTransform)) ? new RectTransform { gameObject = this } : new Transform { gameObject = this };
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
+            foreach (Type component in components.Where(c => c != typeof(RectTransform)))
+            {
+                AddComponent(component);
+            }
         }
 
         public Transform transform { get; }
 
         public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
 
         public Scene scene => transform.root.gameObject.sceneOf;
 

@@ -67,6 +67,44 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
 
         public bool richText { get; set; } = true;
+
+        public TextAlignmentOptions alignment { get; set; }
+
+        public FontStyles fontStyle { get; set; }
+
+        public TextOverflowModes overflowMode { get; set; }
+
+        public UnityEngine.Vector4 margin { get; set; }
+
+        public TMP_FontAsset font { get; set; }
+
+        public UnityEngine.Material fontSharedMaterial { get; set; }
+    }
+
+    public class TMP_FontAsset : UnityEngine.ScriptableObject
+    {
+        public UnityEngine.Material material { get; set; }
+    }
+
+    public enum TextAlignmentOptions
+    {
+        Left,
+        Center,
+        Capline,
+        CaplineLeft,
+        MidlineLeft
+    }
+
+    public enum FontStyles
+    {
+        Normal,
+        Bold
+    }
+
+    public enum TextOverflowModes
+    {
+        Overflow,
+        Ellipsis
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -34,6 +34,17 @@ namespace BeatSaberPlus_Multiplayer
         internal _OverlayIntegration OverlayIntegration     = new _OverlayIntegration();
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         internal _RoomQuickSettings RoomQuickSettings       = new _RoomQuickSettings();
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        internal _Server            Server                  = new _Server();
+
+        /// <summary>
+        /// The game server: nothing in the code names one, so it is set here.
+        /// </summary>
+        internal class _Server
+        {
+            [JsonProperty] internal string  Host = string.Empty;
+            [JsonProperty] internal ushort  Port = 0;
+        }
 
         internal class _Avatar
         {

@@ -1,7 +1,7 @@
 using BeatSaberPlus_Multiplayer.Managers;
 using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.Network.Types;
-using BeatSaberPlus_Multiplayer.Patches.PStandardLevelDetailView;
+using static BeatSaberPlus_Multiplayer.Patches.PStandardLevelDetailView;
 using BeatSaberPlus_Multiplayer.UI.Overlays;
 using CP_SDK;
 using CP_SDK_BS.Game;

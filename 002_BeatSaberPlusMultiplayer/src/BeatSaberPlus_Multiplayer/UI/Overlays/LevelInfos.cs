@@ -14,7 +14,7 @@ namespace BeatSaberPlus_Multiplayer.UI.Overlays
     /// One floating panel and view are shared by every call; Show creates them on first use and
     /// later calls only rebind the song and reactivate.
     /// </summary>
-    internal class LevelInfos : ViewController<LevelInfos>
+    internal class LevelInfos : CP_SDK.UI.ViewController<LevelInfos>
     {
         private static CFloatingPanel m_FloatingPanel;
         private static LevelInfos m_FloatingPanelView;

@@ -1,0 +1,109 @@
+// Stand-in for the game's solo level selection (the level browser, the level detail view, the leaderboard,
+// the gameplay setup panel), plain: the browser holds the pack, level and difficulty the player picked and
+// raises the events the game raises when the player picks them or presses the action button.
+using System;
+using System.Runtime.CompilerServices;
+using HMUI;
+using UnityEngine;
+
+public enum SongPackMask
+{
+    all
+}
+
+public enum BeatmapDifficultyMask
+{
+    All
+}
+
+public enum SelectLevelCategoryViewController_LevelCategory
+{
+    All
+}
+
+public class LevelSelectionNavigationController : ViewController
+{
+    public event Action<LevelSelectionNavigationController> didChangeDifficultyBeatmapEvent;
+    public event Action<LevelSelectionNavigationController, BeatmapLevelPack> didSelectLevelPackEvent;
+    public event Action<LevelSelectionNavigationController> didPressActionButtonEvent;
+    public event Action<LevelSelectionNavigationController, StandardLevelDetailViewController.ContentType> didChangeLevelDetailContentEvent;
+
+    public BeatmapLevelPack selectedBeatmapLevelPack { get; private set; }
+    public BeatmapLevel beatmapLevel { get; private set; }
+    public BeatmapKey beatmapKey { get; private set; }
+    public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
+    public string actionButtonText { get; private set; }
+
+    public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
+        bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
+        BeatmapLevel beatmapLevelToBeSelectedAfterPresent, bool enableCustomLevels)
+    {
+        this.actionButtonText = actionButtonText;
+        selectedBeatmapLevelPack = levelPackToBeSelectedAfterPresent;
+        selectedLevelCategory = startLevelCategory;
+        beatmapLevel = beatmapLevelToBeSelectedAfterPresent;
+    }
+
+    /// <summary>The stand-in's own: the player picks a level and its difficulty.</summary>
+    public void SelectLevel(BeatmapLevel level, BeatmapKey key)
+    {
+        beatmapLevel = level;
+        beatmapKey = key;
+        didChangeLevelDetailContentEvent?.Invoke(this, StandardLevelDetailViewController.ContentType.OwnedAndReady);
+        didChangeDifficultyBeatmapEvent?.Invoke(this);
+    }
+
+    /// <summary>The stand-in's own: the player presses the action button.</summary>
+    public void PressActionButton() => didPressActionButtonEvent?.Invoke(this);
+}
+
+public class StandardLevelDetailViewController : ViewController
+{
+    public enum ContentType
+    {
+        Loading,
+        OwnedAndReady,
+        Error
+    }
+}
+
+public class StandardLevelDetailView : MonoBehaviour
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RefreshContent()
+    {
+    }
+}
+
+public class PlatformLeaderboardViewController : ViewController
+{
+    public BeatmapKey beatmapKey { get; private set; }
+
+    public PlatformLeaderboardsModel leaderboardsModel { get; } = null;
+
+    public void SetData(ref BeatmapKey beatmapKey) => this.beatmapKey = beatmapKey;
+}
+
+public class SoloFreePlayFlowCoordinator : FlowCoordinator
+{
+    public LevelSelectionNavigationController levelSelectionNavigationController;
+    public PlatformLeaderboardViewController _platformLeaderboardViewController;
+}
+
+public class PlayerSettingsPanelController
+{
+    public enum PlayerSettingsPanelLayout
+    {
+        Singleplayer
+    }
+}
+
+public class GameplaySetupViewController : ViewController
+{
+    public bool showModifiers { get; private set; }
+
+    public void Setup(bool showModifiers, bool showEnvironmentOverrideSettings, bool showColorSchemesSettings, bool showMultiplayer, PlayerSettingsPanelController.PlayerSettingsPanelLayout playerSettingsPanelLayout)
+    {
+        this.showModifiers = showModifiers;
+    }
+}
