@@ -32,6 +32,7 @@ public static class Program
 
     public static void Quit()
     {
+        Game.Quit();
         PluginLoader.StopPlugins();
         Console.WriteLine("[host] quit");
     }

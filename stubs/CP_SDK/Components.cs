@@ -202,7 +202,7 @@ namespace CP_SDK.UI.Components
 
         public void SetListCellPrefab(IListCell p_Prefab) => m_Prefab = p_Prefab;
 
-        public void SetListItems(List<IListItem> p_Items)
+        public void SetListItems(IEnumerable<IListItem> p_Items)
         {
             foreach (IListItem l_Item in m_Items.ToArray())
                 RemoveListItem(l_Item);

@@ -19,6 +19,9 @@ namespace CP_SDK_BS.UI
 
         public bool UICreated { get; private set; }
 
+        /// <summary>Built and on screen.</summary>
+        public bool CanBeUpdated => UICreated && isActivated;
+
         protected ViewController()
         {
             Instance = (T)this;
@@ -109,6 +112,8 @@ namespace CP_SDK_BS.UI
             m_Parent?.DismissFlowCoordinator(this);
             m_Parent = null;
         }
+
+        public bool IsFlowCoordinatorInHierarchy(FlowCoordinator p_FlowCoordinator) => p_FlowCoordinator.isActivated;
 
         public t_View CreateViewController<t_View>() where t_View : HMUI.ViewController
         {

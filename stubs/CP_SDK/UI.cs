@@ -241,6 +241,7 @@ namespace CP_SDK.UI
         public static Func<Material> Override_GetUIMaterial = () => null;
         public static Func<Sprite> GetUIRoundBGSprite = () => null;
         public static Color ListBGColor = new Color(0f, 0f, 0f, 0.5f);
+        public static int UILayer = LayerMask.NameToLayer("UI");
 
         public static readonly Factory<CText> TextFactory = new Factory<CText>();
         public static readonly Factory<CSecondaryButton> SecondaryButtonFactory = new Factory<CSecondaryButton>();

@@ -29,7 +29,15 @@ namespace CP_SDK.XUI
             Element = new GameObject(p_Name, typeof(RectTransform)).AddComponent<t_Component>();
         }
 
-        public virtual void BuildUI(Transform p_Parent) => Element.transform.SetParent(p_Parent, false);
+        void IXUIElement.BuildUI(Transform p_Parent) => BuildUI(p_Parent);
+
+        public t_Base BuildUI(Transform p_Parent)
+        {
+            Build(p_Parent);
+            return Self;
+        }
+
+        protected virtual void Build(Transform p_Parent) => Element.transform.SetParent(p_Parent, false);
 
         public t_Base OnReady(Action<t_Component> p_Action) { p_Action(Element); return Self; }
 
@@ -50,9 +58,9 @@ namespace CP_SDK.XUI
 
         protected XUIHOrVLayout(string p_Name, IXUIElement[] p_Childs) : base(p_Name) { m_Childs = p_Childs ?? Array.Empty<IXUIElement>(); }
 
-        public override void BuildUI(Transform p_Parent)
+        protected override void Build(Transform p_Parent)
         {
-            base.BuildUI(p_Parent);
+            base.Build(p_Parent);
             foreach (IXUIElement l_Child in m_Childs)
                 l_Child.BuildUI(Element.transform);
         }
@@ -70,7 +78,7 @@ namespace CP_SDK.XUI
 
         public t_Base SetPadding(int p_Top, int p_Right, int p_Bottom, int p_Left) { Element.HOrVLayoutGroup.padding = new RectOffset(p_Left, p_Right, p_Top, p_Bottom); return Self; }
 
-        public t_Base SetBackground(bool p_Enabled, Color? p_Color = null, bool hideWhenTransparentColor = false) => Self;
+        public t_Base SetBackground(bool p_Enabled = true, Color? p_Color = null, bool hideWhenTransparentColor = false) => Self;
     }
 
     public class XUIHLayout : XUIHOrVLayout<XUIHLayout, CHLayout>
@@ -186,9 +194,9 @@ namespace CP_SDK.XUI
 
         public static XUITabControl Make(params (string, IXUIElement)[] p_Tabs) => new XUITabControl(p_Tabs);
 
-        public override void BuildUI(Transform p_Parent)
+        protected override void Build(Transform p_Parent)
         {
-            base.BuildUI(p_Parent);
+            base.Build(p_Parent);
             var l_Tabs = new List<(string, GameObject)>();
             foreach ((string l_Title, IXUIElement l_Content) in m_Tabs)
             {
@@ -208,7 +216,7 @@ namespace CP_SDK.XUI
         public static XUIVVList Make() => new XUIVVList();
 
         public XUIVVList SetListCellPrefab(IListCell p_Prefab) { Element.SetListCellPrefab(p_Prefab); return this; }
-        public XUIVVList SetListItems(List<IListItem> p_Items) { Element.SetListItems(p_Items); return this; }
+        public XUIVVList SetListItems(IEnumerable<IListItem> p_Items) { Element.SetListItems(p_Items); return this; }
         public XUIVVList AddListItem(IListItem p_Item) { Element.AddListItem(p_Item); return this; }
         public XUIVVList RemoveListItem(IListItem p_Item) { Element.RemoveListItem(p_Item); return this; }
         public XUIVVList SortListItems(Comparison<IListItem> p_Comparison) { Element.SortListItems(p_Comparison); return this; }

@@ -17,9 +17,13 @@ namespace IPA.Loader
             Assembly = assembly;
             Name = assembly.GetName().Name;
             HVersion = assembly.GetName().Version;
+            Id = assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "PluginId")?.Value ?? Name;
         }
 
         public string Name { get; }
+
+        /// <summary>The plug-in's id: its manifest's (the assembly's "PluginId" metadata), else its assembly name.</summary>
+        public string Id { get; }
 
         public Version HVersion { get; }
 
@@ -29,6 +33,8 @@ namespace IPA.Loader
     public static class PluginManager
     {
         public static IEnumerable<PluginMetadata> EnabledPlugins => PluginLoader.Plugins;
+
+        public static PluginMetadata GetPluginFromId(string id) => EnabledPlugins.FirstOrDefault(p => p.Id == id);
     }
 
     public static class PluginLoader

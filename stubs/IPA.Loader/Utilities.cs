@@ -60,3 +60,29 @@ namespace IPA.Utilities.Async
         public static TaskFactory Factory { get; } = new TaskFactory();
     }
 }
+
+namespace IPA.Utilities
+{
+    /// <summary>Reads and writes a (private) field by name, as the loader's reflection helper does.</summary>
+    public static class ReflectionUtil
+    {
+        private const System.Reflection.BindingFlags AllInstance = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+
+        public static void SetField<T, U>(this T obj, string fieldName, U value) => FindField(obj.GetType(), fieldName).SetValue(obj, value);
+
+        public static U GetField<U, T>(this T obj, string fieldName) => (U)FindField(obj.GetType(), fieldName).GetValue(obj);
+
+        private static System.Reflection.FieldInfo FindField(Type type, string fieldName)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo field = t.GetField(fieldName, AllInstance);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(type.FullName, fieldName);
+        }
+    }
+}

@@ -73,6 +73,9 @@ public static class Game
 
     internal static void LevelFinished(LevelCompletionResults results) => _results = results;
 
+    /// <summary>The game closes: Unity raises Application.quitting.</summary>
+    public static void Quit() => Application.Quit();
+
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 
     private static GameObject NewObject(string name, Transform parent = null)

@@ -158,6 +158,24 @@ public class NoteData : BeatmapObjectData
     }
 
     public GameplayType gameplayType => GameplayType.Normal;
+
+    public enum ScoringType
+    {
+        Ignore,
+        NoScore,
+        Normal
+    }
+
+    public ScoringType scoringType => ScoringType.Normal;
+
+    public ColorType colorType { get; set; } = ColorType.ColorA;
+}
+
+public enum ColorType
+{
+    ColorA,
+    ColorB,
+    None
 }
 
 public class NoteController : MonoBehaviour
@@ -186,6 +204,17 @@ public readonly struct NoteCutInfo
     }
 
     public bool allIsOK => speedOK && directionOK && saberTypeOK && !wasCutTooSoon;
+
+    public enum FailReason
+    {
+        None,
+        WrongColor,
+        TooSlow,
+        WrongDirection,
+        CutTooSoon
+    }
+
+    public FailReason failReason => !saberTypeOK ? FailReason.WrongColor : !speedOK ? FailReason.TooSlow : !directionOK ? FailReason.WrongDirection : wasCutTooSoon ? FailReason.CutTooSoon : FailReason.None;
 }
 
 public delegate void NoteWasCutDelegate(NoteController noteController, in NoteCutInfo noteCutInfo);
@@ -264,7 +293,17 @@ public class GameEnergyCounter : MonoBehaviour
         beatmapObjectManager.noteWasMissedEvent += _ => AddEnergy(-0.15f);
     }
 
-    private void AddEnergy(float value) => energy = Mathf.Clamp01(energy + value);
+    public event Action gameEnergyDidReach0Event;
+
+    private void AddEnergy(float value)
+    {
+        bool wasAbove0 = energy > 0f;
+        energy = Mathf.Clamp01(energy + value);
+        if (wasAbove0 && energy <= 0f)
+        {
+            gameEnergyDidReach0Event?.Invoke();
+        }
+    }
 }
 
 public class LevelCompletionResults

@@ -21,8 +21,18 @@ public class ScoreController : MonoBehaviour
 
     public int modifiedScore => multipliedScore;
 
+    public BeatmapObjectManager _beatmapObjectManager;
+    private int _maxMultiplier = 1;
+    private int _maxMultiplierProgress;
+
+    /// <summary>The score of a perfect play of the notes passed so far.</summary>
+    public int immediateMaxPossibleMultipliedScore { get; private set; }
+
     internal void Init(BeatmapObjectManager beatmapObjectManager)
     {
+        _beatmapObjectManager = beatmapObjectManager;
+        beatmapObjectManager.noteWasCutEvent += (NoteController _, in NoteCutInfo info) => AddMaxPossible();
+        beatmapObjectManager.noteWasMissedEvent += _ => AddMaxPossible();
         beatmapObjectManager.noteWasCutEvent += (NoteController _, in NoteCutInfo info) =>
         {
             if (info.allIsOK)
@@ -37,6 +47,12 @@ public class ScoreController : MonoBehaviour
             }
         };
         beatmapObjectManager.noteWasMissedEvent += _ => LoseMultiplier();
+    }
+
+    private void AddMaxPossible()
+    {
+        immediateMaxPossibleMultipliedScore += MaxCutScore * _maxMultiplier;
+        (_maxMultiplier, _maxMultiplierProgress) = NextMultiplier(_maxMultiplier, _maxMultiplierProgress);
     }
 
     internal static (int multiplier, int progress) NextMultiplier(int multiplier, int progress)
@@ -94,13 +110,13 @@ public class ComboController : MonoBehaviour
 /// <summary>The pause menu's buttons, as the player presses them.</summary>
 public class PauseMenuManager : MonoBehaviour
 {
-    private float _disabledInteractionRemainingTime;
-    private PauseAnimationController _pauseAnimationController;
-    private Transform _pauseContainerTransform;
-    private EnvironmentSpawnRotation _environmentSpawnRotation;
-    private Button _backButton;
-    private Button _restartButton;
-    private Button _continueButton;
+    public float _disabledInteractionRemainingTime;
+    public PauseAnimationController _pauseAnimationController;
+    public Transform _pauseContainerTransform;
+    public EnvironmentSpawnRotation _environmentSpawnRotation;
+    public Button _backButton;
+    public Button _restartButton;
+    public Button _continueButton;
     public InitData _initData = new InitData();
 
     public class InitData
@@ -233,6 +249,13 @@ public enum SaberType
 public class SaberManager : MonoBehaviour
 {
     private InitData _initData = new InitData();
+
+    /// <summary>Sabers off (the pause menu's pointers instead) once RefreshSabers applies it.</summary>
+    public bool disableSabers { get; set; }
+
+    public bool sabersEnabled { get; private set; } = true;
+
+    public void RefreshSabers() => sabersEnabled = !disableSabers;
 
     public class InitData
     {

@@ -105,6 +105,27 @@ public class GameplayModifiers
         songSpeed = songSpeedMul > 1.2f ? SongSpeed.SuperFast : songSpeedMul > 1f ? SongSpeed.Faster : songSpeedMul < 1f ? SongSpeed.Slower : SongSpeed.Normal;
     }
 
+    public GameplayModifiers(EnergyType energyType, bool noFailOn0Energy, bool instaFail, bool failOnSaberClash, EnabledObstacleType enabledObstacleType, bool noBombs, bool fastNotes,
+        bool strictAngles, bool disappearingArrows, SongSpeed songSpeed, bool noArrows, bool ghostNotes, bool proMode, bool zenMode, bool smallCubes)
+    {
+        this.energyType = energyType;
+        this.noFailOn0Energy = noFailOn0Energy;
+        this.instaFail = instaFail;
+        this.failOnSaberClash = failOnSaberClash;
+        this.enabledObstacleType = enabledObstacleType;
+        this.noBombs = noBombs;
+        this.fastNotes = fastNotes;
+        this.strictAngles = strictAngles;
+        this.disappearingArrows = disappearingArrows;
+        this.songSpeed = songSpeed;
+        songSpeedMul = songSpeed == SongSpeed.Faster ? 1.2f : songSpeed == SongSpeed.Slower ? 0.85f : songSpeed == SongSpeed.SuperFast ? 1.5f : 1f;
+        this.noArrows = noArrows;
+        this.ghostNotes = ghostNotes;
+        this.proMode = proMode;
+        this.zenMode = zenMode;
+        _smallCubes = smallCubes;
+    }
+
     public enum EnergyType
     {
         Bar,
@@ -156,7 +177,9 @@ public class GameplayModifiers
 
     public bool proMode { get; }
 
-    public bool smallCubes { get; }
+    public bool _smallCubes;
+
+    public bool smallCubes => _smallCubes;
 }
 
 public class PracticeSettings

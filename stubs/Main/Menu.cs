@@ -10,6 +10,7 @@ using HMUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Zenject;
 
 /// <summary>Moves between the menu and a level: tells who listens when a transition starts and when it is done.</summary>
@@ -80,6 +81,12 @@ public class StandardLevelScenesTransitionSetupDataSO : ScenesTransitionSetupDat
     public GameplayModifiers gameplayModifiers { get; private set; }
 
     public PracticeSettings practiceSettings { get; set; }
+
+    public BeatmapKey beatmapKey { get; set; }
+
+    public BeatmapLevel beatmapLevel { get; set; }
+
+    public IReadonlyBeatmapData transformedBeatmapData { get; set; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Init(string gameMode, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, PracticeSettings practiceSettings, string backButtonText)
@@ -211,6 +218,34 @@ public class PlayerData
 
     public PlayerSpecificSettings playerSpecificSettings { get; } = new PlayerSpecificSettings();
 
+    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
+
+    public ColorSchemesSettings colorSchemesSettings { get; } = new ColorSchemesSettings();
+
+    public OverrideEnvironmentSettings overrideEnvironmentSettings { get; } = new OverrideEnvironmentSettings();
+
+    public PlayerAllOverallStatsData playerAllOverallStatsData { get; } = new PlayerAllOverallStatsData();
+
+    public BeatmapCharacteristicSO lastSelectedBeatmapCharacteristic { get; private set; }
+
+    public BeatmapDifficulty lastSelectedBeatmapDifficulty { get; private set; }
+
+    public void SetGameplayModifiers(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
+
+    public void SetLastSelectedBeatmapCharacteristic(BeatmapCharacteristicSO beatmapCharacteristic) => lastSelectedBeatmapCharacteristic = beatmapCharacteristic;
+
+    public void SetLastSelectedBeatmapDifficulty(BeatmapDifficulty beatmapDifficulty) => lastSelectedBeatmapDifficulty = beatmapDifficulty;
+
+    public PlayerLevelStatsData GetOrCreatePlayerLevelStatsData(ref BeatmapKey beatmapKey)
+    {
+        string key = beatmapKey.levelId + beatmapKey.beatmapCharacteristic?.serializedName + beatmapKey.difficulty;
+        if (!_levelsStatsData.TryGetValue(key, out PlayerLevelStatsData stats))
+        {
+            _levelsStatsData[key] = stats = new PlayerLevelStatsData();
+        }
+        return stats;
+    }
+
     public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap)
     {
         string key = difficultyBeatmap.level.levelID + difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName + difficultyBeatmap.difficulty;
@@ -225,6 +260,11 @@ public class PlayerData
 public class PlayerDataModel : MonoBehaviour
 {
     public PlayerData playerData { get; } = new PlayerData();
+
+    /// <summary>The game stand-in keeps the player's data in memory only: nothing to write.</summary>
+    public void Save()
+    {
+    }
 }
 
 public interface IPlatformUserModel
@@ -364,6 +404,20 @@ public class ResultsViewController : ViewController
         _clearedPanel = NewChild("ClearedPanel", transform);
         _newHighScoreText = NewText("NewHighScoreText").gameObject;
     }
+
+    public Button _restartButton;
+    public Button _continueButton;
+
+    public event Action<ResultsViewController> continueButtonPressedEvent;
+
+    public void Init(LevelCompletionResults levelCompletionResults, IReadonlyBeatmapData transformedBeatmapData, ref BeatmapKey beatmapKey, BeatmapLevel beatmapLevel, bool practice, bool newHighScore)
+    {
+        _levelCompletionResults = levelCompletionResults;
+        _newHighScore = newHighScore;
+    }
+
+    /// <summary>The stand-in's own: the player presses the continue button.</summary>
+    public void ContinueButtonPressed() => continueButtonPressedEvent?.Invoke(this);
 
     public void Init(LevelCompletionResults levelCompletionResults, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
     {

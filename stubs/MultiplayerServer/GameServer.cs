@@ -13,6 +13,8 @@ using LiteNetLib;
 
 namespace MultiplayerServer
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     public sealed class GameServer : IDisposable
     {
         private const int ProtocolVersion = 16;

@@ -9,7 +9,8 @@ namespace MultiplayerServer
     {
         public static void Main(string[] args)
         {
-            if (args.Length != 1 || !int.TryParse(args[0], out int port))
+            int port = 0;
+            if (args.Length != 1 || !int.TryParse(args[0], out port))
             {
                 Console.Error.WriteLine("usage: MultiplayerServer <port>");
                 Environment.Exit(2);

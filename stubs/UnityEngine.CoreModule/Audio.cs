@@ -30,6 +30,11 @@ namespace UnityEngine
 
         public void Play() => isPlaying = clip != null;
 
+        /// <summary>The clip last played over the source's own, as a sound effect.</summary>
+        public AudioClip oneShotClip { get; private set; }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale) => oneShotClip = clip;
+
         public void Pause() => isPlaying = false;
 
         public void UnPause() => Play();

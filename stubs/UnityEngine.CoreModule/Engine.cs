@@ -87,6 +87,28 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public static Material GetDefaultCanvasMaterial() => Material.defaultCanvasMaterial;
+
+        public RenderMode renderMode { get; set; }
+
+        public int sortingOrder { get; set; }
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public class CanvasRenderer : Component
+    {
+    }
+
+    public static class LayerMask
+    {
+        private static readonly string[] _layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public static int NameToLayer(string layerName) => Array.IndexOf(_layers, layerName);
     }
 
     public class Camera : Behaviour
@@ -122,6 +144,11 @@ namespace UnityEngine
 
         /// <summary>The stand-in's own: the game is closing.</summary>
         public static void Quit() => quitting?.Invoke();
+
+        public static string version => "1.29.4";
+
+        /// <summary>Hands the URL to the system's browser, as Unity does.</summary>
+        public static void OpenURL(string url) => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
     }
 }
 

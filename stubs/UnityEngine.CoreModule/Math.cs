@@ -117,6 +117,23 @@ namespace UnityEngine
 
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
+        /// <summary>Turns current toward target by at most the angle given (radians), its length by at most the length given.</summary>
+        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+        {
+            float currentLength = current.magnitude;
+            float targetLength = target.magnitude;
+            float length = currentLength + Mathf.Clamp(targetLength - currentLength, -maxMagnitudeDelta, maxMagnitudeDelta);
+            float angle = (float)Math.Acos(Mathf.Clamp(Dot(current.normalized, target.normalized), -1f, 1f));
+            if (angle < 1e-5f)
+            {
+                return target.normalized * length;
+            }
+            float t = Math.Min(1f, maxRadiansDelta / angle);
+            Vector3 axis = Cross(current, target).normalized;
+            Vector3 direction = axis == zero ? target.normalized : Quaternion.AngleAxis(angle * t * 57.29578f, axis) * current.normalized;
+            return direction * length;
+        }
+
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -193,6 +210,33 @@ namespace UnityEngine
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Slerp(a, b, t);
+
+        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            if (a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0f)
+            {
+                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            }
+            return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
+        }
+
+        public Quaternion normalized
+        {
+            get
+            {
+                float length = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
+                return length < 1e-5f ? identity : new Quaternion(x / length, y / length, z / length, w / length);
+            }
+        }
+
+        /// <summary>The rotation that looks along forward with up as near Vector3.up as it can.</summary>
+        public static Quaternion LookRotation(Vector3 forward)
+        {
+            Vector3 f = forward.normalized;
+            float yaw = (float)Math.Atan2(f.x, f.z) * 57.29578f;
+            float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * 57.29578f;
+            return Euler(pitch, yaw, 0f);
+        }
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {

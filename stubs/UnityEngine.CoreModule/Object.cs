@@ -41,6 +41,27 @@ namespace UnityEngine
             }
         }
 
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
+
+        /// <summary>A copy of the object and its children, each with components of the same types (their values are not copied).</summary>
+        public static GameObject Instantiate(GameObject original)
+        {
+            GameObject copy = new GameObject(original.name + "(Clone)", original.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            copy.transform.localPosition = original.transform.localPosition;
+            copy.transform.localRotation = original.transform.localRotation;
+            copy.transform.localScale = original.transform.localScale;
+            foreach (Component component in original.GetComponents<Component>().Where(c => !(c is Transform)))
+            {
+                copy.AddComponent(component.GetType());
+            }
+            foreach (Transform child in original.transform)
+            {
+                Instantiate(child.gameObject).transform.SetParent(copy.transform, false);
+            }
+            copy.SetActive(original.activeSelf);
+            return copy;
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component component ? component.gameObject : target as GameObject;
@@ -108,6 +129,8 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }
+
+        public GameObject gameObject => this;
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -332,6 +355,21 @@ namespace UnityEngine
             {
                 this.position = position;
                 this.rotation = rotation;
+            }
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public void SetAsLastSibling()
+        {
+            if (parent != null)
+            {
+                parent.children.Remove(this);
+                parent.children.Add(this);
             }
         }
 

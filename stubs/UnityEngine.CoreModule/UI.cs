@@ -34,11 +34,23 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
+
+        public bool raycastTarget { get; set; } = true;
     }
 
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
+
+        public enum Type
+        {
+            Simple,
+            Sliced
+        }
     }
 
     public class Selectable : UIBehaviour

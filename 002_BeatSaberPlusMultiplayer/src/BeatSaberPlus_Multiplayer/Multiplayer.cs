@@ -15,6 +15,8 @@ using CP_SDK.UI;
 
 namespace BeatSaberPlus_Multiplayer
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Module listener
     /// </summary>

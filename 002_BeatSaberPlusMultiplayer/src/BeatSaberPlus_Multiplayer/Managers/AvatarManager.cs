@@ -17,6 +17,8 @@ using Quaternion = UnityEngine.Quaternion;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     internal class AvatarManager : PersistentSingleton<AvatarManager>
     {
         // Public

@@ -15,6 +15,8 @@ using CP_SDK_BS.Game;
 using IPA.Utilities;
 
 using UnityEngine;
+using Color = UnityEngine.Color;
+using Vector3 = UnityEngine.Vector3;
 
 using static GameplayModifiersModelSO;
 

@@ -15,9 +15,12 @@ using CP_SDK_BS.Game;
 using CP_SDK_BS.Game.BeatMaps;
 using CP_SDK_BS.UI;
 using UnityEngine;
+using Time = CP_SDK.Misc.Time;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     internal class RoomManager : PersistentSingleton<RoomManager>, IProgress<float>
     {
         private static bool s_PreventNextGameplayModifiersPanelController_didChangeGameplayModifiersEvent = false;
@@ -162,7 +165,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
             PlayerData l_Self = Network.NetworkManager.SelfPlayer;
             bool l_IsHost = l_Room.HostLUID == l_Self?.LUID;
 
-            PlayerData l_NativePlayerData = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData;
+            global::PlayerData l_NativePlayerData = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData;
             bool l_FreeModifiers = (l_Room.RoomFlags & ERoomFlag.FreeModifiers) != 0;
             bool l_IsTournament = l_Room.RoomType == ERoomType.Tournament;
             // Without FreeModifiers the room's set overrides the local one, except proMode,
@@ -631,7 +634,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
 
             try
             {
-                PlayerData l_NativePlayerData = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData;
+                global::PlayerData l_NativePlayerData = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData;
                 l_NativePlayerData.SetLastSelectedBeatmapCharacteristic(p_BeatmapKey.beatmapCharacteristic);
                 l_NativePlayerData.SetLastSelectedBeatmapDifficulty(p_BeatmapKey.difficulty);
             }

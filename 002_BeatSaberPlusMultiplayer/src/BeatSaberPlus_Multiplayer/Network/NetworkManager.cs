@@ -23,6 +23,8 @@ using Quaternion = UnityEngine.Quaternion;
 
 namespace BeatSaberPlus_Multiplayer.Network
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     internal static class NetworkManager
     {
         internal static ENetworkStatus  Status { get; private set; } = ENetworkStatus.Disconnected;

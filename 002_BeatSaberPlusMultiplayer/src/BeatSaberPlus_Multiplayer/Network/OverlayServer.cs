@@ -14,6 +14,8 @@ using System.Threading;
 
 namespace BeatSaberPlus_Multiplayer.Network
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Fans room events out to local overlay clients over a web socket; all sends happen on one
     /// background thread, and event producers only enqueue.
@@ -24,6 +26,7 @@ namespace BeatSaberPlus_Multiplayer.Network
         private const int PROTOCOL_VERSION = 1;
 
         private static bool m_ThreadRunning = true;
+        private static Thread m_Thread;
         private static HttpServer m_HttpServer;
         private static bool m_HavingClients = false;
         private static List<OverlaySession> m_Clients = new List<OverlaySession>();
@@ -47,8 +50,11 @@ namespace BeatSaberPlus_Multiplayer.Network
 
             UnityEngine.Application.quitting += Stop;
 
+            // A loop from an earlier start ends first, so only one thread ever holds the port.
+            m_ThreadRunning = false;
+            m_Thread?.Join();
             m_ThreadRunning = true;
-            new Thread(() =>
+            m_Thread = new Thread(() =>
             {
                 /* Prepare the handshake */
                 for (var i = 0; string.IsNullOrEmpty(UserPlatform.GetUserID()) && (i < 20); i++)
@@ -105,7 +111,8 @@ namespace BeatSaberPlus_Multiplayer.Network
 
                 /* Stop the server */
                 StopServer();
-            }).Start();
+            });
+            m_Thread.Start();
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using HarmonyLib;
 using System;
 using System.Linq;
 using UnityEngine;
+using Vector3 = UnityEngine.Vector3;
 using UnityEngine.UI;
 
 namespace BeatSaberPlus_Multiplayer.Patches

@@ -12,9 +12,12 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using Color = UnityEngine.Color;
 
 namespace BeatSaberPlus_Multiplayer.UI
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Room view. The host drives the room state and its rules, each player sets their own ready,
     /// spectate, score and arena options, and the player list is rebuilt from the network player

@@ -5,6 +5,7 @@ using static BeatSaberPlus_Multiplayer.Patches.PStandardLevelDetailView;
 using BeatSaberPlus_Multiplayer.UI.Overlays;
 using CP_SDK;
 using CP_SDK_BS.Game;
+using CP_SDK_BS.Game.BeatMaps;
 using CP_SDK_BS.UI;
 using CP_SDK.Unity;
 using HMUI;
@@ -16,6 +17,8 @@ using UnityEngine.UI;
 
 namespace BeatSaberPlus_Multiplayer.UI
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
 	/// <summary>
 	/// Multiplayer FlowCoordinator
 	/// </summary>
@@ -482,7 +485,7 @@ namespace BeatSaberPlus_Multiplayer.UI
 			if(Levels.LevelID_IsCustom(l_SelectedLevelID) && Levels.TryGetHashFromLevelID(l_SelectedLevelID, out string l_LevelHash))
             {
 				l_UI.ShowLoadingModal("<color=yellow>Verifying map on BeatSaver...");
-				BeatMapsClient.GetOnlineByHash(l_LevelHash, (bool p_Valid, BeatMaps.MapDetail p_Result) =>
+				BeatMapsClient.GetOnlineByHash(l_LevelHash, (bool p_Valid, MapDetail p_Result) =>
 				{
 					if (p_Valid && p_Result != null)
 					{

@@ -43,7 +43,7 @@ namespace BeatSaberPlus_Multiplayer.UI
                 ("GamePlay", BuildGamePlayTab()),
                 ("Avatar", BuildAvatarTab()),
                 ("Commands", BuildCommandsTab())
-            ).Bind(out m_TabControl)).SetBackground(true).BuildUI(transform);
+            ).Bind(ref m_TabControl)).SetBackground(true).BuildUI(transform);
 
             // Load the controls from the config first; if OnSettingChanged ran first, it would
             // overwrite the config with the controls' default values.
@@ -66,13 +66,13 @@ namespace BeatSaberPlus_Multiplayer.UI
             return XUIVLayout.Make
             (
                 XUIText.Make("Stay ready between maps"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_LobbyTab_StayReady),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_LobbyTab_StayReady),
 
                 XUIText.Make("Play sound on countdown refresh"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_LobbyTab_CountdownSound),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_LobbyTab_CountdownSound),
 
                 XUIText.Make("Automatically join Host chat if live"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_LobbyTab_AutoJoinHostChat)
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_LobbyTab_AutoJoinHostChat)
             );
         }
 
@@ -81,10 +81,10 @@ namespace BeatSaberPlus_Multiplayer.UI
             return XUIVLayout.Make
             (
                 XUIText.Make("Show rank indicator"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_GamePlayTab_ShowRank),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_GamePlayTab_ShowRank),
 
                 XUIText.Make("Show accuracy difference"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_GamePlayTab_ShowAccDiff)
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_GamePlayTab_ShowAccDiff)
             );
         }
 
@@ -93,7 +93,7 @@ namespace BeatSaberPlus_Multiplayer.UI
             return XUIVLayout.Make
             (
                 XUIText.Make("Display avatars"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_AvatarTab_Display),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_AvatarTab_Display),
 
                 XUIText.Make("Amount of avatar to display"),
                 XUISlider.Make()
@@ -101,10 +101,10 @@ namespace BeatSaberPlus_Multiplayer.UI
                          .SetMaxValue(100)
                          .SetIncrements(1)
                          .SetInteger(true)
-                         .OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_AvatarTab_Amount),
+                         .OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_AvatarTab_Amount),
 
                 XUIText.Make("Display names"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_AvatarTab_DisplayNames)
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_AvatarTab_DisplayNames)
             );
         }
 
@@ -117,35 +117,35 @@ namespace BeatSaberPlus_Multiplayer.UI
             return XUIVLayout.Make
             (
                 XUIText.Make($"Enable command <b><color=green>{l_Commands.Code_Command}</color></b>?"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_Code),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_Code),
 
                 XUIText.Make("Allow on private rooms (Host only)"),
-                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_CodeOnPrivate),
+                XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_CodeOnPrivate),
 
                 XUIHLayout.Make
                 (
                     XUIVLayout.Make
                     (
                         XUIText.Make("Moderators"),
-                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_CodeModerators)
+                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_CodeModerators)
                     ),
 
                     XUIVLayout.Make
                     (
                         XUIText.Make("VIP"),
-                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_CodeVIP)
+                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_CodeVIP)
                     ),
 
                     XUIVLayout.Make
                     (
                         XUIText.Make("Subscribers"),
-                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_CodeSubscribers)
+                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_CodeSubscribers)
                     ),
 
                     XUIVLayout.Make
                     (
                         XUIText.Make("Viewers"),
-                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(out m_CommandsTab_CodeViewers)
+                        XUIToggle.Make().OnValueChanged(_ => OnSettingChanged(), true).Bind(ref m_CommandsTab_CodeViewers)
                     )
 
                 ).ForEachDirect<XUIVLayout>(x => x.SetWidth(30))

@@ -5,6 +5,8 @@ using System.Text;
 
 namespace BeatSaberPlus_Multiplayer.Utils
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Player name formatter
     /// </summary>

@@ -7,6 +7,8 @@ using UnityEngine;
 
 namespace BeatSaberPlus_Multiplayer.Utils
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Player score board formatter
     /// </summary>

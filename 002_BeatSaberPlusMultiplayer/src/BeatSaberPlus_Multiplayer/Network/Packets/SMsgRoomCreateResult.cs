@@ -5,6 +5,8 @@ using Newtonsoft.Json;
 
 namespace BeatSaberPlus_Multiplayer.Network.Packets
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Room creation reply. RoomData and PlayerData are optional on the wire, each preceded by a
     /// presence bool.

@@ -7,6 +7,8 @@ using Newtonsoft.Json;
 
 namespace BeatSaberPlus_Multiplayer.Network.Packets
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Join reply carrying optional room data, the full player list, and an error string.
     /// </summary>

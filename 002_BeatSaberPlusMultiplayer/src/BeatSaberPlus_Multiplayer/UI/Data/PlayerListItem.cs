@@ -5,6 +5,8 @@ using CP_SDK.UI.Data;
 
 namespace BeatSaberPlus_Multiplayer.UI.Data
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// One row of the room's player list, shown through a PlayerListCell.
     /// </summary>

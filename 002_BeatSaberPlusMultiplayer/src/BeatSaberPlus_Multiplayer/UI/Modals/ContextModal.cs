@@ -13,6 +13,8 @@ using Object = UnityEngine.Object;
 
 namespace BeatSaberPlus_Multiplayer.UI.Modals
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
 	/// <summary>
 	/// Player context popup; the UI is built lazily on the first OnShow, using m_PlayerName as the
 	/// built marker.

@@ -74,7 +74,7 @@ namespace BeatSaberPlus_Multiplayer.UI.Overlays
             // available.
             XUITextSegmentedControl.Make(m_SingleTabs)
                          .OnActiveChanged(OnActiveChanged, true)
-                         .Bind(out m_TextSegmentedControl)
+                         .Bind(ref m_TextSegmentedControl)
                              .BuildUI(transform);
 
             Refresh(true);

@@ -9,10 +9,13 @@ using CP_SDK.XUI;
 using System;
 using System.Linq;
 using UnityEngine;
+using Vector3 = UnityEngine.Vector3;
 using Object = UnityEngine.Object;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
     /// <summary>
     /// Same single shared panel pattern as LevelInfos, showing host controls for the room privacy
     /// and code.
