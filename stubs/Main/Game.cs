@@ -118,6 +118,8 @@ public static class Game
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
         GameObject screens = NewObject("ScreenSystem");
+        screens.AddComponent<ScreenSystem>();
+        NewObject("BeatAvatarEditorViewController", screens.transform).AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.BeatAvatarEditorViewController>().gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
