@@ -58,12 +58,6 @@ namespace CP_SDK.Chat
         public static event Action<IChatService, IChatMessage> Discrete_OnTextMessageReceived;
         public static event Action<IChatService, IChatChannel, bool, int> Discrete_OnLiveStatusUpdated;
 
-        /// <summary>A connected service hands a received message on.</summary>
-        public static void RaiseTextMessageReceived(IChatService p_Service, IChatMessage p_Message) => Discrete_OnTextMessageReceived?.Invoke(p_Service, p_Message);
-
-        /// <summary>A connected service hands a stream status change on.</summary>
-        public static void RaiseLiveStatusUpdated(IChatService p_Service, IChatChannel p_Channel, bool p_StreamUp, int p_Viewers) => Discrete_OnLiveStatusUpdated?.Invoke(p_Service, p_Channel, p_StreamUp, p_Viewers);
-
         public static void BroadcastMessage(string p_Message)
         {
             foreach (IChatService l_Service in Multiplexer.Services)

@@ -17,14 +17,12 @@ namespace CP_SDK
 
     public enum EIModuleBaseType
     {
-        Integrated,
         GameMod
     }
 
     public enum EIModuleBaseActivationType
     {
-        Automatic,
-        OnMenuSceneLoaded
+        Automatic
     }
 
     public static class ChatPlexSDK

@@ -18,13 +18,9 @@ namespace CP_SDK.UI
 
     public static class ScreenSystem
     {
+        /// <summary>The SDK's own screen (its settings) is shown or hidden; it is not opened here.</summary>
         public static event Action OnPresent;
         public static event Action OnDismiss;
-
-        /// <summary>The SDK's own screen (settings) is shown or hidden.</summary>
-        public static void Present() => OnPresent?.Invoke();
-
-        public static void Dismiss() => OnDismiss?.Invoke();
     }
 
     /// <summary>A view that hosts modals.</summary>
@@ -292,11 +288,6 @@ namespace CP_SDK.UI.Modals
             m_Callback = p_Callback;
             m_CancelCallback = p_CancelCallback;
         }
-
-        /// <summary>The player picks a colour.</summary>
-        public void Pick(Color p_Value) { VController.CloseModal(this); m_Callback?.Invoke(p_Value); }
-
-        public void Cancel() { VController.CloseModal(this); m_CancelCallback?.Invoke(); }
     }
 
     public class Confirmation : IModal
@@ -332,8 +323,6 @@ namespace CP_SDK.UI.Modals
             Options = p_Options;
             m_Callback = p_Callback;
         }
-
-        public void Select(string p_Option) { VController.CloseModal(this); m_Callback?.Invoke(p_Option); }
     }
 
     public class Keyboard : IModal
@@ -358,8 +347,6 @@ namespace CP_SDK.UI.Modals
 
         /// <summary>The player presses Enter.</summary>
         public void Enter() { VController.CloseModal(this); m_Callback?.Invoke(m_Value); }
-
-        public void Cancel() { VController.CloseModal(this); m_CancelCallback?.Invoke(); }
     }
 
     public class Loading : IModal
@@ -378,8 +365,6 @@ namespace CP_SDK.UI.Modals
         }
 
         public void SetMessage(string p_Message) => Message = p_Message;
-
-        public void Cancel() { VController.CloseModal(this); m_CancelCallback?.Invoke(); }
     }
 
     public class Message : IModal

@@ -18,7 +18,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
         /// The file path is fixed once from the working directory at type load, so a later change
         /// of working directory does not move it.
         /// </summary>
-        private static string m_RoomCodeFilePath = Directory.GetCurrentDirectory() + "\\UserData\\BeatSaberPlus\\MultiplayerPlus\\RoomCode.txt";
+        private static string m_RoomCodeFilePath = Path.Combine(Directory.GetCurrentDirectory(), "UserData", "BeatSaberPlus", "MultiplayerPlus", "RoomCode.txt");
 
         /// <summary>
         /// Called by the manager to initiate the manager
