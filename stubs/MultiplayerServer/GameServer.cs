@@ -237,6 +237,7 @@ namespace MultiplayerServer
             {
                 l_Room = s_Handling.NewRoom(s_From, ERoomType.Normal);
                 l_Room.Clients.Remove(s_From);
+                s_From.Room = null;
             }
             s_Handling.Join(s_From, l_Room, null);
         }

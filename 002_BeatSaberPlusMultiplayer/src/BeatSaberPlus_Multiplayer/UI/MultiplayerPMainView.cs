@@ -44,6 +44,7 @@ namespace BeatSaberPlus_Multiplayer.UI
             NetworkManager.OnAuthBanned += NetworkManager_OnBanned;
             NetworkManager.OnRoomCreationFailed += NetworkManager_OnFailed;
             NetworkManager.OnRoomJoinFailed += NetworkManager_OnFailed;
+            NetworkManager.OnRoomJoined += NetworkManager_OnRoomJoined;
         }
 
         protected sealed override void OnViewDeactivation()
@@ -53,6 +54,7 @@ namespace BeatSaberPlus_Multiplayer.UI
             NetworkManager.OnAuthBanned -= NetworkManager_OnBanned;
             NetworkManager.OnRoomCreationFailed -= NetworkManager_OnFailed;
             NetworkManager.OnRoomJoinFailed -= NetworkManager_OnFailed;
+            NetworkManager.OnRoomJoined -= NetworkManager_OnRoomJoined;
         }
 
         /// <summary>
@@ -134,6 +136,12 @@ namespace BeatSaberPlus_Multiplayer.UI
                     break;
             }
             m_Status.SetText(p_Status.ToString());
+        }
+
+        private void NetworkManager_OnRoomJoined()
+        {
+            CloseAllModals();
+            MultiplayerPViewFlowCoordinator.Instance().SwitchToRoomView();
         }
 
         private void NetworkManager_OnFailed(string p_Error)
