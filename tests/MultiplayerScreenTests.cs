@@ -30,6 +30,7 @@ public sealed class MultiplayerScreenTests : IDisposable
     {
         System.IO.File.WriteAllText("/tmp/hostout.txt", _host.Output);
         NetworkManager.Close();
+        WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
         _server.Dispose();
     }

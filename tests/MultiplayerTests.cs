@@ -20,6 +20,7 @@ public sealed class MultiplayerTests : IDisposable
     public void Dispose()
     {
         NetworkManager.Close();
+        WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
         _server.Dispose();
     }
@@ -30,7 +31,7 @@ public sealed class MultiplayerTests : IDisposable
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out");
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out at " + NetworkManager.Status);
             FrameLoop.Step();
             Thread.Sleep(5);
         }

@@ -97,6 +97,16 @@ namespace MultiplayerServer
 
         public int Port => m_Manager.LocalPort;
 
+        /// <summary>How many clients are connected.</summary>
+        public int ConnectedCount
+        {
+            get
+            {
+                lock (this)
+                    return m_Clients.Count;
+            }
+        }
+
         /// <summary>Refuses the user's next sign-ins with the reason given.</summary>
         public void Ban(string p_UserID, string p_Reason)
         {
