@@ -315,7 +315,7 @@ namespace BeatSaberPlus_Multiplayer
                         // code, whatever the private settings.
                         if (l_RoomData.RoomType == Network.Types.ERoomType.Tournament)
                             SendChatMessage(l_Config.Code_Command_TournamentRoom, p_Service, p_Message);
-                        else if (l_IsPrivate && !l_IsHost && l_Config.Code_AllowOnPrivate)
+                        else if (l_IsPrivate && !(l_IsHost && l_Config.Code_AllowOnPrivate))
                             SendChatMessage(l_Config.Code_Command_PrivateRoom, p_Service, p_Message);
                         else
                             SendChatMessage(l_Config.Code_Command_Room.Replace("$Code", l_RoomData.RoomCode), p_Service, p_Message);
