@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using BeatSaberMarkupLanguage.MenuButtons;
 using BeatSaberPlus_Multiplayer;
+using BeatSaberPlus_Multiplayer.Managers;
 using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.UI;
 using CP_SDK.UI.Components;
@@ -40,12 +41,12 @@ public sealed class MultiplayerMatchTests : IDisposable
         _server.Dispose();
     }
 
-    private static void WaitFor(Func<bool> condition)
+    private static void WaitFor(Func<bool> condition, int seconds = 5)
     {
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out at " + NetworkManager.Status);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds), "timed out at " + NetworkManager.Status + " " + NetworkManager.RoomData?.State + " " + NetworkManager.SelfPlayer?.State);
             FrameLoop.Step();
             Thread.Sleep(5);
         }
@@ -167,14 +168,60 @@ public sealed class MultiplayerMatchTests : IDisposable
     }
 
     [Fact]
-    public void TheRoomCodeIsWrittenForStreamOverlaysAndClearedOnLeaving()
+    public void TheRoomCodeIsWrittenForStreamOverlaysAndClearedWhenTheConnectionEnds()
     {
         string file = Path.Combine(Directory.GetCurrentDirectory(), "UserData", "BeatSaberPlus", "MultiplayerPlus", "RoomCode.txt");
         string Read() => File.Exists(file) ? File.ReadAllText(file).Trim() : null;
 
         QuickPlayFromTheMenu();
         WaitFor(() => Read() == "Current room code " + NetworkManager.RoomData.RoomCode);
-        MultiplayerPViewFlowCoordinator.Instance().Dismiss();
+        NetworkManager.Close();
         WaitFor(() => Read() == "");
+    }
+
+    private const string MapHash = "0123456789ABCDEF0123456789ABCDEF01234567";
+
+    /// <summary>The map service's folder holds one map; the game has no custom level yet.</summary>
+    private static void ServeOneMap()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "w013-maps");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, MapHash + ".json"), """
+            { "songName": "Shared Song", "songLength": 3.0, "difficulty": "Hard",
+              "notes": [ { "time": 0.5, "player": "goodCut" }, { "time": 1.0, "player": "goodCut" }, { "time": 1.5, "player": "miss" }, { "time": 2.0, "player": "goodCut" } ],
+              "pauses": [ { "time": 1.2, "after": 0.5, "then": "continue" } ] }
+            """);
+        CP_SDK_BS.Game.BeatMaps.BeatMapsClient.MapsFolder = folder;
+        string installed = Path.Combine(Directory.GetCurrentDirectory(), "Beat Saber_Data", "CustomLevels", MapHash);
+        if (Directory.Exists(installed))
+            Directory.Delete(installed, true);
+        BeatmapLevelsModel.Levels.RemoveAll(l => l.levelID == "custom_level_" + MapHash);
+    }
+
+    [Fact]
+    public void TheHostStartsASharedSongThatIsFetchedLoadedAndPlayedWithTheRoomsModifiers()
+    {
+        ServeOneMap();
+        QuickPlayFromTheMenu();
+        MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Hard);
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "custom_level_" + MapHash);
+        UnityEngine.Object.FindObjectOfType<GameplayModifiersPanelController>().Change(new GameplayModifiers(1.2f));
+        WaitFor(() => NetworkManager.RoomData.Modifiers.songSpeed == (int)GameplayModifiers.SongSpeed.Faster);
+
+        roomView.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "Start").Click();
+        WaitFor(() => NetworkManager.RoomData.State == ERoomState.Playing);
+        WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Playing);
+        DateTime? startTime = null, resumedAt = null;
+        UnityEngine.Object.FindObjectOfType<PauseController>().didResumeEvent += () => resumedAt ??= DateTime.Now;
+        WaitFor(() => (startTime ??= GameplayManager.Instance.MapStartTime) != null && resumedAt != null, 10);
+        WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
+        WaitFor(() => NetworkManager.SelfPlayer.HitCount == 3);
+
+        Assert.InRange(resumedAt.Value, startTime.Value, startTime.Value.AddSeconds(1));
+        Assert.Single(_host.Output.Split('\n'), line => line.StartsWith("[Game] paused at"));
+        Assert.Contains("plays at song speed 1.20", _host.Output);
+        Assert.Equal(1, NetworkManager.SelfPlayer.MissCount);
+        Assert.True(NetworkManager.SelfPlayer.Score > 0);
     }
 }

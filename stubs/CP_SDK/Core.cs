@@ -45,6 +45,8 @@ namespace CP_SDK
             OnGenericSceneChange?.Invoke(scene);
             if (scene == EGenericScene.Menu)
                 CP_SDK_BS.Game.Logic.RaiseMenuSceneLoaded();
+            else
+                CP_SDK_BS.Game.Logic.RaiseLevelStarted();
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the maker's SDK game layer (CP_SDK_BS.Game): the level and menu events it raises from the
 // game's scenes, and the player's platform account (a plain local account: the OS user).
 using System;
+using System.Linq;
 
 namespace CP_SDK_BS.Game
 {
@@ -21,6 +22,17 @@ namespace CP_SDK_BS.Game
         public static event Action<LevelCompletionData> OnLevelEnded;
 
         internal static void RaiseMenuSceneLoaded() => OnMenuSceneLoaded?.Invoke();
+
+        /// <summary>A level's scene is up: the level started, and its end is raised when the game finishes it.</summary>
+        internal static void RaiseLevelStarted()
+        {
+            StandardLevelScenesTransitionSetupDataSO l_SetupData = UnityEngine.Resources.FindObjectsOfTypeAll<StandardLevelScenesTransitionSetupDataSO>().First();
+            l_SetupData.didFinishEvent -= RaiseLevelEnded;
+            l_SetupData.didFinishEvent += RaiseLevelEnded;
+            OnLevelStarted?.Invoke(new LevelData());
+        }
+
+        private static void RaiseLevelEnded(StandardLevelScenesTransitionSetupDataSO p_SetupData, LevelCompletionResults p_Results) => OnLevelEnded?.Invoke(new LevelCompletionData { Results = p_Results });
     }
 
     public static class UserPlatform

@@ -27,6 +27,7 @@ public static class Game
     private static PlayerDataModel _playerDataModel;
     private static LevelFile _level;
     private static LevelCompletionResults _results;
+    private static Action _levelFinished;
 
     static Game()
     {
@@ -49,12 +50,38 @@ public static class Game
     /// <summary>Plays the level of the file from the menu to its end, failure or quit, then goes back to the menu's results.</summary>
     public static LevelCompletionResults PlayLevel(string levelFile)
     {
-        _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
-        _results = null;
-        CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
-        CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
-        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
+        LevelFile level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
+        CustomDifficultyBeatmap difficultyBeatmap = StartLevel(level, new GameplayModifiers(level.songSpeed));
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
+        return EndLevel(difficultyBeatmap, true);
+    }
+
+    /// <summary>
+    /// Starts a level of the library with the modifiers given and returns at once: the level plays as the frame
+    /// loop runs, and the frame after its end the game is back at the menu and hands the results to finished.
+    /// </summary>
+    public static void StartLevel(LevelFile level, GameplayModifiers gameplayModifiers, Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> finished)
+    {
+        CustomDifficultyBeatmap difficultyBeatmap = StartLevel(level, gameplayModifiers);
+        _levelFinished = () =>
+        {
+            _levelFinished = null;
+            finished(_standardLevelSetupData, EndLevel(difficultyBeatmap, false));
+        };
+    }
+
+    private static CustomDifficultyBeatmap StartLevel(LevelFile level, GameplayModifiers gameplayModifiers)
+    {
+        _level = level;
+        _results = null;
+        CustomBeatmapLevel beatmapLevel = new CustomBeatmapLevel(_level);
+        CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(beatmapLevel, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, beatmapLevel, gameplayModifiers, _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
+        return difficultyBeatmap;
+    }
+
+    private static LevelCompletionResults EndLevel(CustomDifficultyBeatmap difficultyBeatmap, bool showResults)
+    {
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
         _standardLevelSetupData.Finish(_results);
         PlayerLevelStatsData stats = _playerDataModel.playerData.GetPlayerLevelStatsData(difficultyBeatmap);
@@ -64,14 +91,34 @@ public static class Game
             stats.highScore = _results.modifiedScore;
         }
         _gameScenesManager.Transition("MainMenu", _menuSetupData);
-        if (_results.levelEndAction != LevelCompletionResults.LevelEndAction.Quit)
+        if (showResults && _results.levelEndAction != LevelCompletionResults.LevelEndAction.Quit)
         {
             mainFlowCoordinator.ShowResults(_results, difficultyBeatmap, newHighScore);
         }
         return _results;
     }
 
-    internal static void LevelFinished(LevelCompletionResults results) => _results = results;
+    internal static void LevelFinished(LevelCompletionResults results)
+    {
+        _results = results;
+        if (_levelFinished != null)
+        {
+            (_gameScenesManager.GetComponent<LevelEnder>() ?? _gameScenesManager.gameObject.AddComponent<LevelEnder>()).end = _levelFinished;
+        }
+    }
+
+    /// <summary>Ends a level started with StartLevel on the next frame, from outside the level's own objects.</summary>
+    private class LevelEnder : MonoBehaviour
+    {
+        internal Action end;
+
+        private void Update()
+        {
+            Action action = end;
+            end = null;
+            action?.Invoke();
+        }
+    }
 
     /// <summary>The game closes: Unity raises Application.quitting.</summary>
     public static void Quit() => Application.Quit();
@@ -140,8 +187,8 @@ public static class Game
     private static void BuildGameCore()
     {
         PracticeSettings practice = _standardLevelSetupData.practiceSettings;
-        float songSpeed = practice?.songSpeedMul ?? _level.songSpeed;
-        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, new GameplayModifiers(songSpeed));
+        GameplayModifiers modifiers = practice != null ? new GameplayModifiers(practice.songSpeedMul) : _standardLevelSetupData.gameplayModifiers;
+        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, modifiers);
         NewObject("StandardGameplay", NewObject("Wrapper").transform).AddComponent<GameplayCoreInstaller>().Setup(sceneSetupData, _audioManager);
         GameObject environment = NewObject("Environment");
         NewObject("CoreGameHUD", environment.transform).AddComponent<CoreGameHUDController>();
@@ -155,7 +202,7 @@ public static class Game
 }
 
 /// <summary>The level file: the song, its speed, its notes with what the player does with each, and the player's pauses.</summary>
-public class LevelFile
+public class LevelFile : IBeatmapLevelData
 {
     public string songName = "Song";
     public float songLength;

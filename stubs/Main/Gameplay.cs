@@ -59,6 +59,7 @@ public class GameplayCoreInstaller : MonoBehaviour
         PrepareLevelCompletionResults prepareLevelCompletionResults = gameObject.AddComponent<PrepareLevelCompletionResults>();
         prepareLevelCompletionResults.Init(beatmapObjectManager, gameEnergyCounter, audioTimeSyncController, scoreController, comboController, beatmapData, _sceneSetupData.gameplayModifiers);
         PauseMenuManager pauseMenuManager = NewChild("PauseMenu").AddComponent<PauseMenuManager>();
+        pauseMenuManager.Build();
         PauseController pauseController = gameObject.AddComponent<PauseController>();
         pauseController.Init(pauseMenuManager, audioTimeSyncController);
         gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults, pauseController, pauseMenuManager);

@@ -128,6 +128,26 @@ public class PauseMenuManager : MonoBehaviour
 
     public event Action didPressMenuButtonEvent;
 
+    /// <summary>The menu's parts: its animation, and its container holding the back, restart and continue buttons.</summary>
+    internal void Build()
+    {
+        _pauseAnimationController = gameObject.AddComponent<PauseAnimationController>();
+        _environmentSpawnRotation = gameObject.AddComponent<EnvironmentSpawnRotation>();
+        _pauseContainerTransform = new GameObject("PauseContainer").transform;
+        _pauseContainerTransform.SetParent(transform);
+        Transform buttons = new GameObject("Buttons").transform;
+        buttons.SetParent(_pauseContainerTransform);
+        Button NewButton(string name)
+        {
+            GameObject button = new GameObject(name);
+            button.transform.SetParent(buttons);
+            return button.AddComponent<Button>();
+        }
+        _backButton = NewButton("BackButton");
+        _restartButton = NewButton("RestartButton");
+        _continueButton = NewButton("ContinueButton");
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal void ShowMenu() => gameObject.SetActive(true);
 

@@ -149,9 +149,9 @@ namespace BeatSaberPlus_Multiplayer.Managers
             if (l_InitData != null)
                 l_InitData.SetField("showRestartButton", false);
                     
-            // When the controller is already unpaused the handler is called directly; otherwise
+            // When the controller is already paused the handler is called directly; otherwise
             // the handler is attached and Pause is forced with the first-pause flag raised.
-            if (m_PauseController._paused == PauseController.PauseState.Unpaused)
+            if (m_PauseController._paused != PauseController.PauseState.Unpaused)
                 PauseController_didPauseEvent();
             else
             {

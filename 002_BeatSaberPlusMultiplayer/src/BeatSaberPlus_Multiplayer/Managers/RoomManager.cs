@@ -414,7 +414,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
                 GameplayModifiersPanelController l_GameplayModifiersPanelController = Resources.FindObjectsOfTypeAll<GameplayModifiersPanelController>().FirstOrDefault();
                 // Throws if no panel exists; the outer catch logs it and nothing is sent.
                 Modifiers l_Modifiers = Modifiers.FromGame(l_GameplayModifiersPanelController.gameplayModifiers);
-                if (!l_FreeModifiers)
+                if (!l_FreeModifiers && !l_IsHost)
                 {
                     Modifiers l_RoomModifiers = l_Room.Modifiers;
                     l_RoomModifiers.proMode = l_Modifiers.proMode;
