@@ -3,9 +3,13 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Threading;
 using BeatSaberMarkupLanguage.MenuButtons;
 using BeatSaberPlus_Multiplayer;
+using BeatSaberPlus_Multiplayer.Components;
 using BeatSaberPlus_Multiplayer.Managers;
 using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.UI;
@@ -91,17 +95,40 @@ public sealed class MultiplayerMatchTests : IDisposable
     [Fact]
     public void AnOverlayOnTheFeedSeesTheHandshakeThenTheRoom()
     {
-        BlockingCollection<JObject> received = new BlockingCollection<JObject>();
-        WebSocketSharp.WebSocket overlay = null;
+        // The package's own client raises a message that arrives while it opens through BeginInvoke, which this
+        // runtime lacks; the overlay here is the runtime's client.
+        ClientWebSocket overlay = null;
         WaitFor(() =>
         {
             // The feed's server starts on its own thread: an overlay retries until it answers.
-            overlay = new WebSocketSharp.WebSocket("ws://127.0.0.1:2948/socket");
-            overlay.OnMessage += (_, message) => received.Add(JObject.Parse(message.Data));
-            overlay.Connect();
-            return overlay.ReadyState == WebSocketSharp.WebSocketState.Open;
+            overlay = new ClientWebSocket();
+            try
+            {
+                overlay.ConnectAsync(new Uri("ws://127.0.0.1:2948/socket"), CancellationToken.None).Wait();
+                return true;
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
         });
         using IDisposable closing = overlay;
+        BlockingCollection<JObject> received = new BlockingCollection<JObject>();
+        _ = Task.Run(async () =>
+        {
+            byte[] buffer = new byte[4096];
+            MemoryStream message = new MemoryStream();
+            while (overlay.State == WebSocketState.Open)
+            {
+                WebSocketReceiveResult part = await overlay.ReceiveAsync(buffer, CancellationToken.None);
+                message.Write(buffer, 0, part.Count);
+                if (part.EndOfMessage && part.MessageType == WebSocketMessageType.Text)
+                {
+                    received.Add(JObject.Parse(Encoding.UTF8.GetString(message.ToArray())));
+                    message.SetLength(0);
+                }
+            }
+        });
         JObject Next(string type)
         {
             JObject message = null;
@@ -199,7 +226,7 @@ public sealed class MultiplayerMatchTests : IDisposable
     }
 
     [Fact]
-    public void TheHostStartsASharedSongThatIsFetchedLoadedAndPlayedWithTheRoomsModifiers()
+    public void TheHostStartsASharedSongThatIsFetchedStartedTogetherWithTheRoomsModifiersAndScoredLive()
     {
         ServeOneMap();
         QuickPlayFromTheMenu();
@@ -215,6 +242,9 @@ public sealed class MultiplayerMatchTests : IDisposable
         DateTime? startTime = null, resumedAt = null;
         UnityEngine.Object.FindObjectOfType<PauseController>().didResumeEvent += () => resumedAt ??= DateTime.Now;
         WaitFor(() => (startTime ??= GameplayManager.Instance.MapStartTime) != null && resumedAt != null, 10);
+        WaitFor(() => NetworkManager.SelfPlayer.HitCount >= 1);
+        Assert.Equal(CP_SDK.EGenericScene.Playing, CP_SDK.ChatPlexSDK.ActiveGenericScene);
+        Assert.StartsWith("<line-height=30%>1<alpha=#88>/1", NetworkManager.RankIndicator_Text);
         WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
         WaitFor(() => NetworkManager.SelfPlayer.HitCount == 3);
 
@@ -223,5 +253,20 @@ public sealed class MultiplayerMatchTests : IDisposable
         Assert.Contains("plays at song speed 1.20", _host.Output);
         Assert.Equal(1, NetworkManager.SelfPlayer.MissCount);
         Assert.True(NetworkManager.SelfPlayer.Score > 0);
+    }
+
+    [Fact]
+    public void AnotherPlayersAvatarStandsInTheLobbyWithANameTagAndFollowsTheirHead()
+    {
+        string code = _server.OpenRoom("Alice", false);
+        QuickPlayFromTheMenu();
+
+        RemotePlayerAvatarController alice = null;
+        WaitFor(() => (alice = Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().FirstOrDefault()) != null);
+        _server.MoveHead(code, "Alice", 1.7f);
+        WaitFor(() => alice.transform.Find("Head").localPosition.y == 1.7f);
+
+        Assert.Contains("Alice", alice.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.NotEqual(UnityEngine.Vector3.zero, alice.transform.position);
     }
 }

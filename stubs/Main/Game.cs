@@ -167,7 +167,15 @@ public static class Game
         GameObject screens = NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform);
         screens.AddComponent<ScreenSystem>();
         NewObject("MainScreen", NewObject("ScreenContainer", screens.transform).transform);
-        NewObject("BeatAvatarEditorViewController", screens.transform).AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.BeatAvatarEditorViewController>().gameObject.SetActive(false);
+        GameObject avatarEditor = NewObject("BeatAvatarEditorViewController", screens.transform);
+        avatarEditor.AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.BeatAvatarEditorViewController>();
+        GameObject avatar = NewObject("AvatarTweenController", avatarEditor.transform);
+        avatar.AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.AvatarTweenController>();
+        avatar.AddComponent<BeatSaber.BeatAvatarSDK.BeatAvatarVisualController>();
+        NewObject("Head", avatar.transform);
+        NewObject("LeftHand", avatar.transform);
+        NewObject("RightHand", avatar.transform);
+        avatarEditor.SetActive(false);
         GameplaySetupViewController gameplaySetup = NewObject("GameplaySetupViewController", screens.transform).AddComponent<GameplaySetupViewController>();
         NewObject("GameplayModifiersPanelController", gameplaySetup.transform).AddComponent<GameplayModifiersPanelController>();
         gameplaySetup.gameObject.SetActive(false);

@@ -126,6 +126,22 @@ namespace MultiplayerServer
             }
         }
 
+        /// <summary>A player of the room (one not connected here) raises their head to the height given, as their game would send it.</summary>
+        public void MoveHead(string p_RoomCode, string p_UserName, float p_Height)
+        {
+            lock (this)
+            {
+                Room l_Room = m_Rooms.First(r => r.Data.RoomCode == p_RoomCode);
+                PlayerData l_Player = l_Room.Clients.First(c => c.Player.UserName == p_UserName).Player;
+                var l_Rest = new NodeIKState(new Vector3(0f, 0f, 0f), new Quaternion(0f, 0f, 0f, 1f));
+                SendRoom(l_Room, new SMsgRoomPlayerIK
+                {
+                    LUID = l_Player.LUID, Time = new SyncedTime(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
+                    Head = new NodeIKState(new Vector3(0f, p_Height, 0f), new Quaternion(0f, 0f, 0f, 1f)), LeftHand = l_Rest, RightHand = l_Rest
+                }, null, DeliveryMethod.Sequenced);
+            }
+        }
+
         public void Dispose()
         {
             m_Running = false;
@@ -284,7 +300,7 @@ namespace MultiplayerServer
             {
                 RoomID = Guid.NewGuid().ToString(),
                 RoomType = p_Type,
-                RoomFlags = ERoomFlag.None,
+                RoomFlags = ERoomFlag.IKEnabled,
                 Tags = "",
                 RoomCode = NewCode(),
                 MaxPlayers = p_Type == ERoomType.Tournament ? 50 : 10,
@@ -365,7 +381,10 @@ namespace MultiplayerServer
             if (l_Room.Data.State == ERoomState.WarmingUp && l_Players.All(c => c.Player.State == EPlayerState.MapReady))
             {
                 foreach (Client l_Client in l_Players)
+                {
                     l_Client.Player.State = EPlayerState.Playing;
+                    SendRoom(l_Room, PlayerState(l_Client.Player));
+                }
                 SendRoomState(l_Room, ERoomState.Playing, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3000);
             }
         }

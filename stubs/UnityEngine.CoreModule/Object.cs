@@ -43,10 +43,12 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
-        /// <summary>A copy of the object and its children, each with components of the same types (their values are not copied).</summary>
-        public static GameObject Instantiate(GameObject original)
+        /// <summary>A copy of the object and its children, each with components of the same types (their values are not copied); only the copy's root is named "(Clone)".</summary>
+        public static GameObject Instantiate(GameObject original) => Copy(original, original.name + "(Clone)");
+
+        private static GameObject Copy(GameObject original, string name)
         {
-            GameObject copy = new GameObject(original.name + "(Clone)", original.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            GameObject copy = new GameObject(name, original.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             copy.transform.localPosition = original.transform.localPosition;
             copy.transform.localRotation = original.transform.localRotation;
             copy.transform.localScale = original.transform.localScale;
@@ -56,7 +58,7 @@ namespace UnityEngine
             }
             foreach (Transform child in original.transform)
             {
-                Instantiate(child.gameObject).transform.SetParent(copy.transform, false);
+                Copy(child.gameObject, child.name).transform.SetParent(copy.transform, false);
             }
             copy.SetActive(original.activeSelf);
             return copy;

@@ -8,7 +8,8 @@ namespace BeatSaberPlus_Multiplayer.Components
 {
     /// <summary>
     /// Another player's avatar: takes the head and hand poses the network thread receives and
-    /// applies the latest one, relative to the avatar's place, on the next frame.
+    /// applies the latest one, relative to the avatar's place, on the next frame; a name tag
+    /// above it shows the player's name.
     /// </summary>
     internal class RemotePlayerAvatarController : MonoBehaviour
     {
@@ -24,6 +25,7 @@ namespace BeatSaberPlus_Multiplayer.Components
         private NodeIKState m_Head, m_LeftHand, m_RightHand;
 
         private Transform m_HeadTransform, m_LeftHandTransform, m_RightHandTransform;
+        private TMPro.TextMeshProUGUI m_NameTag;
 
         internal void Init(uint p_PlayerLUID, string p_Name)
         {
@@ -32,14 +34,29 @@ namespace BeatSaberPlus_Multiplayer.Components
             m_HeadTransform = transform.Find("Head");
             m_LeftHandTransform = transform.Find("LeftHand");
             m_RightHandTransform = transform.Find("RightHand");
+            m_NameTag = new GameObject("NameTag").AddComponent<TMPro.TextMeshProUGUI>();
+            m_NameTag.transform.SetParent(transform, false);
+            m_NameTag.transform.localPosition = new Vector3(0f, 2.2f, 0f);
+            SetName(p_Name);
+            SetNameVisibile(NameVisible);
             NetworkManager.Logic_RemotePlayerAvatarControllers_Register(this);
         }
 
         private void OnDestroy() => NetworkManager.Logic_RemotePlayerAvatarControllers_Unregister(this);
 
         internal void SetIKEnabled(bool p_Enabled) => IKEnabled = p_Enabled;
-        internal void SetName(string p_Name) => PlayerName = p_Name;
-        internal void SetNameVisibile(bool p_Visible) => NameVisible = p_Visible;
+        internal void SetName(string p_Name)
+        {
+            PlayerName = p_Name;
+            m_NameTag.text = p_Name;
+        }
+
+        internal void SetNameVisibile(bool p_Visible)
+        {
+            NameVisible = p_Visible;
+            m_NameTag.gameObject.SetActive(p_Visible);
+        }
+
         internal void SetSabersVisible(bool p_Visible) => SabersVisible = p_Visible;
 
         internal void PresentAvatar()
