@@ -39,6 +39,7 @@ public sealed class MultiplayerMatchTests : IDisposable
     public void Dispose()
     {
         Service.Multiplexer.Services.Remove(_chat);
+        Constants.StreamSyncLatency = 0;
         NetworkManager.Close();
         WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
@@ -219,14 +220,14 @@ public sealed class MultiplayerMatchTests : IDisposable
               "pauses": [ { "time": 1.2, "after": 0.5, "then": "continue" } ] }
             """);
         CP_SDK_BS.Game.BeatMaps.BeatMapsClient.MapsFolder = folder;
-        string installed = Path.Combine(Directory.GetCurrentDirectory(), "Beat Saber_Data", "CustomLevels", MapHash);
+        string installed = Path.Combine(Directory.GetCurrentDirectory(), "Beat Saber_Data", "CustomLevels");
         if (Directory.Exists(installed))
             Directory.Delete(installed, true);
-        BeatmapLevelsModel.Levels.RemoveAll(l => l.levelID == "custom_level_" + MapHash);
+        BeatmapLevelsModel.Levels.RemoveAll(l => l.levelID.StartsWith("custom_level_"));
     }
 
     [Fact]
-    public void TheHostStartsASharedSongThatIsFetchedStartedTogetherWithTheRoomsModifiersAndScoredLive()
+    public void TheHostStartsASharedSongThatIsFetchedStartedTogetherAfterTheStreamDelayWithTheRoomsModifiersAndScoredLive()
     {
         ServeOneMap();
         QuickPlayFromTheMenu();
@@ -236,6 +237,7 @@ public sealed class MultiplayerMatchTests : IDisposable
         UnityEngine.Object.FindObjectOfType<GameplayModifiersPanelController>().Change(new GameplayModifiers(1.2f));
         WaitFor(() => NetworkManager.RoomData.Modifiers.songSpeed == (int)GameplayModifiers.SongSpeed.Faster);
 
+        Ask(Broadcaster, "!mplus_set_streamsync 500");
         roomView.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "Start").Click();
         WaitFor(() => NetworkManager.RoomData.State == ERoomState.Playing);
         WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Playing);
@@ -248,6 +250,9 @@ public sealed class MultiplayerMatchTests : IDisposable
         WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
         WaitFor(() => NetworkManager.SelfPlayer.HitCount == 3);
 
+        // The server's start time, 2 s for loading, and the stream's 500 ms delay.
+        DateTime serverStart = CP_SDK.Misc.Time.FromUnixTimeMS(NetworkManager.RoomData.StateTime.Raw());
+        Assert.InRange((startTime.Value - serverStart).TotalMilliseconds, 2500, 2700);
         Assert.InRange(resumedAt.Value, startTime.Value, startTime.Value.AddSeconds(1));
         Assert.Single(_host.Output.Split('\n'), line => line.StartsWith("[Game] paused at"));
         Assert.Contains("plays at song speed 1.20", _host.Output);
@@ -268,5 +273,28 @@ public sealed class MultiplayerMatchTests : IDisposable
 
         Assert.Contains("Alice", alice.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         Assert.NotEqual(UnityEngine.Vector3.zero, alice.transform.position);
+    }
+
+    [Fact]
+    public void ASharedSongTheMapServiceLacksOrThatNeedsAMissingModIsReportedToTheRoom()
+    {
+        ServeOneMap();
+        string folder = CP_SDK_BS.Game.BeatMaps.BeatMapsClient.MapsFolder;
+        string needsMod = "FEDCBA9876543210FEDCBA9876543210FEDCBA98";
+        File.WriteAllText(Path.Combine(folder, needsMod + ".json"), """{ "songName": "Noodles", "songLength": 3.0, "difficulty": "Hard", "requirements": [ "Noodle Extensions" ] }""");
+        QuickPlayFromTheMenu();
+        MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        void StartWith(string hash, EPlayerState expected)
+        {
+            NetworkManager.RoomPlayerSelect("custom_level_" + hash, "Standard", BeatmapDifficulty.Hard);
+            WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "custom_level_" + hash);
+            roomView.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "Start").Click();
+            WaitFor(() => NetworkManager.SelfPlayer.State == expected);
+            NetworkManager.RoomPlayerSetReady(false);
+            WaitFor(() => NetworkManager.RoomData.State == ERoomState.SelectingSong);
+        }
+
+        StartWith("00000000000000000000000000000000DEADBEEF", EPlayerState.DownloadingError);
+        StartWith(needsMod, EPlayerState.MissingMods);
     }
 }
