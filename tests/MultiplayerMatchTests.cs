@@ -297,4 +297,22 @@ public sealed class MultiplayerMatchTests : IDisposable
         StartWith("00000000000000000000000000000000DEADBEEF", EPlayerState.DownloadingError);
         StartWith(needsMod, EPlayerState.MissingMods);
     }
+
+    [Fact]
+    public void TheLobbyClearsTheMenuEnvironmentAndShrinksTheScreensUntilTheRoomIsLeft()
+    {
+        Transform screens = UnityEngine.Object.FindObjectOfType<HMUI.ScreenSystem>().transform;
+        UnityEngine.Vector3 scale = screens.localScale;
+
+        QuickPlayFromTheMenu();
+        bool notesShown = GameObject.Find("DefaultMenuEnvironment/Notes") != null;
+        UnityEngine.Vector3 lobbyScale = screens.localScale;
+        NetworkManager.Close();
+        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is MultiplayerPMainView);
+
+        Assert.False(notesShown);
+        Assert.Equal(0.85f, lobbyScale.x, 3);
+        Assert.NotNull(GameObject.Find("DefaultMenuEnvironment/Notes"));
+        Assert.Equal(scale, screens.localScale);
+    }
 }

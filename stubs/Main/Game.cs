@@ -164,6 +164,10 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
+        GameObject environment = NewObject("DefaultMenuEnvironment");
+        NewObject("Notes", environment.transform);
+        NewObject("PileOfNotes", environment.transform);
+        NewObject("MenuFogRing", environment.transform);
         GameObject screens = NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform);
         screens.AddComponent<ScreenSystem>();
         NewObject("MainScreen", NewObject("ScreenContainer", screens.transform).transform);
