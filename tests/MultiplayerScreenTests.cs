@@ -8,6 +8,9 @@ using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_Multiplayer.UI;
 using CP_SDK.UI.Components;
+using CP_SDK.UI.Data;
+using CP_SDK.UI.Modals;
+using BeatSaberPlus_Multiplayer.UI.Modals;
 using MultiplayerServer;
 using UnityEngine;
 using Xunit;
@@ -28,7 +31,6 @@ public sealed class MultiplayerScreenTests : IDisposable
 
     public void Dispose()
     {
-        System.IO.File.WriteAllText("/tmp/hostout.txt", _host.Output);
         NetworkManager.Close();
         WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
@@ -40,7 +42,7 @@ public sealed class MultiplayerScreenTests : IDisposable
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out " + NetworkManager.Status + " " + MultiplayerPViewFlowCoordinator.Instance().topViewController);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out");
             FrameLoop.Step();
             Thread.Sleep(5);
         }
@@ -55,14 +57,92 @@ public sealed class MultiplayerScreenTests : IDisposable
         return Assert.IsType<MultiplayerPMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
     }
 
+    private static MultiplayerPRoomMainView WaitForRoomView()
+    {
+        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is MultiplayerPRoomMainView);
+        Assert.Equal(ENetworkStatus.InRoom, NetworkManager.Status);
+        return (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+    }
+
+    [Fact]
+    public void TheMenuButtonOpensTheMultiplayerScreen()
+    {
+        MultiplayerPMainView mainView = OpenMultiplayer();
+
+        Assert.True(mainView.isActivated);
+        Assert.Equal("Multiplayer+", MultiplayerPViewFlowCoordinator.Instance().title);
+        Assert.Equal(ENetworkStatus.Disconnected, NetworkManager.Status);
+    }
+
+    [Fact]
+    public void CreatesARoomOfTheTypePicked()
+    {
+        MultiplayerPMainView mainView = OpenMultiplayer();
+
+        Click(mainView, "Create room");
+        Click(mainView.ModalHost.ShownModal<CreateRoomModal>(), "Fit Beat");
+        WaitForRoomView();
+
+        Assert.Equal(ERoomType.FitBeat, NetworkManager.RoomData.RoomType);
+    }
+
+    [Fact]
+    public void JoinsARoomByTheCodeTyped()
+    {
+        string code = _server.OpenRoom("Alice", true);
+        MultiplayerPMainView mainView = OpenMultiplayer();
+
+        Click(mainView, "Join by code");
+        Keyboard keyboard = mainView.ModalHost.ShownModal<Keyboard>();
+        keyboard.SetValue(code);
+        keyboard.Enter();
+        WaitForRoomView();
+
+        Assert.Equal(code, NetworkManager.RoomData.RoomCode);
+    }
+
+    [Fact]
+    public void AWrongCodeIsShownInAMessage()
+    {
+        MultiplayerPMainView mainView = OpenMultiplayer();
+
+        Click(mainView, "Join by code");
+        Keyboard keyboard = mainView.ModalHost.ShownModal<Keyboard>();
+        keyboard.SetValue("NOPE1");
+        keyboard.Enter();
+        WaitFor(() => mainView.ModalHost.ShownModal<Message>() != null);
+
+        Assert.Contains("Room not found!", mainView.ModalHost.ShownModal<Message>().Text);
+        Assert.IsType<MultiplayerPMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+    }
+
+    [Fact]
+    public void JoinsARoomPickedFromThePublicRooms()
+    {
+        _server.OpenRoom("Alice", true);
+        string code = _server.OpenRoom("Bob", false);
+        MultiplayerPMainView mainView = OpenMultiplayer();
+
+        Click(mainView, "Public rooms");
+        RoomListModal roomList = mainView.ModalHost.ShownModal<RoomListModal>();
+        CVVList list = roomList.GetComponentInChildren<CVVList>(true);
+        WaitFor(() => list.Items.Count > 0);
+        Assert.Single(list.Items);
+        list.Select(list.Items[0]);
+        Click(roomList, "Join");
+        WaitForRoomView();
+
+        Assert.Equal(code, NetworkManager.RoomData.RoomCode);
+    }
+
     [Fact]
     public void QuickPlayFromTheMenuButtonEntersARoom()
     {
         MultiplayerPMainView mainView = OpenMultiplayer();
 
         Click(mainView, "Quick play");
-        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is MultiplayerPRoomMainView);
+        WaitForRoomView();
 
-        Assert.Equal(ENetworkStatus.InRoom, NetworkManager.Status);
+        Assert.Equal(NetworkManager.SelfPlayer.LUID, NetworkManager.RoomData.HostLUID);
     }
 }

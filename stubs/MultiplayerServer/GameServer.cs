@@ -1,5 +1,5 @@
-// Stand-in for the multiplayer game server: rooms on 127.0.0.1 over reliable UDP (the LiteNetLib package),
-// with the client's own packet code. It authenticates by protocol version (the licence field is never read),
+// Stand-in for the multiplayer game server and its load balancer: rooms on 127.0.0.1 over reliable UDP (the
+// LiteNetLib package) with the client's own packet code, and the public room search over HTTP on the same port. It authenticates by protocol version (the licence field is never read),
 // creates rooms, joins them by code or quick play, and answers each room action as the client expects.
 using System;
 using System.Collections.Generic;
@@ -37,6 +37,7 @@ namespace MultiplayerServer
 
         private readonly NetManager m_Manager;
         private readonly Thread m_Thread;
+        private readonly HttpListener m_LoadBalancer;
         private volatile bool m_Running = true;
         private readonly Dictionary<NetPeer, Client> m_Clients = new Dictionary<NetPeer, Client>();
         private readonly List<Room> m_Rooms = new List<Room>();
@@ -83,6 +84,11 @@ namespace MultiplayerServer
             if (!m_Manager.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, p_Port))
                 throw new InvalidOperationException($"cannot listen on 127.0.0.1:{p_Port}");
 
+            m_LoadBalancer = new HttpListener();
+            m_LoadBalancer.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            m_LoadBalancer.Start();
+            m_LoadBalancer.BeginGetContext(AnswerLoadBalancer, null);
+
             m_Thread = new Thread(() =>
             {
                 while (m_Running)
@@ -128,10 +134,51 @@ namespace MultiplayerServer
 
         public void Dispose()
         {
+            m_LoadBalancer.Close();
             m_Running = false;
             m_Thread.Join();
             m_Manager.Stop(true);
         }
+
+        /// <summary>
+        /// The load balancer's room search, on the same port over HTTP: GET /?version=16&amp;findRoom=text
+        /// lists the public rooms whose code or host name holds the text.
+        /// </summary>
+        private void AnswerLoadBalancer(IAsyncResult p_Result)
+        {
+            HttpListenerContext l_Context;
+            try
+            {
+                l_Context = m_LoadBalancer.EndGetContext(p_Result);
+                m_LoadBalancer.BeginGetContext(AnswerLoadBalancer, null);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+
+            string l_Search = l_Context.Request.QueryString["findRoom"] ?? string.Empty;
+            object l_Reply;
+            lock (this)
+            {
+                l_Reply = l_Context.Request.QueryString["version"] != ProtocolVersion.ToString()
+                    ? new { error = true, rooms = Array.Empty<object>() }
+                    : new
+                    {
+                        error = false,
+                        rooms = m_Rooms.Where(r => (r.Data.RoomFlags & ERoomFlag.Private) == 0)
+                                       .Select(r => new { code = r.Data.RoomCode, name = HostName(r), players = r.Clients.Count, maxPlayers = r.Data.MaxPlayers })
+                                       .Where(r => r.code.Contains(l_Search, StringComparison.OrdinalIgnoreCase) || r.name.Contains(l_Search, StringComparison.OrdinalIgnoreCase))
+                                       .ToArray<object>()
+                    };
+            }
+            byte[] l_Body = System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(l_Reply));
+            l_Context.Response.ContentType = "application/json";
+            l_Context.Response.OutputStream.Write(l_Body, 0, l_Body.Length);
+            l_Context.Response.Close();
+        }
+
+        private static string HostName(Room p_Room) => p_Room.Clients.FirstOrDefault(c => c.Player.LUID == p_Room.Data.HostLUID)?.Player.UserName ?? string.Empty;
 
         private void Receive(NetPeer p_Peer, NetPacketReader p_Reader, byte p_Channel, DeliveryMethod p_Method)
         {

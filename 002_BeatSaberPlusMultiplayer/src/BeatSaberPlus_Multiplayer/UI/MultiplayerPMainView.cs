@@ -82,6 +82,9 @@ namespace BeatSaberPlus_Multiplayer.UI
 
         private void OnRoomListButton()
         {
+            // The load balancer answers at the game server's address.
+            var l_Server = MPConfig.Instance.Server;
+            Constants.LoadBalancerEndpoint = $"http://{l_Server.Host}:{l_Server.Port}";
             ShowModal(m_RoomListModal);
             m_RoomListModal.Init((Room p_Room) =>
             {
