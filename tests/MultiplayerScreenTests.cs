@@ -10,7 +10,9 @@ using BeatSaberPlus_Multiplayer.UI;
 using CP_SDK.UI.Components;
 using CP_SDK.UI.Data;
 using CP_SDK.UI.Modals;
+using BeatSaberPlus_Multiplayer.UI.Data;
 using BeatSaberPlus_Multiplayer.UI.Modals;
+using BeatSaberPlus_Multiplayer.UI.Overlays;
 using MultiplayerServer;
 using UnityEngine;
 using Xunit;
@@ -31,6 +33,12 @@ public sealed class MultiplayerScreenTests : IDisposable
 
     public void Dispose()
     {
+        // Leaves the room and the screen, as the back button does.
+        if (MultiplayerPViewFlowCoordinator.Instance().isActivated)
+        {
+            MultiplayerPViewFlowCoordinator.Instance().SwitchToInitialView();
+            MultiplayerPViewFlowCoordinator.Instance().Dismiss();
+        }
         NetworkManager.Close();
         WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
@@ -133,6 +141,86 @@ public sealed class MultiplayerScreenTests : IDisposable
         WaitForRoomView();
 
         Assert.Equal(code, NetworkManager.RoomData.RoomCode);
+    }
+
+    private static MultiplayerPRoomMainView HostARoom()
+    {
+        Click(OpenMultiplayer(), "Quick play");
+        return WaitForRoomView();
+    }
+
+    [Fact]
+    public void APlayerSetsThemselfReadyInTheLobby()
+    {
+        string code = _server.OpenRoom("Alice", false);
+        Click(OpenMultiplayer(), "Join by code");
+        MultiplayerPMainView mainView = (MultiplayerPMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        Keyboard keyboard = mainView.ModalHost.ShownModal<Keyboard>();
+        keyboard.SetValue(code);
+        keyboard.Enter();
+        MultiplayerPRoomMainView roomView = WaitForRoomView();
+
+        Click(roomView, "Set\nReady");
+        WaitFor(() => roomView.GetComponentsInChildren<CButton>(true).Any(b => b.TextC.TMProUGUI.text == "Set\nNot Ready"));
+
+        Assert.True(NetworkManager.SelfPlayer.IsReady);
+    }
+
+    [Fact]
+    public void StartingWithoutALevelIsRefused()
+    {
+        MultiplayerPRoomMainView roomView = HostARoom();
+
+        Click(roomView, "Start");
+        WaitFor(() => roomView.ModalHost.ShownModal<Message>() != null);
+
+        Assert.Contains("No valid map selected!", roomView.ModalHost.ShownModal<Message>().Text);
+        Assert.Equal(ERoomState.SelectingSong, NetworkManager.RoomData.State);
+    }
+
+    [Fact]
+    public void TheHostKicksAPlayerFromTheirRow()
+    {
+        MultiplayerPRoomMainView roomView = HostARoom();
+        uint carol = _server.JoinRoom(NetworkManager.RoomData.RoomCode, "Carol");
+        WaitFor(() => roomView.GetComponentsInChildren<PlayerListCell>(true).Any(c => ((PlayerListItem)c.ListItem).PlayerLUID == carol));
+
+        roomView.GetComponentsInChildren<PlayerListCell>(true).First(c => ((PlayerListItem)c.ListItem).PlayerLUID == carol).Context.Click();
+        Click(roomView.ModalHost.ShownModal<ContextModal>(), "❌  Kick player");
+        roomView.ModalHost.ShownModal<Confirmation>().Answer(true);
+        WaitFor(() => roomView.GetComponentInChildren<CVVList>(true).Items.Count == 1);
+
+        Assert.Equal(1u, NetworkManager.RoomPlayerCount);
+        Assert.False(NetworkManager.TryGetPlayer(carol, out _));
+    }
+
+    [Fact]
+    public void TheHostMakesTheRoomPrivateFromTheCodeOverlay()
+    {
+        HostARoom();
+        RoomCodeOverlay overlay = Resources.FindObjectsOfTypeAll<RoomCodeOverlay>().Single();
+
+        CButton makePrivate = overlay.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "🔓");
+        CButton makePublic = overlay.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "🔒");
+
+        makePrivate.Click();
+        WaitFor(() => makePublic.gameObject.activeSelf);
+
+        Assert.NotEqual(ERoomFlag.None, NetworkManager.RoomData.RoomFlags & ERoomFlag.Private);
+        Assert.False(makePrivate.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BackFromTheRoomLeavesItOnceConfirmed()
+    {
+        MultiplayerPRoomMainView roomView = HostARoom();
+
+        MultiplayerPViewFlowCoordinator.Instance().PressBackButton();
+        roomView.ModalHost.ShownModal<Confirmation>().Answer(true);
+        WaitFor(() => _server.ConnectedCount == 0);
+
+        Assert.Equal(ENetworkStatus.Disconnected, NetworkManager.Status);
+        Assert.IsType<MultiplayerPMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
     }
 
     [Fact]

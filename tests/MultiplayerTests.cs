@@ -31,7 +31,7 @@ public sealed class MultiplayerTests : IDisposable
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out at " + NetworkManager.Status);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out");
             FrameLoop.Step();
             Thread.Sleep(5);
         }
@@ -149,9 +149,9 @@ public sealed class MultiplayerTests : IDisposable
         NetworkManager.OnRoomUpdated += onUpdated;
 
         NetworkManager.RoomSetPrivate(true);
-        WaitFor(() => (NetworkManager.RoomData.RoomFlags & ERoomFlag.Private) != 0);
+        WaitFor(() => updates == 1);
         NetworkManager.OnRoomUpdated -= onUpdated;
 
-        Assert.Equal(1, updates);
+        Assert.NotEqual(ERoomFlag.None, NetworkManager.RoomData.RoomFlags & ERoomFlag.Private);
     }
 }

@@ -132,6 +132,17 @@ namespace MultiplayerServer
             }
         }
 
+        /// <summary>Another player, not connected here, joins the room of the code given; returns the player's LUID.</summary>
+        public uint JoinRoom(string p_Code, string p_UserName)
+        {
+            lock (this)
+            {
+                Client l_Client = new Client { Player = NewPlayer(p_UserName, p_UserName) };
+                Join(l_Client, m_Rooms.First(r => r.Data.RoomCode == p_Code), null);
+                return l_Client.Player.LUID;
+            }
+        }
+
         public void Dispose()
         {
             m_LoadBalancer.Close();
