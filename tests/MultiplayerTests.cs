@@ -37,6 +37,18 @@ public sealed class MultiplayerTests : IDisposable
         }
     }
 
+    /// <summary>Sends the request and waits until the mod has told its listeners that it joined the room.</summary>
+    private static void EnterRoom(Action request)
+    {
+        bool joined = false;
+        Action onJoined = () => joined = true;
+        NetworkManager.OnRoomJoined += onJoined;
+        request();
+        WaitFor(() => joined);
+        NetworkManager.OnRoomJoined -= onJoined;
+        Assert.Equal(ENetworkStatus.InRoom, NetworkManager.Status);
+    }
+
     private void SignIn()
     {
         NetworkManager.ConnectToServer("127.0.0.1", (ushort)_server.Port);
@@ -86,8 +98,7 @@ public sealed class MultiplayerTests : IDisposable
     {
         SignIn();
 
-        NetworkManager.MenuCreateRoomRequest(ERoomType.Tournament);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuCreateRoomRequest(ERoomType.Tournament));
 
         Assert.Equal(ERoomType.Tournament, NetworkManager.RoomData.RoomType);
         Assert.Equal(NetworkManager.SelfPlayer.LUID, NetworkManager.RoomData.HostLUID);
@@ -100,8 +111,7 @@ public sealed class MultiplayerTests : IDisposable
         string code = _server.OpenRoom("Alice", true);
         SignIn();
 
-        NetworkManager.MenuJoinRoomRequest(code);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuJoinRoomRequest(code));
 
         Assert.Equal(code, NetworkManager.RoomData.RoomCode);
         Assert.Equal(new[] { "Alice", UserPlatform.GetUserName() }.OrderBy(n => n), NetworkManager.RoomPlayersLUnsafe.Select(p => p.UserName).OrderBy(n => n));
@@ -131,8 +141,7 @@ public sealed class MultiplayerTests : IDisposable
         _server.OpenRoom("Bob", false);
         SignIn();
 
-        NetworkManager.MenuQuickPlayRequest();
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(NetworkManager.MenuQuickPlayRequest);
 
         Assert.Contains("Bob", NetworkManager.RoomPlayersLUnsafe.Select(p => p.UserName));
         Assert.Equal(ERoomFlag.None, NetworkManager.RoomData.RoomFlags & ERoomFlag.Private);
@@ -144,8 +153,7 @@ public sealed class MultiplayerTests : IDisposable
         int updates = 0;
         Action onUpdated = () => updates++;
         SignIn();
-        NetworkManager.MenuCreateRoomRequest(ERoomType.Normal);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuCreateRoomRequest(ERoomType.Normal));
         NetworkManager.OnRoomUpdated += onUpdated;
 
         NetworkManager.RoomSetPrivate(true);
