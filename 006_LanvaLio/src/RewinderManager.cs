@@ -162,7 +162,7 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
         if (!IsRewindSupported)
             return false;
 
-        if (BeatSaber.gameLevel != GameLevel.Solo)
+        if (BeatSaber.gameLevel != GameLevel.Standard)
             return false;
 
         return !HasRestrictedMap();
@@ -338,6 +338,16 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
 
             MonoBehaviourSingleton<SpawnManager>.instance.DespawnAllDebris();
         }
+    }
+
+    /// <summary>
+    /// Before the freeze key lets the song go on: a scrub still open is finished, and the cut sounds follow
+    /// the notes now on the track.
+    /// </summary>
+    public void PrepareResume()
+    {
+        FinishRewind();
+        ResetNoteCutSoundEffects();
     }
 
     public void ResumeSong()

@@ -45,12 +45,12 @@ internal class SettingsFlowCoordinator : HMUI.FlowCoordinator
 		{
 			base.showBackButton = true;
 			base.SetTitle(Plugin.title, HMUI.ViewController.AnimationType.In);
-			base.ProvideInitialViewControllers(SettingViewController.instance, null, null, null, null);
 			bool flag2 = SettingViewController.instance == null;
 			if (flag2)
 			{
 				BeatSaberUI.CreateViewController<SettingViewController>();
 			}
+			base.ProvideInitialViewControllers(SettingViewController.instance, null, null, null, null);
 		}
 	}
 

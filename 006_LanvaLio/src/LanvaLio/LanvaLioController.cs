@@ -95,7 +95,7 @@ namespace LanvaLio
 
         private void OnGameSceneLoaded() {
             // Only solo levels are handled. Other game levels leave the controller uninitialized.
-            if (BeatSaber.gameLevel != GameLevel.Solo) {
+            if (BeatSaber.gameLevel != GameLevel.Standard) {
                 return;
             }
             InitializeOnGameSceneLoaded();
@@ -111,8 +111,8 @@ namespace LanvaLio
             var songKey = string.Format("{0}___{1}___{2}", beatmap.level.levelID, (int)beatmap.difficulty, beatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName);
             var sameSong = songKey == _previousSong;
             _previousSong = songKey;
-            // A restart needs both the same map and a successful earlier initialization. It then
-            // resumes from scrubOffset through FadeAudioRoutine.
+            // A restart needs both the same map and the Review button, which sets isInitialized. It
+            // then resumes from scrubOffset through FadeAudioRoutine.
             var restart = sameSong && isInitialized;
             isInitialized = false;
             _audioTimeSyncController = BeatSaber.audioTimeSyncController;

@@ -114,7 +114,7 @@ namespace LanvaLio
 
         #region songTime
 
-        [UIValue("OnBack1000msClick")]
+        [UIAction("OnBack1000msClick")]
         public void OnBack1000msClick()
         {
             // Clamped at zero so a rewind never asks for a negative song time.
@@ -122,21 +122,21 @@ namespace LanvaLio
             UpdateView();
         }
 
-        [UIValue("OnBack100msClick")]
+        [UIAction("OnBack100msClick")]
         public void OnBack100msClick()
         {
             songTime = Mathf.Max(0, songTime - 0.1f);
             UpdateView();
         }
 
-        [UIValue("OnBack10msClick")]
+        [UIAction("OnBack10msClick")]
         public void OnBack10msClick()
         {
             songTime = Mathf.Max(0, songTime - 0.01f);
             UpdateView();
         }
 
-        [UIValue("OnForward10msClick")]
+        [UIAction("OnForward10msClick")]
         public void OnForward10msClick()
         {
             // Clamped to the slider maximum, which is the floored song end, so a skip never goes
@@ -145,14 +145,14 @@ namespace LanvaLio
             UpdateView();
         }
 
-        [UIValue("OnForward100msClick")]
+        [UIAction("OnForward100msClick")]
         public void OnForward100msClick()
         {
             songTime = Mathf.Min(_songTimeSlider.slider.maxValue, songTime + 0.1f);
             UpdateView();
         }
 
-        [UIValue("OnForward1000msClick")]
+        [UIAction("OnForward1000msClick")]
         public void OnForward1000msClick()
         {
             songTime = Mathf.Min(_songTimeSlider.slider.maxValue, songTime + 1f);
@@ -600,37 +600,37 @@ namespace LanvaLio
         [UIAction("OnInformationLinkClick")]
         private void OnInformationLinkClick()
         {
-            Process.Start(SettingViewController.informationLink);
+            Process.Start(new ProcessStartInfo(SettingViewController.informationLink) { UseShellExecute = true });
         }
 
         [UIAction("OnFenrovexModAssistantLinkClick")]
         private void OnFenrovexModAssistantLinkClick()
         {
-            Process.Start(SettingViewController.modAssistantLink);
+            Process.Start(new ProcessStartInfo(SettingViewController.modAssistantLink) { UseShellExecute = true });
         }
 
         [UIAction("OnTwitterLinkClick")]
         private void OnTwitterLinkClick()
         {
-            Process.Start("https://twitter.com/example_creator");
+            Process.Start(new ProcessStartInfo("https://twitter.com/example_creator") { UseShellExecute = true });
         }
 
         [UIAction("OnYouTubeLinkClick")]
         private void OnYouTubeLinkClick()
         {
-            Process.Start("https://www.youtube.com/example_creator");
+            Process.Start(new ProcessStartInfo("https://www.youtube.com/example_creator") { UseShellExecute = true });
         }
 
         [UIAction("OnFanboxLinkClick")]
         private void OnDonateLinkClick()
         {
-            Process.Start("https://creator.fanbox.example/");
+            Process.Start(new ProcessStartInfo("https://creator.fanbox.example/") { UseShellExecute = true });
         }
 
         [UIAction("OnPatreonLinkClick")]
         private void OnPatreonLinkClick()
         {
-            Process.Start("https://www.patreon.com/example_creator");
+            Process.Start(new ProcessStartInfo("https://www.patreon.com/example_creator") { UseShellExecute = true });
         }
     }
 }

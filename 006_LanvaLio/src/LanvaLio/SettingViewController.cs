@@ -286,18 +286,18 @@ https://github.com/monkeymanboy/BeatSaberMarkupLanguage/blob/master/LICENSE
         }
 
         [UIAction("OnInformationLinkClick")]
-        private void OnInformationLinkClick() => Process.Start(informationLink);
+        private void OnInformationLinkClick() => Process.Start(new ProcessStartInfo(informationLink) { UseShellExecute = true });
 
         [UIAction("OnObleZoLinkClick")]
-        private void OnObleZoLinkClick() => Process.Start(modAssistantLink);
+        private void OnObleZoLinkClick() => Process.Start(new ProcessStartInfo(modAssistantLink) { UseShellExecute = true });
 
         [UIAction("OnTwitterLinkClick")]
-        private void OnTwitterLinkClick() => Process.Start("https://twitter.com/sampleauthor");
+        private void OnTwitterLinkClick() => Process.Start(new ProcessStartInfo("https://twitter.com/sampleauthor") { UseShellExecute = true });
         [UIAction("OnYouTubeLinkClick")]
-        private void OnYouTubeLinkClick() => Process.Start("https://www.youtube.com/sampleauthor");
+        private void OnYouTubeLinkClick() => Process.Start(new ProcessStartInfo("https://www.youtube.com/sampleauthor") { UseShellExecute = true });
         [UIAction("OnFanboxLinkClick")]
-        private void OnDonateLinkClick() => Process.Start("https://sampleauthor.fanbox.example/");
+        private void OnDonateLinkClick() => Process.Start(new ProcessStartInfo("https://sampleauthor.fanbox.example/") { UseShellExecute = true });
         [UIAction("OnPatreonLinkClick")]
-        private void OnPatreonLinkClick() => Process.Start("https://www.patreon.com/sampleauthor");
+        private void OnPatreonLinkClick() => Process.Start(new ProcessStartInfo("https://www.patreon.com/sampleauthor") { UseShellExecute = true });
     }
 }

@@ -15,10 +15,10 @@ namespace LanvaLio.HarmonyPatches
         {
             if (MonoBehaviourSingleton<RewinderManager>.instance.IsRewinderActive)
             {
-                ____blockingMask &= ~(1 << CodeTable.CodeEight);
-                ____blockingMask &= ~(1 << CodeTable.CodeNine);
-                ____blockingMask &= ~(1 << CodeTable.CodeEleven);
-                ____blockingMask &= ~(1 << CodeTable.CodeTwelve);
+                ____blockingMask &= ~(1 << Layers.Note);
+                ____blockingMask &= ~(1 << Layers.NoteDebris);
+                ____blockingMask &= ~(1 << Layers.Obstacle);
+                ____blockingMask &= ~(1 << Layers.Saber);
                 ____blockingMask &= ~(1 << 29);
                 ____blockingMask &= ~(1 << 30);
             }
