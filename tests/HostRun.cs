@@ -19,11 +19,13 @@ public sealed class HostRun : IDisposable
 
     public string Output => _output.ToString();
 
+    public LevelCompletionResults Results { get; private set; }
+
     public LevelCompletionResults Play(string levelJson)
     {
         string file = Path.GetTempFileName();
         File.WriteAllText(file, levelJson);
-        return Game.PlayLevel(file);
+        return Results = Game.PlayLevel(file);
     }
 
     public void Dispose()

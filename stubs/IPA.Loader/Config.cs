@@ -80,15 +80,15 @@ namespace IPA.Config.Stores
 {
     public static class GeneratedStore
     {
-        /// <summary>Makes the plug-in's config object, filled from its file, and saves it back as it changes.</summary>
+        /// <summary>The plug-in's config object, made once and filled from its file; it is saved back as it changes.</summary>
         public static T Generated<T>(this Config config, bool loadSync = true) where T : class
         {
             if (config.store == null)
             {
                 ConfigRuntime.Watch(typeof(T));
                 ConfigRuntime.Add(config);
+                config.store = System.Activator.CreateInstance(typeof(T), true);
             }
-            config.store = System.Activator.CreateInstance(typeof(T), true);
             if (loadSync)
             {
                 config.LoadSync();
