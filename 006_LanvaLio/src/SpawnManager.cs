@@ -179,11 +179,13 @@ internal class SpawnManager : MonoBehaviourSingleton<SpawnManager>
     public void UpdateNotesStrict(float songTime) => Reconcile(songTime, true, false);
 
     /// <summary>
-    /// Brings every kind of object to songTime. A step forward no longer than maxTimeScale is taken
-    /// loosely, anything else strictly.
+    /// Brings every kind of object to songTime. The callbacks first spawn what lies ahead, as they only
+    /// go forward; a step forward no longer than maxTimeScale is then taken loosely, anything else
+    /// strictly.
     /// </summary>
     public void UpdateAll(float songTime, float maxTimeScale)
     {
+        _beatmapCallbacksController.ManualUpdate(songTime);
         Reconcile(songTime, false, songTime >= _time && songTime - _time <= maxTimeScale);
     }
 

@@ -10,26 +10,6 @@ using UnityEngine;
 
 namespace BeatSaberMarkupLanguage.Components
 {
-    /// <summary>A window shown over a view; hidden until shown.</summary>
-    public class ModalView : MonoBehaviour
-    {
-        public bool isShown { get; private set; }
-
-        public void Show(bool animated, bool moveToCenter = false, Action finishedCallback = null)
-        {
-            isShown = true;
-            gameObject.SetActive(true);
-            finishedCallback?.Invoke();
-        }
-
-        public void Hide(bool animated, Action finishedCallback = null)
-        {
-            isShown = false;
-            gameObject.SetActive(false);
-            finishedCallback?.Invoke();
-        }
-    }
-
     public class Tab : MonoBehaviour
     {
         public string TabName { get; set; }
@@ -148,5 +128,12 @@ namespace BeatSaberMarkupLanguage.Components.Settings
 
     public class DropDownListSetting : ListSetting
     {
+    }
+
+    /// <summary>A setting shown as one of the game's sliders, with its value text; a tag that builds one sets it up.</summary>
+    public abstract class GenericSliderSetting : GenericInteractableSetting
+    {
+        public HMUI.RangeValuesTextSlider slider;
+        public TMPro.TextMeshProUGUI text;
     }
 }

@@ -470,6 +470,9 @@ namespace BeatSaberMarkupLanguage.Tags
         public abstract string[] Aliases { get; }
 
         public abstract GameObject CreateObject(Transform parent);
+
+        /// <summary>Keeps the text of the object in the player's language.</summary>
+        protected Component ConfigureLocalizedText(GameObject gameObject) => gameObject.AddComponent<Polyglot.LocalizedTextMeshProUGUI>();
     }
 }
 

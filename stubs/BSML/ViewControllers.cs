@@ -1,5 +1,6 @@
-// Stand-in for the UI library's (BSML) view controllers and its BeatSaberUI helpers, plain: a view parses its
-// markup on its first activation, with itself as the host; flow coordinators are presented on the menu's.
+// Stand-in for the UI library's (BSML) view controllers, its BeatSaberUI helpers and floating screens, plain: a
+// view parses its markup on its first activation, with itself as the host; flow coordinators are presented on
+// the menu's; a floating screen shows one view.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -52,8 +53,9 @@ namespace BeatSaberMarkupLanguage
         public static T CreateViewController<T>() where T : ViewController
         {
             GameObject go = new GameObject(typeof(T).Name);
+            T viewController = go.AddComponent<T>();
             go.SetActive(false);
-            return go.AddComponent<T>();
+            return viewController;
         }
 
         public static T CreateFlowCoordinator<T>() where T : FlowCoordinator => new GameObject(typeof(T).Name).AddComponent<T>();
@@ -63,5 +65,43 @@ namespace BeatSaberMarkupLanguage
 
         public static void DismissFlowCoordinator(this FlowCoordinator parent, FlowCoordinator flowCoordinator, Action finishedCallback = null, ViewController.AnimationDirection animationDirection = ViewController.AnimationDirection.Horizontal, bool immediately = false)
             => parent.DismissFlowCoordinator(flowCoordinator, finishedCallback, animationDirection, immediately);
+    }
+}
+
+namespace BeatSaberMarkupLanguage.FloatingScreen
+{
+    /// <summary>A screen floating in the world that shows one view.</summary>
+    public class FloatingScreen : MonoBehaviour
+    {
+        public bool ShowHandle { get; set; }
+
+        public Vector2 ScreenSize { get; private set; }
+
+        public ViewController rootViewController { get; private set; }
+
+        public static FloatingScreen CreateFloatingScreen(Vector2 screenSize, bool createHandle, Vector3 position, Quaternion rotation, float curvatureRadius = 0f, bool hasBackground = false)
+        {
+            FloatingScreen screen = new GameObject("BSMLFloatingScreen", typeof(RectTransform)).AddComponent<FloatingScreen>();
+            screen.ScreenSize = screenSize;
+            screen.ShowHandle = createHandle;
+            screen.transform.SetPositionAndRotation(position, rotation);
+            return screen;
+        }
+
+        /// <summary>The screen shows its root view at once: a hidden screen is shown for that and hidden again.</summary>
+        public void SetRootViewController(ViewController viewController, ViewController.AnimationType animationType)
+        {
+            rootViewController?.Deactivate(true);
+            rootViewController = viewController;
+            if (viewController == null)
+            {
+                return;
+            }
+            viewController.transform.SetParent(transform);
+            bool shown = gameObject.activeSelf;
+            gameObject.SetActive(true);
+            viewController.Activate(true);
+            gameObject.SetActive(shown);
+        }
     }
 }

@@ -8,9 +8,11 @@ using System.Linq;
 using HMUI;
 using Libraries.HM.HMLib.VR;
 using Newtonsoft.Json;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.XR;
 using VRUIControls;
 using Object = UnityEngine.Object;
@@ -26,6 +28,9 @@ public static class Game
     private static GameScenesManager _gameScenesManager;
     private static PlayerDataModel _playerDataModel;
     private static LevelFile _level;
+    private static CustomBeatmapLevel _beatmapLevel;
+    private static CustomDifficultyBeatmap _difficultyBeatmap;
+    private static SoloFreePlayFlowCoordinator _soloFreePlayFlowCoordinator;
     private static LevelCompletionResults _results;
 
     static Game()
@@ -50,9 +55,21 @@ public static class Game
     public static LevelCompletionResults PlayLevel(string levelFile)
     {
         _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
+        _beatmapLevel = new CustomBeatmapLevel(_level);
+        _difficultyBeatmap = new CustomDifficultyBeatmap(_beatmapLevel, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        if (!_soloFreePlayFlowCoordinator.isActivated)
+        {
+            mainFlowCoordinator.PresentFlowCoordinator(_soloFreePlayFlowCoordinator);
+        }
+        return PlayLastLevel();
+    }
+
+    /// <summary>Plays the last level again, as the results screen's restart button does.</summary>
+    internal static LevelCompletionResults PlayLastLevel()
+    {
         _results = null;
-        CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
-        CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        CustomBeatmapLevel level = _beatmapLevel;
+        CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
@@ -116,11 +133,35 @@ public static class Game
         eventSystem.AddComponent<EventSystem>();
         GameObject screens = NewObject("ScreenSystem");
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
-        ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
+        ResultsViewController results = NewObject("StandardLevelResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
         mainFlowCoordinator = NewObject("MainFlowCoordinator", screens.transform).AddComponent<MainFlowCoordinator>();
         mainFlowCoordinator.Init(mainMenu, results);
         mainFlowCoordinator.PresentedOnScreen();
+        _soloFreePlayFlowCoordinator = NewObject("SoloFreePlayFlowCoordinator", screens.transform).AddComponent<SoloFreePlayFlowCoordinator>();
+        _soloFreePlayFlowCoordinator.Init(results);
+        NewObject("PartyFreePlayFlowCoordinator", screens.transform).AddComponent<PartyFreePlayFlowCoordinator>().Init(results);
+        BuildSettingsTemplates(NewObject("SettingsTemplates", screens.transform));
+    }
+
+    /// <summary>The settings screens' controls, hidden until their screens show: the render scale list and the rotation slider.</summary>
+    private static void BuildSettingsTemplates(GameObject templates)
+    {
+        templates.SetActive(false);
+        GameObject scale = new GameObject("VRRenderingScale", typeof(RectTransform), typeof(LayoutElement), typeof(FormattedFloatListSettingsValueController));
+        scale.transform.SetParent(templates.transform);
+        new GameObject("ValuePicker", typeof(RectTransform)).transform.SetParent(scale.transform);
+        GameObject nameText = new GameObject("NameText", typeof(RectTransform), typeof(TextMeshProUGUI));
+        nameText.transform.SetParent(scale.transform);
+        GameObject rotation = NewObject("RotationX", templates.transform);
+        GameObject slider = new GameObject("Slider", typeof(RectTransform));
+        slider.transform.SetParent(rotation.transform);
+        foreach (string button in new[] { "IncButton", "DecButton" })
+        {
+            new GameObject(button, typeof(RectTransform), typeof(Button)).transform.SetParent(slider.transform);
+        }
+        new GameObject("ValueText", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(slider.transform);
+        slider.AddComponent<CustomFormatRangeValuesSlider>();
     }
 
     private static void BuildGameCore()
@@ -140,7 +181,7 @@ public static class Game
     }
 }
 
-/// <summary>The level file: the song, its speed, its notes with what the player does with each, and the player's pauses.</summary>
+/// <summary>The level file: the song, its speed, its notes with what the player does with each, its walls and turns, and the player's pauses.</summary>
 public class LevelFile
 {
     public string songName = "Song";
@@ -148,8 +189,24 @@ public class LevelFile
     public float songSpeed = 1f;
     public BeatmapDifficulty difficulty = BeatmapDifficulty.Expert;
     public List<Note> notes = new List<Note>();
+    public List<Obstacle> obstacles = new List<Obstacle>();
+    public List<Rotation> rotations = new List<Rotation>();
     public List<Pause> pauses = new List<Pause>();
     public List<string> requirements = new List<string>();
+
+    /// <summary>A wall from "time" for "duration" seconds.</summary>
+    public class Obstacle
+    {
+        public float time;
+        public float duration;
+    }
+
+    /// <summary>From "time" on, notes come from "rotation" degrees around the player (90 and 360 degree levels).</summary>
+    public class Rotation
+    {
+        public float time;
+        public float rotation;
+    }
 
     public class Note
     {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.XR;
 using Object = UnityEngine.Object;
 
 public class GameplayCoreSceneSetupData
@@ -43,31 +44,41 @@ public class GameplayCoreInstaller : MonoBehaviour
     {
         LevelFile level = _sceneSetupData.level;
         AudioTimeSyncController audioTimeSyncController = gameObject.AddComponent<AudioTimeSyncController>();
-        BeatmapObjectManager beatmapObjectManager = gameObject.AddComponent<BeatmapObjectManager>();
+        BeatmapObjectManager beatmapObjectManager = gameObject.AddComponent<BasicBeatmapObjectManager>();
         GameEnergyCounter gameEnergyCounter = gameObject.AddComponent<GameEnergyCounter>();
         float songSpeedMul = _sceneSetupData.gameplayModifiers.songSpeedMul;
         // The song plays faster at a higher song speed; the music's pitch is shifted back by 1 / speed.
         this._audioManager.musicPitch = 1f / songSpeedMul;
         audioTimeSyncController.Init(AudioClip.Create(level.songName, (int)(level.songLength * 44100), 2, 44100, false), songSpeedMul, _audioManager);
-        beatmapObjectManager.Init(audioTimeSyncController, level.notes);
+        Dictionary<NoteData, LevelFile.PlayerAction> playerActions = level.notes.ToDictionary(n => new NoteData(n.time), n => n.player);
+        BeatmapData beatmapData = new BeatmapData(playerActions.Keys.Concat<BeatmapDataItem>(level.obstacles.Select(o => new ObstacleData(o.time, o.duration))).Concat(level.rotations.Select(r => new SpawnRotationBeatmapEventData(r.time, r.rotation))));
+        beatmapObjectManager.Init(audioTimeSyncController, playerActions);
         gameEnergyCounter.Init(beatmapObjectManager);
         ScoreController scoreController = gameObject.AddComponent<ScoreController>();
-        scoreController.Init(beatmapObjectManager);
+        scoreController.Init(beatmapObjectManager, _sceneSetupData.gameplayModifiers, ScriptableObject.CreateInstance<GameplayModifiersModelSO>());
         ComboController comboController = gameObject.AddComponent<ComboController>();
         comboController.Init(beatmapObjectManager);
-        BeatmapData beatmapData = new BeatmapData(level.notes.Select(n => new NoteData(n.time)));
+        BeatmapCallbacksController beatmapCallbacksController = gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData);
+        BeatmapCallbacksUpdater beatmapCallbacksUpdater = gameObject.AddComponent<BeatmapCallbacksUpdater>();
+        beatmapCallbacksUpdater.Init(audioTimeSyncController, beatmapCallbacksController);
         PrepareLevelCompletionResults prepareLevelCompletionResults = gameObject.AddComponent<PrepareLevelCompletionResults>();
         prepareLevelCompletionResults.Init(beatmapObjectManager, gameEnergyCounter, audioTimeSyncController, scoreController, comboController, beatmapData, _sceneSetupData.gameplayModifiers);
         PauseMenuManager pauseMenuManager = NewChild("PauseMenu").AddComponent<PauseMenuManager>();
         PauseController pauseController = gameObject.AddComponent<PauseController>();
-        pauseController.Init(pauseMenuManager, audioTimeSyncController);
-        gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults, pauseController, pauseMenuManager);
+        pauseController.Init(pauseMenuManager, audioTimeSyncController, beatmapCallbacksUpdater, beatmapObjectManager);
+        GameSongController gameSongController = gameObject.AddComponent<GameSongController>();
+        gameSongController.Init(audioTimeSyncController);
+        gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults, pauseController, pauseMenuManager, gameSongController, _sceneSetupData.gameplayModifiers);
         gameObject.AddComponent<PlayerTransforms>().Init(NewChild("Head").transform);
-        gameObject.AddComponent<SaberManager>();
+        gameObject.AddComponent<SaberManager>().Init(NewSaber("LeftHand", XRNode.LeftHand, SaberType.SaberA), NewSaber("RightHand", XRNode.RightHand, SaberType.SaberB), beatmapObjectManager, audioTimeSyncController);
+        gameObject.AddComponent<AudioListenerController>();
+        gameObject.AddComponent<MainAudioEffects>();
+        gameObject.AddComponent<NoteCutSoundEffectManager>().Init(beatmapObjectManager);
+        gameObject.AddComponent<BeatEffectSpawner>().Init(beatmapObjectManager);
         gameObject.AddComponent<CuttingManager>();
         ColorManager colorManager = gameObject.AddComponent<ColorManager>();
         gameObject.AddComponent<NoteCutCoreEffectsSpawner>().Init(gameObject.AddComponent<NoteDebrisSpawner>(), colorManager, beatmapObjectManager);
-        gameObject.AddComponent<BeatmapObjectSpawnController>().Init(gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData));
+        gameObject.AddComponent<BeatmapObjectSpawnController>().Init(beatmapCallbacksController, beatmapObjectManager);
         gameObject.AddComponent<PlayerInput>().Init(level, pauseController, pauseMenuManager, audioTimeSyncController);
     }
 
@@ -77,13 +88,31 @@ public class GameplayCoreInstaller : MonoBehaviour
         child.transform.SetParent(transform);
         return child;
     }
+
+    /// <summary>A hand's controller with its saber.</summary>
+    private Saber NewSaber(string hand, XRNode node, SaberType saberType)
+    {
+        GameObject controller = NewChild(hand);
+        controller.AddComponent<VRController>().Init(node, new OpenVRHelper());
+        Saber saber = new GameObject(saberType.ToString()).AddComponent<Saber>();
+        saber.transform.SetParent(controller.transform);
+        saber.saberType = saberType;
+        return saber;
+    }
 }
 
+/// <summary>
+/// The song clock: the song time is the clip's time, which runs at the time scale; offsets given to StartSong
+/// and SeekTo are heard seconds from the start time.
+/// </summary>
 public class AudioTimeSyncController : MonoBehaviour
 {
     private AudioSource _audioSource;
     private AudioManagerSO _audioManager;
     private float _timeScale = 1f;
+    private float _startSongTime;
+    private float _songTime;
+    private bool _audioStarted;
 
     public enum State
     {
@@ -94,9 +123,11 @@ public class AudioTimeSyncController : MonoBehaviour
 
     public State state { get; private set; } = State.Stopped;
 
-    public float songTime { get; private set; }
+    public float songTime => _songTime;
 
     public float songLength => _audioSource.clip.length;
+
+    public float songEndTime => songLength;
 
     public float timeScale => _timeScale;
 
@@ -108,26 +139,43 @@ public class AudioTimeSyncController : MonoBehaviour
         _audioManager = audioManager;
     }
 
+    /// <summary>Plays from the offset the first time; once started, it only plays on from where the clip is.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void StartSong(float startTimeOffset = 0f)
     {
         _audioSource.pitch = _timeScale;
-        _audioSource.time = startTimeOffset;
+        if (!_audioStarted)
+        {
+            _audioStarted = true;
+            SeekTo(startTimeOffset);
+            Game.Log($"'{_audioSource.clip.name}' plays at song speed {_timeScale:0.00}, heard at pitch {_audioSource.pitch * _audioManager.musicPitch:0.00}");
+        }
         _audioSource.Play();
         state = State.Playing;
-        Game.Log($"'{_audioSource.clip.name}' plays at song speed {_timeScale:0.00}, heard at pitch {_audioSource.pitch * _audioManager.musicPitch:0.00}");
+    }
+
+    public void SeekTo(float audioTimeOffset)
+    {
+        _audioSource.time = _startSongTime + audioTimeOffset * _timeScale;
+        _songTime = _audioSource.time;
     }
 
     public void Pause()
     {
-        _audioSource.Pause();
-        state = State.Paused;
+        if (state == State.Playing)
+        {
+            _audioSource.Pause();
+            state = State.Paused;
+        }
     }
 
     public void Resume()
     {
-        _audioSource.UnPause();
-        state = State.Playing;
+        if (state == State.Paused)
+        {
+            _audioSource.UnPause();
+            state = State.Playing;
+        }
     }
 
     public void StopSong()
@@ -140,15 +188,41 @@ public class AudioTimeSyncController : MonoBehaviour
     {
         if (state == State.Playing)
         {
-            songTime = _audioSource.isPlaying ? _audioSource.time : songLength;
+            _songTime = _audioSource.isPlaying ? _audioSource.time : songLength;
         }
     }
 }
 
+public enum ColorType
+{
+    ColorA,
+    ColorB
+}
+
+public enum NoteCutDirection
+{
+    Up,
+    Down,
+    Left,
+    Right,
+    Any
+}
+
+public enum NoteLineLayer
+{
+    Base,
+    Upper,
+    Top
+}
+
 public class NoteData : BeatmapObjectData
 {
-    public NoteData(float time) : base(time)
+    public NoteData(float time, ColorType colorType = ColorType.ColorA, NoteCutDirection cutDirection = NoteCutDirection.Down, int lineIndex = 1, NoteLineLayer noteLineLayer = NoteLineLayer.Base) : base(time)
     {
+        this.colorType = colorType;
+        this.cutDirection = cutDirection;
+        this.lineIndex = lineIndex;
+        this.noteLineLayer = noteLineLayer;
     }
 
     public enum GameplayType
@@ -158,14 +232,36 @@ public class NoteData : BeatmapObjectData
     }
 
     public GameplayType gameplayType => GameplayType.Normal;
+
+    public ColorType colorType { get; }
+
+    public NoteCutDirection cutDirection { get; }
+
+    public int lineIndex { get; }
+
+    public NoteLineLayer noteLineLayer { get; }
+
+    public NoteData CopyWith() => new NoteData(time, colorType, cutDirection, lineIndex, noteLineLayer);
 }
 
-public class NoteController : MonoBehaviour
+public class ObstacleData : BeatmapObjectData
 {
-    /// <summary>What the player does with this note, as the level file says.</summary>
-    internal LevelFile.PlayerAction playerAction;
+    public ObstacleData(float time, float duration) : base(time)
+    {
+        this.duration = duration;
+    }
 
-    public NoteData noteData { get; internal set; }
+    public float duration { get; }
+}
+
+public class SliderData : BeatmapObjectData
+{
+    public SliderData(float time, float tailTime) : base(time)
+    {
+        this.tailTime = tailTime;
+    }
+
+    public float tailTime { get; }
 }
 
 public readonly struct NoteCutInfo
@@ -190,53 +286,202 @@ public readonly struct NoteCutInfo
 
 public delegate void NoteWasCutDelegate(NoteController noteController, in NoteCutInfo noteCutInfo);
 
-/// <summary>Spawns each note ahead of its time; at its time the player cuts it, or it is missed as it passes.</summary>
-public class BeatmapObjectManager : MonoBehaviour
+/// <summary>A note flying towards the player; the player's saber cuts it at its time (see SaberManager), or it is missed as it passes.</summary>
+public class NoteController : MonoBehaviour
 {
-    private const float SpawnAheadTime = 1f;
     private const float MissTimeOffset = 0.15f;
-    private readonly Queue<LevelFile.Note> _notesToSpawn = new Queue<LevelFile.Note>();
-    private readonly List<NoteController> _spawnedNotes = new List<NoteController>();
+    private NoteData _noteData;
     private AudioTimeSyncController _audioTimeSyncController;
+    internal LevelFile.PlayerAction playerAction;
+    internal bool paused;
+
+    public NoteData noteData => _noteData;
+
+    public Transform noteTransform => transform;
 
     public event NoteWasCutDelegate noteWasCutEvent;
 
     public event Action<NoteController> noteWasMissedEvent;
 
-    internal void Init(AudioTimeSyncController audioTimeSyncController, IEnumerable<LevelFile.Note> notes)
+    internal void Init(NoteData noteData, AudioTimeSyncController audioTimeSyncController, LevelFile.PlayerAction playerAction)
     {
+        _noteData = noteData;
         _audioTimeSyncController = audioTimeSyncController;
-        foreach (LevelFile.Note note in notes.OrderBy(n => n.time))
-        {
-            _notesToSpawn.Enqueue(note);
-        }
+        this.playerAction = playerAction;
+        Update();
     }
 
     private void Update()
     {
+        if (paused)
+        {
+            return;
+        }
         float songTime = _audioTimeSyncController.songTime;
-        while (_notesToSpawn.Count > 0 && _notesToSpawn.Peek().time - SpawnAheadTime <= songTime)
+        transform.localPosition = new Vector3(_noteData.lineIndex, (int)_noteData.noteLineLayer, (_noteData.time - songTime) * BeatmapObjectManager.Speed);
+        if (songTime >= _noteData.time + MissTimeOffset)
         {
-            LevelFile.Note note = _notesToSpawn.Dequeue();
-            NoteController noteController = new GameObject("Note").AddComponent<NoteController>();
-            noteController.noteData = new NoteData(note.time);
-            noteController.playerAction = note.player;
-            _spawnedNotes.Add(noteController);
+            SendNoteWasMissedEvent();
         }
-        foreach (NoteController noteController in _spawnedNotes.ToArray())
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SendNoteWasCutEvent(in NoteCutInfo noteCutInfo) => noteWasCutEvent?.Invoke(this, noteCutInfo);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SendNoteWasMissedEvent() => noteWasMissedEvent?.Invoke(this);
+}
+
+public class GameNoteController : NoteController
+{
+}
+
+public class BurstSliderGameNoteController : NoteController
+{
+}
+
+public class BombNoteController : NoteController
+{
+}
+
+/// <summary>A wall flying towards the player; it is gone once its end has passed the player.</summary>
+public class ObstacleController : MonoBehaviour
+{
+    private AudioTimeSyncController _audioTimeSyncController;
+    private float _passTime;
+    internal bool paused;
+
+    public ObstacleData obstacleData { get; private set; }
+
+    public event Action<ObstacleController> finishedMovementEvent;
+
+    internal void Init(ObstacleData obstacleData, float jumpDuration, AudioTimeSyncController audioTimeSyncController)
+    {
+        this.obstacleData = obstacleData;
+        _passTime = obstacleData.time + obstacleData.duration + jumpDuration * 0.5f;
+        _audioTimeSyncController = audioTimeSyncController;
+        Update();
+    }
+
+    private void Update()
+    {
+        if (paused)
         {
-            if (noteController.playerAction != LevelFile.PlayerAction.Miss && songTime >= noteController.noteData.time)
-            {
-                bool good = noteController.playerAction == LevelFile.PlayerAction.GoodCut;
-                NoteCutInfo noteCutInfo = new NoteCutInfo(noteController.noteData, true, good, true, false);
-                HandleNoteControllerNoteWasCut(noteController, noteCutInfo);
-            }
-            else if (songTime >= noteController.noteData.time + MissTimeOffset)
-            {
-                noteWasMissedEvent?.Invoke(noteController);
-                Despawn(noteController);
-            }
+            return;
         }
+        float songTime = _audioTimeSyncController.songTime;
+        transform.localPosition = new Vector3(0f, 0f, (obstacleData.time - songTime) * BeatmapObjectManager.Speed);
+        if (songTime >= _passTime)
+        {
+            finishedMovementEvent?.Invoke(this);
+        }
+    }
+}
+
+/// <summary>An arc from a note to a later one; it is gone once its tail has passed the player.</summary>
+public class SliderController : MonoBehaviour
+{
+    private AudioTimeSyncController _audioTimeSyncController;
+    private float _passTime;
+    internal bool paused;
+
+    public SliderData sliderData { get; private set; }
+
+    public event Action<SliderController> finishedMovementEvent;
+
+    internal void Init(SliderData sliderData, float jumpDuration, AudioTimeSyncController audioTimeSyncController)
+    {
+        this.sliderData = sliderData;
+        _passTime = sliderData.tailTime + jumpDuration * 0.5f;
+        _audioTimeSyncController = audioTimeSyncController;
+    }
+
+    private void Update()
+    {
+        if (!paused && _audioTimeSyncController.songTime >= _passTime)
+        {
+            finishedMovementEvent?.Invoke(this);
+        }
+    }
+}
+
+/// <summary>Puts notes, obstacles and arcs on the track, and takes them off when cut, missed or passed.</summary>
+public class BeatmapObjectManager : MonoBehaviour
+{
+    internal const float Speed = 10f;
+    private AudioTimeSyncController _audioTimeSyncController;
+    private Dictionary<NoteData, LevelFile.PlayerAction> _playerActions;
+    private bool _hidden;
+    private bool _paused;
+
+    public List<NoteController> activeNotes { get; } = new List<NoteController>();
+
+    public List<ObstacleController> activeObstacles { get; } = new List<ObstacleController>();
+
+    public List<SliderController> activeSliders { get; } = new List<SliderController>();
+
+    public event NoteWasCutDelegate noteWasCutEvent;
+
+    public event Action<NoteController> noteWasMissedEvent;
+
+    public event Action<NoteController> noteWasSpawnedEvent;
+
+    internal void Init(AudioTimeSyncController audioTimeSyncController, Dictionary<NoteData, LevelFile.PlayerAction> playerActions)
+    {
+        _audioTimeSyncController = audioTimeSyncController;
+        _playerActions = playerActions;
+    }
+
+    public void SpawnNote(NoteData noteData, BeatmapObjectSpawnMovementData.NoteSpawnData noteSpawnData, float rotation)
+    {
+        NoteController noteController = new GameObject("Note").AddComponent<GameNoteController>();
+        noteController.Init(noteData, _audioTimeSyncController, _playerActions.TryGetValue(noteData, out LevelFile.PlayerAction action) ? action : LevelFile.PlayerAction.Miss);
+        AddSpawnedNoteController(noteController, noteSpawnData, rotation);
+    }
+
+    public void SpawnObstacle(ObstacleData obstacleData, BeatmapObjectSpawnMovementData.ObstacleSpawnData obstacleSpawnData, float rotation)
+    {
+        ObstacleController obstacleController = new GameObject("Obstacle").AddComponent<ObstacleController>();
+        obstacleController.Init(obstacleData, obstacleSpawnData.jumpDuration, _audioTimeSyncController);
+        AddSpawnedObstacleController(obstacleController, obstacleSpawnData, rotation);
+    }
+
+    public void SpawnSlider(SliderData sliderData, BeatmapObjectSpawnMovementData.SliderSpawnData sliderSpawnData, float rotation)
+    {
+        SliderController sliderController = new GameObject("Slider").AddComponent<SliderController>();
+        sliderController.Init(sliderData, sliderSpawnData.jumpDuration, _audioTimeSyncController);
+        AddSpawnedSliderController(sliderController, sliderSpawnData, rotation);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddSpawnedNoteController(NoteController noteController, BeatmapObjectSpawnMovementData.NoteSpawnData noteSpawnData, float rotation)
+    {
+        noteController.transform.localRotation = Quaternion.Euler(0f, rotation, 0f);
+        noteController.noteWasCutEvent += HandleNoteControllerNoteWasCut;
+        noteController.noteWasMissedEvent += HandleNoteControllerNoteWasMissed;
+        noteController.paused = _paused;
+        noteController.gameObject.SetActive(!_hidden);
+        activeNotes.Add(noteController);
+        noteWasSpawnedEvent?.Invoke(noteController);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddSpawnedObstacleController(ObstacleController obstacleController, BeatmapObjectSpawnMovementData.ObstacleSpawnData obstacleSpawnData, float rotation)
+    {
+        obstacleController.transform.localRotation = Quaternion.Euler(0f, rotation, 0f);
+        obstacleController.finishedMovementEvent += Despawn;
+        obstacleController.paused = _paused;
+        obstacleController.gameObject.SetActive(!_hidden);
+        activeObstacles.Add(obstacleController);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddSpawnedSliderController(SliderController sliderController, BeatmapObjectSpawnMovementData.SliderSpawnData sliderSpawnData, float rotation)
+    {
+        sliderController.finishedMovementEvent += Despawn;
+        sliderController.paused = _paused;
+        sliderController.gameObject.SetActive(!_hidden);
+        activeSliders.Add(sliderController);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -246,10 +491,71 @@ public class BeatmapObjectManager : MonoBehaviour
         Despawn(noteController);
     }
 
-    private void Despawn(NoteController noteController)
+    private void HandleNoteControllerNoteWasMissed(NoteController noteController)
     {
-        _spawnedNotes.Remove(noteController);
+        noteWasMissedEvent?.Invoke(noteController);
+        Despawn(noteController);
+    }
+
+    public void Despawn(NoteController noteController) => DespawnInternal(noteController);
+
+    public void Despawn(ObstacleController obstacleController) => DespawnInternal(obstacleController);
+
+    public void Despawn(SliderController sliderController) => DespawnInternal(sliderController);
+
+    public virtual void DespawnInternal(NoteController noteController)
+    {
+    }
+
+    public virtual void DespawnInternal(ObstacleController obstacleController)
+    {
+    }
+
+    public virtual void DespawnInternal(SliderController sliderNoteController)
+    {
+    }
+
+    /// <summary>Hidden objects are not seen (the pause menu hides them); those spawned meanwhile start hidden.</summary>
+    public void HideAllBeatmapObjects(bool hide)
+    {
+        _hidden = hide;
+        foreach (Component controller in activeNotes.Concat<Component>(activeObstacles).Concat(activeSliders))
+        {
+            controller.gameObject.SetActive(!hide);
+        }
+    }
+
+    /// <summary>Paused objects stand still and are not missed.</summary>
+    public void PauseAllBeatmapObjects(bool pause)
+    {
+        _paused = pause;
+        activeNotes.ForEach(x => x.paused = pause);
+        activeObstacles.ForEach(x => x.paused = pause);
+        activeSliders.ForEach(x => x.paused = pause);
+    }
+}
+
+public class BasicBeatmapObjectManager : BeatmapObjectManager
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void DespawnInternal(NoteController noteController)
+    {
+        activeNotes.Remove(noteController);
         Object.Destroy(noteController.gameObject);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void DespawnInternal(ObstacleController obstacleController)
+    {
+        activeObstacles.Remove(obstacleController);
+        Object.Destroy(obstacleController.gameObject);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void DespawnInternal(SliderController sliderNoteController)
+    {
+        activeSliders.Remove(sliderNoteController);
+        Object.Destroy(sliderNoteController.gameObject);
     }
 }
 
@@ -365,38 +671,66 @@ public class StandardLevelGameplayManager : MonoBehaviour
     private AudioTimeSyncController _audioTimeSyncController;
     private GameEnergyCounter _gameEnergyCounter;
     private PrepareLevelCompletionResults _prepareLevelCompletionResults;
+    private InitData _initData;
     private bool _finished;
 
-    internal void Init(AudioTimeSyncController audioTimeSyncController, GameEnergyCounter gameEnergyCounter, PrepareLevelCompletionResults prepareLevelCompletionResults, PauseController pauseController, PauseMenuManager pauseMenuManager)
+    /// <summary>Whether the level fails when the energy is gone (not with the no-fail modifier).</summary>
+    public class InitData
+    {
+        public readonly bool failOn0Energy;
+
+        public InitData(bool failOn0Energy)
+        {
+            this.failOn0Energy = failOn0Energy;
+        }
+    }
+
+    internal void Init(AudioTimeSyncController audioTimeSyncController, GameEnergyCounter gameEnergyCounter, PrepareLevelCompletionResults prepareLevelCompletionResults, PauseController pauseController, PauseMenuManager pauseMenuManager, GameSongController gameSongController, GameplayModifiers gameplayModifiers)
     {
         _audioTimeSyncController = audioTimeSyncController;
         _gameEnergyCounter = gameEnergyCounter;
         _prepareLevelCompletionResults = prepareLevelCompletionResults;
+        _initData = new InitData(!gameplayModifiers.noFailOn0Energy);
         pauseMenuManager.didPressMenuButtonEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
+        gameSongController.songDidFinishEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Cleared, LevelCompletionResults.LevelEndAction.None);
     }
 
     private void Start() => _audioTimeSyncController.StartSong();
 
     private void Update()
     {
-        if (_finished || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
-        {
-            return;
-        }
-        if (_gameEnergyCounter.energy <= 0f)
+        if (!_finished && _audioTimeSyncController.state == AudioTimeSyncController.State.Playing && _initData.failOn0Energy && _gameEnergyCounter.energy <= 0f)
         {
             Finish(LevelCompletionResults.LevelEndStateType.Failed, LevelCompletionResults.LevelEndAction.None);
-        }
-        else if (_audioTimeSyncController.songTime >= _audioTimeSyncController.songLength)
-        {
-            Finish(LevelCompletionResults.LevelEndStateType.Cleared, LevelCompletionResults.LevelEndAction.None);
         }
     }
 
     private void Finish(LevelCompletionResults.LevelEndStateType levelEndStateType, LevelCompletionResults.LevelEndAction levelEndAction)
     {
+        if (_finished)
+        {
+            return;
+        }
         _finished = true;
         _audioTimeSyncController.StopSong();
         Game.LevelFinished(_prepareLevelCompletionResults.FillLevelCompletionResults(levelEndStateType, levelEndAction));
+    }
+}
+
+/// <summary>Tells when the song has played to its end.</summary>
+public class GameSongController : MonoBehaviour
+{
+    private AudioTimeSyncController _audioTimeSyncController;
+
+    public event Action songDidFinishEvent;
+
+    internal void Init(AudioTimeSyncController audioTimeSyncController) => _audioTimeSyncController = audioTimeSyncController;
+
+    private void Update()
+    {
+        if (_audioTimeSyncController.state == AudioTimeSyncController.State.Playing && _audioTimeSyncController.songTime >= _audioTimeSyncController.songEndTime)
+        {
+            songDidFinishEvent?.Invoke();
+        }
     }
 }

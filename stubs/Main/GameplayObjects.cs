@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>The score: a good cut scores 115 times the multiplier, which rises 1, 2, 4, 8 with good cuts and drops a step on a bad cut or a miss.</summary>
 public class ScoreController : MonoBehaviour
@@ -12,29 +14,57 @@ public class ScoreController : MonoBehaviour
     public const int MaxCutScore = 115;
     private int _multiplier = 1;
     private int _multiplierProgress;
+    private int _maxMultiplier = 1;
+    private int _maxMultiplierProgress;
+    private int _multipliedScore;
+    private int _modifiedScore;
+    private int _immediateMaxPossibleMultipliedScore;
+    private int _immediateMaxPossibleModifiedScore;
+    private GameplayModifiers _gameplayModifiers;
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+    private List<GameplayModifierParamsSO> _gameplayModifierParams;
 
     public event Action<int, int> scoreDidChangeEvent;
 
-    public int multipliedScore { get; private set; }
+    public int multipliedScore => _multipliedScore;
 
-    public int modifiedScore => multipliedScore;
+    public int modifiedScore => _modifiedScore;
 
-    internal void Init(BeatmapObjectManager beatmapObjectManager)
+    /// <summary>The score had every note so far been cut well, and its modified score.</summary>
+    public int immediateMaxPossibleModifiedScore => _immediateMaxPossibleModifiedScore;
+
+    internal void Init(BeatmapObjectManager beatmapObjectManager, GameplayModifiers gameplayModifiers, GameplayModifiersModelSO gameplayModifiersModel)
     {
+        _gameplayModifiers = gameplayModifiers;
+        _gameplayModifiersModel = gameplayModifiersModel;
+        _gameplayModifierParams = gameplayModifiersModel.CreateModifierParamsList(gameplayModifiers);
         beatmapObjectManager.noteWasCutEvent += (NoteController _, in NoteCutInfo info) =>
         {
             if (info.allIsOK)
             {
-                multipliedScore += MaxCutScore * _multiplier;
+                _multipliedScore += MaxCutScore * _multiplier;
                 (_multiplier, _multiplierProgress) = NextMultiplier(_multiplier, _multiplierProgress);
-                scoreDidChangeEvent?.Invoke(multipliedScore, modifiedScore);
             }
             else
             {
                 LoseMultiplier();
             }
+            NoteDone();
         };
-        beatmapObjectManager.noteWasMissedEvent += _ => LoseMultiplier();
+        beatmapObjectManager.noteWasMissedEvent += _ =>
+        {
+            LoseMultiplier();
+            NoteDone();
+        };
+    }
+
+    private void NoteDone()
+    {
+        _immediateMaxPossibleMultipliedScore += MaxCutScore * _maxMultiplier;
+        (_maxMultiplier, _maxMultiplierProgress) = NextMultiplier(_maxMultiplier, _maxMultiplierProgress);
+        _modifiedScore = _gameplayModifiersModel.GetModifiedScoreForGameplayModifiers(_multipliedScore, _gameplayModifierParams, 1f);
+        _immediateMaxPossibleModifiedScore = _gameplayModifiersModel.GetModifiedScoreForGameplayModifiers(_immediateMaxPossibleMultipliedScore, _gameplayModifierParams, 1f);
+        scoreDidChangeEvent?.Invoke(_multipliedScore, _modifiedScore);
     }
 
     internal static (int multiplier, int progress) NextMultiplier(int multiplier, int progress)
@@ -92,9 +122,18 @@ public class ComboController : MonoBehaviour
 /// <summary>The pause menu's buttons, as the player presses them.</summary>
 public class PauseMenuManager : MonoBehaviour
 {
+    private LevelBar _levelBar;
+
     public event Action didPressContinueButtonEvent;
 
     public event Action didPressMenuButtonEvent;
+
+    private void Awake()
+    {
+        _levelBar = new GameObject("LevelBar").AddComponent<LevelBar>();
+        _levelBar.transform.SetParent(transform);
+        _levelBar.transform.localPosition = new Vector3(0f, 1.8f, 2.5f);
+    }
 
     internal void ShowMenu() => gameObject.SetActive(true);
 
@@ -116,6 +155,8 @@ public class PauseController : MonoBehaviour
 {
     private PauseMenuManager _pauseMenuManager;
     private AudioTimeSyncController _audioTimeSyncController;
+    private BeatmapCallbacksUpdater _beatmapCallbacksUpdater;
+    private BeatmapObjectManager _beatmapObjectManager;
 
     public event Action didPauseEvent;
 
@@ -123,10 +164,12 @@ public class PauseController : MonoBehaviour
 
     public bool paused { get; private set; }
 
-    internal void Init(PauseMenuManager pauseMenuManager, AudioTimeSyncController audioTimeSyncController)
+    internal void Init(PauseMenuManager pauseMenuManager, AudioTimeSyncController audioTimeSyncController, BeatmapCallbacksUpdater beatmapCallbacksUpdater, BeatmapObjectManager beatmapObjectManager)
     {
         _pauseMenuManager = pauseMenuManager;
         _audioTimeSyncController = audioTimeSyncController;
+        _beatmapCallbacksUpdater = beatmapCallbacksUpdater;
+        _beatmapObjectManager = beatmapObjectManager;
         pauseMenuManager.gameObject.SetActive(false);
         pauseMenuManager.didPressContinueButtonEvent += HandlePauseMenuManagerDidPressContinueButton;
     }
@@ -139,6 +182,9 @@ public class PauseController : MonoBehaviour
         }
         paused = true;
         _audioTimeSyncController.Pause();
+        _beatmapCallbacksUpdater.Pause();
+        _beatmapObjectManager.HideAllBeatmapObjects(true);
+        _beatmapObjectManager.PauseAllBeatmapObjects(true);
         _pauseMenuManager.ShowMenu();
         Game.Log($"paused at {_audioTimeSyncController.songTime:0.00} s");
         didPauseEvent?.Invoke();
@@ -152,6 +198,9 @@ public class PauseController : MonoBehaviour
         yield return null;
         paused = false;
         _audioTimeSyncController.Resume();
+        _beatmapCallbacksUpdater.Resume();
+        _beatmapObjectManager.HideAllBeatmapObjects(false);
+        _beatmapObjectManager.PauseAllBeatmapObjects(false);
         Game.Log($"resumed at {_audioTimeSyncController.songTime:0.00} s");
         didResumeEvent?.Invoke();
     }
@@ -160,10 +209,19 @@ public class PauseController : MonoBehaviour
 public class PlayerTransforms : MonoBehaviour
 {
     private Transform _headTransform;
+    private bool _overrideHeadPos;
+    private Vector3 _overriddenHeadPos;
 
     internal void Init(Transform headTransform) => _headTransform = headTransform;
 
-    public Vector3 headWorldPos => _headTransform.position;
+    /// <summary>Where the game takes the head to be: the headset's place, or the place given while overridden.</summary>
+    public Vector3 headWorldPos => _overrideHeadPos ? _overriddenHeadPos : _headTransform.position;
+
+    public void OverrideHeadPos(Vector3 position)
+    {
+        _overrideHeadPos = true;
+        _overriddenHeadPos = position;
+    }
 }
 
 public enum SaberType
@@ -172,15 +230,60 @@ public enum SaberType
     SaberB
 }
 
+/// <summary>The player's two sabers; each frame they cut the notes that have reached the player, as the level file says the player does.</summary>
 public class SaberManager : MonoBehaviour
 {
     private InitData _initData = new InitData();
+    private Saber _leftSaber;
+    private Saber _rightSaber;
+    private BeatmapObjectManager _beatmapObjectManager;
+    private AudioTimeSyncController _audioTimeSyncController;
 
     public class InitData
     {
         public readonly bool oneSaberMode;
         public readonly SaberType oneSaberType;
     }
+
+    public Saber leftSaber => _leftSaber;
+
+    public Saber rightSaber => _rightSaber;
+
+    internal void Init(Saber leftSaber, Saber rightSaber, BeatmapObjectManager beatmapObjectManager, AudioTimeSyncController audioTimeSyncController)
+    {
+        _leftSaber = leftSaber;
+        _rightSaber = rightSaber;
+        _beatmapObjectManager = beatmapObjectManager;
+        _audioTimeSyncController = audioTimeSyncController;
+    }
+
+    /// <summary>Shows the sabers in play: both, or the one of one-saber mode.</summary>
+    public void RefreshSabers()
+    {
+        foreach (Saber saber in new[] { _leftSaber, _rightSaber })
+        {
+            saber.gameObject.SetActive(!_initData.oneSaberMode || saber.saberType == _initData.oneSaberType);
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Update()
+    {
+        float songTime = _audioTimeSyncController.songTime;
+        foreach (NoteController noteController in _beatmapObjectManager.activeNotes.ToArray())
+        {
+            if (noteController.isActiveAndEnabled && noteController.playerAction != LevelFile.PlayerAction.Miss && songTime >= noteController.noteData.time)
+            {
+                bool good = noteController.playerAction == LevelFile.PlayerAction.GoodCut;
+                noteController.SendNoteWasCutEvent(new NoteCutInfo(noteController.noteData, true, good, true, false));
+            }
+        }
+    }
+}
+
+public class Saber : MonoBehaviour
+{
+    public SaberType saberType { get; internal set; }
 }
 
 public class CuttingManager : MonoBehaviour
@@ -191,17 +294,61 @@ public class ColorManager : MonoBehaviour
 {
 }
 
+/// <summary>A half of a cut note, falling away until its time is up.</summary>
 public class NoteDebris : MonoBehaviour
 {
+    private const float LifeTime = 1.5f;
+    private float _endTime;
+
+    internal event Action<NoteDebris> didFinishEvent;
+
+    private void Awake() => _endTime = Time.time + LifeTime;
+
+    private void Update()
+    {
+        if (Time.time >= _endTime)
+        {
+            didFinishEvent?.Invoke(this);
+        }
+    }
+
     public class Pool
     {
+        private readonly Dictionary<NoteDebris, Pool> _poolForNoteDebris;
+
+        internal Pool(Dictionary<NoteDebris, Pool> poolForNoteDebris) => _poolForNoteDebris = poolForNoteDebris;
+
+        internal NoteDebris Spawn()
+        {
+            NoteDebris debris = new GameObject("NoteDebris").AddComponent<NoteDebris>();
+            _poolForNoteDebris[debris] = this;
+            return debris;
+        }
+
+        public void Despawn(NoteDebris debris)
+        {
+            _poolForNoteDebris.Remove(debris);
+            Object.Destroy(debris.gameObject);
+        }
     }
 }
 
+/// <summary>Splits each cut note into two pieces of debris, kept with the pool they came from.</summary>
 public class NoteDebrisSpawner : MonoBehaviour
 {
-    private Dictionary<NoteData.GameplayType, NoteDebris.Pool> _poolForNoteGameplayType = new Dictionary<NoteData.GameplayType, NoteDebris.Pool> { [NoteData.GameplayType.Normal] = new NoteDebris.Pool() };
-    private Dictionary<NoteDebris, NoteDebris.Pool> _poolForNoteDebris = new Dictionary<NoteDebris, NoteDebris.Pool>();
+    private readonly Dictionary<NoteData.GameplayType, NoteDebris.Pool> _poolForNoteGameplayType = new Dictionary<NoteData.GameplayType, NoteDebris.Pool>();
+    private readonly Dictionary<NoteDebris, NoteDebris.Pool> _poolForNoteDebris = new Dictionary<NoteDebris, NoteDebris.Pool>();
+
+    private void Awake() => _poolForNoteGameplayType[NoteData.GameplayType.Normal] = new NoteDebris.Pool(_poolForNoteDebris);
+
+    internal void SpawnDebris(NoteData noteData)
+    {
+        NoteDebris.Pool pool = _poolForNoteGameplayType[noteData.gameplayType];
+        for (int i = 0; i < 2; i++)
+        {
+            pool.Spawn().didFinishEvent += debris => pool.Despawn(debris);
+        }
+    }
 }
 
 public class NoteCutCoreEffectsSpawner : MonoBehaviour
@@ -215,25 +362,276 @@ public class NoteCutCoreEffectsSpawner : MonoBehaviour
         _noteDebrisSpawner = noteDebrisSpawner;
         _colorManager = colorManager;
         _beatmapObjectManager = beatmapObjectManager;
+        beatmapObjectManager.noteWasCutEvent += (NoteController _, in NoteCutInfo info) => _noteDebrisSpawner.SpawnDebris(info.noteData);
     }
 }
 
+/// <summary>The callbacks that want the beatmap's items a set time ahead of the song, and the last item they had.</summary>
+public class CallbacksInTime
+{
+    private readonly List<Action<BeatmapDataItem>> _callbacks = new List<Action<BeatmapDataItem>>();
+
+    public CallbacksInTime(float aheadTime)
+    {
+        this.aheadTime = aheadTime;
+    }
+
+    public float aheadTime { get; }
+
+    public LinkedListNode<BeatmapDataItem> lastProcessedNode { get; set; }
+
+    internal void AddCallback(Action<BeatmapDataItem> callback) => _callbacks.Add(callback);
+
+    public void CallCallbacks(BeatmapDataItem item)
+    {
+        foreach (Action<BeatmapDataItem> callback in _callbacks)
+        {
+            callback(item);
+        }
+    }
+}
+
+/// <summary>Hands the beatmap's items, in time order, to the callbacks that want them ahead of the song.</summary>
 public class BeatmapCallbacksController : MonoBehaviour
 {
+    private readonly Dictionary<float, CallbacksInTime> _callbacksInTimes = new Dictionary<float, CallbacksInTime>();
     private IReadonlyBeatmapData _beatmapData;
+    private float _startFilterTime;
+    private float _prevSongTime = float.MinValue;
+    private float _songTime;
+    private bool _processingCallbacks;
 
     internal BeatmapCallbacksController Init(IReadonlyBeatmapData beatmapData)
     {
         _beatmapData = beatmapData;
         return this;
     }
+
+    internal void AddBeatmapCallback(float aheadTime, Action<BeatmapDataItem> callback)
+    {
+        if (!_callbacksInTimes.TryGetValue(aheadTime, out CallbacksInTime callbacksInTime))
+        {
+            _callbacksInTimes[aheadTime] = callbacksInTime = new CallbacksInTime(aheadTime);
+        }
+        callbacksInTime.AddCallback(callback);
+    }
+
+    /// <summary>Gives each set of callbacks the items after its last one up to songTime plus its ahead time; objects before the start filter time are skipped.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ManualUpdate(float songTime)
+    {
+        if (songTime <= _prevSongTime)
+        {
+            return;
+        }
+        _songTime = songTime;
+        _processingCallbacks = true;
+        foreach (CallbacksInTime callbacksInTime in _callbacksInTimes.Values)
+        {
+            for (LinkedListNode<BeatmapDataItem> node = callbacksInTime.lastProcessedNode != null ? callbacksInTime.lastProcessedNode.Next : _beatmapData.allBeatmapDataItems.First;
+                 node != null && node.Value.time - callbacksInTime.aheadTime <= songTime; node = node.Next)
+            {
+                if (node.Value.type == BeatmapDataItem.BeatmapDataItemType.BeatmapEvent || node.Value.time >= _startFilterTime)
+                {
+                    callbacksInTime.CallCallbacks(node.Value);
+                }
+                callbacksInTime.lastProcessedNode = node;
+            }
+        }
+        _prevSongTime = songTime;
+        _processingCallbacks = false;
+    }
 }
 
+/// <summary>Runs the beatmap callbacks on the song time each frame, unless paused.</summary>
+public class BeatmapCallbacksUpdater : MonoBehaviour
+{
+    private AudioTimeSyncController _audioTimeSyncController;
+    private BeatmapCallbacksController _beatmapCallbacksController;
+    private bool _paused;
+
+    internal void Init(AudioTimeSyncController audioTimeSyncController, BeatmapCallbacksController beatmapCallbacksController)
+    {
+        _audioTimeSyncController = audioTimeSyncController;
+        _beatmapCallbacksController = beatmapCallbacksController;
+    }
+
+    public void Pause() => _paused = true;
+
+    public void Resume() => _paused = false;
+
+    private void Update()
+    {
+        if (!_paused)
+        {
+            _beatmapCallbacksController.ManualUpdate(_audioTimeSyncController.songTime);
+        }
+    }
+}
+
+public static class BeatmapObjectSpawnMovementData
+{
+    /// <summary>How an object comes: it flies for jumpDuration seconds, half of it before its time.</summary>
+    public readonly struct NoteSpawnData
+    {
+        public readonly float jumpDuration;
+
+        public NoteSpawnData(float jumpDuration) => this.jumpDuration = jumpDuration;
+    }
+
+    public readonly struct ObstacleSpawnData
+    {
+        public readonly float jumpDuration;
+
+        public ObstacleSpawnData(float jumpDuration) => this.jumpDuration = jumpDuration;
+    }
+
+    public readonly struct SliderSpawnData
+    {
+        public readonly float jumpDuration;
+
+        public SliderSpawnData(float jumpDuration) => this.jumpDuration = jumpDuration;
+    }
+}
+
+/// <summary>Spawns each note, wall and arc when the callbacks hand it over, half a jump ahead of its time.</summary>
 public class BeatmapObjectSpawnController : MonoBehaviour
 {
+    private const float JumpDuration = 1f;
     private BeatmapCallbacksController _beatmapCallbacksController;
+    private BeatmapObjectManager _beatmapObjectManager;
 
-    internal void Init(BeatmapCallbacksController beatmapCallbacksController) => _beatmapCallbacksController = beatmapCallbacksController;
+    internal void Init(BeatmapCallbacksController beatmapCallbacksController, BeatmapObjectManager beatmapObjectManager)
+    {
+        _beatmapCallbacksController = beatmapCallbacksController;
+        _beatmapObjectManager = beatmapObjectManager;
+        beatmapCallbacksController.AddBeatmapCallback(JumpDuration * 0.5f, HandleBeatmapObject);
+    }
+
+    private void HandleBeatmapObject(BeatmapDataItem item)
+    {
+        switch (item)
+        {
+            case NoteData noteData:
+                _beatmapObjectManager.SpawnNote(noteData, new BeatmapObjectSpawnMovementData.NoteSpawnData(JumpDuration), 0f);
+                break;
+            case ObstacleData obstacleData:
+                _beatmapObjectManager.SpawnObstacle(obstacleData, new BeatmapObjectSpawnMovementData.ObstacleSpawnData(JumpDuration), 0f);
+                break;
+            case SliderData sliderData:
+                _beatmapObjectManager.SpawnSlider(sliderData, new BeatmapObjectSpawnMovementData.SliderSpawnData(JumpDuration), 0f);
+                break;
+        }
+    }
+}
+
+/// <summary>The pause menu's bar with the level's name and progress.</summary>
+public class LevelBar : MonoBehaviour
+{
+}
+
+/// <summary>The game's listener: paused, nothing is heard.</summary>
+public class AudioListenerController : MonoBehaviour
+{
+    public bool paused { get; private set; }
+
+    public void Pause() => paused = true;
+
+    public void Resume() => paused = false;
+}
+
+/// <summary>The music's filter: the low pass muffles it.</summary>
+public class MainAudioEffects : MonoBehaviour
+{
+    public bool lowPass { get; private set; }
+
+    public void TriggerLowPass() => lowPass = true;
+
+    public void ResumeNormalSound() => lowPass = false;
+}
+
+/// <summary>A component pool's live items.</summary>
+public class MemoryPoolContainer<T> where T : Component
+{
+    private readonly List<T> _activeItems = new List<T>();
+
+    public IEnumerable<T> activeItems => _activeItems;
+
+    internal T Spawn()
+    {
+        T item = new GameObject(typeof(T).Name).AddComponent<T>();
+        _activeItems.Add(item);
+        return item;
+    }
+
+    internal void Despawn(T item)
+    {
+        _activeItems.Remove(item);
+        Object.Destroy(item.gameObject);
+    }
+}
+
+/// <summary>The cut sound waiting for one note; it plays when the note is cut.</summary>
+public class NoteCutSoundEffect : MonoBehaviour
+{
+    internal NoteController noteController;
+    internal MemoryPoolContainer<NoteCutSoundEffect> container;
+
+    public void StopPlayingAndFinish() => container.Despawn(this);
+}
+
+/// <summary>Readies a cut sound for each spawned note; a note of a colour close behind the last of that colour shares its sound.</summary>
+public class NoteCutSoundEffectManager : MonoBehaviour
+{
+    private const float SharedSoundTime = 0.05f;
+    private readonly MemoryPoolContainer<NoteCutSoundEffect> _noteCutSoundEffectPoolContainer = new MemoryPoolContainer<NoteCutSoundEffect>();
+    private float _prevNoteATime = -1f;
+    private float _prevNoteBTime = -1f;
+
+    internal void Init(BeatmapObjectManager beatmapObjectManager)
+    {
+        beatmapObjectManager.noteWasSpawnedEvent += HandleNoteWasSpawned;
+        beatmapObjectManager.noteWasCutEvent += HandleNoteWasCut;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HandleNoteWasSpawned(NoteController noteController)
+    {
+        float time = noteController.noteData.time;
+        float previous = noteController.noteData.colorType == ColorType.ColorA ? _prevNoteATime : _prevNoteBTime;
+        if (previous >= 0f && time - previous < SharedSoundTime)
+        {
+            return;
+        }
+        if (noteController.noteData.colorType == ColorType.ColorA)
+        {
+            _prevNoteATime = time;
+        }
+        else
+        {
+            _prevNoteBTime = time;
+        }
+        NoteCutSoundEffect effect = _noteCutSoundEffectPoolContainer.Spawn();
+        effect.noteController = noteController;
+        effect.container = _noteCutSoundEffectPoolContainer;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HandleNoteWasCut(NoteController noteController, in NoteCutInfo noteCutInfo)
+    {
+        _noteCutSoundEffectPoolContainer.activeItems.FirstOrDefault(effect => effect.noteController == noteController)?.StopPlayingAndFinish();
+    }
+}
+
+/// <summary>Flashes a light on the track as each note starts its jump.</summary>
+public class BeatEffectSpawner : MonoBehaviour
+{
+    internal void Init(BeatmapObjectManager beatmapObjectManager) => beatmapObjectManager.noteWasSpawnedEvent += HandleNoteDidStartJump;
+
+    public int beatEffectsSpawned { get; private set; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HandleNoteDidStartJump(NoteController noteController) => beatEffectsSpawned++;
 }
 
 public class FlyingScoreSpawner : MonoBehaviour

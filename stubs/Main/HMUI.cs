@@ -8,6 +8,8 @@ using Libraries.HM.HMLib.VR;
 using UnityEngine;
 using UnityEngine.XR;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BSML")]
+
 namespace HMUI
 {
     public class ViewController : MonoBehaviour
@@ -179,6 +181,94 @@ namespace HMUI
     {
     }
 
+    /// <summary>A window shown over a view; hidden until shown.</summary>
+    public class ModalView : MonoBehaviour
+    {
+        public bool isShown { get; private set; }
+
+        public void Show(bool animated, bool moveToCenter = false, Action finishedCallback = null)
+        {
+            isShown = true;
+            gameObject.SetActive(true);
+            finishedCallback?.Invoke();
+        }
+
+        public void Hide(bool animated, Action finishedCallback = null)
+        {
+            isShown = false;
+            gameObject.SetActive(false);
+            finishedCallback?.Invoke();
+        }
+    }
+
+    /// <summary>A slider with its value as text; the player drags it (if dragging is on) or steps it with its buttons.</summary>
+    public class TextSlider : UnityEngine.UI.Selectable
+    {
+        private bool _enableDragging;
+        private float _value;
+
+        public event Action<TextSlider, float> valueDidChangeEvent;
+
+        public float value
+        {
+            get => _value;
+            set => _value = Accept(value);
+        }
+
+        protected virtual float Accept(float value) => value;
+
+        /// <summary>The stand-in's own: the player drags the slider to a value.</summary>
+        public void Drag(float value)
+        {
+            if (interactable && _enableDragging)
+            {
+                PlayerSet(value);
+            }
+        }
+
+        protected void PlayerSet(float value)
+        {
+            this.value = value;
+            valueDidChangeEvent?.Invoke(this, this.value);
+        }
+    }
+
+    /// <summary>A slider between a minimum and a maximum in a number of steps; its inc and dec buttons move it a step.</summary>
+    public class RangeValuesTextSlider : TextSlider
+    {
+        public float minValue { get; set; }
+
+        public float maxValue { get; set; } = 1f;
+
+        public int numberOfSteps { get; set; }
+
+        public float valueSize { get; set; } = 16f;
+
+        public float separatorSize { get; set; } = 2f;
+
+        private void Awake()
+        {
+            transform.Find("IncButton")?.GetComponent<UnityEngine.UI.Button>()?.onClick.AddListener(() => Step(1));
+            transform.Find("DecButton")?.GetComponent<UnityEngine.UI.Button>()?.onClick.AddListener(() => Step(-1));
+        }
+
+        private float stepSize => numberOfSteps > 1 ? (maxValue - minValue) / (numberOfSteps - 1) : 0f;
+
+        protected override float Accept(float value)
+        {
+            value = Mathf.Clamp(value, minValue, maxValue);
+            return stepSize > 0f ? minValue + (float)Math.Round((value - minValue) / stepSize) * stepSize : value;
+        }
+
+        private void Step(int steps)
+        {
+            if (interactable)
+            {
+                PlayerSet(value + steps * stepSize);
+            }
+        }
+    }
+
     public class ImageView : UnityEngine.UI.Image
     {
     }
@@ -203,6 +293,22 @@ namespace Zenject
 
 namespace Polyglot
 {
+    /// <summary>Keeps a text in the player's language: setting its key sets the text.</summary>
+    public class LocalizedTextMeshProUGUI : MonoBehaviour
+    {
+        private string _key;
+
+        public string Key
+        {
+            get => _key;
+            set
+            {
+                _key = value;
+                GetComponent<TMPro.TMP_Text>().text = Localization.Get(value);
+            }
+        }
+    }
+
     public static class Localization
     {
         private static readonly Dictionary<string, string> _english = new Dictionary<string, string>
@@ -230,6 +336,16 @@ namespace VRUIControls
         }
     }
 
+    /// <summary>Casts the pointer's ray at a canvas; an object in front on a blocking layer stops it.</summary>
+    public class VRGraphicRaycaster : MonoBehaviour
+    {
+        private LayerMask _blockingMask = ~0;
+
+        /// <summary>Whether the ray gets through past an object on the layer given.</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool Raycast(int layerInFront) => (_blockingMask & (1 << layerInFront)) == 0;
+    }
+
     public class VRPointer : MonoBehaviour
     {
         private VRController _leftVRController;
@@ -243,6 +359,15 @@ namespace VRUIControls
             _lastSelectedVrController = right;
         }
     }
+}
+
+/// <summary>A settings control that picks a number from a list.</summary>
+public class FormattedFloatListSettingsValueController : MonoBehaviour
+{
+}
+
+public class CustomFormatRangeValuesSlider : HMUI.RangeValuesTextSlider
+{
 }
 
 public interface IVRPlatformHelper

@@ -1,5 +1,6 @@
 // Stand-in for the game's level data: a level and its difficulty as the level file gives them, the
 // modifiers and practice settings a level is played with, and the beatmap's items in time order.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -105,6 +106,26 @@ public class GameplayModifiers
         songSpeed = songSpeedMul > 1.2f ? SongSpeed.SuperFast : songSpeedMul > 1f ? SongSpeed.Faster : songSpeedMul < 1f ? SongSpeed.Slower : SongSpeed.Normal;
     }
 
+    public GameplayModifiers(EnergyType energyType, bool noFailOn0Energy, bool instaFail, bool failOnSaberClash, EnabledObstacleType enabledObstacleType, bool noBombs, bool fastNotes, bool strictAngles, bool disappearingArrows, SongSpeed songSpeed, bool noArrows, bool ghostNotes, bool proMode, bool zenMode, bool smallCubes)
+    {
+        this.energyType = energyType;
+        this.noFailOn0Energy = noFailOn0Energy;
+        this.instaFail = instaFail;
+        this.failOnSaberClash = failOnSaberClash;
+        this.enabledObstacleType = enabledObstacleType;
+        this.noBombs = noBombs;
+        this.fastNotes = fastNotes;
+        this.strictAngles = strictAngles;
+        this.disappearingArrows = disappearingArrows;
+        this.songSpeed = songSpeed;
+        songSpeedMul = songSpeed switch { SongSpeed.Faster => 1.2f, SongSpeed.SuperFast => 1.5f, SongSpeed.Slower => 0.85f, _ => 1f };
+        this.noArrows = noArrows;
+        this.ghostNotes = ghostNotes;
+        this.proMode = proMode;
+        this.zenMode = zenMode;
+        this.smallCubes = smallCubes;
+    }
+
     public enum EnergyType
     {
         Bar,
@@ -170,22 +191,43 @@ public class PracticeSettings
 
 public abstract class BeatmapDataItem
 {
-    protected BeatmapDataItem(float time)
+    protected BeatmapDataItem(float time, BeatmapDataItemType type)
     {
         this.time = time;
+        this.type = type;
+    }
+
+    public enum BeatmapDataItemType
+    {
+        BeatmapEvent,
+        BeatmapObject
     }
 
     public float time { get; }
+
+    public BeatmapDataItemType type { get; }
 }
 
 public abstract class BeatmapObjectData : BeatmapDataItem
 {
-    protected BeatmapObjectData(float time) : base(time)
+    protected BeatmapObjectData(float time) : base(time, BeatmapDataItemType.BeatmapObject)
     {
     }
 }
 
-public class SpawnRotationBeatmapEventData : BeatmapDataItem
+/// <summary>An event; the one before it of the same kind is linked, and its kind's state before any event is its default.</summary>
+public abstract class BeatmapEventData : BeatmapDataItem
+{
+    protected BeatmapEventData(float time) : base(time, BeatmapDataItemType.BeatmapEvent)
+    {
+    }
+
+    public BeatmapEventData previousSameTypeEventData { get; internal set; }
+
+    public abstract BeatmapEventData GetDefault(BeatmapEventData nodeValue);
+}
+
+public class SpawnRotationBeatmapEventData : BeatmapEventData
 {
     public SpawnRotationBeatmapEventData(float time, float rotation) : base(time)
     {
@@ -193,21 +235,28 @@ public class SpawnRotationBeatmapEventData : BeatmapDataItem
     }
 
     public float rotation { get; }
+
+    public override BeatmapEventData GetDefault(BeatmapEventData nodeValue) => new SpawnRotationBeatmapEventData(0f, 0f);
 }
 
 public interface IReadonlyBeatmapData
 {
-    IEnumerable<BeatmapDataItem> allBeatmapDataItems { get; }
+    LinkedList<BeatmapDataItem> allBeatmapDataItems { get; }
 }
 
 public class BeatmapData : IReadonlyBeatmapData
 {
-    private readonly List<BeatmapDataItem> _items;
-
     internal BeatmapData(IEnumerable<BeatmapDataItem> items)
     {
-        _items = items.OrderBy(item => item.time).ToList();
+        allBeatmapDataItems = new LinkedList<BeatmapDataItem>(items.OrderBy(item => item.time));
+        Dictionary<Type, BeatmapEventData> previous = new Dictionary<Type, BeatmapEventData>();
+        foreach (BeatmapEventData eventData in allBeatmapDataItems.OfType<BeatmapEventData>())
+        {
+            previous.TryGetValue(eventData.GetType(), out BeatmapEventData before);
+            eventData.previousSameTypeEventData = before;
+            previous[eventData.GetType()] = eventData;
+        }
     }
 
-    public IEnumerable<BeatmapDataItem> allBeatmapDataItems => _items;
+    public LinkedList<BeatmapDataItem> allBeatmapDataItems { get; }
 }

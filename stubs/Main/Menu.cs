@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using HMUI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Zenject;
 
@@ -280,6 +281,26 @@ public class PlatformLeaderboardsModel : MonoBehaviour
     }
 }
 
+/// <summary>The levels screen of solo play; the results' restart button plays the level again.</summary>
+public class SoloFreePlayFlowCoordinator : FlowCoordinator
+{
+    internal void Init(ResultsViewController resultsViewController) => resultsViewController.restartButtonPressedEvent += HandleResultsViewControllerRestartButtonPressed;
+
+    public void HandleResultsViewControllerRestartButtonPressed(ResultsViewController resultsViewController)
+    {
+        if (isActivated)
+        {
+            resultsViewController.Deactivate(true);
+            Game.PlayLastLevel();
+        }
+    }
+}
+
+/// <summary>The levels screen of party play, which the stand-in's player does not open.</summary>
+public class PartyFreePlayFlowCoordinator : SoloFreePlayFlowCoordinator
+{
+}
+
 public static class ScoreFormatter
 {
     public static string Format(int score) => score.ToString("N0", CultureInfo.InvariantCulture).Replace(',', ' ');
@@ -349,6 +370,8 @@ public class ResultsViewController : ViewController
     private GameObject _failedBannerGo;
     private GameObject _clearedPanel;
     private GameObject _newHighScoreText;
+    private Button _restartButton;
+    private GameObject _resultEnvironmentGo;
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
     private bool _newHighScore;
@@ -363,7 +386,15 @@ public class ResultsViewController : ViewController
         _failedBannerGo = NewBanner("FailedBanner", "Level Failed");
         _clearedPanel = NewChild("ClearedPanel", transform);
         _newHighScoreText = NewText("NewHighScoreText").gameObject;
+        _restartButton = new GameObject("RestartButton", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        _restartButton.transform.SetParent(transform);
+        ((RectTransform)_restartButton.transform).sizeDelta = new Vector2(36f, 10f);
+        NewChild("Text", _restartButton.transform).AddComponent<CurvedTextMeshPro>().text = "Restart";
+        _restartButton.onClick.AddListener(() => restartButtonPressedEvent?.Invoke(this));
+        _resultEnvironmentGo = NewChild("ResultEnvironment", null);
     }
+
+    public event Action<ResultsViewController> restartButtonPressedEvent;
 
     public void Init(LevelCompletionResults levelCompletionResults, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
     {
@@ -374,13 +405,17 @@ public class ResultsViewController : ViewController
 
     protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
     {
+        _resultEnvironmentGo.SetActive(true);
         SetDataToUI();
         GameObject banner = _clearedBannerGo.activeSelf ? _clearedBannerGo : _failedBannerGo;
         Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
     }
 
+    /// <summary>Takes down the scenery shown behind the results.</summary>
+    private void DisableResultEnvironmentController() => _resultEnvironmentGo.SetActive(false);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SetDataToUI()
+    public void SetDataToUI()
     {
         bool cleared = _levelCompletionResults.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared;
         _clearedBannerGo.SetActive(cleared);
@@ -410,4 +445,13 @@ public class ResultsViewController : ViewController
         NewChild("Text", banner.transform).AddComponent<CurvedTextMeshPro>().text = text;
         return banner;
     }
+}
+
+public static class FloatExtensions
+{
+    /// <summary>The whole minutes of a time in seconds.</summary>
+    public static int Minutes(this float time) => (int)(time / 60f);
+
+    /// <summary>The seconds of a time past its whole minutes.</summary>
+    public static int Seconds(this float time) => (int)(time % 60f);
 }

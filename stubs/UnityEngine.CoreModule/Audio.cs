@@ -24,6 +24,8 @@ namespace UnityEngine
 
         public float pitch { get; set; } = 1f;
 
+        public float volume { get; set; } = 1f;
+
         public float time { get; set; }
 
         public bool isPlaying { get; private set; }

@@ -163,6 +163,11 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>Waits for the next physics step; the stand-in has one per frame.</summary>
+    public sealed class WaitForFixedUpdate : YieldInstruction
+    {
+    }
+
     /// <summary>A wait that is stepped as a nested enumerator: it yields while keepWaiting.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {

@@ -41,6 +41,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The stand-in destroys at once either way.</summary>
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component component ? component.gameObject : target as GameObject;
@@ -51,6 +54,16 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        public static GameObject Instantiate(GameObject original) => original.Clone(null);
+
+        /// <summary>A copy of the component's object, its children and components, under parent; the copy's own component is returned.</summary>
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Component
+        {
+            Component[] components = original.gameObject.GetComponents<Component>();
+            GameObject clone = original.gameObject.Clone(parent);
+            return (T)clone.GetComponents<Component>()[Array.IndexOf(components, original)];
+        }
 
         /// <summary>The live objects of a type, leaving out components and objects that are inactive.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object => LiveObjects.objects.OfType<T>()
@@ -85,16 +98,102 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, false)
+        {
+        }
+
+        /// <summary>A UI object (given typeof(RectTransform)) gets a RectTransform as its transform, as in Unity.</summary>
+        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
+        {
+            foreach (Type type in components.Where(t => t != typeof(RectTransform)))
+            {
+                AddComponent(type);
+            }
+        }
+
+        private GameObject(string name, bool rectTransform)
         {
             this.name = name;
-            transform = new Transform { gameObject = this };
+            transform = rectTransform ? new RectTransform { gameObject = this } : new Transform { gameObject = this };
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
         }
 
         public Transform transform { get; }
+
+        /// <summary>
+        /// Copies this object with its children under parent: each component's fields are copied, references into
+        /// the copied objects point at their copies, lists are copied, and events start without listeners, as
+        /// Unity's Instantiate does; the copy wakes once it is whole.
+        /// </summary>
+        internal GameObject Clone(Transform parent)
+        {
+            Dictionary<Object, Object> copies = new Dictionary<Object, Object>();
+            GameObject clone = CopyTree(parent, copies, name + "(Clone)");
+            foreach (KeyValuePair<Object, Object> pair in copies.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
+            {
+                if (pair.Key is Behaviour behaviour)
+                {
+                    ((Behaviour)pair.Value).enabled = behaviour.enabled;
+                }
+                for (Type type = pair.Key.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    {
+                        field.SetValue(pair.Value, CopyValue(field.GetValue(pair.Key), copies));
+                    }
+                }
+            }
+            clone.SetActive(_activeSelf);
+            return clone;
+        }
+
+        private GameObject CopyTree(Transform parent, Dictionary<Object, Object> copies, string cloneName)
+        {
+            GameObject clone = new GameObject(cloneName, transform is RectTransform);
+            clone._activeSelf = false;
+            clone.tag = tag;
+            clone.transform.SetParent(parent);
+            clone.transform.localPosition = transform.localPosition;
+            clone.transform.localRotation = transform.localRotation;
+            clone.transform.localScale = transform.localScale;
+            copies[this] = clone;
+            copies[transform] = clone.transform;
+            foreach (Component component in GetComponents<Component>().Where(c => !(c is Transform)))
+            {
+                Component copy = (Component)Activator.CreateInstance(component.GetType(), true);
+                copy.gameObject = clone;
+                clone._components.Add(copy);
+                copies[component] = copy;
+            }
+            foreach (Transform child in transform.children.ToArray())
+            {
+                GameObject childClone = child.gameObject.CopyTree(clone.transform, copies, child.name);
+                childClone._activeSelf = child.gameObject._activeSelf;
+            }
+            return clone;
+        }
+
+        private static object CopyValue(object value, Dictionary<Object, Object> copies)
+        {
+            switch (value)
+            {
+                case Object obj when copies.TryGetValue(obj, out Object copy):
+                    return copy;
+                case Events.UnityEvent unityEvent:
+                    return Activator.CreateInstance(unityEvent.GetType(), true);
+                case IList list when value.GetType().IsGenericType:
+                    IList copied = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (object item in list)
+                    {
+                        copied.Add(CopyValue(item, copies));
+                    }
+                    return copied;
+                default:
+                    return value;
+            }
+        }
 
         public string tag { get; set; } = "Untagged";
 
@@ -297,6 +396,12 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(localScale, point);
 
         /// <summary>A descendant by name, or by a path of names ("A/B").</summary>
@@ -334,6 +439,20 @@ namespace UnityEngine
                 gameObject.sceneOf = parent.gameObject.scene;
             }
         }
+    }
+
+    /// <summary>The transform of a UI object: its place in its parent's rectangle.</summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; }
+
+        public Vector2 anchorMax { get; set; }
+
+        public Vector2 sizeDelta { get; set; }
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition { get; set; }
     }
 
     internal static class LiveObjects

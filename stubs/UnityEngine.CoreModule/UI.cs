@@ -46,9 +46,23 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
     }
 
+    public class LayoutElement : UIBehaviour
+    {
+        public float preferredWidth { get; set; } = -1f;
+    }
+
     public class Button : Selectable
     {
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        /// <summary>The stand-in's own: the player presses the button, which only a shown, interactable button takes.</summary>
+        public void Press()
+        {
+            if (interactable && isActiveAndEnabled)
+            {
+                onClick.Invoke();
+            }
+        }
 
         public class ButtonClickedEvent : UnityEvent
         {

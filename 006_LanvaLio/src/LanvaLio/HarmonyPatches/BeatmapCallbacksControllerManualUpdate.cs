@@ -38,7 +38,8 @@ namespace LanvaLio.HarmonyPatches
                 foreach (KeyValuePair<float, CallbacksInTime> pair in ____callbacksInTimes)
                 {
                     CallbacksInTime callbacksInTime = pair.Value;
-                    for (LinkedListNode<BeatmapDataItem> linkedListNode = callbacksInTime.lastProcessedNode?.Next ??
+                    // After the last item there is nothing more to hand over; only no item processed yet starts at the first.
+                    for (LinkedListNode<BeatmapDataItem> linkedListNode = callbacksInTime.lastProcessedNode != null ? callbacksInTime.lastProcessedNode.Next :
                                                                           ____beatmapData.allBeatmapDataItems.First;
                          linkedListNode != null; linkedListNode = linkedListNode.Next)
                     {
