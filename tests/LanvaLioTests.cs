@@ -138,4 +138,119 @@ public class LanvaLioTests
         // The last 1.8 s of the song take twice as long.
         Assert.Equal(3.6f, finishedAt - resumedAt, 1);
     }
+
+    [Fact]
+    public void TheABLoopPlaysTheSectionAgainUntilSwitchedOff()
+    {
+        using HostRun host = new HostRun();
+        LevelCompletionResults results = PlayPausing(host, Level, () =>
+        {
+            SwitchRewinderOn();
+            Control<ToggleSetting>("repeatCheckBox").Value = true;
+            Control<Button>("back1000msButton").Press();
+            Control<Button>("repeatFromButton").Press();
+            Control<Button>("forward1000msButton").Press();
+            Control<Button>("repeatToButton").Press();
+            int loops = 0;
+            float last = SongTime;
+            Later.EachFrame(() =>
+            {
+                loops += SongTime < last - 0.5f ? 1 : 0;
+                last = SongTime;
+                if (loops == 2)
+                {
+                    Control<ToggleSetting>("repeatCheckBox").Value = false;
+                }
+                return loops == 2;
+            });
+        });
+        // Once through to 2.2 s, twice more from 1.2 s to 2.2 s, then from 1.2 s to the end.
+        Assert.Equal(3 + 2 + 3, results.goodCutsCount);
+    }
+
+    [Fact]
+    public void AFailedLevelIsReviewedFromJustBeforeTheFailWithTheRewinderOnAndNoFail()
+    {
+        using HostRun host = new HostRun();
+        LevelCompletionResults failed = host.Play("{ \"songLength\": 4, \"notes\": [ { \"time\": 1, \"player\": \"miss\" }, { \"time\": 1.5, \"player\": \"miss\" }, { \"time\": 2, \"player\": \"miss\" }, { \"time\": 2.5, \"player\": \"miss\" }, { \"time\": 3, \"player\": \"miss\" } ] }");
+        Assert.Equal(LevelCompletionResults.LevelEndStateType.Failed, failed.levelEndStateType);
+        Button review = Resources.FindObjectsOfTypeAll<Button>().Single(b => b.name == "RestartButton(Clone)" && b.isActiveAndEnabled);
+        Assert.Equal("Review with Rewinder at 0:02", review.GetComponentInChildren<HMUI.CurvedTextMeshPro>(true).text);
+
+        float pausedAt = 0f;
+        bool rewinderOn = false;
+        Action continueFromReview = () =>
+        {
+            pausedAt = SongTime;
+            rewinderOn = Control<ToggleSetting>("rewinderEnabledCheckBox").Value;
+            BeatSaber.pauseMenuManager.ContinueButtonPressed();
+        };
+        BeatSaber.didPauseEvent += continueFromReview;
+        try
+        {
+            review.Press();
+        }
+        finally
+        {
+            BeatSaber.didPauseEvent -= continueFromReview;
+        }
+        Assert.InRange(pausedAt, failed.endSongTime - 0.2f, failed.endSongTime - 0.1f);
+        Assert.True(rewinderOn);
+        // No fail while rewinding: the level plays to its end, and is reported failed as submission is off.
+        Assert.Equal(LevelCompletionResults.LevelEndStateType.Cleared, BeatSaber.levelEndStateType);
+        Assert.Equal(LevelCompletionResults.LevelEndStateType.Failed, BeatSaber.levelCompletionResults.levelEndStateType);
+        Assert.Equal(new[] { "LanvaLio" }, BeatSaber.submissionDisabledMods);
+    }
+
+    [Fact]
+    public void ALevelThatTurnsTheTrackCannotBeRewoundUnlessRestrictionsAreOff()
+    {
+        using HostRun host = new HostRun();
+        string turning = Level.Replace("\"obstacles\"", "\"rotations\": [ { \"time\": 0.5, \"rotation\": 90 } ], \"obstacles\"");
+        bool[] seen = null;
+        LevelCompletionResults results = PlayPausing(host, turning, () =>
+        {
+            bool interactable = Control<ToggleSetting>("rewinderEnabledCheckBox").interactable;
+            bool told = Control<TMPro.TextMeshProUGUI>("notSupportRotationMapText").gameObject.activeSelf;
+            SwitchRewinderOn();
+            seen = new[] { interactable, told, Control<Button>("back1000msButton").interactable };
+        });
+        Assert.Equal(new[] { false, true, false }, seen);
+        Assert.False(BeatSaber.submissionDisabled);
+        Assert.Equal(LevelCompletionResults.LevelEndStateType.Cleared, results.levelEndStateType);
+
+        MenuButtons.instance.Click("LanvaLio");
+        Control<ToggleSetting>("disableRestrictions").Value = true;
+        try
+        {
+            PlayPausing(host, turning, () =>
+            {
+                SwitchRewinderOn();
+                seen = new[] { Control<Button>("back1000msButton").interactable };
+            });
+        }
+        finally
+        {
+            MenuButtons.instance.Click("LanvaLio");
+            Control<ToggleSetting>("disableRestrictions").Value = false;
+        }
+        Assert.Equal(new[] { true }, seen);
+        Assert.True(BeatSaber.submissionDisabled);
+    }
+
+    /// <summary>Runs a step each frame in the level until it says it is done.</summary>
+    private class Later : MonoBehaviour
+    {
+        private Func<bool> _step;
+
+        public static void EachFrame(Func<bool> step) => new GameObject("Later").AddComponent<Later>()._step = step;
+
+        private void Update()
+        {
+            if (_step != null && _step())
+            {
+                _step = null;
+            }
+        }
+    }
 }
