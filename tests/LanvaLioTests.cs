@@ -238,6 +238,147 @@ public class LanvaLioTests
         Assert.True(BeatSaber.submissionDisabled);
     }
 
+    [Fact]
+    public void AThumbstickScrubsTheSongWhilePaused()
+    {
+        using HostRun host = new HostRun();
+        float pausedAt = 0f, scrubbedTo = 0f;
+        try
+        {
+            PlayPausing(host, Level.Replace("\"after\": 0.5", "\"after\": 1"), () =>
+            {
+                SwitchRewinderOn();
+                pausedAt = SongTime;
+                Input.SetAxis("VerticalLeftHand", -1f);
+                int frames = 0;
+                Later.EachFrame(() =>
+                {
+                    if (++frames < 45)
+                    {
+                        return false;
+                    }
+                    Input.SetAxis("VerticalLeftHand", 0f);
+                    scrubbedTo = SongTime;
+                    return true;
+                });
+            });
+        }
+        finally
+        {
+            Input.SetAxis("VerticalLeftHand", 0f);
+        }
+        // Half a second at the rewind key's speed of 2.
+        Assert.Equal(pausedAt - 1f, scrubbedTo, 1);
+    }
+
+    [Fact]
+    public void TheFreezeKeyStopsAndRestartsTheSongDuringPlay()
+    {
+        using HostRun host = new HostRun();
+        MenuButtons.instance.Click("LanvaLio");
+        Control<ListSetting>("pauseKey").Value = 5;
+        float[] seen = new float[2];
+        Action freezeLater = () =>
+        {
+            int frame = 0;
+            Later.EachFrame(() =>
+            {
+                frame++;
+                Input.SetAxis("Oculus_CrossPlatform_PrimaryIndexTrigger", frame == 1 || frame == 40 ? 1f : 0f);
+                if (frame == 5)
+                {
+                    seen[0] = SongTime;
+                }
+                if (frame == 35)
+                {
+                    seen[1] = SongTime;
+                }
+                return frame == 45;
+            });
+        };
+        BeatSaber.pauseDidResumeEvent += freezeLater;
+        LevelCompletionResults results;
+        try
+        {
+            results = PlayPausing(host, Level, SwitchRewinderOn);
+        }
+        finally
+        {
+            BeatSaber.pauseDidResumeEvent -= freezeLater;
+            Input.SetAxis("Oculus_CrossPlatform_PrimaryIndexTrigger", 0f);
+            MenuButtons.instance.Click("LanvaLio");
+            Control<ListSetting>("pauseKey").Value = 0;
+        }
+        Assert.True(seen[0] > 2.2f);
+        Assert.Equal(seen[0], seen[1]);
+        Assert.Equal(4, results.goodCutsCount);
+    }
+
+    [Fact]
+    public void ThePlayersRecordedPosesAreShownAtTheTimeSteppedTo()
+    {
+        using HostRun host = new HostRun();
+        Transform head = null;
+        Action track = () =>
+        {
+            head = BeatSaber.gameplayGameObject.transform.Find("Head");
+            // The player leans and swings as the song goes on: each is at x = song time.
+            Later.EachFrame(() =>
+            {
+                head.position = new Vector3(SongTime, 1.7f, 0f);
+                BeatSaber.saberManager.leftSaber.transform.position = new Vector3(SongTime, 1f, 0.5f);
+                return BeatSaber.inPause;
+            });
+        };
+        Vector3 shownHead = default, shownSaber = default;
+        BeatSaber.gameSceneLoadedEvent += track;
+        try
+        {
+            PlayPausing(host, Level, () =>
+            {
+                SwitchRewinderOn();
+                Control<Button>("back1000msButton").Press();
+                Later.EachFrame(() =>
+                {
+                    shownHead = BeatSaber.playerTransforms.headWorldPos;
+                    shownSaber = BeatSaber.saberManager.leftSaber.transform.position;
+                    return true;
+                });
+            });
+        }
+        finally
+        {
+            BeatSaber.gameSceneLoadedEvent -= track;
+        }
+        Assert.Equal(1.2f, shownHead.x, 1);
+        Assert.Equal(1.2f, shownSaber.x, 1);
+        Assert.Equal(1f, shownSaber.y, 3);
+    }
+
+    [Fact]
+    public void APracticeLevelStartsWithTheRewinderOnWhenSoSetAndTheUIIsNotBlockedByTheTrack()
+    {
+        using HostRun host = new HostRun();
+        MenuButtons.instance.Click("LanvaLio");
+        Control<ToggleSetting>("autoEnableOnPractice").Value = true;
+        bool[] seen = null;
+        try
+        {
+            PlayPausing(host, Level.Replace("\"songLength\"", "\"practice\": true, \"songLength\""), () =>
+            {
+                VRUIControls.VRGraphicRaycaster raycaster = new GameObject("Raycaster").AddComponent<VRUIControls.VRGraphicRaycaster>();
+                seen = new[] { Control<ToggleSetting>("rewinderEnabledCheckBox").Value, raycaster.Raycast(Layers.Obstacle), raycaster.Raycast(Layers.UI) };
+            });
+        }
+        finally
+        {
+            MenuButtons.instance.Click("LanvaLio");
+            Control<ToggleSetting>("autoEnableOnPractice").Value = false;
+        }
+        Assert.Equal(new[] { true, true, false }, seen);
+        Assert.True(BeatSaber.submissionDisabled);
+    }
+
     /// <summary>Runs a step each frame in the level until it says it is done.</summary>
     private class Later : MonoBehaviour
     {

@@ -70,7 +70,7 @@ public static class Game
         _results = null;
         CustomBeatmapLevel level = _beatmapLevel;
         CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
-        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
+        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, _level.practice ? new PracticeSettings() : null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
         _standardLevelSetupData.Finish(_results);
@@ -188,6 +188,8 @@ public class LevelFile
     public float songLength;
     public float songSpeed = 1f;
     public BeatmapDifficulty difficulty = BeatmapDifficulty.Expert;
+    /// <summary>Played from the practice screen.</summary>
+    public bool practice;
     public List<Note> notes = new List<Note>();
     public List<Obstacle> obstacles = new List<Obstacle>();
     public List<Rotation> rotations = new List<Rotation>();
