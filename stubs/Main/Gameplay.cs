@@ -1,5 +1,6 @@
 // Stand-in for the game's gameplay classes, plain: the installer that sets a level up, the song clock, the
-// notes and their cut or miss, the energy bar and the level's results. Patched methods are NoInlining.
+// notes, walls and arcs and the manager that spawns and despawns them, the energy bar and the level's results.
+// Patched methods are NoInlining.
 using System;
 using System.Collections.Generic;
 using System.Linq;

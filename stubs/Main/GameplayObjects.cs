@@ -1,5 +1,6 @@
 // Stand-in for the game's other gameplay objects, plain: score and combo, the pause controller and its menu,
-// the player's head, the sabers, and the effect spawners and HUD parts that the mods look up by type.
+// the player's head, the sabers, the beatmap callbacks and the spawn controller, cut sounds, debris, audio
+// effects, and the effect spawners and HUD parts that the mods look up by type.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
-// Stand-in for the game's UI framework (HMUI: view controllers, flow coordinators, curved texts, images), its
-// VR input (VRUIControls, VRController, haptics), Zenject's container and Polyglot's localisation, plain:
-// presenting a flow coordinator activates its views, as the game's screen system does; nothing is drawn.
+// Stand-in for the game's UI framework (HMUI: view controllers, flow coordinators, curved texts, images,
+// modal views, sliders), its VR input (VRUIControls, VRController, haptics), Zenject's container and
+// Polyglot's localisation, plain: presenting a flow coordinator activates its views, as the game's screen
+// system does; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;

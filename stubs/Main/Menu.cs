@@ -1,6 +1,6 @@
 // Stand-in for the game's boot and menu parts, plain: the scene transitions (GameScenesManager), the level
 // setup data a level starts from, the player's data and high scores, the leaderboard model, the menu's
-// flow coordinator, and the results screen shown when a level ends.
+// flow coordinator, the solo free-play screen, and the results screen shown when a level ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,5 @@
-// Stand-in for Unity's vectors, quaternions, colours and Mathf: structs with public fields and real maths.
+// Stand-in for Unity's vectors, quaternions, colours, poses, layer masks and Mathf: structs with public fields
+// and real maths.
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.CoreModule (Object, ScriptableObject, GameObject, Component, Transform, Resources): the
-// object model that the mods rely on, plain. A destroyed object compares equal to null.
+// object model that the mods rely on, plain. A destroyed object compares equal to null; Instantiate copies an object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
