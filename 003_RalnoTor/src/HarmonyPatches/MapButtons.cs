@@ -4,7 +4,6 @@ using BeatSaberMarkupLanguage.Parser;
 using BeatSaberMarkupLanguage.ViewControllers;
 using HMUI;
 using HarmonyLib;
-using RalnoTor.Gameplay;
 using System;
 using UnityEngine;
 

@@ -89,8 +89,8 @@ namespace RalnoTor.HarmonyPatches
 
         internal static void Unpatch()
         {
-            // This does nothing unless Patch has succeeded.
-            if (harmony != null && isPatched == true)
+            // This does nothing unless Patch or PatchCustomNotesMod has succeeded.
+            if (harmony != null && (isPatched || isCustomNotePatched))
             {
                 try
                 {
@@ -98,6 +98,7 @@ namespace RalnoTor.HarmonyPatches
                     // This also removes the custom-note patches, since they share the same id.
                     harmony.UnpatchSelf();
                     isPatched = false;
+                    isCustomNotePatched = false;
                 }
                 catch (Exception e1)
                 {
