@@ -456,37 +456,37 @@ namespace RalnoTor
             "\r\n\r\nなにゴスクエア is licensed under the SIL Open Font License 1.1.\r\nCopyright (c) Sample Font Studio\r\nhttps://fonts.example/\r\n";
 
         /// <summary>
-        /// On .NET Framework, Process.Start with a URL opens it in the default browser through the
-        /// shell.
+        /// With UseShellExecute, Process.Start hands the URL to the shell, which opens the default
+        /// browser.
         /// </summary>
         [UIAction("OnTwitterLinkClick")]
         private void OnTwitterLinkClick()
         {
-            Process.Start("https://social.example/creator");
+            Process.Start(new ProcessStartInfo("https://social.example/creator") { UseShellExecute = true });
         }
 
         [UIAction("OnYouTubeLinkClick")]
         private void OnYouTubeLinkClick()
         {
-            Process.Start("https://video.example/creator");
+            Process.Start(new ProcessStartInfo("https://video.example/creator") { UseShellExecute = true });
         }
 
         [UIAction("OnModsLinkClick")]
         private void OnModsLinkClick()
         {
-            Process.Start("https://fanclub.example/posts/1804299");
+            Process.Start(new ProcessStartInfo("https://fanclub.example/posts/1804299") { UseShellExecute = true });
         }
 
         [UIAction("OnFanboxLinkClick")]
         private void OnFanboxLinkClick()
         {
-            Process.Start("https://fanclub.example/");
+            Process.Start(new ProcessStartInfo("https://fanclub.example/") { UseShellExecute = true });
         }
 
         [UIAction("OnPatreonLinkClick")]
         private void OnPatreonLinkClick()
         {
-            Process.Start("https://support.example/creator");
+            Process.Start(new ProcessStartInfo("https://support.example/creator") { UseShellExecute = true });
         }
     }
 }
