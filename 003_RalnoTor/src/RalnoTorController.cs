@@ -47,6 +47,8 @@ namespace RalnoTor
         /// </summary>
         private LevelCompletionResults _results;
         private bool _newHighScore;
+        private ResultsViewController _resultsViewController;
+        private LevelCompletionResults _shownResults;
 
         private void Awake()
         {
@@ -81,6 +83,38 @@ namespace RalnoTor
             {
                 _songProgress.rectTransform.anchorMax = new Vector2(_audioSource.time / _audioSource.clip.length, 0.03f);
             }
+            UpdateResults();
+        }
+
+        /// <summary>
+        /// Switches to the results music when new results are shown after a level that ended by
+        /// itself (a quit or restart shows none), and back to the menu music when they are closed.
+        /// </summary>
+        private void UpdateResults()
+        {
+            if (!_inMenu || _resultsViewController == null)
+            {
+                return;
+            }
+            if (_resultsViewController.isActivated)
+            {
+                var results = _resultsViewController.GetField<LevelCompletionResults, ResultsViewController>("_levelCompletionResults");
+                if (results != _shownResults)
+                {
+                    _shownResults = results;
+                    if (PrepareLevelCompletionResultsFillLevelCompletionResults.lastLevelEndAction == LevelCompletionResults.LevelEndAction.None)
+                    {
+                        _results = results;
+                        _newHighScore = _resultsViewController.GetField<bool, ResultsViewController>("_newHighScore");
+                        UpdateMusic();
+                    }
+                }
+            }
+            else if (_results != null)
+            {
+                _results = null;
+                UpdateMusic();
+            }
         }
 
         private void OnActiveSceneChanged(Scene previous, Scene next)
@@ -100,38 +134,11 @@ namespace RalnoTor
             LoadEnvironment();
             if (_inMenu)
             {
+                _resultsViewController = Resources.FindObjectsOfTypeAll<ResultsViewController>().FirstOrDefault();
+                _shownResults = _resultsViewController?.GetField<LevelCompletionResults, ResultsViewController>("_levelCompletionResults");
                 AddMusicButtons();
                 UpdateMusic();
-                if (previous.name == gameSceneName)
-                {
-                    StartCoroutine(WaitForResults());
-                }
             }
-        }
-
-        /// <summary>
-        /// The results screen is shown after the menu loads; a quit or restart shows none.
-        /// </summary>
-        private IEnumerator WaitForResults()
-        {
-            yield return null;
-            var resultsViewController = Resources.FindObjectsOfTypeAll<ResultsViewController>().FirstOrDefault(x => x.isActiveAndEnabled);
-            if (resultsViewController == null || PrepareLevelCompletionResultsFillLevelCompletionResults.lastLevelEndAction != LevelCompletionResults.LevelEndAction.None)
-            {
-                yield break;
-            }
-            _results = resultsViewController.GetField<LevelCompletionResults, ResultsViewController>("_levelCompletionResults");
-            _newHighScore = resultsViewController.GetField<bool, ResultsViewController>("_newHighScore");
-            resultsViewController.continueButtonPressedEvent -= OnResultsContinue;
-            resultsViewController.continueButtonPressedEvent += OnResultsContinue;
-            UpdateMusic();
-        }
-
-        private void OnResultsContinue(ResultsViewController resultsViewController)
-        {
-            resultsViewController.continueButtonPressedEvent -= OnResultsContinue;
-            _results = null;
-            UpdateMusic();
         }
 
         /// <summary>
@@ -309,11 +316,11 @@ namespace RalnoTor
                 gameObject.SetActive(true);
             }
             _hiddenObjects.Clear();
-            if (_environmentScene != null)
+            if (_environmentScene != null && SceneManager.GetSceneByName(_environmentScene).isLoaded)
             {
-                SceneManager.UnloadSceneAsync(_environmentScene);
-                _environmentScene = null;
+                SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName(_environmentScene));
             }
+            _environmentScene = null;
         }
 
         private void Hide(GameObject gameObject)

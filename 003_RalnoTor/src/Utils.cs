@@ -1,5 +1,5 @@
 using BeatSaberMarkupLanguage;
-using BeatSaberMarkupLanguage.Utilities;
+using static BeatSaberMarkupLanguage.Utilities;
 using HMUI;
 using IPA.Utilities;
 using System;

@@ -335,6 +335,13 @@ namespace BeatSaberMarkupLanguage
 
     public static class Utilities
     {
+        public static class ImageResources
+        {
+            private static Material _noGlowMat;
+
+            public static Material NoGlowMat => _noGlowMat ??= new Material(Shader.Find("UI/Default NoGlow")) { name = "UINoGlow" };
+        }
+
         public static string GetResourceContent(Assembly assembly, string resource)
         {
             using Stream stream = assembly.GetManifestResourceStream(resource) ?? throw new FileNotFoundException($"{assembly.GetName().Name} holds no resource {resource}");

@@ -9,6 +9,7 @@ using BeatSaberMarkupLanguage.Attributes;
 using BeatSaberMarkupLanguage.Parser;
 using HMUI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace BeatSaberMarkupLanguage.ViewControllers
 {
@@ -63,5 +64,11 @@ namespace BeatSaberMarkupLanguage
 
         public static void DismissFlowCoordinator(this FlowCoordinator parent, FlowCoordinator flowCoordinator, Action finishedCallback = null, ViewController.AnimationDirection animationDirection = ViewController.AnimationDirection.Horizontal, bool immediately = false)
             => parent.DismissFlowCoordinator(flowCoordinator, finishedCallback, animationDirection, immediately);
+
+        public static void SetButtonText(this Button button, string text) => button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = text;
+
+        public static void SetButtonTextSize(this Button button, float fontSize) => button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).fontSize = fontSize;
+
+        public static void ToggleWordWrapping(this Button button, bool enableWordWrapping) => button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).enableWordWrapping = enableWordWrapping;
     }
 }

@@ -1,8 +1,9 @@
-// Stand-in for the mod loader's utilities: the game's version and user-data folder, the version type the mods
-// compare, and the main-thread scheduler.
+// Stand-in for the mod loader's utilities: the game's version, folder and user-data folder, the version type the
+// mods compare, field access by name, and the main-thread scheduler.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 
 namespace IPA.Utilities
@@ -12,7 +13,33 @@ namespace IPA.Utilities
         /// <summary>The version of the game stand-in.</summary>
         public static AlmostVersion GameVersion { get; set; } = new AlmostVersion("1.29.4");
 
-        public static string UserDataPath => Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+        public static string UserDataPath => Path.Combine(InstallPath, "UserData");
+
+        /// <summary>The game's folder: the working folder.</summary>
+        public static string InstallPath => Directory.GetCurrentDirectory();
+    }
+
+    /// <summary>Reads and writes an object's fields by name, private ones included.</summary>
+    public static class ReflectionUtil
+    {
+        private const BindingFlags AnyField = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public static void SetField<TTarget, TValue>(this TTarget obj, string fieldName, TValue value) where TTarget : class => Field(typeof(TTarget), fieldName).SetValue(obj, value);
+
+        public static TField GetField<TField, TTarget>(this TTarget obj, string fieldName) where TTarget : class => (TField)Field(typeof(TTarget), fieldName).GetValue(obj);
+
+        private static FieldInfo Field(Type type, string fieldName)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(fieldName, AnyField | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(type.Name, fieldName);
+        }
     }
 
     /// <summary>A version such as "1.29.4"; missing parts count as 0.</summary>

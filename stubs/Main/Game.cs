@@ -27,6 +27,7 @@ public static class Game
     private static PlayerDataModel _playerDataModel;
     private static LevelFile _level;
     private static LevelCompletionResults _results;
+    private static readonly string[] _environments = { "Default", "Origins", "Fall Out Boy" };
 
     static Game()
     {
@@ -34,6 +35,10 @@ public static class Game
         SceneManager.SetSceneContents("PCInit", BuildProjectContext);
         SceneManager.SetSceneContents("MainMenu", BuildMenu);
         SceneManager.SetSceneContents("GameCore", BuildGameCore);
+        foreach (string environment in _environments)
+        {
+            SceneManager.SetSceneContents(environment.Replace(" ", "") + "Environment", () => NewObject(environment.Replace(" ", "") + "Environment"));
+        }
     }
 
     public static MainFlowCoordinator mainFlowCoordinator { get; private set; }
@@ -114,7 +119,27 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
+        GameObject environmentCore = NewObject("MenuEnvironmentCore");
+        NewObject("Floor", NewObject("DefaultMenuEnvironment", environmentCore.transform).transform);
+        GameObject notes = NewObject("Notes", environmentCore.transform);
+        foreach (string note in new[] { "Note", "Note", "LevitatingNote", "LevitatingNote" })
+        {
+            NewObject(note, notes.transform);
+        }
+        EnvironmentsListSO environments = ScriptableObject.CreateInstance<EnvironmentsListSO>();
+        environments.environmentInfos = _environments.Select(name =>
+        {
+            EnvironmentInfoSO info = ScriptableObject.CreateInstance<EnvironmentInfoSO>();
+            info.environmentName = name == "Default" ? "The First" : name;
+            info.sceneInfo = ScriptableObject.CreateInstance<SceneInfo>();
+            info.sceneInfo.sceneName = name.Replace(" ", "") + "Environment";
+            return info;
+        }).ToArray();
         GameObject screens = NewObject("ScreenSystem");
+        NewObject("EnvironmentOverrideSettingsPanel", screens.transform).AddComponent<EnvironmentOverrideSettingsPanelController>().Init(environments);
+        LevelCollectionViewController levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
+        levelCollection.Init(NewObject("SongPreviewPlayer").AddComponent<SongPreviewPlayer>());
+        levelCollection.gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);

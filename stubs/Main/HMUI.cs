@@ -181,6 +181,8 @@ namespace HMUI
 
     public class ImageView : UnityEngine.UI.Image
     {
+        private float _skew = 0.18f;
+        private bool _gradient;
     }
 }
 

@@ -1,6 +1,7 @@
 // Stand-in for the game's boot and menu parts, plain: the scene transitions (GameScenesManager), the level
 // setup data a level starts from, the player's data and high scores, the leaderboard model, the menu's
-// flow coordinator, and the results screen shown when a level ends.
+// flow coordinator, its buttons, the environments, the level list with its song preview, and the results
+// screen shown when a level ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +11,7 @@ using HMUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Zenject;
 
 /// <summary>Moves between the menu and a level: tells who listens when a transition starts and when it is done.</summary>
@@ -308,8 +310,85 @@ public static class RankModel
     }
 }
 
+/// <summary>The main menu's buttons, each an image with its text in "Content".</summary>
 public class MainMenuViewController : ViewController
 {
+    private void Awake()
+    {
+        foreach (string name in new[] { "SoloButton", "PracticeButton", "PartyButton" })
+        {
+            GameObject button = new GameObject(name);
+            button.transform.SetParent(transform, false);
+            button.AddComponent<Button>();
+            button.AddComponent<ImageView>();
+            button.AddComponent<LayoutElement>();
+            GameObject content = new GameObject("Content");
+            content.transform.SetParent(button.transform, false);
+            content.AddComponent<LayoutElement>();
+            GameObject text = new GameObject("Text");
+            text.transform.SetParent(content.transform, false);
+            text.AddComponent<CurvedTextMeshPro>().text = name.Replace("Button", "");
+        }
+    }
+}
+
+/// <summary>The environment a level is played in: its name and the scene that holds it.</summary>
+public class EnvironmentInfoSO : ScriptableObject
+{
+    public string environmentName { get; internal set; }
+
+    public SceneInfo sceneInfo { get; internal set; }
+}
+
+public class SceneInfo : ScriptableObject
+{
+    public string sceneName { get; internal set; }
+}
+
+public class EnvironmentsListSO : ScriptableObject
+{
+    public EnvironmentInfoSO[] environmentInfos { get; internal set; }
+}
+
+/// <summary>The player's choice of the environment that overrides a level's own.</summary>
+public class EnvironmentOverrideSettingsPanelController : MonoBehaviour
+{
+    private EnvironmentsListSO _allEnvironments;
+
+    internal void Init(EnvironmentsListSO allEnvironments) => _allEnvironments = allEnvironments;
+}
+
+/// <summary>Plays the selected level's preview in the menu.</summary>
+public class SongPreviewPlayer : MonoBehaviour
+{
+    private AudioSource _audioSource;
+
+    public AudioClip playingClip => _audioSource.isPlaying ? _audioSource.clip : null;
+
+    private void Awake() => _audioSource = gameObject.AddComponent<AudioSource>();
+
+    public void CrossfadeTo(AudioClip audioClip, float startTime, float duration)
+    {
+        _audioSource.clip = audioClip;
+        _audioSource.time = startTime;
+        _audioSource.Play();
+        Game.Log($"song preview: {audioClip.name} from {startTime:0.0} s");
+    }
+}
+
+/// <summary>The level list: selecting a level crossfades to its preview.</summary>
+public class LevelCollectionViewController : ViewController
+{
+    private SongPreviewPlayer _songPreviewPlayer;
+
+    internal void Init(SongPreviewPlayer songPreviewPlayer) => _songPreviewPlayer = songPreviewPlayer;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SongPlayerCrossfadeToLevelAsync(IPreviewBeatmapLevel previewBeatmapLevel)
+    {
+        AudioClip preview = AudioClip.Create(previewBeatmapLevel.songName, (int)(previewBeatmapLevel.songDuration * 44100), 2, 44100, true);
+        _songPreviewPlayer.CrossfadeTo(preview, previewBeatmapLevel.songDuration * 0.4f, 10f);
+    }
 }
 
 /// <summary>The menu's root screen: the main menu, and the level's results after a level.</summary>
@@ -410,4 +489,9 @@ public class ResultsViewController : ViewController
         NewChild("Text", banner.transform).AddComponent<CurvedTextMeshPro>().text = text;
         return banner;
     }
+}
+
+public static class ColorExtensions
+{
+    public static Color ColorWithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's AudioClip and AudioSource: no sound is made; a playing source's time advances with
-// the frame loop at its pitch and stops at the end of its clip, as Unity's does.
+// the frame loop at its pitch and stops at the end of its clip, or starts it again when looping, as Unity's does.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -26,6 +26,10 @@ namespace UnityEngine
 
         public float time { get; set; }
 
+        public float volume { get; set; } = 1f;
+
+        public bool loop { get; set; }
+
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
@@ -47,7 +51,11 @@ namespace UnityEngine
                 return;
             }
             time += deltaTime * pitch;
-            if (time >= clip.length)
+            if (time >= clip.length && loop)
+            {
+                time %= clip.length;
+            }
+            else if (time >= clip.length)
             {
                 Stop();
             }

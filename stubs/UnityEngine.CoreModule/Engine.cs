@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering objects (Shader, Material, Sprite, Canvas, Camera), Input, XR, the event
+// Stand-in for Unity's rendering objects (Shader, Material, Sprite, Canvas, Camera), animations, asset bundles, Input, XR, the event
 // system and Application, plain: no drawing; values are kept so that the mods can read them back. The
 // controllers' axes are set through Input.SetAxis, the stand-in's own, by the game stand-in or a test.
 using System;
@@ -79,6 +79,63 @@ namespace UnityEngine
             this.y = y;
             this.width = width;
             this.height = height;
+        }
+    }
+
+    public class Animation : Behaviour
+    {
+    }
+
+    /// <summary>
+    /// A bundle here is a text that lists its objects, one path a line ("Notes", "Notes/NoteLeft"). LoadAsset
+    /// builds the object of a name with the children listed under it, an asset kept across scenes;
+    /// Unload(true) destroys what was loaded from the bundle.
+    /// </summary>
+    public sealed class AssetBundle : Object
+    {
+        private static readonly List<AssetBundle> _loaded = new List<AssetBundle>();
+        private readonly List<Object> _assets = new List<Object>();
+        private string[] _paths;
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            AssetBundle bundle = new AssetBundle { _paths = System.Text.Encoding.UTF8.GetString(binary).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries) };
+            _loaded.Add(bundle);
+            return bundle;
+        }
+
+        public static AssetBundle LoadFromFile(string path) => LoadFromMemory(System.IO.File.ReadAllBytes(path));
+
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => _loaded.ToArray();
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (!_loaded.Contains(this) || !_paths.Contains(name))
+            {
+                return null;
+            }
+            GameObject asset = Build(name);
+            DontDestroyOnLoad(asset);
+            _assets.Add(asset);
+            return asset as T;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (_loaded.Remove(this) && unloadAllLoadedObjects)
+            {
+                _assets.ForEach(Destroy);
+            }
+        }
+
+        private GameObject Build(string path)
+        {
+            GameObject go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+            foreach (string child in _paths.Where(p => p.StartsWith(path + "/") && p.IndexOf('/', path.Length + 1) < 0))
+            {
+                Build(child).transform.SetParent(go.transform, false);
+            }
+            return go;
         }
     }
 

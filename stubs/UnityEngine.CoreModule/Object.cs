@@ -50,6 +50,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A copy of the object, or of the component's object, with its children and components.</summary>
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            GameObject source = original is Component component ? component.gameObject : (GameObject)(Object)original;
+            GameObject copy = source.Copy(source.name + "(Clone)", parent, worldPositionStays);
+            return original is Component ? (T)(Object)copy.GetComponent(original.GetType()) : (T)(Object)copy;
+        }
+
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         /// <summary>The live objects of a type, leaving out components and objects that are inactive.</summary>
@@ -94,9 +104,11 @@ namespace UnityEngine
             LiveObjects.gameObjects.Add(this);
         }
 
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
 
         public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -110,7 +122,29 @@ namespace UnityEngine
         {
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
+            if (component is Transform replacement)
+            {
+                // A RectTransform takes the Transform's place in the hierarchy.
+                Transform old = transform;
+                replacement.localPosition = old.localPosition;
+                replacement.localRotation = old.localRotation;
+                replacement.localScale = old.localScale;
+                replacement.SetParent(old.parent);
+                old.SetParent(null);
+                foreach (Transform child in old.children.ToArray())
+                {
+                    child.SetParent(replacement);
+                }
+                _components[_components.IndexOf(old)] = transform = replacement;
+                old.destroyed = true;
+                LiveObjects.objects.Remove(old);
+                return replacement;
+            }
             _components.Add(component);
+            if (component is EventSystems.UIBehaviour && !(transform is RectTransform))
+            {
+                AddComponent(typeof(RectTransform));
+            }
             if (activeInHierarchy)
             {
                 component.Activate();
@@ -167,6 +201,39 @@ namespace UnityEngine
             {
                 ActiveChanged(value);
             }
+        }
+
+        /// <summary>A copy with copies of the components (their fields, but not the listeners added to their events) and children.</summary>
+        internal GameObject Copy(string name, Transform parent, bool worldPositionStays)
+        {
+            GameObject copy = new GameObject(name) { _activeSelf = false, layer = layer, tag = tag };
+            foreach (Component component in _components.Where(c => !c.destroyed))
+            {
+                Component target = component is Transform ? copy.AddComponent(component.GetType()) : (Component)Activator.CreateInstance(component.GetType(), true);
+                for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Transform) && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)
+                        .Where(f => !typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType)))
+                    {
+                        field.SetValue(target, field.GetValue(component));
+                    }
+                }
+                if (!(component is Transform))
+                {
+                    target.gameObject = copy;
+                    copy._components.Add(target);
+                }
+            }
+            copy.transform.localPosition = transform.localPosition;
+            copy.transform.localRotation = transform.localRotation;
+            copy.transform.localScale = transform.localScale;
+            copy.transform.SetParent(parent, worldPositionStays);
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Copy(child.name, copy.transform, false);
+            }
+            copy.SetActive(_activeSelf);
+            return copy;
         }
 
         internal void ActiveChanged(bool active)

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine.Events;
 
 namespace UnityEngine.Events
@@ -101,6 +102,15 @@ namespace UnityEngine.SceneManagement
         /// <summary>The stand-in's own: what the scene of this name holds, built when it loads.</summary>
         public static void SetSceneContents(string sceneName, Action build) => _contents[sceneName] = build;
 
+        /// <summary>Loads at once; the operation returned is already done.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            LoadScene(sceneName, mode);
+            return new AsyncOperation();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (mode == LoadSceneMode.Single)

@@ -27,6 +27,25 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>The place and size of a UI object within its parent's rectangle; it takes the place of the object's Transform.</summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition { get; set; }
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 offsetMin { get; set; }
+
+        public Vector2 offsetMax { get; set; }
+    }
+}
+
 namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
@@ -34,11 +53,27 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
+
+        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
     }
 
     public class Selectable : UIBehaviour
@@ -67,9 +102,32 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
 
         public bool richText { get; set; } = true;
+
+        public FontStyles fontStyle { get; set; }
+
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
     }
 
     public class TextMeshProUGUI : TMP_Text
     {
+    }
+
+    /// <summary>A text in the world rather than on a screen.</summary>
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft,
+        Left,
+        Center
     }
 }
