@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -271,25 +270,20 @@ namespace RalnoTor
         }
 
         /// <summary>
-        /// Builds the song-player panel on the main menu: the file name, a play/stop button and the
-        /// song's progress.
+        /// Builds the song-player panel in the menu: a play/stop button copied from the game's, the
+        /// file name and the song's progress, the last two copied from the button's text and image.
         /// </summary>
         internal void AddMusicButtons()
         {
-            var parent = Resources.FindObjectsOfTypeAll<MainMenuViewController>().FirstOrDefault();
-            if (!_inMenu || parent == null || PluginConfig.instance.musicFile == MusicName.Disabled)
+            if (!_inMenu || PluginConfig.instance.musicFile == MusicName.Disabled)
             {
                 return;
             }
             _songPlayer = new GameObject("RalnoTorSongPlayer") { layer = 5 };
-            _songPlayer.transform.SetParent(parent.transform, false);
-            var title = Utils.CreateText(Path.GetFileNameWithoutExtension(PluginConfig.instance.musicFile), parent, 0f, 40f, 60f, 8f, 4f, Color.white);
-            var button = Utils.CreateButton("Play/Stop", parent, 0f, 30f, 30f, 8f, OnPlayStopClick);
-            _songProgress = Utils.CreateProgress(parent, 0f, 25f);
-            foreach (Component component in new Component[] { title, button, _songProgress?.transform.parent })
-            {
-                component?.transform.SetParent(_songPlayer.transform, true);
-            }
+            var view = _songPlayer.AddComponent<ViewController>();
+            Utils.CreateButton("Play/Stop", view, 0f, -10f, 30f, 8f, OnPlayStopClick);
+            Utils.CreateText(Path.GetFileNameWithoutExtension(PluginConfig.instance.musicFile), view, 0f, 10f, 60f, 8f, 4f, Color.white);
+            _songProgress = Utils.CreateProgress(view, 0f, -15f);
         }
 
         private void OnPlayStopClick()

@@ -88,7 +88,7 @@ namespace UnityEngine
 
     /// <summary>
     /// A bundle here is a text that lists its objects, one path a line ("Notes", "Notes/NoteLeft"). LoadAsset
-    /// builds the object of a name with the children listed under it, an asset kept across scenes;
+    /// builds the object of a name with the children listed under it, an asset that no scene holds;
     /// Unload(true) destroys what was loaded from the bundle.
     /// </summary>
     public sealed class AssetBundle : Object
@@ -115,7 +115,7 @@ namespace UnityEngine
                 return null;
             }
             GameObject asset = Build(name);
-            DontDestroyOnLoad(asset);
+            asset.sceneOf = default;
             _assets.Add(asset);
             return asset as T;
         }

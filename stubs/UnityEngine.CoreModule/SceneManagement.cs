@@ -106,12 +106,14 @@ namespace UnityEngine.SceneManagement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            LoadScene(sceneName, mode);
+            Load(sceneName, mode);
             return new AsyncOperation();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Load(sceneName, mode);
+
+        private static void Load(string sceneName, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
             {
