@@ -203,7 +203,7 @@ namespace RalnoTor
             }
         }
 
-        internal void UpdateMusic()
+        private void StopMusic()
         {
             if (_playMusicCoroutine != null)
             {
@@ -212,6 +212,11 @@ namespace RalnoTor
             }
             _audioSource.Stop();
             LevelCollectionViewControllerSongPlayerCrossfadeToLevelAsync.disableSongPreview = false;
+        }
+
+        internal void UpdateMusic()
+        {
+            StopMusic();
             var (file, volume) = ChosenMusic();
             if (_inMenu && file != MusicName.Disabled && file != MusicName.Default)
             {
@@ -254,13 +259,7 @@ namespace RalnoTor
 
         internal void CleanupMusicObjects()
         {
-            if (_playMusicCoroutine != null)
-            {
-                StopCoroutine(_playMusicCoroutine);
-                _playMusicCoroutine = null;
-            }
-            _audioSource.Stop();
-            LevelCollectionViewControllerSongPlayerCrossfadeToLevelAsync.disableSongPreview = false;
+            StopMusic();
             if (_songPlayer != null)
             {
                 Destroy(_songPlayer);
