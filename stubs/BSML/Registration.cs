@@ -1,7 +1,7 @@
 // Stand-in for the UI library's (BSML) registries and attributes, plain: the singletons, the main menu's mod
 // buttons, the settings menus and the gameplay-setup tabs that mods register, and the attributes that bind a
 // host's members to a view. The host prints what is registered; a test or the host presses a menu button
-// with MenuButtons.Click, the stand-in's own.
+// with MenuButtons.Click, the stand-in's own, which clicks as the game's buttons do.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,6 +130,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
             MenuButton button = _buttons.Last(b => b.Text == text);
             if (button.Interactable)
             {
+                UnityEngine.Object.FindObjectOfType<BasicUIAudioManager>()?.HandleButtonClickEvent();
                 button.OnClick();
             }
         }

@@ -88,7 +88,11 @@ namespace IPA.Config.Stores
                 ConfigRuntime.Watch(typeof(T));
                 ConfigRuntime.Add(config);
             }
-            config.store = System.Activator.CreateInstance(typeof(T), true);
+            // One store a config: a plug-in loaded again in the same process keeps it, filled anew from its file.
+            if (!(config.store is T))
+            {
+                config.store = System.Activator.CreateInstance(typeof(T), true);
+            }
             if (loadSync)
             {
                 config.LoadSync();

@@ -52,6 +52,9 @@ public static class Game
         _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
         _results = null;
         CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
+        // The player leaves the last results and picks the level: its preview plays.
+        mainFlowCoordinator.HideResults();
+        Object.FindObjectOfType<SongPreviewPlayer>().CrossfadeTo(AudioClip.Create(_level.songName + " (preview)", 44100 * 10, 2, 44100, false), 1f, 0f, 10f, false, null);
         CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
@@ -114,7 +117,9 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
-        GameObject screens = NewObject("ScreenSystem");
+        NewObject("SongPreviewPlayer", menuCore.transform).AddComponent<SongPreviewPlayer>();
+        NewObject("BasicUIAudioManager", menuCore.transform).AddComponent<BasicUIAudioManager>();
+        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform).transform).transform);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
@@ -137,6 +142,7 @@ public static class Game
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();
         missed.AddComponent<FlyingSpriteSpawner>();
+        NewObject("NoteCutSoundEffectManager").AddComponent<NoteCutSoundEffectManager>();
     }
 }
 
@@ -154,6 +160,7 @@ public class LevelFile
     public class Note
     {
         public float time;
+        public bool bomb;
         public PlayerAction player;
     }
 

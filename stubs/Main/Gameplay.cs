@@ -132,6 +132,7 @@ public class AudioTimeSyncController : MonoBehaviour
 
     public void StopSong()
     {
+        Game.Log($"'{_audioSource.clip.name}' stops at {songTime:0.00} s; it played at volume {_audioSource.volume:0.00}");
         _audioSource.Stop();
         state = State.Stopped;
     }
@@ -157,7 +158,7 @@ public class NoteData : BeatmapObjectData
         Bomb
     }
 
-    public GameplayType gameplayType => GameplayType.Normal;
+    public GameplayType gameplayType { get; internal set; }
 }
 
 public class NoteController : MonoBehaviour
@@ -166,6 +167,8 @@ public class NoteController : MonoBehaviour
     internal LevelFile.PlayerAction playerAction;
 
     public NoteData noteData { get; internal set; }
+
+    public Transform noteTransform => transform;
 }
 
 public readonly struct NoteCutInfo
@@ -185,7 +188,16 @@ public readonly struct NoteCutInfo
         this.wasCutTooSoon = wasCutTooSoon;
     }
 
+    public NoteCutInfo(NoteData noteData, bool speedOK, bool directionOK, bool saberTypeOK, bool wasCutTooSoon, float saberSpeed, Vector3 saberDir, SaberType saberType, float timeDeviation, float cutDirDeviation, Vector3 cutPoint, Vector3 cutNormal, float cutDistanceToCenter, float cutAngle, Quaternion worldRotation, Quaternion inverseWorldRotation, Quaternion noteRotation, Vector3 notePosition, ISaberMovementData saberMovementData)
+        : this(noteData, speedOK, directionOK, saberTypeOK, wasCutTooSoon)
+    {
+    }
+
     public bool allIsOK => speedOK && directionOK && saberTypeOK && !wasCutTooSoon;
+}
+
+public interface ISaberMovementData
+{
 }
 
 public delegate void NoteWasCutDelegate(NoteController noteController, in NoteCutInfo noteCutInfo);
@@ -219,7 +231,7 @@ public class BeatmapObjectManager : MonoBehaviour
         {
             LevelFile.Note note = _notesToSpawn.Dequeue();
             NoteController noteController = new GameObject("Note").AddComponent<NoteController>();
-            noteController.noteData = new NoteData(note.time);
+            noteController.noteData = new NoteData(note.time) { gameplayType = note.bomb ? NoteData.GameplayType.Bomb : NoteData.GameplayType.Normal };
             noteController.playerAction = note.player;
             _spawnedNotes.Add(noteController);
         }
@@ -233,7 +245,10 @@ public class BeatmapObjectManager : MonoBehaviour
             }
             else if (songTime >= noteController.noteData.time + MissTimeOffset)
             {
-                noteWasMissedEvent?.Invoke(noteController);
+                if (noteController.noteData.gameplayType != NoteData.GameplayType.Bomb)
+                {
+                    noteWasMissedEvent?.Invoke(noteController);
+                }
                 Despawn(noteController);
             }
         }
@@ -385,6 +400,7 @@ public class StandardLevelGameplayManager : MonoBehaviour
         }
         if (_gameEnergyCounter.energy <= 0f)
         {
+            gameObject.AddComponent<AudioPitchGainEffect>().StartEffect(1f, null);
             Finish(LevelCompletionResults.LevelEndStateType.Failed, LevelCompletionResults.LevelEndAction.None);
         }
         else if (_audioTimeSyncController.songTime >= _audioTimeSyncController.songLength)

@@ -336,6 +336,15 @@ public class MainFlowCoordinator : FlowCoordinator
         _resultsViewController.Init(results, difficultyBeatmap, newHighScore);
         _resultsViewController.Activate(true);
     }
+
+    internal void HideResults()
+    {
+        if (_resultsViewController.isActivated)
+        {
+            _resultsViewController.Deactivate(false);
+            _mainMenuViewController.Activate(false);
+        }
+    }
 }
 
 /// <summary>The results of a level: the banner (cleared or failed), score, rank, good cuts and combo.</summary>
@@ -352,9 +361,11 @@ public class ResultsViewController : ViewController
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
     private bool _newHighScore;
+    private AudioClip _levelClearedAudioClip;
 
     private void Awake()
     {
+        _levelClearedAudioClip = AudioClip.Create("LevelCleared", 44100 * 8, 2, 44100, false);
         _rankText = NewText("RankText");
         _scoreText = NewText("ScoreText");
         _goodCutsPercentageText = NewText("GoodCutsPercentageText");
@@ -375,6 +386,12 @@ public class ResultsViewController : ViewController
     protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
     {
         SetDataToUI();
+        if (_clearedBannerGo.activeSelf)
+        {
+            // A cleared level is celebrated: the level-cleared music and a firework.
+            FindObjectOfType<SongPreviewPlayer>().CrossfadeTo(_levelClearedAudioClip, 1f, 0f, _levelClearedAudioClip.length, false, null);
+            NewChild("FireworkItem", transform).AddComponent<FireworkItemController>().Explode();
+        }
         GameObject banner = _clearedBannerGo.activeSelf ? _clearedBannerGo : _failedBannerGo;
         Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
     }

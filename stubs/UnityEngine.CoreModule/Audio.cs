@@ -20,15 +20,28 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        private float _volume = 1f;
+
         public AudioClip clip { get; set; }
 
         public float pitch { get; set; } = 1f;
+
+        public float volume
+        {
+            get => _volume;
+            set => _volume = Mathf.Clamp01(value);
+        }
+
+        /// <summary>The stand-in's own: the volume the last one-shot was heard at (the source's volume times its scale).</summary>
+        public float oneShotVolume { get; private set; }
 
         public float time { get; set; }
 
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
+
+        public void PlayOneShot(AudioClip clip, float volumeScale) => oneShotVolume = volume * volumeScale;
 
         public void Pause() => isPlaying = false;
 

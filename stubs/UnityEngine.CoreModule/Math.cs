@@ -1,4 +1,4 @@
-// Stand-in for Unity's vectors, quaternions, colours and Mathf: structs with public fields and real maths.
+// Stand-in for Unity's vectors, quaternions and colours (structs with public fields and real maths), Mathf and Random.
 using System;
 
 namespace UnityEngine
@@ -42,6 +42,15 @@ namespace UnityEngine
         public static float Cos(float value) => (float)Math.Cos(value);
 
         public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
+    }
+
+    public static class Random
+    {
+        private static readonly System.Random _random = new System.Random();
+
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)_random.NextDouble() * (maxInclusive - minInclusive);
+
+        public static int Range(int minInclusive, int maxExclusive) => _random.Next(minInclusive, maxExclusive);
     }
 
     public struct Vector2

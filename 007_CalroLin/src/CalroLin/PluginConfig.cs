@@ -18,6 +18,8 @@ namespace CalroLin
         public virtual float bombCutVolume { get; set; } = Defaults.bombCutVolume;
         public virtual float beforeCutVolume { get; set; } = Defaults.beforeCutVolume;
         public virtual bool playBadCutSoundOnMiss { get; set; } = Defaults.playBadCutSoundOnMiss;
+        public virtual int wallEffectFrequency { get; set; } = Defaults.wallEffectFrequency;
+        public virtual bool fixPoodleSound { get; set; } = Defaults.fixPoodleSound;
         public virtual float menuMusicVolume { get; set; } = Defaults.menuMusicVolume;
         public virtual float menuMusicPitch { get; set; } = Defaults.menuMusicPitch;
         public virtual float songPreviewVolume { get; set; } = Defaults.songPreviewVolume;
@@ -53,6 +55,8 @@ namespace CalroLin
             /// Off by default, so misses stay silent unless chosen.
             /// </summary>
             public static bool playBadCutSoundOnMiss = false;
+            public static int wallEffectFrequency = 0;
+            public static bool fixPoodleSound = false;
             public static float menuMusicVolume = 0.5f;
             public static float menuMusicPitch = 1f;
             public static float songPreviewVolume = 0.5f;

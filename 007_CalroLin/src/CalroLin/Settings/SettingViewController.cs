@@ -42,6 +42,15 @@ namespace CalroLin.Settings
             instance = this;
         }
 
+        /// <summary>
+        /// Closing the screen stops the replay coroutine, so a pending replay is dropped and the
+        /// next change starts a new one.
+        /// </summary>
+        private void OnDisable()
+        {
+            _playMenuMusicTime = 0f;
+        }
+
         protected override void OnDestroy()
         {
             base.OnDestroy();
@@ -66,6 +75,7 @@ namespace CalroLin.Settings
             // Resets to defaults, refreshes the controls, then replays menu music to let the reset
             // pitch and volume take effect.
             Reset();
+            Plugin.enabled = PluginConfig.instance.enabled;
             OnPluginConfigChanged();
             PlayMenuMusic();
         }
@@ -146,29 +156,29 @@ namespace CalroLin.Settings
 
         [UIAction("OnInformationLinkClick")] private void OnInformationLinkClick()
         {
-            Process.Start(ExternalLinks.ReadMeLink);
+            Process.Start(new ProcessStartInfo(ExternalLinks.ReadMeLink) { UseShellExecute = true });
         }
 
         [UIAction("OnFenrovexModAssistantLinkClick")] private void OnFenrovexModAssistantLinkClick()
         {
-            Process.Start(ExternalLinks.ModAssistantLink);
+            Process.Start(new ProcessStartInfo(ExternalLinks.ModAssistantLink) { UseShellExecute = true });
         }
 
         [UIAction("OnTwitterLinkClick")] private void OnTwitterLinkClick()
         {
-            Process.Start("https://twitter.com/soundcreator");
+            Process.Start(new ProcessStartInfo("https://twitter.com/soundcreator") { UseShellExecute = true });
         }
         [UIAction("OnYouTubeLinkClick")] private void OnYouTubeLinkClick()
         {
-            Process.Start("https://www.youtube.com/soundcreator");
+            Process.Start(new ProcessStartInfo("https://www.youtube.com/soundcreator") { UseShellExecute = true });
         }
         [UIAction("OnFanboxLinkClick")] private void OnFanboxLinkClick()
         {
-            Process.Start("https://soundcreator.fanbox.cc/");
+            Process.Start(new ProcessStartInfo("https://soundcreator.fanbox.cc/") { UseShellExecute = true });
         }
         [UIAction("OnPatreonLinkClick")] private void OnPatreonLinkClick()
         {
-            Process.Start("https://www.patreon.com/soundcreator");
+            Process.Start(new ProcessStartInfo("https://www.patreon.com/soundcreator") { UseShellExecute = true });
         }
 
         [UIValue("license")] private static readonly string _license = @"This software contains copyrighted materials from third parties in accordance with the following licenses.
