@@ -52,9 +52,10 @@ public static class Game
         _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
         _results = null;
         CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
-        // The player leaves the last results and picks the level: its preview plays.
+        // The player leaves the last results and picks the level: its preview plays for a second.
         mainFlowCoordinator.HideResults();
         Object.FindObjectOfType<SongPreviewPlayer>().CrossfadeTo(AudioClip.Create(_level.songName + " (preview)", 44100 * 10, 2, 44100, false), 1f, 0f, 10f, false, null);
+        FrameLoop.RunUntil(() => false, 1f);
         CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));

@@ -46,7 +46,8 @@ public class BasicUIAudioManager : MonoBehaviour
 
 /// <summary>
 /// The menu's music player: two channels, the new clip on the other one; each frame the active channel fades
-/// to the player's volume and the other fades out. Its default clip is the menu music.
+/// to the player's volume and the other fades out. Its default clip is the menu music. It logs each clip
+/// once it is heard at its full volume.
 /// </summary>
 public class SongPreviewPlayer : MonoBehaviour
 {
@@ -55,6 +56,7 @@ public class SongPreviewPlayer : MonoBehaviour
     private float _volume;
     private AudioSourceVolumeController[] _audioSourceControllers;
     private int _activeChannel = -1;
+    private bool _heard;
 
     public class AudioSourceVolumeController
     {
@@ -92,6 +94,7 @@ public class SongPreviewPlayer : MonoBehaviour
         audioSource.volume = 0f;
         audioSource.Play();
         _volume = musicVolume;
+        _heard = false;
     }
 
     private void Update()
@@ -106,6 +109,12 @@ public class SongPreviewPlayer : MonoBehaviour
             {
                 audioSource.Stop();
             }
+        }
+        AudioSource active = _audioSourceControllers[_activeChannel].audioSource;
+        if (!_heard && active.volume == _volume)
+        {
+            _heard = true;
+            Game.Log($"the menu plays '{active.clip.name}' at volume {active.volume:0.00}, pitch {active.pitch:0.00}");
         }
     }
 }
