@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using HMUI;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class RandomObjectPicker<T>
 {
