@@ -242,7 +242,7 @@ public class RalnoTorTests : IDisposable
         Set("musicFile", "Disabled");
         Wait(0.6f);
         levels.SongPlayerCrossfadeToLevelAsync(new PreviewLevel());
-        Assert.Contains("[Game] song preview: Preview from 12.0 s", host.Output);
+        Assert.Contains("[Game] song preview: Preview (preview) from 12.0 s", host.Output);
     }
 
     [Fact]

@@ -25,6 +25,7 @@ public static class Game
     private static readonly BeatmapCharacteristicSO _standardCharacteristic = ScriptableObject.CreateInstance<BeatmapCharacteristicSO>();
     private static GameScenesManager _gameScenesManager;
     private static PlayerDataModel _playerDataModel;
+    private static LevelCollectionViewController _levelCollection;
     private static LevelFile _level;
     private static LevelCompletionResults _results;
     private static readonly string[] _environments = { "Default", "Origins", "Fall Out Boy" };
@@ -57,6 +58,10 @@ public static class Game
         _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
         _results = null;
         CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
+        // The player leaves the last results and picks the level: its preview plays for a second.
+        mainFlowCoordinator.HideResults();
+        _levelCollection.SongPlayerCrossfadeToLevelAsync(level);
+        FrameLoop.RunUntil(() => false, 1f);
         CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
@@ -135,11 +140,13 @@ public static class Game
             info.sceneInfo.sceneName = name.Replace(" ", "") + "Environment";
             return info;
         }).ToArray();
-        GameObject screens = NewObject("ScreenSystem");
+        SongPreviewPlayer songPreviewPlayer = NewObject("SongPreviewPlayer", menuCore.transform).AddComponent<SongPreviewPlayer>();
+        NewObject("BasicUIAudioManager", menuCore.transform).AddComponent<BasicUIAudioManager>();
+        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform).transform).transform);
         NewObject("EnvironmentOverrideSettingsPanel", screens.transform).AddComponent<EnvironmentOverrideSettingsPanelController>().Init(environments);
-        LevelCollectionViewController levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
-        levelCollection.Init(NewObject("SongPreviewPlayer").AddComponent<SongPreviewPlayer>());
-        levelCollection.gameObject.SetActive(false);
+        _levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
+        _levelCollection.Init(songPreviewPlayer);
+        _levelCollection.gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
@@ -162,6 +169,7 @@ public static class Game
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();
         missed.AddComponent<FlyingSpriteSpawner>();
+        NewObject("NoteCutSoundEffectManager").AddComponent<NoteCutSoundEffectManager>();
     }
 }
 
@@ -179,6 +187,7 @@ public class LevelFile
     public class Note
     {
         public float time;
+        public bool bomb;
         public PlayerAction player;
     }
 

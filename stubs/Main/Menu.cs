@@ -359,23 +359,6 @@ public class EnvironmentOverrideSettingsPanelController : MonoBehaviour
 }
 
 /// <summary>Plays the selected level's preview in the menu.</summary>
-public class SongPreviewPlayer : MonoBehaviour
-{
-    private AudioSource _audioSource;
-
-    public AudioClip playingClip => _audioSource.isPlaying ? _audioSource.clip : null;
-
-    private void Awake() => _audioSource = gameObject.AddComponent<AudioSource>();
-
-    public void CrossfadeTo(AudioClip audioClip, float startTime, float duration)
-    {
-        _audioSource.clip = audioClip;
-        _audioSource.time = startTime;
-        _audioSource.Play();
-        Game.Log($"song preview: {audioClip.name} from {startTime:0.0} s");
-    }
-}
-
 /// <summary>The level list: selecting a level crossfades to its preview.</summary>
 public class LevelCollectionViewController : ViewController
 {
@@ -386,8 +369,9 @@ public class LevelCollectionViewController : ViewController
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SongPlayerCrossfadeToLevelAsync(IPreviewBeatmapLevel previewBeatmapLevel)
     {
-        AudioClip preview = AudioClip.Create(previewBeatmapLevel.songName, (int)(previewBeatmapLevel.songDuration * 44100), 2, 44100, true);
-        _songPreviewPlayer.CrossfadeTo(preview, previewBeatmapLevel.songDuration * 0.4f, 10f);
+        AudioClip preview = AudioClip.Create(previewBeatmapLevel.songName + " (preview)", (int)(previewBeatmapLevel.songDuration * 44100), 2, 44100, true);
+        Game.Log($"song preview: {preview.name} from {previewBeatmapLevel.songDuration * 0.4f:0.0} s");
+        _songPreviewPlayer.CrossfadeTo(preview, 1f, previewBeatmapLevel.songDuration * 0.4f, 10f, false, null);
     }
 }
 
@@ -415,6 +399,15 @@ public class MainFlowCoordinator : FlowCoordinator
         _resultsViewController.Init(results, difficultyBeatmap, newHighScore);
         _resultsViewController.Activate(true);
     }
+
+    internal void HideResults()
+    {
+        if (_resultsViewController.isActivated)
+        {
+            _resultsViewController.Deactivate(false);
+            _mainMenuViewController.Activate(false);
+        }
+    }
 }
 
 /// <summary>The results of a level: the banner (cleared or failed), score, rank, good cuts and combo.</summary>
@@ -431,9 +424,11 @@ public class ResultsViewController : ViewController
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
     private bool _newHighScore;
+    private AudioClip _levelClearedAudioClip;
 
     private void Awake()
     {
+        _levelClearedAudioClip = AudioClip.Create("LevelCleared", 44100 * 8, 2, 44100, false);
         _rankText = NewText("RankText");
         _scoreText = NewText("ScoreText");
         _goodCutsPercentageText = NewText("GoodCutsPercentageText");
@@ -454,6 +449,12 @@ public class ResultsViewController : ViewController
     protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
     {
         SetDataToUI();
+        if (_clearedBannerGo.activeSelf)
+        {
+            // A cleared level is celebrated: the level-cleared music and a firework.
+            FindObjectOfType<SongPreviewPlayer>().CrossfadeTo(_levelClearedAudioClip, 1f, 0f, _levelClearedAudioClip.length, false, null);
+            NewChild("FireworkItem", transform).AddComponent<FireworkItemController>().Explode();
+        }
         GameObject banner = _clearedBannerGo.activeSelf ? _clearedBannerGo : _failedBannerGo;
         Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
     }
