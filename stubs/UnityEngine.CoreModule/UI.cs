@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI (UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
+// Stand-in for Unity's UI (RectTransform, UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
 // (text, colour, sprite, material) so that the mods and the tests can read it; nothing is drawn. A button's
 // onClick is what a press runs.
 using System.Collections.Generic;
