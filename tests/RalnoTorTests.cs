@@ -27,8 +27,16 @@ public class RalnoTorTests : IDisposable
         }
     }
 
+    /// <summary>Gives the saved settings their defaults back, so that later tests find the menu as the game has it.</summary>
     public void Dispose()
     {
+        Type configType = typeof(RalnoTorController).Assembly.GetType("RalnoTor.PluginConfig");
+        object config = configType.GetProperty("instance").GetValue(null);
+        object defaults = Activator.CreateInstance(configType, true);
+        foreach (System.Reflection.PropertyInfo property in configType.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+        {
+            property.SetValue(config, property.GetValue(defaults));
+        }
         Directory.Delete(MusicFolder, true);
         if (Directory.Exists(NotesFolder))
         {
