@@ -27,11 +27,13 @@ public static class Game
     private static readonly BeatmapCharacteristicSO _standardCharacteristic = ScriptableObject.CreateInstance<BeatmapCharacteristicSO>();
     private static GameScenesManager _gameScenesManager;
     private static PlayerDataModel _playerDataModel;
+    private static LevelCollectionViewController _levelCollection;
     private static LevelFile _level;
     private static CustomBeatmapLevel _beatmapLevel;
     private static CustomDifficultyBeatmap _difficultyBeatmap;
     private static SoloFreePlayFlowCoordinator _soloFreePlayFlowCoordinator;
     private static LevelCompletionResults _results;
+    private static readonly string[] _environments = { "Default", "Origins", "Fall Out Boy" };
 
     static Game()
     {
@@ -39,6 +41,10 @@ public static class Game
         SceneManager.SetSceneContents("PCInit", BuildProjectContext);
         SceneManager.SetSceneContents("MainMenu", BuildMenu);
         SceneManager.SetSceneContents("GameCore", BuildGameCore);
+        foreach (string environment in _environments)
+        {
+            SceneManager.SetSceneContents(environment.Replace(" ", "") + "Environment", () => NewObject(environment.Replace(" ", "") + "Environment"));
+        }
     }
 
     public static MainFlowCoordinator mainFlowCoordinator { get; private set; }
@@ -69,6 +75,10 @@ public static class Game
     {
         _results = null;
         CustomBeatmapLevel level = _beatmapLevel;
+        // The player leaves the last results and picks the level: its preview plays for a second.
+        mainFlowCoordinator.HideResults();
+        _levelCollection.SongPlayerCrossfadeToLevelAsync(level);
+        FrameLoop.RunUntil(() => false, 1f);
         CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, _level.practice ? new PracticeSettings() : null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
@@ -131,7 +141,29 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
-        GameObject screens = NewObject("ScreenSystem");
+        GameObject environmentCore = NewObject("MenuEnvironmentCore");
+        NewObject("Floor", NewObject("DefaultMenuEnvironment", environmentCore.transform).transform);
+        GameObject notes = NewObject("Notes", environmentCore.transform);
+        foreach (string note in new[] { "Note", "Note", "LevitatingNote", "LevitatingNote" })
+        {
+            NewObject(note, notes.transform);
+        }
+        EnvironmentsListSO environments = ScriptableObject.CreateInstance<EnvironmentsListSO>();
+        environments.environmentInfos = _environments.Select(name =>
+        {
+            EnvironmentInfoSO info = ScriptableObject.CreateInstance<EnvironmentInfoSO>();
+            info.environmentName = name == "Default" ? "The First" : name;
+            info.sceneInfo = ScriptableObject.CreateInstance<SceneInfo>();
+            info.sceneInfo.sceneName = name.Replace(" ", "") + "Environment";
+            return info;
+        }).ToArray();
+        SongPreviewPlayer songPreviewPlayer = NewObject("SongPreviewPlayer", menuCore.transform).AddComponent<SongPreviewPlayer>();
+        NewObject("BasicUIAudioManager", menuCore.transform).AddComponent<BasicUIAudioManager>();
+        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform).transform).transform);
+        NewObject("EnvironmentOverrideSettingsPanel", screens.transform).AddComponent<EnvironmentOverrideSettingsPanelController>().Init(environments);
+        _levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
+        _levelCollection.Init(songPreviewPlayer);
+        _levelCollection.gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("StandardLevelResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
@@ -178,6 +210,7 @@ public static class Game
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();
         missed.AddComponent<FlyingSpriteSpawner>();
+        NewObject("NoteCutSoundEffectManager").AddComponent<NoteCutSoundEffectManager>();
     }
 }
 
@@ -213,6 +246,7 @@ public class LevelFile
     public class Note
     {
         public float time;
+        public bool bomb;
         public PlayerAction player;
     }
 

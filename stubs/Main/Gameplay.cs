@@ -51,7 +51,7 @@ public class GameplayCoreInstaller : MonoBehaviour
         // The song plays faster at a higher song speed; the music's pitch is shifted back by 1 / speed.
         this._audioManager.musicPitch = 1f / songSpeedMul;
         audioTimeSyncController.Init(AudioClip.Create(level.songName, (int)(level.songLength * 44100), 2, 44100, false), songSpeedMul, _audioManager);
-        Dictionary<NoteData, LevelFile.PlayerAction> playerActions = level.notes.ToDictionary(n => new NoteData(n.time), n => n.player);
+        Dictionary<NoteData, LevelFile.PlayerAction> playerActions = level.notes.ToDictionary(n => new NoteData(n.time) { gameplayType = n.bomb ? NoteData.GameplayType.Bomb : NoteData.GameplayType.Normal }, n => n.player);
         BeatmapData beatmapData = new BeatmapData(playerActions.Keys.Concat<BeatmapDataItem>(level.obstacles.Select(o => new ObstacleData(o.time, o.duration))).Concat(level.rotations.Select(r => new SpawnRotationBeatmapEventData(r.time, r.rotation))));
         beatmapObjectManager.Init(audioTimeSyncController, playerActions);
         gameEnergyCounter.Init(beatmapObjectManager);
@@ -74,7 +74,6 @@ public class GameplayCoreInstaller : MonoBehaviour
         gameObject.AddComponent<SaberManager>().Init(NewSaber("LeftHand", XRNode.LeftHand, SaberType.SaberA), NewSaber("RightHand", XRNode.RightHand, SaberType.SaberB), beatmapObjectManager, audioTimeSyncController);
         gameObject.AddComponent<AudioListenerController>();
         gameObject.AddComponent<MainAudioEffects>();
-        gameObject.AddComponent<NoteCutSoundEffectManager>().Init(beatmapObjectManager);
         gameObject.AddComponent<BeatEffectSpawner>().Init(beatmapObjectManager);
         gameObject.AddComponent<CuttingManager>();
         ColorManager colorManager = gameObject.AddComponent<ColorManager>();
@@ -181,6 +180,7 @@ public class AudioTimeSyncController : MonoBehaviour
 
     public void StopSong()
     {
+        Game.Log($"'{_audioSource.clip.name}' stops at {songTime:0.00} s; it played at volume {_audioSource.volume:0.00}");
         _audioSource.Stop();
         state = State.Stopped;
     }
@@ -232,7 +232,7 @@ public class NoteData : BeatmapObjectData
         Bomb
     }
 
-    public GameplayType gameplayType => GameplayType.Normal;
+    public GameplayType gameplayType { get; internal set; }
 
     public ColorType colorType { get; }
 
@@ -242,7 +242,7 @@ public class NoteData : BeatmapObjectData
 
     public NoteLineLayer noteLineLayer { get; }
 
-    public NoteData CopyWith() => new NoteData(time, colorType, cutDirection, lineIndex, noteLineLayer);
+    public NoteData CopyWith() => new NoteData(time, colorType, cutDirection, lineIndex, noteLineLayer) { gameplayType = gameplayType };
 }
 
 public class ObstacleData : BeatmapObjectData
@@ -282,7 +282,16 @@ public readonly struct NoteCutInfo
         this.wasCutTooSoon = wasCutTooSoon;
     }
 
+    public NoteCutInfo(NoteData noteData, bool speedOK, bool directionOK, bool saberTypeOK, bool wasCutTooSoon, float saberSpeed, Vector3 saberDir, SaberType saberType, float timeDeviation, float cutDirDeviation, Vector3 cutPoint, Vector3 cutNormal, float cutDistanceToCenter, float cutAngle, Quaternion worldRotation, Quaternion inverseWorldRotation, Quaternion noteRotation, Vector3 notePosition, ISaberMovementData saberMovementData)
+        : this(noteData, speedOK, directionOK, saberTypeOK, wasCutTooSoon)
+    {
+    }
+
     public bool allIsOK => speedOK && directionOK && saberTypeOK && !wasCutTooSoon;
+}
+
+public interface ISaberMovementData
+{
 }
 
 public delegate void NoteWasCutDelegate(NoteController noteController, in NoteCutInfo noteCutInfo);
@@ -435,7 +444,7 @@ public class BeatmapObjectManager : MonoBehaviour
 
     public void SpawnNote(NoteData noteData, BeatmapObjectSpawnMovementData.NoteSpawnData noteSpawnData, float rotation)
     {
-        NoteController noteController = new GameObject("Note").AddComponent<GameNoteController>();
+        NoteController noteController = noteData.gameplayType == NoteData.GameplayType.Bomb ? new GameObject("Bomb").AddComponent<BombNoteController>() : new GameObject("Note").AddComponent<GameNoteController>();
         noteController.Init(noteData, _audioTimeSyncController, _playerActions.TryGetValue(noteData, out LevelFile.PlayerAction action) ? action : LevelFile.PlayerAction.Miss);
         AddSpawnedNoteController(noteController, noteSpawnData, rotation);
     }
@@ -492,9 +501,13 @@ public class BeatmapObjectManager : MonoBehaviour
         Despawn(noteController);
     }
 
+    /// <summary>A note passed by is missed; a bomb passed by is only gone.</summary>
     private void HandleNoteControllerNoteWasMissed(NoteController noteController)
     {
-        noteWasMissedEvent?.Invoke(noteController);
+        if (noteController.noteData.gameplayType != NoteData.GameplayType.Bomb)
+        {
+            noteWasMissedEvent?.Invoke(noteController);
+        }
         Despawn(noteController);
     }
 
@@ -702,6 +715,7 @@ public class StandardLevelGameplayManager : MonoBehaviour
     {
         if (!_finished && _audioTimeSyncController.state == AudioTimeSyncController.State.Playing && _initData.failOn0Energy && _gameEnergyCounter.energy <= 0f)
         {
+            gameObject.AddComponent<AudioPitchGainEffect>().StartEffect(1f, null);
             Finish(LevelCompletionResults.LevelEndStateType.Failed, LevelCompletionResults.LevelEndAction.None);
         }
     }

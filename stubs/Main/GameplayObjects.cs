@@ -334,7 +334,7 @@ public class NoteDebris : MonoBehaviour
     }
 }
 
-/// <summary>Splits each cut note into two pieces of debris, kept with the pool they came from.</summary>
+/// <summary>Splits each cut note into two pieces of debris, kept with the pool they came from; a bomb leaves none.</summary>
 public class NoteDebrisSpawner : MonoBehaviour
 {
     private readonly Dictionary<NoteData.GameplayType, NoteDebris.Pool> _poolForNoteGameplayType = new Dictionary<NoteData.GameplayType, NoteDebris.Pool>();
@@ -344,7 +344,10 @@ public class NoteDebrisSpawner : MonoBehaviour
 
     internal void SpawnDebris(NoteData noteData)
     {
-        NoteDebris.Pool pool = _poolForNoteGameplayType[noteData.gameplayType];
+        if (!_poolForNoteGameplayType.TryGetValue(noteData.gameplayType, out NoteDebris.Pool pool))
+        {
+            return;
+        }
         for (int i = 0; i < 2; i++)
         {
             pool.Spawn().didFinishEvent += debris => pool.Despawn(debris);
@@ -551,15 +554,16 @@ public class MainAudioEffects : MonoBehaviour
     public void ResumeNormalSound() => lowPass = false;
 }
 
-/// <summary>A component pool's live items.</summary>
+/// <summary>A component pool's live items; an item destroyed on its own is no longer live.</summary>
 public class MemoryPoolContainer<T> where T : Component
 {
     private readonly List<T> _activeItems = new List<T>();
 
-    public IEnumerable<T> activeItems => _activeItems;
+    public IEnumerable<T> activeItems => _activeItems.Where(item => item != null);
 
     internal T Spawn()
     {
+        _activeItems.RemoveAll(item => item == null);
         T item = new GameObject(typeof(T).Name).AddComponent<T>();
         _activeItems.Add(item);
         return item;
@@ -569,58 +573,6 @@ public class MemoryPoolContainer<T> where T : Component
     {
         _activeItems.Remove(item);
         Object.Destroy(item.gameObject);
-    }
-}
-
-/// <summary>The cut sound waiting for one note; it plays when the note is cut.</summary>
-public class NoteCutSoundEffect : MonoBehaviour
-{
-    internal NoteController noteController;
-    internal MemoryPoolContainer<NoteCutSoundEffect> container;
-
-    public void StopPlayingAndFinish() => container.Despawn(this);
-}
-
-/// <summary>Readies a cut sound for each spawned note; a note of a colour close behind the last of that colour shares its sound.</summary>
-public class NoteCutSoundEffectManager : MonoBehaviour
-{
-    private const float SharedSoundTime = 0.05f;
-    private readonly MemoryPoolContainer<NoteCutSoundEffect> _noteCutSoundEffectPoolContainer = new MemoryPoolContainer<NoteCutSoundEffect>();
-    private float _prevNoteATime = -1f;
-    private float _prevNoteBTime = -1f;
-
-    internal void Init(BeatmapObjectManager beatmapObjectManager)
-    {
-        beatmapObjectManager.noteWasSpawnedEvent += HandleNoteWasSpawned;
-        beatmapObjectManager.noteWasCutEvent += HandleNoteWasCut;
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public void HandleNoteWasSpawned(NoteController noteController)
-    {
-        float time = noteController.noteData.time;
-        float previous = noteController.noteData.colorType == ColorType.ColorA ? _prevNoteATime : _prevNoteBTime;
-        if (previous >= 0f && time - previous < SharedSoundTime)
-        {
-            return;
-        }
-        if (noteController.noteData.colorType == ColorType.ColorA)
-        {
-            _prevNoteATime = time;
-        }
-        else
-        {
-            _prevNoteBTime = time;
-        }
-        NoteCutSoundEffect effect = _noteCutSoundEffectPoolContainer.Spawn();
-        effect.noteController = noteController;
-        effect.container = _noteCutSoundEffectPoolContainer;
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public void HandleNoteWasCut(NoteController noteController, in NoteCutInfo noteCutInfo)
-    {
-        _noteCutSoundEffectPoolContainer.activeItems.FirstOrDefault(effect => effect.noteController == noteController)?.StopPlayingAndFinish();
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.CoreModule (Object, ScriptableObject, GameObject, Component, Transform, Resources): the
-// object model that the mods rely on, plain. A destroyed object compares equal to null; Instantiate copies an object.
+// object model that the mods rely on, plain. A destroyed object compares equal to null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,17 +53,17 @@ namespace UnityEngine
             }
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        /// <summary>A copy of the object, or of the component's object, with its children and components.</summary>
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
 
-        public static GameObject Instantiate(GameObject original) => original.Clone(null);
-
-        /// <summary>A copy of the component's object, its children and components, under parent; the copy's own component is returned.</summary>
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Component
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            Component[] components = original.gameObject.GetComponents<Component>();
-            GameObject clone = original.gameObject.Clone(parent);
-            return (T)clone.GetComponents<Component>()[Array.IndexOf(components, original)];
+            GameObject source = original is Component component ? component.gameObject : (GameObject)(Object)original;
+            GameObject copy = source.Copy(source.name + "(Clone)", parent, worldPositionStays);
+            return original is Component ? (T)(Object)copy.GetComponent(original.GetType()) : (T)(Object)copy;
         }
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         /// <summary>The live objects of a type, leaving out components and objects that are inactive.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object => LiveObjects.objects.OfType<T>()
@@ -98,104 +98,28 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, false)
-        {
-        }
-
-        /// <summary>A UI object (given typeof(RectTransform)) gets a RectTransform as its transform, as in Unity.</summary>
-        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
-        {
-            foreach (Type type in components.Where(t => t != typeof(RectTransform)))
-            {
-                AddComponent(type);
-            }
-        }
-
-        private GameObject(string name, bool rectTransform)
+        public GameObject(string name)
         {
             this.name = name;
-            transform = rectTransform ? new RectTransform { gameObject = this } : new Transform { gameObject = this };
+            transform = new Transform { gameObject = this };
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
         }
 
-        public Transform transform { get; }
-
-        /// <summary>
-        /// Copies this object with its children under parent: each component's fields are copied, references into
-        /// the copied objects point at their copies, lists are copied, and events start without listeners, as
-        /// Unity's Instantiate does; the copy wakes once it is whole.
-        /// </summary>
-        internal GameObject Clone(Transform parent)
+        public GameObject(string name, params Type[] components) : this(name)
         {
-            Dictionary<Object, Object> copies = new Dictionary<Object, Object>();
-            GameObject clone = CopyTree(parent, copies, name + "(Clone)");
-            foreach (KeyValuePair<Object, Object> pair in copies.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
+            foreach (Type type in components)
             {
-                if (pair.Key is Behaviour behaviour)
-                {
-                    ((Behaviour)pair.Value).enabled = behaviour.enabled;
-                }
-                for (Type type = pair.Key.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
-                {
-                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    {
-                        field.SetValue(pair.Value, CopyValue(field.GetValue(pair.Key), copies));
-                    }
-                }
+                AddComponent(type);
             }
-            clone.SetActive(_activeSelf);
-            return clone;
         }
 
-        private GameObject CopyTree(Transform parent, Dictionary<Object, Object> copies, string cloneName)
-        {
-            GameObject clone = new GameObject(cloneName, transform is RectTransform);
-            clone._activeSelf = false;
-            clone.tag = tag;
-            clone.transform.SetParent(parent);
-            clone.transform.localPosition = transform.localPosition;
-            clone.transform.localRotation = transform.localRotation;
-            clone.transform.localScale = transform.localScale;
-            copies[this] = clone;
-            copies[transform] = clone.transform;
-            foreach (Component component in GetComponents<Component>().Where(c => !(c is Transform)))
-            {
-                Component copy = (Component)Activator.CreateInstance(component.GetType(), true);
-                copy.gameObject = clone;
-                clone._components.Add(copy);
-                copies[component] = copy;
-            }
-            foreach (Transform child in transform.children.ToArray())
-            {
-                GameObject childClone = child.gameObject.CopyTree(clone.transform, copies, child.name);
-                childClone._activeSelf = child.gameObject._activeSelf;
-            }
-            return clone;
-        }
-
-        private static object CopyValue(object value, Dictionary<Object, Object> copies)
-        {
-            switch (value)
-            {
-                case Object obj when copies.TryGetValue(obj, out Object copy):
-                    return copy;
-                case Events.UnityEvent unityEvent:
-                    return Activator.CreateInstance(unityEvent.GetType(), true);
-                case IList list when value.GetType().IsGenericType:
-                    IList copied = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (object item in list)
-                    {
-                        copied.Add(CopyValue(item, copies));
-                    }
-                    return copied;
-                default:
-                    return value;
-            }
-        }
+        public Transform transform { get; private set; }
 
         public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -209,7 +133,29 @@ namespace UnityEngine
         {
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
+            if (component is Transform replacement)
+            {
+                // A RectTransform takes the Transform's place in the hierarchy.
+                Transform old = transform;
+                replacement.localPosition = old.localPosition;
+                replacement.localRotation = old.localRotation;
+                replacement.localScale = old.localScale;
+                replacement.SetParent(old.parent);
+                old.SetParent(null);
+                foreach (Transform child in old.children.ToArray())
+                {
+                    child.SetParent(replacement);
+                }
+                _components[_components.IndexOf(old)] = transform = replacement;
+                old.destroyed = true;
+                LiveObjects.objects.Remove(old);
+                return replacement;
+            }
             _components.Add(component);
+            if (component is EventSystems.UIBehaviour && !(transform is RectTransform))
+            {
+                AddComponent(typeof(RectTransform));
+            }
             if (activeInHierarchy)
             {
                 component.Activate();
@@ -266,6 +212,39 @@ namespace UnityEngine
             {
                 ActiveChanged(value);
             }
+        }
+
+        /// <summary>A copy with copies of the components (their fields, but not the listeners added to their events) and children.</summary>
+        internal GameObject Copy(string name, Transform parent, bool worldPositionStays)
+        {
+            GameObject copy = new GameObject(name) { _activeSelf = false, layer = layer, tag = tag };
+            foreach (Component component in _components.Where(c => !c.destroyed))
+            {
+                Component target = component is Transform ? copy.AddComponent(component.GetType()) : (Component)Activator.CreateInstance(component.GetType(), true);
+                for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Transform) && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)
+                        .Where(f => !typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType)))
+                    {
+                        field.SetValue(target, field.GetValue(component));
+                    }
+                }
+                if (!(component is Transform))
+                {
+                    target.gameObject = copy;
+                    copy._components.Add(target);
+                }
+            }
+            copy.transform.localPosition = transform.localPosition;
+            copy.transform.localRotation = transform.localRotation;
+            copy.transform.localScale = transform.localScale;
+            copy.transform.SetParent(parent, worldPositionStays);
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Copy(child.name, copy.transform, false);
+            }
+            copy.SetActive(_activeSelf);
+            return copy;
         }
 
         internal void ActiveChanged(bool active)
@@ -439,20 +418,6 @@ namespace UnityEngine
                 gameObject.sceneOf = parent.gameObject.scene;
             }
         }
-    }
-
-    /// <summary>The transform of a UI object: its place in its parent's rectangle.</summary>
-    public class RectTransform : Transform
-    {
-        public Vector2 anchorMin { get; set; }
-
-        public Vector2 anchorMax { get; set; }
-
-        public Vector2 sizeDelta { get; set; }
-
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector2 anchoredPosition { get; set; }
     }
 
     internal static class LiveObjects

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI (UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
+// Stand-in for Unity's UI (RectTransform, UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
 // (text, colour, sprite, material) so that the mods and the tests can read it; nothing is drawn. A button's
 // onClick is what a press runs.
 using System.Collections.Generic;
@@ -27,6 +27,27 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>The place and size of a UI object within its parent's rectangle; it takes the place of the object's Transform.</summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition { get; set; }
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 offsetMin { get; set; }
+
+        public Vector2 offsetMax { get; set; }
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+    }
+}
+
 namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
@@ -34,21 +55,33 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
+
+        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
-    }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable { get; set; } = true;
+        public Type type { get; set; }
+
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
     }
 
     public class LayoutElement : UIBehaviour
     {
         public float preferredWidth { get; set; } = -1f;
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable
@@ -81,9 +114,32 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
 
         public bool richText { get; set; } = true;
+
+        public FontStyles fontStyle { get; set; }
+
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
     }
 
     public class TextMeshProUGUI : TMP_Text
     {
+    }
+
+    /// <summary>A text in the world rather than on a screen.</summary>
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft,
+        Left,
+        Center
     }
 }
