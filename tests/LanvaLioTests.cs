@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BeatSaberMarkupLanguage;
 using BeatSaberMarkupLanguage.Components.Settings;
 using BeatSaberMarkupLanguage.MenuButtons;
@@ -38,10 +39,31 @@ public class LanvaLioTests
     private static void SwitchRewinderOn() => Control<ToggleSetting>("rewinderEnabledCheckBox").Value = true;
 
     [Fact]
-    public void TheSettingsScreenShowsOnTheFirstPressAndSavesTurnsOffAndResets()
+    public void TheSettingsScreenShowsOnTheFirstPressAndSavesTurnsOffResetsAndOpensItsLinks()
     {
         using HostRun host = new HostRun();
         MenuButtons.instance.Click("LanvaLio");
+        string opened = Path.GetTempFileName();
+        string browser = Path.GetTempFileName();
+        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> {opened}\n");
+        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("BROWSER", browser);
+        string[] links = { "OnInformationLinkClick", "OnObleZoLinkClick", "OnTwitterLinkClick", "OnYouTubeLinkClick", "OnFanboxLinkClick", "OnPatreonLinkClick" };
+        try
+        {
+            foreach (string link in links)
+            {
+                Control<Button>(link).Press();
+            }
+            SpinWait.SpinUntil(() => File.ReadAllLines(opened).Length == links.Length, 10000);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("BROWSER", null);
+        }
+        Assert.Equal(new[] { "https://github.com/examplemodder/LanvaLio", "https://github.com/examplemodder/LanvaLio/releases", "https://sampleauthor.fanbox.example/", "https://twitter.com/sampleauthor", "https://www.patreon.com/sampleauthor", "https://www.youtube.com/sampleauthor" },
+            File.ReadAllLines(opened).OrderBy(l => l, StringComparer.Ordinal));
+
         Control<ListSetting>("rewindKey").Value = 5;
         Assert.Contains("\"rewindKey\": 5", File.ReadAllText("UserData/LanvaLio.json"));
         Input.SetAxis("VerticalLeftHand", 0.5f);
