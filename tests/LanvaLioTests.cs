@@ -191,6 +191,43 @@ public class LanvaLioTests
     }
 
     [Fact]
+    public void StepsStopAtTheSongsStartAndLastWholeSecondAndTheLoopKeepsASecondBetweenItsEnds()
+    {
+        using HostRun host = new HostRun();
+        string level = Level.Replace("\"pauses\": [ ", "\"pauses\": [ { \"time\": 0.5, \"after\": 0.2, \"then\": \"continue\" }, { \"time\": 3.6, \"after\": 0.2, \"then\": \"continue\" }, ");
+        float[] seen = new float[4];
+        int pause = 0;
+        PlayPausing(host, level, () =>
+        {
+            SwitchRewinderOn();
+            switch (pause++)
+            {
+                case 0:
+                    Control<Button>("back1000msButton").Press();
+                    seen[0] = SongTime;
+                    break;
+                case 1:
+                    Control<ToggleSetting>("repeatCheckBox").Value = true;
+                    Control<Button>("back1000msButton").Press();
+                    Control<Button>("repeatFromButton").Press();
+                    Control<SliderWithButtonsSetting>("repeatToSlider").slider.Drag(1.5f);
+                    seen[1] = Control<SliderWithButtonsSetting>("repeatFromSlider").Value;
+                    Control<ToggleSetting>("repeatCheckBox").Value = false;
+                    break;
+                case 2:
+                    Control<Button>("forward1000msButton").Press();
+                    seen[2] = SongTime;
+                    Control<Button>("forward1000msButton").Press();
+                    seen[3] = SongTime;
+                    break;
+            }
+        });
+        Assert.Equal(0f, seen[0]);
+        Assert.Equal(0.5f, seen[1], 3);
+        Assert.Equal(new[] { 4f, 4f }, seen.Skip(2));
+    }
+
+    [Fact]
     public void AFailedLevelIsReviewedFromJustBeforeTheFailWithTheRewinderOnAndNoFail()
     {
         using HostRun host = new HostRun();
