@@ -86,8 +86,8 @@ internal class SpawnManager : MonoBehaviourSingleton<SpawnManager>
 
     public void AddNote(NoteController noteController, BeatmapObjectSpawnMovementData.NoteSpawnData noteSpawnData, float rotation, bool respawned)
     {
-        // A note spawned again after a rewind carries the same note data and is joined to its old entry
-        // either way; respawned only says the caller knows it.
+        // The game passes respawned false; a note spawned again after a rewind carries the same note data
+        // and is joined to its old entry by it either way.
         var noteData = noteController.noteData;
         Add(noteController is BombNoteController ? Kind.Bomb : Kind.Note, noteController, noteData, noteSpawnData, rotation, noteData.time + noteSpawnData.jumpDuration * 0.5f);
     }
