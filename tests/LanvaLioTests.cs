@@ -438,6 +438,33 @@ public class LanvaLioTests
         Assert.True(BeatSaber.submissionDisabled);
     }
 
+    [Fact]
+    public void TheTurnsOfTheTrackAfterTheTimeSteppedBackToAreUndoneAndComeAgain()
+    {
+        using HostRun host = new HostRun();
+        MenuButtons.instance.Click("LanvaLio");
+        Control<ToggleSetting>("disableRestrictions").Value = true;
+        var spawned = new System.Collections.Generic.List<string>();
+        Action watch = () => BeatSaber.beatmapObjectManager.noteWasSpawnedEvent += note => spawned.Add($"{note.noteData.time} at {note.transform.localRotation.eulerAngles.y:0}");
+        BeatSaber.gameSceneLoadedEvent += watch;
+        try
+        {
+            // The track turns at 1.8 s, after the note of 1.75 s has come and before the one of 2.5 s.
+            PlayPausing(host, "{ \"songLength\": 3, \"notes\": [ { \"time\": 1.75, \"player\": \"goodCut\" }, { \"time\": 2.5, \"player\": \"goodCut\" } ], \"rotations\": [ { \"time\": 1.8, \"rotation\": 90 } ], \"pauses\": [ { \"time\": 2.2, \"after\": 0.5, \"then\": \"continue\" } ] }", () =>
+            {
+                SwitchRewinderOn();
+                Control<Button>("back1000msButton").Press();
+            });
+        }
+        finally
+        {
+            BeatSaber.gameSceneLoadedEvent -= watch;
+            MenuButtons.instance.Click("LanvaLio");
+            Control<ToggleSetting>("disableRestrictions").Value = false;
+        }
+        Assert.Equal(new[] { "1.75 at 0", "2.5 at 90", "1.75 at 0", "2.5 at 90" }, spawned);
+    }
+
     /// <summary>Runs a step each frame in the level until it says it is done.</summary>
     private class Later : MonoBehaviour
     {

@@ -197,18 +197,24 @@ internal class SpawnManager : MonoBehaviourSingleton<SpawnManager>
 
     /// <summary>
     /// Hands the track back to the game at songTime before play goes on: the callbacks go back to where
-    /// they stand at that time, what they will spawn again is dropped here, the rest is brought to the
-    /// time.
+    /// they stand at that time, undoing each event they pass as the rewinder's callbacks do, what they will
+    /// spawn again is dropped here, the rest is brought to the time.
     /// </summary>
     public void ProcessCallbacks(float songTime)
     {
-        var items = Reflection.GetField<IReadonlyBeatmapData>(_beatmapCallbacksController, "_beatmapData").allBeatmapDataItems;
         foreach (var callbacksInTime in _callbacksInTimes.Values)
         {
-            LinkedListNode<BeatmapDataItem> last = null;
-            for (var node = items.First; node != null && node.Value.time - callbacksInTime.aheadTime <= songTime; node = node.Next)
-                last = node;
-            callbacksInTime.lastProcessedNode = last;
+            var node = callbacksInTime.lastProcessedNode;
+            for (; node != null && node.Value.time - callbacksInTime.aheadTime > songTime; node = node.Previous)
+            {
+                if (node.Value is BeatmapEventData beatmapEventData)
+                {
+                    var previous = beatmapEventData.previousSameTypeEventData ?? beatmapEventData.GetDefault(beatmapEventData);
+                    if (previous != null)
+                        callbacksInTime.CallCallbacks(previous);
+                }
+            }
+            callbacksInTime.lastProcessedNode = node;
         }
         Reflection.SetField(_beatmapCallbacksController, "_prevSongTime", songTime);
 

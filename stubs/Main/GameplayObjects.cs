@@ -498,12 +498,13 @@ public static class BeatmapObjectSpawnMovementData
     }
 }
 
-/// <summary>Spawns each note, wall and arc when the callbacks hand it over, half a jump ahead of its time.</summary>
+/// <summary>Spawns each note, wall and arc when the callbacks hand it over, half a jump ahead of its time, from the way the track has turned.</summary>
 public class BeatmapObjectSpawnController : MonoBehaviour
 {
     private const float JumpDuration = 1f;
     private BeatmapCallbacksController _beatmapCallbacksController;
     private BeatmapObjectManager _beatmapObjectManager;
+    private float _rotation;
 
     internal void Init(BeatmapCallbacksController beatmapCallbacksController, BeatmapObjectManager beatmapObjectManager)
     {
@@ -516,14 +517,17 @@ public class BeatmapObjectSpawnController : MonoBehaviour
     {
         switch (item)
         {
+            case SpawnRotationBeatmapEventData rotationData:
+                _rotation = rotationData.rotation;
+                break;
             case NoteData noteData:
-                _beatmapObjectManager.SpawnNote(noteData, new BeatmapObjectSpawnMovementData.NoteSpawnData(JumpDuration), 0f);
+                _beatmapObjectManager.SpawnNote(noteData, new BeatmapObjectSpawnMovementData.NoteSpawnData(JumpDuration), _rotation);
                 break;
             case ObstacleData obstacleData:
-                _beatmapObjectManager.SpawnObstacle(obstacleData, new BeatmapObjectSpawnMovementData.ObstacleSpawnData(JumpDuration), 0f);
+                _beatmapObjectManager.SpawnObstacle(obstacleData, new BeatmapObjectSpawnMovementData.ObstacleSpawnData(JumpDuration), _rotation);
                 break;
             case SliderData sliderData:
-                _beatmapObjectManager.SpawnSlider(sliderData, new BeatmapObjectSpawnMovementData.SliderSpawnData(JumpDuration), 0f);
+                _beatmapObjectManager.SpawnSlider(sliderData, new BeatmapObjectSpawnMovementData.SliderSpawnData(JumpDuration), _rotation);
                 break;
         }
     }
