@@ -291,7 +291,6 @@ public class SoloFreePlayFlowCoordinator : FlowCoordinator
     {
         if (isActivated)
         {
-            resultsViewController.Deactivate(true);
             Game.PlayLastLevel();
         }
     }
