@@ -127,8 +127,9 @@ public class LanvaLioTests
         Assert.Equal(1, wallsAfterStep);
         Assert.Equal(new[] { 1f }, notesAfterSeek);
         Assert.Equal(2f, noteDistance, 3);
-        // The notes from 1 s on are cut again after the pause.
+        // The notes from 1 s on are cut again after the pause, and sound again.
         Assert.Equal(7, results.goodCutsCount);
+        Assert.Equal(7, host.Output.Split("good cut sound").Length - 1);
     }
 
     [Fact]

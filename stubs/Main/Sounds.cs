@@ -279,7 +279,7 @@ public class NoteCutSoundEffectManager : MonoBehaviour
     {
         float pitch = _audioTimeSyncController.timeScale;
         _spawnedNotes.RemoveAll(note => note == null);
-        foreach (NoteController note in _spawnedNotes.Where(n => n.isActiveAndEnabled && !_effects.ContainsKey(n)).OrderBy(n => n.noteData.time).ToList())
+        foreach (NoteController note in _spawnedNotes.Where(n => n.isActiveAndEnabled && (!_effects.TryGetValue(n, out NoteCutSoundEffect e) || e == null)).OrderBy(n => n.noteData.time).ToList())
         {
             float timeToNote = note.noteData.time - _audioTimeSyncController.songTime;
             bool colorA = note.noteData.colorType == ColorType.ColorA;
