@@ -1,8 +1,9 @@
-// Stand-in for the mod loader's utilities: the game's version and user-data folder, the version type the mods
-// compare, and the main-thread scheduler.
+// Stand-in for the mod loader's utilities: the game's version, folder and user-data folder, the version type the
+// mods compare, field access by name, and the main-thread scheduler.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 
 namespace IPA.Utilities
@@ -12,7 +13,33 @@ namespace IPA.Utilities
         /// <summary>The version of the game stand-in.</summary>
         public static AlmostVersion GameVersion { get; set; } = new AlmostVersion("1.29.4");
 
-        public static string UserDataPath => Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+        public static string UserDataPath => Path.Combine(InstallPath, "UserData");
+
+        /// <summary>The game's folder: the working folder.</summary>
+        public static string InstallPath => Directory.GetCurrentDirectory();
+    }
+
+    /// <summary>Reads and writes an object's fields by name, private ones included.</summary>
+    public static class ReflectionUtil
+    {
+        private const BindingFlags AnyField = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public static void SetField<TTarget, TValue>(this TTarget obj, string fieldName, TValue value) where TTarget : class => Field(typeof(TTarget), fieldName).SetValue(obj, value);
+
+        public static TField GetField<TField, TTarget>(this TTarget obj, string fieldName) where TTarget : class => (TField)Field(typeof(TTarget), fieldName).GetValue(obj);
+
+        private static FieldInfo Field(Type type, string fieldName)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(fieldName, AnyField | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(type.Name, fieldName);
+        }
     }
 
     /// <summary>A version such as "1.29.4"; missing parts count as 0.</summary>
@@ -58,31 +85,5 @@ namespace IPA.Utilities.Async
     public static class UnityMainThreadTaskScheduler
     {
         public static TaskFactory Factory { get; } = new TaskFactory();
-    }
-}
-
-namespace IPA.Utilities
-{
-    /// <summary>Reads and writes a (private) field by name, as the loader's reflection helper does.</summary>
-    public static class ReflectionUtil
-    {
-        private const System.Reflection.BindingFlags AllInstance = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-
-        public static void SetField<T, U>(this T obj, string fieldName, U value) => FindField(obj.GetType(), fieldName).SetValue(obj, value);
-
-        public static U GetField<U, T>(this T obj, string fieldName) => (U)FindField(obj.GetType(), fieldName).GetValue(obj);
-
-        private static System.Reflection.FieldInfo FindField(Type type, string fieldName)
-        {
-            for (Type t = type; t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo field = t.GetField(fieldName, AllInstance);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new MissingFieldException(type.FullName, fieldName);
-        }
     }
 }

@@ -8,9 +8,11 @@ using System.Linq;
 using HMUI;
 using Libraries.HM.HMLib.VR;
 using Newtonsoft.Json;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.XR;
 using VRUIControls;
 using Object = UnityEngine.Object;
@@ -25,8 +27,13 @@ public static class Game
     private static readonly BeatmapCharacteristicSO _standardCharacteristic = ScriptableObject.CreateInstance<BeatmapCharacteristicSO>();
     private static GameScenesManager _gameScenesManager;
     private static PlayerDataModel _playerDataModel;
+    private static LevelCollectionViewController _levelCollection;
     private static LevelFile _level;
+    private static CustomBeatmapLevel _beatmapLevel;
+    private static CustomDifficultyBeatmap _difficultyBeatmap;
+    private static SoloFreePlayFlowCoordinator _soloFreePlayFlowCoordinator;
     private static LevelCompletionResults _results;
+    private static readonly string[] _environments = { "Default", "Origins", "Fall Out Boy" };
 
     static Game()
     {
@@ -34,6 +41,10 @@ public static class Game
         SceneManager.SetSceneContents("PCInit", BuildProjectContext);
         SceneManager.SetSceneContents("MainMenu", BuildMenu);
         SceneManager.SetSceneContents("GameCore", BuildGameCore);
+        foreach (string environment in _environments)
+        {
+            SceneManager.SetSceneContents(environment.Replace(" ", "") + "Environment", () => NewObject(environment.Replace(" ", "") + "Environment"));
+        }
     }
 
     public static MainFlowCoordinator mainFlowCoordinator { get; private set; }
@@ -50,10 +61,26 @@ public static class Game
     public static LevelCompletionResults PlayLevel(string levelFile)
     {
         _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
+        _beatmapLevel = new CustomBeatmapLevel(_level);
+        _difficultyBeatmap = new CustomDifficultyBeatmap(_beatmapLevel, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        if (!_soloFreePlayFlowCoordinator.isActivated)
+        {
+            mainFlowCoordinator.PresentFlowCoordinator(_soloFreePlayFlowCoordinator);
+        }
+        return PlayLastLevel();
+    }
+
+    /// <summary>Plays the last level again, as the results screen's restart button does.</summary>
+    internal static LevelCompletionResults PlayLastLevel()
+    {
         _results = null;
-        CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
-        CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
-        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
+        CustomBeatmapLevel level = _beatmapLevel;
+        // The player leaves the last results and picks the level: its preview plays for a second.
+        mainFlowCoordinator.HideResults();
+        _levelCollection.SongPlayerCrossfadeToLevelAsync(level);
+        FrameLoop.RunUntil(() => false, 1f);
+        CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
+        Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, _level.practice ? new PracticeSettings() : null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
         _standardLevelSetupData.Finish(_results);
@@ -117,24 +144,69 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
-        GameObject screens = NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform);
-        screens.AddComponent<ScreenSystem>();
-        NewObject("MainScreen", NewObject("ScreenContainer", screens.transform).transform);
+        GameObject environmentCore = NewObject("MenuEnvironmentCore");
+        NewObject("Floor", NewObject("DefaultMenuEnvironment", environmentCore.transform).transform);
+        GameObject notes = NewObject("Notes", environmentCore.transform);
+        foreach (string note in new[] { "Note", "Note", "LevitatingNote", "LevitatingNote" })
+        {
+            NewObject(note, notes.transform);
+        }
+        EnvironmentsListSO environments = ScriptableObject.CreateInstance<EnvironmentsListSO>();
+        environments.environmentInfos = _environments.Select(name =>
+        {
+            EnvironmentInfoSO info = ScriptableObject.CreateInstance<EnvironmentInfoSO>();
+            info.environmentName = name == "Default" ? "The First" : name;
+            info.sceneInfo = ScriptableObject.CreateInstance<SceneInfo>();
+            info.sceneInfo.sceneName = name.Replace(" ", "") + "Environment";
+            return info;
+        }).ToArray();
+        SongPreviewPlayer songPreviewPlayer = NewObject("SongPreviewPlayer", menuCore.transform).AddComponent<SongPreviewPlayer>();
+        NewObject("BasicUIAudioManager", menuCore.transform).AddComponent<BasicUIAudioManager>();
+        GameObject screenSystem = NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform);
+        screenSystem.AddComponent<ScreenSystem>();
+        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", screenSystem.transform).transform);
+        NewObject("EnvironmentOverrideSettingsPanel", screens.transform).AddComponent<EnvironmentOverrideSettingsPanelController>().Init(environments);
+        _levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
+        _levelCollection.Init(songPreviewPlayer);
+        _levelCollection.gameObject.SetActive(false);
         NewObject("BeatAvatarEditorViewController", screens.transform).AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.BeatAvatarEditorViewController>().gameObject.SetActive(false);
         GameplaySetupViewController gameplaySetup = NewObject("GameplaySetupViewController", screens.transform).AddComponent<GameplaySetupViewController>();
         NewObject("GameplayModifiersPanelController", gameplaySetup.transform).AddComponent<GameplayModifiersPanelController>();
         gameplaySetup.gameObject.SetActive(false);
-        SoloFreePlayFlowCoordinator soloFreePlay = NewObject("SoloFreePlayFlowCoordinator", screens.transform).AddComponent<SoloFreePlayFlowCoordinator>();
-        soloFreePlay.levelSelectionNavigationController = NewObject("LevelSelectionNavigationController", screens.transform).AddComponent<LevelSelectionNavigationController>();
-        soloFreePlay._platformLeaderboardViewController = NewObject("PlatformLeaderboardViewController", screens.transform).AddComponent<PlatformLeaderboardViewController>();
-        soloFreePlay.levelSelectionNavigationController.gameObject.SetActive(false);
-        soloFreePlay._platformLeaderboardViewController.gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
-        ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
+        ResultsViewController results = NewObject("StandardLevelResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
         mainFlowCoordinator = NewObject("MainFlowCoordinator", screens.transform).AddComponent<MainFlowCoordinator>();
         mainFlowCoordinator.Init(mainMenu, results);
         mainFlowCoordinator.PresentedOnScreen();
+        _soloFreePlayFlowCoordinator = NewObject("SoloFreePlayFlowCoordinator", screens.transform).AddComponent<SoloFreePlayFlowCoordinator>();
+        _soloFreePlayFlowCoordinator.Init(results);
+        _soloFreePlayFlowCoordinator.levelSelectionNavigationController = NewObject("LevelSelectionNavigationController", screens.transform).AddComponent<LevelSelectionNavigationController>();
+        _soloFreePlayFlowCoordinator._platformLeaderboardViewController = NewObject("PlatformLeaderboardViewController", screens.transform).AddComponent<PlatformLeaderboardViewController>();
+        _soloFreePlayFlowCoordinator.levelSelectionNavigationController.gameObject.SetActive(false);
+        _soloFreePlayFlowCoordinator._platformLeaderboardViewController.gameObject.SetActive(false);
+        NewObject("PartyFreePlayFlowCoordinator", screens.transform).AddComponent<PartyFreePlayFlowCoordinator>().Init(results);
+        BuildSettingsTemplates(NewObject("SettingsTemplates", screens.transform));
+    }
+
+    /// <summary>The settings screens' controls, hidden until their screens show: the render scale list and the rotation slider.</summary>
+    private static void BuildSettingsTemplates(GameObject templates)
+    {
+        templates.SetActive(false);
+        GameObject scale = new GameObject("VRRenderingScale", typeof(RectTransform), typeof(LayoutElement), typeof(FormattedFloatListSettingsValueController));
+        scale.transform.SetParent(templates.transform);
+        new GameObject("ValuePicker", typeof(RectTransform)).transform.SetParent(scale.transform);
+        GameObject nameText = new GameObject("NameText", typeof(RectTransform), typeof(TextMeshProUGUI));
+        nameText.transform.SetParent(scale.transform);
+        GameObject rotation = NewObject("RotationX", templates.transform);
+        GameObject slider = new GameObject("Slider", typeof(RectTransform));
+        slider.transform.SetParent(rotation.transform);
+        foreach (string button in new[] { "IncButton", "DecButton" })
+        {
+            new GameObject(button, typeof(RectTransform), typeof(Button)).transform.SetParent(slider.transform);
+        }
+        new GameObject("ValueText", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(slider.transform);
+        slider.AddComponent<CustomFormatRangeValuesSlider>();
     }
 
     private static void BuildGameCore()
@@ -151,23 +223,43 @@ public static class Game
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();
         missed.AddComponent<FlyingSpriteSpawner>();
+        NewObject("NoteCutSoundEffectManager").AddComponent<NoteCutSoundEffectManager>();
     }
 }
 
-/// <summary>The level file: the song, its speed, its notes with what the player does with each, and the player's pauses.</summary>
+/// <summary>The level file: the song, its speed, its notes with what the player does with each, its walls and turns, and the player's pauses.</summary>
 public class LevelFile
 {
     public string songName = "Song";
     public float songLength;
     public float songSpeed = 1f;
     public BeatmapDifficulty difficulty = BeatmapDifficulty.Expert;
+    /// <summary>Played from the practice screen.</summary>
+    public bool practice;
     public List<Note> notes = new List<Note>();
+    public List<Obstacle> obstacles = new List<Obstacle>();
+    public List<Rotation> rotations = new List<Rotation>();
     public List<Pause> pauses = new List<Pause>();
     public List<string> requirements = new List<string>();
+
+    /// <summary>A wall from "time" for "duration" seconds.</summary>
+    public class Obstacle
+    {
+        public float time;
+        public float duration;
+    }
+
+    /// <summary>From "time" on, notes come from "rotation" degrees around the player (90 and 360 degree levels).</summary>
+    public class Rotation
+    {
+        public float time;
+        public float rotation;
+    }
 
     public class Note
     {
         public float time;
+        public bool bomb;
         public PlayerAction player;
     }
 

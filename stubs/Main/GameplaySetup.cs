@@ -1,6 +1,5 @@
 // Stand-in for the rest of the game's menu the multiplayer mod touches, plain: the modifiers panel, the
-// player's overall stats and score processing, the screen system and curved canvases, and the game's
-// colour helper.
+// player's overall stats and score processing, the screen system and curved canvases.
 using System;
 using UnityEngine;
 
@@ -54,11 +53,6 @@ public static class LevelCompletionResultsHelper
             playerLevelStats.highScore = levelCompletionResults.modifiedScore;
         }
     }
-}
-
-public static class ColorExtensions
-{
-    public static Color ColorWithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
 }
 
 namespace HMUI

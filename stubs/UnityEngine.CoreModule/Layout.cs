@@ -1,18 +1,9 @@
-// Stand-in for Unity's UI layout pieces (RectTransform, CanvasGroup, the layout groups and size fitter),
+// Stand-in for Unity's UI layout pieces (CanvasGroup, the layout groups and size fitter),
 // plain: they hold their settings; nothing is laid out or drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public sealed class RectTransform : Transform
-    {
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; } = new Vector2(1f, 1f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get; set; }
-    }
-
     public struct Vector4
     {
         public float x;

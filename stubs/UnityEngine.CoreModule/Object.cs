@@ -41,6 +41,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The stand-in destroys at once either way.</summary>
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         /// <summary>A copy of the object and its children, each with components of the same types (their values are not copied).</summary>
@@ -69,6 +70,16 @@ namespace UnityEngine
             {
                 go.transform.root.gameObject.sceneOf = SceneManager.dontDestroyOnLoadScene;
             }
+        }
+
+        /// <summary>A copy of the object, or of the component's object, with its children and components.</summary>
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            GameObject source = original is Component component ? component.gameObject : (GameObject)(Object)original;
+            GameObject copy = source.Copy(source.name + "(Clone)", parent, worldPositionStays);
+            return original is Component ? (T)(Object)copy.GetComponent(original.GetType()) : (T)(Object)copy;
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -106,25 +117,24 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, Type.EmptyTypes)
-        {
-        }
-
-        /// <summary>With RectTransform among the components, the object's transform is a RectTransform (a UI object).</summary>
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
-            transform = components.Contains(typeof(RectTransform)) ? new RectTransform { gameObject = this } : new Transform { gameObject = this };
+            transform = new Transform { gameObject = this };
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
-            foreach (Type component in components.Where(c => c != typeof(RectTransform)))
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type type in components)
             {
-                AddComponent(component);
+                AddComponent(type);
             }
         }
 
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
 
         public string tag { get; set; } = "Untagged";
 
@@ -144,7 +154,29 @@ namespace UnityEngine
         {
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
+            if (component is Transform replacement)
+            {
+                // A RectTransform takes the Transform's place in the hierarchy.
+                Transform old = transform;
+                replacement.localPosition = old.localPosition;
+                replacement.localRotation = old.localRotation;
+                replacement.localScale = old.localScale;
+                replacement.SetParent(old.parent);
+                old.SetParent(null);
+                foreach (Transform child in old.children.ToArray())
+                {
+                    child.SetParent(replacement);
+                }
+                _components[_components.IndexOf(old)] = transform = replacement;
+                old.destroyed = true;
+                LiveObjects.objects.Remove(old);
+                return replacement;
+            }
             _components.Add(component);
+            if (component is EventSystems.UIBehaviour && !(transform is RectTransform))
+            {
+                AddComponent(typeof(RectTransform));
+            }
             if (activeInHierarchy)
             {
                 component.Activate();
@@ -201,6 +233,39 @@ namespace UnityEngine
             {
                 ActiveChanged(value);
             }
+        }
+
+        /// <summary>A copy with copies of the components (their fields, but not the listeners added to their events) and children.</summary>
+        internal GameObject Copy(string name, Transform parent, bool worldPositionStays)
+        {
+            GameObject copy = new GameObject(name) { _activeSelf = false, layer = layer, tag = tag };
+            foreach (Component component in _components.Where(c => !c.destroyed))
+            {
+                Component target = component is Transform ? copy.AddComponent(component.GetType()) : (Component)Activator.CreateInstance(component.GetType(), true);
+                for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Transform) && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)
+                        .Where(f => !typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType)))
+                    {
+                        field.SetValue(target, field.GetValue(component));
+                    }
+                }
+                if (!(component is Transform))
+                {
+                    target.gameObject = copy;
+                    copy._components.Add(target);
+                }
+            }
+            copy.transform.localPosition = transform.localPosition;
+            copy.transform.localRotation = transform.localRotation;
+            copy.transform.localScale = transform.localScale;
+            copy.transform.SetParent(parent, worldPositionStays);
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Copy(child.name, copy.transform, false);
+            }
+            copy.SetActive(_activeSelf);
+            return copy;
         }
 
         internal void ActiveChanged(bool active)
@@ -331,6 +396,12 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(localScale, point);
 
         /// <summary>A descendant by name, or by a path of names ("A/B").</summary>
@@ -356,12 +427,6 @@ namespace UnityEngine
                 this.position = position;
                 this.rotation = rotation;
             }
-        }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
         }
 
         public void SetAsLastSibling()

@@ -368,14 +368,24 @@ namespace BeatSaberPlus_Multiplayer.Network
 
         private static void InitServer()
         {
-            m_HttpServer = new HttpServer(SERVER_PORT);
-            m_HttpServer.AddWebSocketService<OverlaySession>("/socket");
-            m_HttpServer.Start();
+            // A port already in use is logged; the feed then has no clients instead of ending the game.
+            try
+            {
+                m_HttpServer = new HttpServer(SERVER_PORT);
+                m_HttpServer.AddWebSocketService<OverlaySession>("/socket");
+                m_HttpServer.Start();
+            }
+            catch (Exception l_Exception)
+            {
+                m_HttpServer = null;
+                Logger.Instance.Error("[Network][OverlayServer.InitServer] Error:");
+                Logger.Instance.Error(l_Exception);
+            }
         }
 
         private static void StopServer()
         {
-            m_HttpServer.Stop();
+            m_HttpServer?.Stop();
         }
 
 

@@ -1,5 +1,6 @@
 // Stand-in for the game's player avatar (BeatSaber.BeatAvatarSDK, the avatar editor) and the Zenject
-// components an avatar object carries, plain: the avatar's parts are names and colours.
+// components an avatar object carries, plain: the avatar's parts are names and colours; the editor holds the
+// player's saved avatar.
 using UnityEngine;
 
 namespace BeatSaber.BeatAvatarSDK
@@ -74,7 +75,7 @@ namespace BeatSaber.BeatAvatarAdapter.AvatarEditor
             "Default", Color.white, Color.white, Color.white, "Default", "Default", "Default");
     }
 
-    public class BeatAvatarEditorViewController : HMUI.ViewController
+    public class BeatAvatarEditorViewController : MonoBehaviour
     {
         public AvatarDataModel _avatarDataModel = new AvatarDataModel();
         public AvatarPartsModel _avatarPartsModel = new AvatarPartsModel();
