@@ -305,14 +305,14 @@ public sealed class MultiplayerMatchTests : IDisposable
         UnityEngine.Vector3 scale = screens.localScale;
 
         QuickPlayFromTheMenu();
-        bool notesShown = GameObject.Find("DefaultMenuEnvironment/Notes") != null;
+        bool notesShown = GameObject.Find("MenuEnvironmentCore/DefaultMenuEnvironment/Notes") != null;
         UnityEngine.Vector3 lobbyScale = screens.localScale;
         NetworkManager.Close();
         WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is MultiplayerPMainView);
 
         Assert.False(notesShown);
         Assert.Equal(0.85f, lobbyScale.x, 3);
-        Assert.NotNull(GameObject.Find("DefaultMenuEnvironment/Notes"));
+        Assert.NotNull(GameObject.Find("MenuEnvironmentCore/DefaultMenuEnvironment/Notes"));
         Assert.Equal(scale, screens.localScale);
     }
 }

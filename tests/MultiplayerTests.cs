@@ -31,10 +31,22 @@ public sealed class MultiplayerTests : IDisposable
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out at " + NetworkManager.Status);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out");
             FrameLoop.Step();
             Thread.Sleep(5);
         }
+    }
+
+    /// <summary>Sends the request and waits until the mod has told its listeners that it joined the room.</summary>
+    private static void EnterRoom(Action request)
+    {
+        bool joined = false;
+        Action onJoined = () => joined = true;
+        NetworkManager.OnRoomJoined += onJoined;
+        request();
+        WaitFor(() => joined);
+        NetworkManager.OnRoomJoined -= onJoined;
+        Assert.Equal(ENetworkStatus.InRoom, NetworkManager.Status);
     }
 
     private void SignIn()
@@ -86,8 +98,7 @@ public sealed class MultiplayerTests : IDisposable
     {
         SignIn();
 
-        NetworkManager.MenuCreateRoomRequest(ERoomType.Tournament);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuCreateRoomRequest(ERoomType.Tournament));
 
         Assert.Equal(ERoomType.Tournament, NetworkManager.RoomData.RoomType);
         Assert.Equal(NetworkManager.SelfPlayer.LUID, NetworkManager.RoomData.HostLUID);
@@ -100,8 +111,7 @@ public sealed class MultiplayerTests : IDisposable
         string code = _server.OpenRoom("Alice", true);
         SignIn();
 
-        NetworkManager.MenuJoinRoomRequest(code);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuJoinRoomRequest(code));
 
         Assert.Equal(code, NetworkManager.RoomData.RoomCode);
         Assert.Equal(new[] { "Alice", UserPlatform.GetUserName() }.OrderBy(n => n), NetworkManager.RoomPlayersLUnsafe.Select(p => p.UserName).OrderBy(n => n));
@@ -131,8 +141,7 @@ public sealed class MultiplayerTests : IDisposable
         _server.OpenRoom("Bob", false);
         SignIn();
 
-        NetworkManager.MenuQuickPlayRequest();
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(NetworkManager.MenuQuickPlayRequest);
 
         Assert.Contains("Bob", NetworkManager.RoomPlayersLUnsafe.Select(p => p.UserName));
         Assert.Equal(ERoomFlag.None, NetworkManager.RoomData.RoomFlags & ERoomFlag.Private);
@@ -144,14 +153,13 @@ public sealed class MultiplayerTests : IDisposable
         int updates = 0;
         Action onUpdated = () => updates++;
         SignIn();
-        NetworkManager.MenuCreateRoomRequest(ERoomType.Normal);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.InRoom);
+        EnterRoom(() => NetworkManager.MenuCreateRoomRequest(ERoomType.Normal));
         NetworkManager.OnRoomUpdated += onUpdated;
 
         NetworkManager.RoomSetPrivate(true);
-        WaitFor(() => (NetworkManager.RoomData.RoomFlags & ERoomFlag.Private) != 0);
+        WaitFor(() => updates == 1);
         NetworkManager.OnRoomUpdated -= onUpdated;
 
-        Assert.Equal(1, updates);
+        Assert.NotEqual(ERoomFlag.None, NetworkManager.RoomData.RoomFlags & ERoomFlag.Private);
     }
 }

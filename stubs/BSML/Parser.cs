@@ -335,6 +335,13 @@ namespace BeatSaberMarkupLanguage
 
     public static class Utilities
     {
+        public static class ImageResources
+        {
+            private static Material _noGlowMat;
+
+            public static Material NoGlowMat => _noGlowMat ??= new Material(Shader.Find("UI/Default NoGlow")) { name = "UINoGlow" };
+        }
+
         public static string GetResourceContent(Assembly assembly, string resource)
         {
             using Stream stream = assembly.GetManifestResourceStream(resource) ?? throw new FileNotFoundException($"{assembly.GetName().Name} holds no resource {resource}");
@@ -470,6 +477,9 @@ namespace BeatSaberMarkupLanguage.Tags
         public abstract string[] Aliases { get; }
 
         public abstract GameObject CreateObject(Transform parent);
+
+        /// <summary>Keeps the text of the object in the player's language.</summary>
+        protected Component ConfigureLocalizedText(GameObject gameObject) => gameObject.AddComponent<Polyglot.LocalizedTextMeshProUGUI>();
     }
 }
 

@@ -84,12 +84,6 @@ public class PlatformLeaderboardViewController : ViewController
     public void SetData(ref BeatmapKey beatmapKey) => this.beatmapKey = beatmapKey;
 }
 
-public class SoloFreePlayFlowCoordinator : FlowCoordinator
-{
-    public LevelSelectionNavigationController levelSelectionNavigationController;
-    public PlatformLeaderboardViewController _platformLeaderboardViewController;
-}
-
 public class PlayerSettingsPanelController
 {
     public enum PlayerSettingsPanelLayout

@@ -1,6 +1,7 @@
 // Stand-in for the game's boot and menu parts, plain: the scene transitions (GameScenesManager), the level
 // setup data a level starts from, the player's data and high scores, the leaderboard model, the menu's
-// flow coordinator, and the results screen shown when a level ends.
+// flow coordinator, its buttons, the environments, the level list with its song preview, the solo free-play
+// screen, and the results screen shown when a level ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -320,6 +321,28 @@ public class PlatformLeaderboardsModel : MonoBehaviour
     }
 }
 
+/// <summary>The levels screen of solo play; the results' restart button plays the level again.</summary>
+public class SoloFreePlayFlowCoordinator : FlowCoordinator
+{
+    public LevelSelectionNavigationController levelSelectionNavigationController;
+    public PlatformLeaderboardViewController _platformLeaderboardViewController;
+
+    internal void Init(ResultsViewController resultsViewController) => resultsViewController.restartButtonPressedEvent += HandleResultsViewControllerRestartButtonPressed;
+
+    public void HandleResultsViewControllerRestartButtonPressed(ResultsViewController resultsViewController)
+    {
+        if (isActivated)
+        {
+            Game.PlayLastLevel();
+        }
+    }
+}
+
+/// <summary>The levels screen of party play, which the stand-in's player does not open.</summary>
+public class PartyFreePlayFlowCoordinator : SoloFreePlayFlowCoordinator
+{
+}
+
 public static class ScoreFormatter
 {
     public static string Format(int score) => score.ToString("N0", CultureInfo.InvariantCulture).Replace(',', ' ');
@@ -348,8 +371,69 @@ public static class RankModel
     }
 }
 
+/// <summary>The main menu's buttons, each an image with its text in "Content".</summary>
 public class MainMenuViewController : ViewController
 {
+    private void Awake()
+    {
+        foreach (string name in new[] { "SoloButton", "PracticeButton", "PartyButton" })
+        {
+            GameObject button = new GameObject(name);
+            button.transform.SetParent(transform, false);
+            button.AddComponent<Button>();
+            button.AddComponent<ImageView>();
+            button.AddComponent<LayoutElement>();
+            GameObject content = new GameObject("Content");
+            content.transform.SetParent(button.transform, false);
+            content.AddComponent<LayoutElement>();
+            GameObject text = new GameObject("Text");
+            text.transform.SetParent(content.transform, false);
+            text.AddComponent<CurvedTextMeshPro>().text = name.Replace("Button", "");
+        }
+    }
+}
+
+/// <summary>The environment a level is played in: its name and the scene that holds it.</summary>
+public class EnvironmentInfoSO : ScriptableObject
+{
+    public string environmentName { get; internal set; }
+
+    public SceneInfo sceneInfo { get; internal set; }
+}
+
+public class SceneInfo : ScriptableObject
+{
+    public string sceneName { get; internal set; }
+}
+
+public class EnvironmentsListSO : ScriptableObject
+{
+    public EnvironmentInfoSO[] environmentInfos { get; internal set; }
+}
+
+/// <summary>The player's choice of the environment that overrides a level's own.</summary>
+public class EnvironmentOverrideSettingsPanelController : MonoBehaviour
+{
+    private EnvironmentsListSO _allEnvironments;
+
+    internal void Init(EnvironmentsListSO allEnvironments) => _allEnvironments = allEnvironments;
+}
+
+/// <summary>Plays the selected level's preview in the menu.</summary>
+/// <summary>The level list: selecting a level crossfades to its preview.</summary>
+public class LevelCollectionViewController : ViewController
+{
+    private SongPreviewPlayer _songPreviewPlayer;
+
+    internal void Init(SongPreviewPlayer songPreviewPlayer) => _songPreviewPlayer = songPreviewPlayer;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SongPlayerCrossfadeToLevelAsync(IPreviewBeatmapLevel previewBeatmapLevel)
+    {
+        AudioClip preview = AudioClip.Create(previewBeatmapLevel.songName + " (preview)", (int)(previewBeatmapLevel.songDuration * 44100), 2, 44100, true);
+        Game.Log($"song preview: {preview.name} from {previewBeatmapLevel.songDuration * 0.4f:0.0} s");
+        _songPreviewPlayer.CrossfadeTo(preview, 1f, previewBeatmapLevel.songDuration * 0.4f, 10f, false, null);
+    }
 }
 
 /// <summary>The menu's root screen: the main menu, and the level's results after a level.</summary>
@@ -376,6 +460,15 @@ public class MainFlowCoordinator : FlowCoordinator
         _resultsViewController.Init(results, difficultyBeatmap, newHighScore);
         _resultsViewController.Activate(true);
     }
+
+    internal void HideResults()
+    {
+        if (_resultsViewController.isActivated)
+        {
+            _resultsViewController.Deactivate(false);
+            _mainMenuViewController.Activate(false);
+        }
+    }
 }
 
 /// <summary>The results of a level: the banner (cleared or failed), score, rank, good cuts and combo.</summary>
@@ -389,12 +482,17 @@ public class ResultsViewController : ViewController
     private GameObject _failedBannerGo;
     private GameObject _clearedPanel;
     private GameObject _newHighScoreText;
+    public Button _restartButton;
+    public Button _continueButton;
+    private GameObject _resultEnvironmentGo;
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
     private bool _newHighScore;
+    private AudioClip _levelClearedAudioClip;
 
     private void Awake()
     {
+        _levelClearedAudioClip = AudioClip.Create("LevelCleared", 44100 * 8, 2, 44100, false);
         _rankText = NewText("RankText");
         _scoreText = NewText("ScoreText");
         _goodCutsPercentageText = NewText("GoodCutsPercentageText");
@@ -403,10 +501,17 @@ public class ResultsViewController : ViewController
         _failedBannerGo = NewBanner("FailedBanner", "Level Failed");
         _clearedPanel = NewChild("ClearedPanel", transform);
         _newHighScoreText = NewText("NewHighScoreText").gameObject;
+        _restartButton = new GameObject("RestartButton", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        _restartButton.transform.SetParent(transform);
+        ((RectTransform)_restartButton.transform).sizeDelta = new Vector2(36f, 10f);
+        NewChild("Text", _restartButton.transform).AddComponent<CurvedTextMeshPro>().text = "Restart";
+        _restartButton.onClick.AddListener(() => restartButtonPressedEvent?.Invoke(this));
+        _continueButton = new GameObject("ContinueButton", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        _continueButton.transform.SetParent(transform);
+        NewChild("Text", _continueButton.transform).AddComponent<CurvedTextMeshPro>().text = "Continue";
+        _continueButton.onClick.AddListener(() => continueButtonPressedEvent?.Invoke(this));
+        _resultEnvironmentGo = NewChild("ResultEnvironment", null);
     }
-
-    public Button _restartButton;
-    public Button _continueButton;
 
     public event Action<ResultsViewController> continueButtonPressedEvent;
 
@@ -416,8 +521,7 @@ public class ResultsViewController : ViewController
         _newHighScore = newHighScore;
     }
 
-    /// <summary>The stand-in's own: the player presses the continue button.</summary>
-    public void ContinueButtonPressed() => continueButtonPressedEvent?.Invoke(this);
+    public event Action<ResultsViewController> restartButtonPressedEvent;
 
     public void Init(LevelCompletionResults levelCompletionResults, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
     {
@@ -428,13 +532,23 @@ public class ResultsViewController : ViewController
 
     protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
     {
+        _resultEnvironmentGo.SetActive(true);
         SetDataToUI();
+        if (_clearedBannerGo.activeSelf)
+        {
+            // A cleared level is celebrated: the level-cleared music and a firework.
+            FindObjectOfType<SongPreviewPlayer>().CrossfadeTo(_levelClearedAudioClip, 1f, 0f, _levelClearedAudioClip.length, false, null);
+            NewChild("FireworkItem", transform).AddComponent<FireworkItemController>().Explode();
+        }
         GameObject banner = _clearedBannerGo.activeSelf ? _clearedBannerGo : _failedBannerGo;
         Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
     }
 
+    /// <summary>Takes down the scenery shown behind the results.</summary>
+    private void DisableResultEnvironmentController() => _resultEnvironmentGo.SetActive(false);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SetDataToUI()
+    public void SetDataToUI()
     {
         bool cleared = _levelCompletionResults.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared;
         _clearedBannerGo.SetActive(cleared);
@@ -464,4 +578,18 @@ public class ResultsViewController : ViewController
         NewChild("Text", banner.transform).AddComponent<CurvedTextMeshPro>().text = text;
         return banner;
     }
+}
+
+public static class ColorExtensions
+{
+    public static Color ColorWithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
+}
+
+public static class FloatExtensions
+{
+    /// <summary>The whole minutes of a time in seconds.</summary>
+    public static int Minutes(this float time) => (int)(time / 60f);
+
+    /// <summary>The seconds of a time past its whole minutes.</summary>
+    public static int Seconds(this float time) => (int)(time % 60f);
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's AudioClip and AudioSource: no sound is made; a playing source's time advances with
-// the frame loop at its pitch and stops at the end of its clip, as Unity's does.
+// the frame loop at its pitch and stops at the end of its clip, or starts it again when looping, as Unity's does.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -20,20 +20,30 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        private float _volume = 1f;
+
         public AudioClip clip { get; set; }
 
         public float pitch { get; set; } = 1f;
 
+        public float volume
+        {
+            get => _volume;
+            set => _volume = Mathf.Clamp01(value);
+        }
+
+        /// <summary>The stand-in's own: the volume the last one-shot was heard at (the source's volume times its scale).</summary>
+        public float oneShotVolume { get; private set; }
+
         public float time { get; set; }
+
+        public bool loop { get; set; }
 
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
 
-        /// <summary>The clip last played over the source's own, as a sound effect.</summary>
-        public AudioClip oneShotClip { get; private set; }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale) => oneShotClip = clip;
+        public void PlayOneShot(AudioClip clip, float volumeScale) => oneShotVolume = volume * volumeScale;
 
         public void Pause() => isPlaying = false;
 
@@ -52,7 +62,11 @@ namespace UnityEngine
                 return;
             }
             time += deltaTime * pitch;
-            if (time >= clip.length)
+            if (time >= clip.length && loop)
+            {
+                time %= clip.length;
+            }
+            else if (time >= clip.length)
             {
                 Stop();
             }

@@ -1,4 +1,5 @@
-// Stand-in for Unity's vectors, quaternions, colours and Mathf: structs with public fields and real maths.
+// Stand-in for Unity's vectors, quaternions, colours, poses and layer masks (structs with public fields and real
+// maths), Mathf and Random.
 using System;
 
 namespace UnityEngine
@@ -42,6 +43,15 @@ namespace UnityEngine
         public static float Cos(float value) => (float)Math.Cos(value);
 
         public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
+    }
+
+    public static class Random
+    {
+        private static readonly System.Random _random = new System.Random();
+
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)_random.NextDouble() * (maxInclusive - minInclusive);
+
+        public static int Range(int minInclusive, int maxExclusive) => _random.Next(minInclusive, maxExclusive);
     }
 
     public struct Vector2
@@ -136,6 +146,8 @@ namespace UnityEngine
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
+        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
+
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -211,13 +223,13 @@ namespace UnityEngine
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Slerp(a, b, t);
 
+        /// <summary>Component-wise, along the shorter way, normalised.</summary>
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
-            if (a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
+            float sign = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0f ? -1f : 1f;
+            Quaternion q = new Quaternion(a.x + (sign * b.x - a.x) * t, a.y + (sign * b.y - a.y) * t, a.z + (sign * b.z - a.z) * t, a.w + (sign * b.w - a.w) * t);
+            float length = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
         }
 
         public Quaternion normalized
@@ -315,5 +327,37 @@ namespace UnityEngine
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
+    }
+
+    public struct Pose
+    {
+        public Vector3 position;
+        public Quaternion rotation;
+
+        public Pose(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+    }
+
+    /// <summary>A set of layers, one bit each.</summary>
+    public struct LayerMask
+    {
+        private int _mask;
+
+        public int value
+        {
+            get => _mask;
+            set => _mask = value;
+        }
+
+        public static implicit operator int(LayerMask mask) => mask._mask;
+
+        public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
+
+        private static readonly string[] _layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public static int NameToLayer(string layerName) => Array.IndexOf(_layers, layerName);
     }
 }

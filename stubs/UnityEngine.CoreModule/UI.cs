@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI (UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
+// Stand-in for Unity's UI (RectTransform, UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
 // (text, colour, sprite, material) so that the mods and the tests can read it; nothing is drawn. A button's
 // onClick is what a press runs.
 using System.Collections.Generic;
@@ -27,6 +27,27 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>The place and size of a UI object within its parent's rectangle; it takes the place of the object's Transform.</summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition { get; set; }
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 offsetMin { get; set; }
+
+        public Vector2 offsetMax { get; set; }
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+    }
+}
+
 namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
@@ -36,6 +57,7 @@ namespace UnityEngine.UI
         public virtual Material material { get; set; }
 
         public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
@@ -49,8 +71,15 @@ namespace UnityEngine.UI
         public enum Type
         {
             Simple,
-            Sliced
+            Sliced,
+            Tiled,
+            Filled
         }
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        public float preferredWidth { get; set; } = -1f;
     }
 
     public class Selectable : UIBehaviour
@@ -61,6 +90,15 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        /// <summary>The stand-in's own: the player presses the button, which only a shown, interactable button takes.</summary>
+        public void Press()
+        {
+            if (interactable && isActiveAndEnabled)
+            {
+                onClick.Invoke();
+            }
+        }
 
         public class ButtonClickedEvent : UnityEvent
         {
@@ -80,9 +118,9 @@ namespace TMPro
 
         public bool richText { get; set; } = true;
 
-        public TextAlignmentOptions alignment { get; set; }
-
         public FontStyles fontStyle { get; set; }
+
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         public TextOverflowModes overflowMode { get; set; }
 
@@ -98,21 +136,6 @@ namespace TMPro
         public UnityEngine.Material material { get; set; }
     }
 
-    public enum TextAlignmentOptions
-    {
-        Left,
-        Center,
-        Capline,
-        CaplineLeft,
-        MidlineLeft
-    }
-
-    public enum FontStyles
-    {
-        Normal,
-        Bold
-    }
-
     public enum TextOverflowModes
     {
         Overflow,
@@ -121,5 +144,27 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text
     {
+    }
+
+    /// <summary>A text in the world rather than on a screen.</summary>
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft,
+        Left,
+        Center,
+        Capline,
+        CaplineLeft,
+        MidlineLeft
     }
 }
