@@ -244,9 +244,10 @@ public sealed class MultiplayerMatchTests : IDisposable
         DateTime? startTime = null, resumedAt = null;
         UnityEngine.Object.FindObjectOfType<PauseController>().didResumeEvent += () => resumedAt ??= DateTime.Now;
         WaitFor(() => (startTime ??= GameplayManager.Instance.MapStartTime) != null && resumedAt != null, 10);
+        // The room gets the live score, and the rank shown above the song reads "1/1".
         WaitFor(() => NetworkManager.SelfPlayer.HitCount >= 1);
+        WaitFor(() => GameObject.Find("[UI.Overlays.BigRankOverlay]")?.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.StartsWith("<line-height=30%>1<alpha=#88>/1") == true);
         Assert.Equal(CP_SDK.EGenericScene.Playing, CP_SDK.ChatPlexSDK.ActiveGenericScene);
-        Assert.StartsWith("<line-height=30%>1<alpha=#88>/1", NetworkManager.RankIndicator_Text);
         WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
         WaitFor(() => NetworkManager.SelfPlayer.HitCount == 3);
 

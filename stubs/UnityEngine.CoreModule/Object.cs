@@ -175,7 +175,8 @@ namespace UnityEngine
                 return replacement;
             }
             _components.Add(component);
-            if (component is EventSystems.UIBehaviour && !(transform is RectTransform))
+            // UI components and canvases lay out in a RectTransform, which takes the Transform's place.
+            if ((component is EventSystems.UIBehaviour || component is Canvas) && !(transform is RectTransform))
             {
                 AddComponent(typeof(RectTransform));
             }
@@ -440,8 +441,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A transform never becomes its own parent or its child's child: Unity refuses that and keeps the old parent.</summary>
         public void SetParent(Transform parent)
         {
+            for (Transform ancestor = parent; ancestor != null; ancestor = ancestor.parent)
+            {
+                if (ancestor == this)
+                {
+                    return;
+                }
+            }
             this.parent?.children.Remove(this);
             _parent = parent;
             parent?.children.Add(this);
