@@ -316,4 +316,29 @@ public sealed class MultiplayerMatchTests : IDisposable
         Assert.NotNull(GameObject.Find("MenuEnvironmentCore/DefaultMenuEnvironment/Notes"));
         Assert.Equal(scale, screens.localScale);
     }
+
+    [Fact]
+    public void JoiningALiveHostsRoomJoinsTheirStreamChat()
+    {
+        string code = _server.OpenRoom("Alice", false);
+        _server.GoLive(code, "Alice", "Twitch", "alice_tv");
+
+        QuickPlayFromTheMenu();
+
+        Assert.Contains("alice_tv", _chat.TempChannels);
+    }
+
+    [Fact]
+    public void AKickedPlayerIsToldWhyBackAtTheMultiplayerMenu()
+    {
+        string code = _server.OpenRoom("Alice", false);
+        QuickPlayFromTheMenu();
+
+        _server.HostKicks(code, UserPlatform.GetUserName());
+        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is MultiplayerPMainView);
+        MultiplayerPMainView mainView = (MultiplayerPMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+
+        Assert.Equal("Kicked: Kicked by the host", mainView.ModalHost.ShownModal<CP_SDK.UI.Modals.Message>().Text);
+        Assert.Null(NetworkManager.RoomData);
+    }
 }

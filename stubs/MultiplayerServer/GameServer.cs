@@ -159,6 +159,29 @@ namespace MultiplayerServer
             }
         }
 
+        /// <summary>A player of the room (one not connected here) goes live on the stream channel given.</summary>
+        public void GoLive(string p_RoomCode, string p_UserName, string p_Service, string p_Channel)
+        {
+            lock (this)
+            {
+                Room l_Room = m_Rooms.First(r => r.Data.RoomCode == p_RoomCode);
+                PlayerData l_Player = l_Room.Clients.First(c => c.Player.UserName == p_UserName).Player;
+                l_Player.LiveChannels.Add((p_Service, p_Channel));
+                SendRoom(l_Room, PlayerState(l_Player));
+            }
+        }
+
+        /// <summary>The room's host (not connected here) kicks the player named.</summary>
+        public void HostKicks(string p_RoomCode, string p_UserName)
+        {
+            lock (this)
+            {
+                Client l_Target = m_Rooms.First(r => r.Data.RoomCode == p_RoomCode).Clients.First(c => c.Player.UserName == p_UserName);
+                Send(l_Target, new SMsgKickedFromRoom { Reason = "Kicked by the host" });
+                Leave(l_Target);
+            }
+        }
+
         public void Dispose()
         {
             m_LoadBalancer.Close();
