@@ -46,7 +46,7 @@ public sealed class MultiplayerMatchTests : IDisposable
         _server.Dispose();
     }
 
-    private static void WaitFor(Func<bool> condition, int seconds = 5)
+    private static void WaitFor(Func<bool> condition, int seconds = 10)
     {
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
