@@ -14,6 +14,7 @@ using BeatSaberPlus_Multiplayer.UI.Data;
 using BeatSaberPlus_Multiplayer.UI.Modals;
 using BeatSaberPlus_Multiplayer.UI.Overlays;
 using MultiplayerServer;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -221,6 +222,61 @@ public sealed class MultiplayerScreenTests : IDisposable
 
         Assert.Equal(ENetworkStatus.Disconnected, NetworkManager.Status);
         Assert.IsType<MultiplayerPMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+    }
+
+    [Fact]
+    public void TheHostPicksTheRoomsLevelInTheLevelBrowser()
+    {
+        BeatmapCharacteristicSO standard = Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard");
+        BeatmapKey key = new BeatmapKey("RoomSong", standard, BeatmapDifficulty.Expert);
+        BeatmapLevel level = new BeatmapLevel("RoomSong", "Room Song", key);
+        MultiplayerPRoomMainView roomView = HostARoom();
+
+        Click(roomView, "Select\nLevel");
+        LevelSelectionNavigationController levelBrowser = Assert.IsType<LevelSelectionNavigationController>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+        levelBrowser.SelectLevel(level, key);
+        FrameLoop.Step();
+        levelBrowser.PressActionButton();
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "RoomSong");
+
+        Assert.Equal(("Standard", (byte)BeatmapDifficulty.Expert), (NetworkManager.RoomData.SelectedLevel.CharacteristicSO, NetworkManager.RoomData.SelectedLevel.Diff));
+        Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+    }
+
+    /// <summary>The toggle under a label, as the settings lay them out.</summary>
+    private static CToggle ToggleUnder(Component view, string label)
+    {
+        Transform text = view.GetComponentsInChildren<CText>(true).First(t => t.TMProUGUI.text == label).transform;
+        Transform[] siblings = text.parent.Cast<Transform>().ToArray();
+        return siblings[Array.IndexOf(siblings, text) + 1].GetComponent<CToggle>();
+    }
+
+    [Fact]
+    public void SettingsAreSavedWhenTheirScreenCloses()
+    {
+        CP_SDK.UI.ScreenSystem.PresentSettings(CP_SDK.ModuleBase<Multiplayer>.Instance);
+        SettingsMainView settings = Resources.FindObjectsOfTypeAll<SettingsMainView>().Single(v => v.gameObject.activeSelf);
+        CToggle stayReady = ToggleUnder(settings, "Stay ready between maps");
+        bool before = MPConfig.Instance.Lobby.StayReady;
+
+        stayReady.Change(!before);
+        CP_SDK.UI.ScreenSystem.Dismiss();
+
+        string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(Environment.CurrentDirectory, "UserData", "BeatSaberPlus", "MultiplayerPlus", "Config.json"));
+        Assert.Equal(!before, Newtonsoft.Json.Linq.JObject.Parse(saved)["Lobby"]["StayReady"].Value<bool>());
+    }
+
+    [Fact]
+    public void TheScoreboardListsThePlayersOfTheRoom()
+    {
+        HostARoom();
+        _server.JoinRoom(NetworkManager.RoomData.RoomCode, "Carol");
+        CVVList scoreboard = Resources.FindObjectsOfTypeAll<MultiplayerPRoomScoreBoard>().Single().GetComponentInChildren<CVVList>(true);
+
+        WaitFor(() => scoreboard.Items.Count == 2);
+
+        Assert.Contains(scoreboard.Items, i => ((TextListItem)i).Text.Contains("Carol"));
+        Assert.Contains(scoreboard.Items, i => ((TextListItem)i).Text.Contains(CP_SDK_BS.Game.UserPlatform.GetUserName()));
     }
 
     [Fact]

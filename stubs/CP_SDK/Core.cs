@@ -71,6 +71,8 @@ namespace CP_SDK
 
         public bool IsActive { get; private set; }
 
+        public (UI.IViewController, UI.IViewController, UI.IViewController) GetSettingsViewControllers() => GetSettingsViewControllersImplementation();
+
         public void Enable()
         {
             if (IsActive) return;
@@ -88,6 +90,7 @@ namespace CP_SDK
 
     public interface IModuleBase
     {
+        (UI.IViewController, UI.IViewController, UI.IViewController) GetSettingsViewControllers();
         bool IsEnabled { get; }
         EIModuleBaseActivationType ActivationType { get; }
         void Enable();

@@ -18,9 +18,32 @@ namespace CP_SDK.UI
 
     public static class ScreenSystem
     {
-        /// <summary>The SDK's own screen (its settings) is shown or hidden; it is not opened here.</summary>
+        private static readonly List<IViewController> s_Shown = new List<IViewController>();
+
+        /// <summary>The SDK's own screen (a module's settings) is shown or hidden.</summary>
         public static event Action OnPresent;
         public static event Action OnDismiss;
+
+        /// <summary>The stand-in's own: the player opens a module's settings on the SDK's screen.</summary>
+        public static void PresentSettings(IModuleBase p_Module)
+        {
+            var (l_Main, l_Left, l_Right) = p_Module.GetSettingsViewControllers();
+            foreach (IViewController l_View in new[] { l_Main, l_Left, l_Right }.Where(x => x != null))
+            {
+                l_View.__Activate(null);
+                s_Shown.Add(l_View);
+            }
+            OnPresent?.Invoke();
+        }
+
+        /// <summary>The stand-in's own: the player closes the SDK's screen.</summary>
+        public static void Dismiss()
+        {
+            foreach (IViewController l_View in s_Shown)
+                l_View.__Deactivate();
+            s_Shown.Clear();
+            OnDismiss?.Invoke();
+        }
     }
 
     /// <summary>A view that hosts modals.</summary>

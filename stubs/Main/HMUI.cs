@@ -69,6 +69,7 @@ namespace HMUI
     /// <summary>A screen of the menu: a title, a back button and the views on its main, left and right screens.</summary>
     public class FlowCoordinator : MonoBehaviour
     {
+        /// <summary>The views by screen: main, left, right, bottom, top; a screen without a view holds null.</summary>
         private readonly List<ViewController> _views = new List<ViewController>();
         private FlowCoordinator _child;
         private bool _wasActivated;
@@ -101,7 +102,7 @@ namespace HMUI
         protected void ProvideInitialViewControllers(ViewController mainViewController, ViewController leftScreenViewController = null, ViewController rightScreenViewController = null, ViewController bottomScreenViewController = null, ViewController topScreenViewController = null)
         {
             _views.Clear();
-            _views.AddRange(new[] { mainViewController, leftScreenViewController, rightScreenViewController, bottomScreenViewController, topScreenViewController }.Where(v => v != null));
+            _views.AddRange(new[] { mainViewController, leftScreenViewController, rightScreenViewController, bottomScreenViewController, topScreenViewController });
         }
 
         protected void ReplaceTopViewController(ViewController viewController, Action finishedCallback = null, ViewController.AnimationType animationType = ViewController.AnimationType.In, ViewController.AnimationDirection animationDirection = ViewController.AnimationDirection.Horizontal)
@@ -116,7 +117,7 @@ namespace HMUI
 
         public void PresentFlowCoordinator(FlowCoordinator flowCoordinator, Action finishedCallback = null, ViewController.AnimationDirection animationDirection = ViewController.AnimationDirection.Horizontal, bool immediately = false, bool replaceTopViewController = false)
         {
-            foreach (ViewController view in _views)
+            foreach (ViewController view in _views.Where(v => v != null))
             {
                 view.Deactivate(false);
             }
@@ -129,7 +130,7 @@ namespace HMUI
         {
             flowCoordinator.Deactivate(true);
             _child = null;
-            foreach (ViewController view in _views)
+            foreach (ViewController view in _views.Where(v => v != null))
             {
                 view.Activate(false);
             }
@@ -152,7 +153,7 @@ namespace HMUI
             _wasActivated = true;
             isActivated = true;
             DidActivate(firstActivation, addedToHierarchy, false);
-            foreach (ViewController view in _views)
+            foreach (ViewController view in _views.Where(v => v != null))
             {
                 view.Activate(true);
             }
@@ -162,7 +163,7 @@ namespace HMUI
         {
             _child?.Deactivate(true);
             _child = null;
-            foreach (ViewController view in _views)
+            foreach (ViewController view in _views.Where(v => v != null))
             {
                 view.Deactivate(removedFromHierarchy);
             }
@@ -178,7 +179,6 @@ namespace HMUI
             }
             _views[index]?.Deactivate(true);
             _views[index] = viewController;
-            _views.RemoveAll(v => v == null);
             if (isActivated)
             {
                 viewController?.Activate(true);

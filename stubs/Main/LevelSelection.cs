@@ -23,6 +23,8 @@ public enum SelectLevelCategoryViewController_LevelCategory
 
 public class LevelSelectionNavigationController : ViewController
 {
+    private StandardLevelDetailView _levelDetailView;
+
     public event Action<LevelSelectionNavigationController> didChangeDifficultyBeatmapEvent;
     public event Action<LevelSelectionNavigationController, BeatmapLevelPack> didSelectLevelPackEvent;
     public event Action<LevelSelectionNavigationController> didPressActionButtonEvent;
@@ -33,6 +35,19 @@ public class LevelSelectionNavigationController : ViewController
     public BeatmapKey beatmapKey { get; private set; }
     public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
     public string actionButtonText { get; private set; }
+
+    /// <summary>The level detail view sits in its panel three levels under the detail view controller, as in the game.</summary>
+    private void Awake()
+    {
+        Transform detailViewController = new GameObject("StandardLevelDetailViewController", typeof(RectTransform), typeof(CanvasGroup), typeof(StandardLevelDetailViewController)).transform;
+        detailViewController.SetParent(transform, false);
+        Transform levelDetail = new GameObject("LevelDetail").transform;
+        levelDetail.SetParent(detailViewController, false);
+        Transform panel = new GameObject("Panel").transform;
+        panel.SetParent(levelDetail, false);
+        _levelDetailView = new GameObject("StandardLevelDetailView").AddComponent<StandardLevelDetailView>();
+        _levelDetailView.transform.SetParent(panel, false);
+    }
 
     public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
         bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
@@ -49,6 +64,7 @@ public class LevelSelectionNavigationController : ViewController
     {
         beatmapLevel = level;
         beatmapKey = key;
+        _levelDetailView.RefreshContent();
         didChangeLevelDetailContentEvent?.Invoke(this, StandardLevelDetailViewController.ContentType.OwnedAndReady);
         didChangeDifficultyBeatmapEvent?.Invoke(this);
     }
