@@ -280,6 +280,23 @@ public sealed class MultiplayerScreenTests : IDisposable
     }
 
     [Fact]
+    public void TheHostTakesTheLevelAPlayerPickedFromTheirRow()
+    {
+        MultiplayerPRoomMainView roomView = HostARoom();
+        uint carol = _server.JoinRoom(NetworkManager.RoomData.RoomCode, "Carol");
+        WaitFor(() => NetworkManager.TryGetPlayer(carol, out _));
+        _server.SelectLevel(carol, "CarolsSong", "Standard", (byte)BeatmapDifficulty.Hard);
+        PlayerListCell carolsRow = null;
+        WaitFor(() => (carolsRow = roomView.GetComponentsInChildren<PlayerListCell>(true).FirstOrDefault(c => ((PlayerListItem)c.ListItem).PlayerLUID == carol)) != null
+            && carolsRow.Status.TextC.TMProUGUI.text.Contains("CarolsSong"));
+
+        carolsRow.Status.Click();
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "CarolsSong");
+
+        Assert.Equal((byte)BeatmapDifficulty.Hard, NetworkManager.RoomData.SelectedLevel.Diff);
+    }
+
+    [Fact]
     public void QuickPlayFromTheMenuButtonEntersARoom()
     {
         MultiplayerPMainView mainView = OpenMultiplayer();

@@ -143,6 +143,20 @@ namespace MultiplayerServer
             }
         }
 
+        /// <summary>A player who is not connected here picks a level, as the client's level browser sends it.</summary>
+        public void SelectLevel(uint p_LUID, string p_LevelID, string p_Characteristic, byte p_Difficulty)
+        {
+            lock (this)
+            {
+                Client l_Client = m_Rooms.SelectMany(r => r.Clients).First(c => c.Player.LUID == p_LUID);
+                s_Handling = this;
+                s_From = l_Client;
+                var l_Packet = new CMsgRoomPlayerSelectLevel();
+                l_Packet.SelectedLevel = new Level(p_LevelID, p_Characteristic, p_Difficulty);
+                OnSelectLevel(ref l_Packet);
+            }
+        }
+
         public void Dispose()
         {
             m_LoadBalancer.Close();

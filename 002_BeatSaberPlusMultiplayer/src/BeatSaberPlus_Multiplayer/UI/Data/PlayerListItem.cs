@@ -37,17 +37,24 @@ namespace BeatSaberPlus_Multiplayer.UI.Data
             if (!(Cell is PlayerListCell l_Cell) || !NetworkManager.TryGetPlayer(PlayerLUID, out PlayerData l_Player))
                 return;
 
+            string l_State = l_Player.Spectate ? "Spectating" : l_Player.State == EPlayerState.None ? (l_Player.IsReady ? "Ready" : "Not ready") : l_Player.State.ToString();
             l_Cell.Name.SetText(PlayerNameFormatter.Format(l_Player, true));
-            l_Cell.Status.SetText(l_Player.Spectate ? "Spectating" : l_Player.State == EPlayerState.None ? (l_Player.IsReady ? "Ready" : "Not ready") : l_Player.State.ToString());
+            l_Cell.Status.SetText(string.IsNullOrEmpty(l_Player.SelectedLevel.LevelID) ? l_State : $"{l_State} | {l_Player.SelectedLevel.LevelID}");
         }
 
         /// <summary>
-        /// The local player's own status: ready or not.
+        /// The host takes the level this player picked as the room's level.
         /// </summary>
         internal void OnStatusButton()
         {
-            if (IsLocalPlayer && NetworkManager.RoomData?.State == ERoomState.SelectingSong && !IsHost)
-                NetworkManager.RoomPlayerSetReady(!NetworkManager.SelfPlayer.IsReady);
+            if (!NetworkManager.TryGetPlayer(PlayerLUID, out PlayerData l_Player) || string.IsNullOrEmpty(l_Player.SelectedLevel.LevelID))
+                return;
+
+            if (NetworkManager.RoomData?.HostLUID != NetworkManager.SelfPlayer?.LUID || NetworkManager.RoomData.State != ERoomState.SelectingSong)
+                return;
+
+            var l_Level = l_Player.SelectedLevel;
+            CP_SDK_BS.UI.ViewController<MultiplayerPRoomMainView>.Instance?.EnforceSong(l_Level.LevelID, l_Level.CharacteristicSO, (BeatmapDifficulty)l_Level.Diff);
         }
 
         internal void OnContextPanelButton()
