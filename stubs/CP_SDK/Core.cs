@@ -109,7 +109,9 @@ namespace CP_SDK
             SceneManager.activeSceneChanged += ChatPlexSDK.SceneChanged;
             // Made here on the main thread: the network thread only enqueues.
             Unity.MTMainThreadInvoker.TouchInstance();
+            string l_Self = typeof(SDKPlugin).Assembly.GetName().Name;
             Modules = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == l_Self))
                 .SelectMany(a => a.GetTypes())
                 .Where(t => !t.IsAbstract && typeof(IModuleBase).IsAssignableFrom(t))
                 .Select(t => (IModuleBase)Activator.CreateInstance(t, true))
