@@ -40,7 +40,7 @@ internal class AccuracyUtility
         // score.
         int maxPossibleScore = Mathf.Max(
             _playerDataModel.playerData.GetPlayerLevelStatsData(selectedBeatmap.level.levelID, selectedBeatmap.difficulty, selectedBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic).highScore,
-            PlayerScores.GetBestScore(selectedBeatmap));
+            RecordStore.GetBestScore(selectedBeatmap));
 
         if (maxScore != 0)
         {

@@ -126,8 +126,8 @@ namespace FensaVio
                 _parent.transform.SetParent(BeatSaberObjects.coreGameHUDController ?.transform, false);
             }
 
-            // With no anchor the offset is used as an absolute world position.
-            if (anchor == string.Empty)
+            // With no anchor, or "(ROOT)", the offset is used as an absolute world position.
+            if (anchor == string.Empty || anchor == "(ROOT)")
             {
                 _parent.transform.position = offset;
             }

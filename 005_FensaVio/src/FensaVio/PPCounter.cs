@@ -2,6 +2,7 @@ using BS_Utils.Utilities;
 using SongDataCore.BeatStar;
 using System.Linq;
 using UnityEngine;
+using LeaderboardData = CountersController;
 
 namespace FensaVio
 {
@@ -109,7 +110,7 @@ namespace FensaVio
             // frame.
             if (_showAccuracyInsteadOfPP && PluginConfig.instance.hidePPCounterOnNonRanked)
             {
-                GameObject.Destroy(CircleCounterBase._parent);
+                GameObject.Destroy(_parent);
                 GameObject.Destroy(gameObject);
                 return;
             }

@@ -104,6 +104,15 @@ namespace FensaVio
         public virtual int uiLayer { get; set; } = 5;
 
         /// <summary>
+        /// Public static fields named like the properties above, copied onto them by
+        /// ConfigAccessor.Reset. The settings screen's reset buttons write their defaults
+        /// themselves, so none is listed yet.
+        /// </summary>
+        internal static class Defaults
+        {
+        }
+
+        /// <summary>
         /// Public fields on a Serializable class let each entry's color and score be written and
         /// read as plain values.
         /// </summary>

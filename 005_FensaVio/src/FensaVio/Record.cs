@@ -14,7 +14,7 @@ namespace FensaVio
         public int ModifiedScore;
         public int RawScore;
         /// <summary>
-        /// Set to -1 for failed or restarted runs.
+        /// Set to -1 for cleared runs; for failed or restarted runs, the number of notes played.
         /// </summary>
         public int LastNote;
         /// <summary>

@@ -18,11 +18,11 @@ using UnityEngine.SceneManagement;
 /// the main menu, looks up its rating data, and on entering GameCore adds the configured counters
 /// and restyles the built-in HUD.
 /// </summary>
-internal class CountersManager : MonoBehaviour
+internal class CountersController : MonoBehaviour
 {
-    private static CountersManager _instance;
+    internal static CountersController _instance;
 
-    public static CountersManager instance
+    public static CountersController instance
     {
         get { return _instance; }
         private set { _instance = value; }
@@ -33,19 +33,21 @@ internal class CountersManager : MonoBehaviour
     public string difficulty { get; private set; }
     public string characteristic { get; private set; }
     public string mapKey { get; private set; }
-    public float stars { get; private set; }
-    public bool ranked { get; private set; }
+    public float starRating { get; private set; }
+    public bool isScoreSaberRanked { get; private set; }
     private int beatLeaderStatus { get; set; }
-    public bool beatLeaderRanked => beatLeaderStatus == 3;
+    public bool isBeatLeaderRanked => beatLeaderStatus == 3;
     public float beatLeaderStars { get; private set; }
     public float accRating { get; private set; }
     public float passRating { get; private set; }
     public float techRating { get; private set; }
     public bool timing { get; private set; }
-    public bool modifiersRatingAvailable { get; private set; }
-    public ModifiersMap modifierValues { get; private set; }
-    public ModifiersRating modifiersRating { get; private set; }
-    public string modifiers { get; private set; }
+    public bool hasModifierValues { get; private set; }
+    public ModifiersMap modifiersMap { get; private set; }
+    public ModifiersRating modifierRatings { get; private set; }
+    public string modifiersString { get; private set; }
+    public string leaderboardId { get; private set; } = "";
+    public bool usingAllModifiers { get; private set; }
 
     private Dictionary<string, float> playersPP => ScoresTableShowScores.playersPP;
 
@@ -118,6 +120,16 @@ internal class CountersManager : MonoBehaviour
     internal static bool IsScoreSaberInstalled()
     {
         return PluginManager.EnabledPlugins.Any(x => x.Name == "ScoreSaber");
+    }
+
+    internal static bool NeedsScoreSaberUpdate()
+    {
+        return IsScoreSaberInstalled() && !string.IsNullOrEmpty(instance?.mapKey);
+    }
+
+    internal static bool NeedsBeatLeaderUpdate()
+    {
+        return BeatLeaderHelper.isAvailable && instance?.selectedDifficultyBeatmap != null;
     }
 
     /// <summary>
@@ -219,9 +231,9 @@ internal class CountersManager : MonoBehaviour
                 // lower case.
                 if (songDifficulty.difficulty.ToString().ToLower() == mapDifficulty)
                 {
-                    stars = songDifficulty.stars;
-                    ranked = songDifficulty.ranked;
-                    Plugin.LogDebug(string.Format("SongDetailsCache: ranked={0}, stars={1}, modifiers={2}", ranked, stars, modifiers));
+                    starRating = songDifficulty.stars;
+                    isScoreSaberRanked = songDifficulty.ranked;
+                    Plugin.LogDebug(string.Format("SongDetailsCache: ranked={0}, stars={1}, modifiers={2}", isScoreSaberRanked, starRating, modifiersString));
                     return;
                 }
             }
@@ -247,11 +259,11 @@ internal class CountersManager : MonoBehaviour
                     // overwrites the stars and ranked values.
                     if (song.diffs[i].diff.ToLower() == mapDifficulty && song.diffs[i].star > 0d)
                     {
-                        stars = (float)song.diffs[i].star;
+                        starRating = (float)song.diffs[i].star;
                         // A star value counts as ranked only when it lies strictly between 0 and
                         // 15. For example, 7.3 counts as ranked, while 15.0 does not.
-                        ranked = song.diffs[i].star > 0d && song.diffs[i].star < 15d;
-                        Plugin.LogDebug(string.Format("SongDataCore: ranked={0}, stars={1}, modifiers={2}", ranked, stars, modifiers));
+                        isScoreSaberRanked = song.diffs[i].star > 0d && song.diffs[i].star < 15d;
+                        Plugin.LogDebug(string.Format("SongDataCore: ranked={0}, stars={1}, modifiers={2}", isScoreSaberRanked, starRating, modifiersString));
                         return;
                     }
                 }
@@ -263,16 +275,16 @@ internal class CountersManager : MonoBehaviour
         }
     }
 
-    internal void LoadFromScoreSaber()
+    internal void UpdateScoreSaber()
     {
         // mapKey has the form "hash,difficulty,characteristic" and is set only for the standard
         // characteristic. Otherwise it is an empty string and the cache lookup misses.
         if (LeaderboardMapConstructor.cache.ContainsKey(mapKey))
         {
             (bool, float) entry = LeaderboardMapConstructor.cache[mapKey];
-            ranked = entry.Item1;
-            stars = entry.Item2;
-            Plugin.LogDebug(string.Format("ScoreSaber: ranked={0}, stars={1}, modifiers={2}", ranked, stars, modifiers));
+            isScoreSaberRanked = entry.Item1;
+            starRating = entry.Item2;
+            Plugin.LogDebug(string.Format("ScoreSaber: ranked={0}, stars={1}, modifiers={2}", isScoreSaberRanked, starRating, modifiersString));
             return;
         }
         Plugin.LogDebug("ScoreSaber: ranked status not found");
@@ -311,9 +323,9 @@ internal class CountersManager : MonoBehaviour
             // modifiersRatingAvailable keeps its previous value.
             if (item.difficultyName.ToLower() == mapDifficulty && item.modeName.ToLower() == mapCharacteristic)
             {
-                modifierValues = item.modifierValues;
-                modifiersRating = item.modifiersRating;
-                modifiersRatingAvailable = true;
+                modifiersMap = item.modifierValues;
+                modifierRatings = item.modifiersRating;
+                hasModifierValues = true;
                 return;
             }
         }
@@ -346,7 +358,7 @@ internal class CountersManager : MonoBehaviour
         return result;
     }
 
-    internal void LoadFromBeatLeader()
+    internal void UpdateBeatLeader()
     {
         if (BeatLeaderHelper.isAvailable)
         {
@@ -357,7 +369,7 @@ internal class CountersManager : MonoBehaviour
             passRating = pass;
             techRating = tech;
             timing = hasTiming;
-            Plugin.LogDebug(string.Format("BeatLeader: status={0}, stars={1}, accRating={2}, passRating={3}, techRating={4}, timing={5}, modifiers={6}", status, blStars, acc, pass, tech, hasTiming, modifiers));
+            Plugin.LogDebug(string.Format("BeatLeader: status={0}, stars={1}, accRating={2}, passRating={3}, techRating={4}, timing={5}, modifiers={6}", status, blStars, acc, pass, tech, hasTiming, modifiersString));
             return;
         }
         Plugin.LogDebug("BeatLeader data not available");
@@ -369,9 +381,9 @@ internal class CountersManager : MonoBehaviour
         {
             // The flag is cleared first so that ratings from the previous selection are not used.
             // It is set again only when a matching difficulty is found.
-            modifiersRatingAvailable = false;
+            hasModifierValues = false;
             // With no qualifying modifiers there is nothing to rate, so no request is made.
-            if (modifiers != "")
+            if (modifiersString != "")
             {
                 GetModifiersRating(hash, difficulty, characteristic);
             }
@@ -408,7 +420,7 @@ internal class CountersManager : MonoBehaviour
                 if (characteristic == "standard")
                 {
                     mapKey = hash + "," + difficulty + "," + characteristic;
-                    modifiers = GetModifiersString();
+                    modifiersString = GetModifiersString();
                     // SongDetailsCache is preferred. SongDataCore is used only when the cache has
                     // not finished loading.
                     if (IsSongDetailsLoaded())

@@ -6,9 +6,9 @@ using FensaVio;
 /// Reads leaderboard add-on data through reflection, so this plugin runs whether or not that add-on
 /// is installed.
 /// </summary>
-internal class BeatLeaderBridge
+internal class BeatLeaderHelper
 {
-	public static bool IsAvailable;
+	public static bool isAvailable;
 	static Type leaderboardKeyType;
 	static object leaderboardKey;
 	static MethodInfo fromBeatmapMethod;
@@ -75,10 +75,10 @@ internal class BeatLeaderBridge
 		// A probe call with a default key. It has no try block, so an exception here leaves
 		// IsAvailable false.
 		tryGetLeaderboardInfoMethod.Invoke(null, new object[] { defaultKey, cacheEntry });
-		IsAvailable = true;
+		isAvailable = true;
 		Plugin.LogDebug("BeatLeader: available");
 	}
-	public static bool TryGetDifficultyInfo(IDifficultyBeatmap beatmap, out int status, out float stars, out float accRating, out float passRating, out float techRating, out bool isStandard, out object modifierValues)
+	public static bool GetRatings(IDifficultyBeatmap beatmap, out int status, out float stars, out float accRating, out float passRating, out float techRating, out bool isStandard, out object modifierValues)
 	{
 		// Defaults are assigned first, so every out value is set on each return path.
 		status = 0;

@@ -6,7 +6,7 @@ using IPA.Utilities;
 using System.Diagnostics;
 using UnityEngine;
 
-internal static class ConfigBindings
+internal static class ConfigAccessor
 {
     /// <summary>
     /// Resolved by assembly-qualified name when the class is first used. If the type is not found,
@@ -22,7 +22,7 @@ internal static class ConfigBindings
 
     internal static void SaveConfig(Config val)
     {
-        ConfigBindings.save.Invoke(null, new object[] { val });
+        ConfigAccessor.save.Invoke(null, new object[] { val });
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ internal static class ConfigBindings
     /// any extra frame in between fails the get_ check. The value is looked up on PluginConfig by
     /// the property's UIValue id, not by the property's own name.
     /// </summary>
-    internal static T GetConfigValue<T>()
+    internal static T Get<T>()
     {
         StackFrame callStack = new StackFrame(1, false);
         MethodBase method = callStack.GetMethod();
@@ -164,10 +164,10 @@ internal static class ConfigBindings
     }
 
     /// <summary>
-    /// Mirror of GetConfigValue. It has to be called directly from a setter, and it writes to the
+    /// Mirror of Get. It has to be called directly from a setter, and it writes to the
     /// member named by the setter property's UIValue id.
     /// </summary>
-    internal static void SetConfigValue<T>(T value)
+    internal static void Set<T>(T value)
     {
         StackFrame callStack = new StackFrame(1, false);
         MethodBase method = callStack.GetMethod();

@@ -8,7 +8,7 @@ using FensaVio;
 
 #nullable disable
 
-static class SongPlayHistory
+static class RecordStore
 {
     static Dictionary<string, IList<Record>> songPlayDataDict;
 
@@ -23,6 +23,12 @@ static class SongPlayHistory
         songPlayDataDict = File.Exists(path)
                 ? JsonConvert.DeserializeObject<Dictionary<string, IList<Record>>>(File.ReadAllText(path))
                 : new Dictionary<string, IList<Record>>();
+    }
+
+    public static void Save()
+    {
+        string path = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
+        File.WriteAllText(path, JsonConvert.SerializeObject(songPlayDataDict));
     }
 
     /// <summary>
@@ -40,7 +46,7 @@ static class SongPlayHistory
             Date = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
             ModifiedScore = modifiedScore,
             RawScore = rawScore,
-            LastNote = failedOrRestarted ? -1 : lastNote,
+            LastNote = failedOrRestarted ? lastNote : -1,
             Param = 0
         };
 
@@ -52,13 +58,13 @@ static class SongPlayHistory
 
         songPlayDataDict[key].Add(newRecord);
 
-        Plugin.LogDebug($"SongPlayHistory.AddRecord: difficulty={key}, LastNote={newRecord.LastNote}");
+        Plugin.LogDebug($"RecordStore.AddRecord: difficulty={key}, LastNote={newRecord.LastNote}");
     }
 
     /// <summary>
     /// Returns null when the difficulty has no entry.
     /// </summary>
-    public static IList<Record> GetRecords(IDifficultyBeatmap difficulty)
+    public static IList<Record> GetRecordsForMap(IDifficultyBeatmap difficulty)
     {
         IList<Record> list;
         songPlayDataDict.TryGetValue(GetDifficultyKey(difficulty), out list);
