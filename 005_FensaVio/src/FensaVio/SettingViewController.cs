@@ -852,21 +852,21 @@ namespace FensaVio
         #endregion
 
         [UIAction("OnInformationLinkClick")]
-        private void OnInformationLinkClick() => Process.Start(Plugin.ReadMeLink);
+        private void OnInformationLinkClick() => Process.Start(new ProcessStartInfo(Plugin.ReadMeLink) { UseShellExecute = true });
 
         [UIAction("OnFenrovexModAssistantLinkClick")]
-        private void OnFenrovexModAssistantLinkClick() => Process.Start(Plugin.SourceLink);
+        private void OnFenrovexModAssistantLinkClick() => Process.Start(new ProcessStartInfo(Plugin.SourceLink) { UseShellExecute = true });
 
         [UIAction("OnTwitterLinkClick")]
-        private void OnTwitterLinkClick() => Process.Start("https://twitter.com/examplecreator");
+        private void OnTwitterLinkClick() => Process.Start(new ProcessStartInfo("https://twitter.com/examplecreator") { UseShellExecute = true });
 
         [UIAction("OnYouTubeLinkClick")]
-        private void OnYouTubeLinkClick() => Process.Start("https://www.youtube.com/examplecreator");
+        private void OnYouTubeLinkClick() => Process.Start(new ProcessStartInfo("https://www.youtube.com/examplecreator") { UseShellExecute = true });
 
         [UIAction("OnFanboxLinkClick")]
-        private void OnFanboxLinkClick() => Process.Start("https://examplecreator.fanbox.cc/");
+        private void OnFanboxLinkClick() => Process.Start(new ProcessStartInfo("https://examplecreator.fanbox.cc/") { UseShellExecute = true });
 
         [UIAction("OnPatreonLinkClick")]
-        private void OnPatreonLinkClick() => Process.Start("https://www.patreon.com/examplecreator");
+        private void OnPatreonLinkClick() => Process.Start(new ProcessStartInfo("https://www.patreon.com/examplecreator") { UseShellExecute = true });
     }
 }
