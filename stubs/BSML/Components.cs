@@ -32,12 +32,47 @@ namespace BeatSaberMarkupLanguage.Components
 
     public class Tab : MonoBehaviour
     {
+        /// <summary>The tab bar that shows this tab.</summary>
+        public TabSelector selector;
+
         public string TabName { get; set; }
+
+        public string Tags { get; set; }
 
         public bool IsVisible
         {
             get => gameObject.activeSelf;
             set => gameObject.SetActive(value);
+        }
+    }
+
+    /// <summary>The tab bar of the tabs tagged with its tab tag: a cell for each, and the selected tab shown alone.</summary>
+    public class TabSelector : MonoBehaviour
+    {
+        public string tabTag;
+        public HMUI.TextSegmentedControl textSegmentedControl;
+        private List<Tab> _tabs = new List<Tab>();
+
+        internal void Setup(IEnumerable<Tab> tabs)
+        {
+            _tabs = tabs.Where(t => (t.Tags ?? "").Split(',').Select(x => x.Trim()).Contains(tabTag)).ToList();
+            textSegmentedControl = new GameObject("TextSegmentedControl").AddComponent<HMUI.TextSegmentedControl>();
+            textSegmentedControl.transform.SetParent(transform, false);
+            textSegmentedControl.SetTexts(_tabs.Select(t => t.TabName).ToList());
+            textSegmentedControl.didSelectCellEvent += (_, number) => Show(number);
+            foreach (Tab tab in _tabs)
+            {
+                tab.selector = this;
+            }
+            Show(0);
+        }
+
+        private void Show(int number)
+        {
+            for (int i = 0; i < _tabs.Count; i++)
+            {
+                _tabs[i].IsVisible = i == number;
+            }
         }
     }
 

@@ -72,6 +72,10 @@ namespace BeatSaberMarkupLanguage
             {
                 Build(element, parent.transform, parserParams);
             }
+            foreach (TabSelector selector in parent.GetComponentsInChildren<TabSelector>(true))
+            {
+                selector.Setup(parent.GetComponentsInChildren<Tab>(true));
+            }
             Inject(host, parserParams);
             _parsed.Add(parserParams);
             return parserParams;
@@ -229,6 +233,7 @@ namespace BeatSaberMarkupLanguage
                     break;
                 case "text":
                 case "label":
+                case "text-page":
                     go.AddComponent<CurvedTextMeshPro>();
                     break;
                 case "image":
@@ -239,6 +244,9 @@ namespace BeatSaberMarkupLanguage
                     break;
                 case "tab":
                     go.AddComponent<Tab>();
+                    break;
+                case "tab-selector":
+                    go.AddComponent<TabSelector>();
                     break;
             }
         }
@@ -252,6 +260,11 @@ namespace BeatSaberMarkupLanguage
             if (attributes.TryGetValue("tab-name", out string tabName) && go.GetComponent<Tab>() is Tab tab)
             {
                 tab.TabName = parserParams.Resolve(tabName);
+                tab.Tags = attributes.TryGetValue("tags", out string tags) ? tags : null;
+            }
+            if (attributes.TryGetValue("tab-tag", out string tabTag) && go.GetComponent<TabSelector>() is TabSelector selector)
+            {
+                selector.tabTag = tabTag;
             }
             if (go.GetComponent<Button>() is Button button)
             {
@@ -335,6 +348,9 @@ namespace BeatSaberMarkupLanguage
 
     public static class Utilities
     {
+        /// <summary>A sprite for the image bytes given: a blank one, as nothing is decoded or drawn.</summary>
+        public static Sprite LoadSpriteRaw(byte[] image, float pixelsPerUnit = 100f) => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+
         public static string GetResourceContent(Assembly assembly, string resource)
         {
             using Stream stream = assembly.GetManifestResourceStream(resource) ?? throw new FileNotFoundException($"{assembly.GetName().Name} holds no resource {resource}");

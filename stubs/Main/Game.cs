@@ -47,12 +47,15 @@ public static class Game
     }
 
     /// <summary>Plays the level of the file from the menu to its end, failure or quit, then goes back to the menu's results.</summary>
-    public static LevelCompletionResults PlayLevel(string levelFile)
+    public static LevelCompletionResults PlayLevel(string levelFile) => PlayLevel(JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile)));
+
+    internal static LevelCompletionResults PlayLevel(LevelFile levelFile)
     {
-        _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
+        _level = levelFile;
         _results = null;
         CustomBeatmapLevel level = new CustomBeatmapLevel(_level);
         CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(level, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
+        Object.FindObjectOfType<LevelSelectionNavigationController>().selectedDifficultyBeatmap = difficultyBeatmap;
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
@@ -114,6 +117,8 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
+        NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
+        NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject screens = NewObject("ScreenSystem");
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("ResultsViewController", screens.transform).AddComponent<ResultsViewController>();
@@ -127,12 +132,12 @@ public static class Game
     {
         PracticeSettings practice = _standardLevelSetupData.practiceSettings;
         float songSpeed = practice?.songSpeedMul ?? _level.songSpeed;
-        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, new GameplayModifiers(songSpeed));
+        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, new GameplayModifiers(songSpeed), _standardLevelSetupData.difficultyBeatmap, _standardLevelSetupData.previewBeatmapLevel);
+        BS_Utils.Plugin.LevelData.Set(sceneSetupData, BS_Utils.Gameplay.Mode.Standard);
         NewObject("StandardGameplay", NewObject("Wrapper").transform).AddComponent<GameplayCoreInstaller>().Setup(sceneSetupData, _audioManager);
         GameObject environment = NewObject("Environment");
         NewObject("CoreGameHUD", environment.transform).AddComponent<CoreGameHUDController>();
         NewObject("FlyingGameHUD", environment.transform).AddComponent<FlyingGameHUDRotation>();
-        NewObject("EnergyPanel", environment.transform).AddComponent<GameEnergyUIPanel>();
         NewObject("NoteCutScoreSpawner(Clone)").AddComponent<NoteCutScoreSpawner>();
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();

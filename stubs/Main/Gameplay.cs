@@ -9,13 +9,19 @@ using Object = UnityEngine.Object;
 
 public class GameplayCoreSceneSetupData
 {
-    public GameplayCoreSceneSetupData(LevelFile level, GameplayModifiers gameplayModifiers)
+    public GameplayCoreSceneSetupData(LevelFile level, GameplayModifiers gameplayModifiers, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel)
     {
         this.level = level;
         this.gameplayModifiers = gameplayModifiers;
+        this.difficultyBeatmap = difficultyBeatmap;
+        this.previewBeatmapLevel = previewBeatmapLevel;
     }
 
     public LevelFile level { get; }
+
+    public IDifficultyBeatmap difficultyBeatmap { get; }
+
+    public IPreviewBeatmapLevel previewBeatmapLevel { get; }
 
     public GameplayModifiers gameplayModifiers { get; }
 }
@@ -52,7 +58,8 @@ public class GameplayCoreInstaller : MonoBehaviour
         beatmapObjectManager.Init(audioTimeSyncController, level.notes);
         gameEnergyCounter.Init(beatmapObjectManager);
         ScoreController scoreController = gameObject.AddComponent<ScoreController>();
-        scoreController.Init(beatmapObjectManager);
+        scoreController.Init(beatmapObjectManager, ScriptableObject.CreateInstance<GameplayModifiersModelSO>(), _sceneSetupData.gameplayModifiers);
+        gameObject.AddComponent<RelativeScoreAndImmediateRankCounter>().Init(scoreController);
         ComboController comboController = gameObject.AddComponent<ComboController>();
         comboController.Init(beatmapObjectManager);
         BeatmapData beatmapData = new BeatmapData(level.notes.Select(n => new NoteData(n.time)));
@@ -67,7 +74,9 @@ public class GameplayCoreInstaller : MonoBehaviour
         gameObject.AddComponent<CuttingManager>();
         ColorManager colorManager = gameObject.AddComponent<ColorManager>();
         gameObject.AddComponent<NoteCutCoreEffectsSpawner>().Init(gameObject.AddComponent<NoteDebrisSpawner>(), colorManager, beatmapObjectManager);
-        gameObject.AddComponent<BeatmapObjectSpawnController>().Init(gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData));
+        BeatmapCallbacksController beatmapCallbacksController = gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData);
+        gameObject.AddComponent<BeatmapObjectSpawnController>().Init(beatmapCallbacksController);
+        gameObject.AddComponent<GameSongController>().Init(beatmapCallbacksController);
         gameObject.AddComponent<PlayerInput>().Init(level, pauseController, pauseMenuManager, audioTimeSyncController);
     }
 
@@ -145,11 +154,34 @@ public class AudioTimeSyncController : MonoBehaviour
     }
 }
 
+public enum ColorType
+{
+    None = -1,
+    ColorA = 0,
+    ColorB = 1
+}
+
 public class NoteData : BeatmapObjectData
 {
     public NoteData(float time) : base(time)
     {
     }
+
+    public enum ScoringType
+    {
+        Ignore,
+        NoScore,
+        Normal,
+        ArcHead,
+        ArcTail,
+        ChainHead,
+        ChainLink
+    }
+
+    /// <summary>The saber colour that cuts the note; the level file's notes are all of the first.</summary>
+    public ColorType colorType => ColorType.ColorA;
+
+    public ScoringType scoringType => ScoringType.Normal;
 
     public enum GameplayType
     {

@@ -179,8 +179,55 @@ namespace HMUI
     {
     }
 
+    /// <summary>An image that can be drawn skewed, as the game's HUD panels are.</summary>
     public class ImageView : UnityEngine.UI.Image
     {
+        private float _skew;
+
+        internal void SetSkew(float skew) => _skew = skew;
+    }
+
+    /// <summary>Bends a canvas around the player at a radius; 0 leaves it flat.</summary>
+    public class CurvedCanvasSettings : MonoBehaviour
+    {
+        public float radius { get; private set; }
+
+        public void SetRadius(float radius) => this.radius = radius;
+    }
+
+    /// <summary>A row of cells with a text each, of which one is selected: the tab bar of a tabbed view.</summary>
+    public class TextSegmentedControl : MonoBehaviour
+    {
+        public int selectedCellNumber { get; private set; }
+
+        public event Action<TextSegmentedControl, int> didSelectCellEvent;
+
+        public void SetTexts(IReadOnlyList<string> texts)
+        {
+            foreach (TextSegmentedControlCell cell in GetComponentsInChildren<TextSegmentedControlCell>(true))
+            {
+                Destroy(cell.gameObject);
+            }
+            foreach (string text in texts)
+            {
+                GameObject cellGO = new GameObject(text);
+                cellGO.transform.SetParent(transform, false);
+                cellGO.AddComponent<TextSegmentedControlCell>().text = text;
+                ((RectTransform)cellGO.transform).sizeDelta = new Vector2(20f, 8f);
+            }
+        }
+
+        /// <summary>The player selects the cell of this number.</summary>
+        public void SelectCellWithNumber(int number)
+        {
+            selectedCellNumber = number;
+            didSelectCellEvent?.Invoke(this, number);
+        }
+    }
+
+    public class TextSegmentedControlCell : UnityEngine.UI.Selectable
+    {
+        public string text { get; internal set; }
     }
 }
 

@@ -198,6 +198,8 @@ public class SpawnRotationBeatmapEventData : BeatmapDataItem
 public interface IReadonlyBeatmapData
 {
     IEnumerable<BeatmapDataItem> allBeatmapDataItems { get; }
+
+    int spawnRotationEventsCount { get; }
 }
 
 public class BeatmapData : IReadonlyBeatmapData
@@ -210,4 +212,26 @@ public class BeatmapData : IReadonlyBeatmapData
     }
 
     public IEnumerable<BeatmapDataItem> allBeatmapDataItems => _items;
+
+    public int spawnRotationEventsCount => _items.OfType<SpawnRotationBeatmapEventData>().Count();
+}
+
+/// <summary>A chain of notes: its head and the slices a burst slider is cut into.</summary>
+public class SliderData : BeatmapObjectData
+{
+    public SliderData(float time, Type sliderType, int sliceCount) : base(time)
+    {
+        this.sliderType = sliderType;
+        this.sliceCount = sliceCount;
+    }
+
+    public enum Type
+    {
+        Normal,
+        Burst
+    }
+
+    public Type sliderType { get; }
+
+    public int sliceCount { get; }
 }

@@ -211,9 +211,12 @@ public class PlayerData
 
     public PlayerSpecificSettings playerSpecificSettings { get; } = new PlayerSpecificSettings();
 
-    public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap)
+    public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap) =>
+        GetPlayerLevelStatsData(difficultyBeatmap.level.levelID, difficultyBeatmap.difficulty, difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic);
+
+    public PlayerLevelStatsData GetPlayerLevelStatsData(string levelID, BeatmapDifficulty difficulty, BeatmapCharacteristicSO beatmapCharacteristic)
     {
-        string key = difficultyBeatmap.level.levelID + difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName + difficultyBeatmap.difficulty;
+        string key = levelID + beatmapCharacteristic.serializedName + difficulty;
         if (!_levelsStatsData.TryGetValue(key, out PlayerLevelStatsData stats))
         {
             _levelsStatsData[key] = stats = new PlayerLevelStatsData();
@@ -231,14 +234,33 @@ public interface IPlatformUserModel
 {
 }
 
-/// <summary>The local player, signed in to no platform.</summary>
+/// <summary>The local player, signed in to no platform: known by the name of the machine's user.</summary>
 public class LocalPlatformUserModel : IPlatformUserModel
 {
+    public System.Threading.Tasks.Task<UserInfo> GetUserInfo() => System.Threading.Tasks.Task.FromResult(new UserInfo("local-" + Environment.UserName, Environment.UserName));
+}
+
+public class UserInfo
+{
+    public UserInfo(string platformUserId, string userName)
+    {
+        this.platformUserId = platformUserId;
+        this.userName = userName;
+    }
+
+    public string platformUserId { get; }
+
+    public string userName { get; }
 }
 
 public class GameplayModifierParamsSO : ScriptableObject
 {
     public float multiplier { get; internal set; }
+
+    public string modifierNameLocalizationKey { get; internal set; }
+
+    /// <summary>True for a modifier whose multiplier counts only while its condition holds (no fail, at 0 energy).</summary>
+    public bool multiplierConditionallyValid { get; internal set; }
 }
 
 public class GameplayModifiersModelSO : ScriptableObject
@@ -257,6 +279,12 @@ public class GameplayModifiersModelSO : ScriptableObject
         {
             GameplayModifierParamsSO songSpeed = CreateInstance<GameplayModifierParamsSO>();
             songSpeed.multiplier = multiplier;
+            songSpeed.modifierNameLocalizationKey = gameplayModifiers.songSpeed switch
+            {
+                GameplayModifiers.SongSpeed.Faster => "MODIFIER_FASTER_SONG",
+                GameplayModifiers.SongSpeed.SuperFast => "MODIFIER_SUPER_FAST_SONG",
+                _ => "MODIFIER_SLOWER_SONG"
+            };
             list.Add(songSpeed);
         }
         return list;
@@ -265,6 +293,37 @@ public class GameplayModifiersModelSO : ScriptableObject
     public int GetModifiedScoreForGameplayModifiers(int multipliedScore, List<GameplayModifierParamsSO> modifierParams, float energy)
     {
         return (int)Math.Round(multipliedScore * Math.Max(0f, 1f + modifierParams.Sum(p => p.multiplier)));
+    }
+}
+
+/// <summary>The modifiers panel beside the level list.</summary>
+public class GameplayModifiersPanelController : MonoBehaviour
+{
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+}
+
+/// <summary>The level list of the solo menu, with the level and difficulty the player has chosen.</summary>
+public class LevelSelectionNavigationController : MonoBehaviour
+{
+    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
+}
+
+public class SoloFreePlayFlowCoordinator : FlowCoordinator
+{
+    private ResultsViewController _resultsViewController;
+}
+
+/// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>
+public class SimpleLevelStarter : MonoBehaviour
+{
+    protected void StartLevel()
+    {
+        LevelFile testLevel = new LevelFile { songName = "Performance Test", songLength = 4f };
+        for (float time = 1f; time < 4f; time += 0.5f)
+        {
+            testLevel.notes.Add(new LevelFile.Note { time = time, player = LevelFile.PlayerAction.GoodCut });
+        }
+        Game.PlayLevel(testLevel);
     }
 }
 

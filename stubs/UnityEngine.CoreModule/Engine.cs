@@ -85,6 +85,22 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public static Material GetDefaultCanvasMaterial() => Material.defaultCanvasMaterial;
+
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public class SpriteRenderer : Behaviour
+    {
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
     }
 
     public class Camera : Behaviour

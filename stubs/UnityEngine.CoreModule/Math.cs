@@ -27,6 +27,8 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
+        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
+
         public static float Round(float value) => (float)Math.Round(value, MidpointRounding.ToEven);
 
         public static int RoundToInt(float value) => (int)Math.Round(value, MidpointRounding.ToEven);
@@ -252,6 +254,10 @@ namespace UnityEngine
 
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
 
+        public static Color cyan => new Color(0f, 1f, 1f);
+
+        public static Color magenta => new Color(1f, 0f, 1f);
+
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static Color Lerp(Color a, Color b, float t)
@@ -271,5 +277,30 @@ namespace UnityEngine
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
+    }
+
+    /// <summary>A colour of four bytes; converts to and from Color.</summary>
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+
+        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+
+        private static byte ToByte(float value) => (byte)Math.Round(Mathf.Clamp01(value) * 255f);
+
+        public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 }

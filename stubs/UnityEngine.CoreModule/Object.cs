@@ -41,6 +41,8 @@ namespace UnityEngine
             }
         }
 
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component component ? component.gameObject : target as GameObject;
@@ -94,7 +96,9 @@ namespace UnityEngine
             LiveObjects.gameObjects.Add(this);
         }
 
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
+
+        public int layer { get; set; }
 
         public string tag { get; set; } = "Untagged";
 
@@ -108,6 +112,13 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            if (RectTransform.IsNeededBy(componentType) && !(transform is RectTransform))
+            {
+                RectTransform rectTransform = new RectTransform { gameObject = this };
+                transform.MoveTo(rectTransform);
+                _components[_components.IndexOf(transform)] = rectTransform;
+                transform = rectTransform;
+            }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
             _components.Add(component);
@@ -312,6 +323,31 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            localRotation = relativeTo == Space.Self ? localRotation * Quaternion.Euler(eulers) : Quaternion.Euler(eulers) * localRotation;
+        }
+
+        /// <summary>Hands this transform's place, pose and children to the one that replaces it.</summary>
+        internal void MoveTo(Transform other)
+        {
+            other.localPosition = localPosition;
+            other.localRotation = localRotation;
+            other.localScale = localScale;
+            other._parent = _parent;
+            if (_parent != null)
+            {
+                _parent.children[_parent.children.IndexOf(this)] = other;
+            }
+            foreach (Transform child in children)
+            {
+                child._parent = other;
+            }
+            other.children.AddRange(children);
+            children.Clear();
+            LiveObjects.objects.Remove(this);
+        }
+
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 position = this.position;
@@ -334,6 +370,67 @@ namespace UnityEngine
                 gameObject.sceneOf = parent.gameObject.scene;
             }
         }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
+    }
+
+    /// <summary>The transform of a UI object: a rectangle with anchors, size and offsets in its parent's rectangle.</summary>
+    public class RectTransform : Transform
+    {
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 anchoredPosition
+        {
+            get => localPosition;
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y);
+            set
+            {
+                Vector2 change = value - offsetMin;
+                sizeDelta -= change;
+                anchoredPosition += new Vector2(change.x * (1f - pivot.x), change.y * (1f - pivot.y));
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + new Vector2(sizeDelta.x * (1f - pivot.x), sizeDelta.y * (1f - pivot.y));
+            set
+            {
+                Vector2 change = value - offsetMax;
+                sizeDelta += change;
+                anchoredPosition += new Vector2(change.x * pivot.x, change.y * pivot.y);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
+
+        /// <summary>UI components (graphics, selectables, canvases) live on a RectTransform.</summary>
+        internal static bool IsNeededBy(Type componentType) =>
+            typeof(EventSystems.UIBehaviour).IsAssignableFrom(componentType) || typeof(Canvas).IsAssignableFrom(componentType);
     }
 
     internal static class LiveObjects

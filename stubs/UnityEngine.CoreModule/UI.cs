@@ -31,14 +31,48 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
+        private CanvasRenderer _canvasRenderer;
+
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
+
+        public RectTransform rectTransform => (RectTransform)transform;
+
+        public CanvasRenderer canvasRenderer => _canvasRenderer ??= new CanvasRenderer();
+
+        /// <summary>Fades what is drawn to the alpha over the duration, on the real-time or the game clock.</summary>
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.FadeTo(alpha, duration, ignoreTimeScale);
     }
 
     public class Image : Graphic
     {
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+
+        public enum FillMethod
+        {
+            Horizontal,
+            Vertical,
+            Radial90,
+            Radial180,
+            Radial360
+        }
+
         public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+
+        public int fillOrigin { get; set; }
+
+        public float fillAmount { get; set; } = 1f;
     }
 
     public class Selectable : UIBehaviour
@@ -56,11 +90,73 @@ namespace UnityEngine.UI
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>What a graphic is drawn with: here only its alpha, which a cross-fade moves over time.</summary>
+    public class CanvasRenderer
+    {
+        private float _from = 1f, _to = 1f, _start, _duration;
+        private bool _realTime;
+
+        public void SetAlpha(float alpha) => FadeTo(alpha, 0f, true);
+
+        public float GetAlpha()
+        {
+            float elapsed = (_realTime ? Time.unscaledTime : Time.time) - _start;
+            return _duration <= 0f ? _to : Mathf.Lerp(_from, _to, elapsed / _duration);
+        }
+
+        internal void FadeTo(float alpha, float duration, bool realTime)
+        {
+            _from = GetAlpha();
+            _to = alpha;
+            _duration = duration;
+            _realTime = realTime;
+            _start = realTime ? Time.unscaledTime : Time.time;
+        }
+    }
+}
+
 namespace TMPro
 {
+    public enum TextAlignmentOptions
+    {
+        TopLeft,
+        Top,
+        Left,
+        Center,
+        Right
+    }
+
+    [System.Flags]
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4
+    }
+
     public class TMP_Text : UnityEngine.UI.Graphic
     {
+        private UnityEngine.Material _fontMaterial;
+
         public string text { get; set; } = "";
+
+        public TextAlignmentOptions alignment { get; set; }
+
+        public FontStyles fontStyle { get; set; }
+
+        /// <summary>This text's own copy of the font's material.</summary>
+        public UnityEngine.Material fontMaterial
+        {
+            get => _fontMaterial ??= new UnityEngine.Material(UnityEngine.Shader.Find("TextMeshPro/Mobile/Distance Field"));
+            set => _fontMaterial = value;
+        }
+
+        public void SetText(string sourceText) => text = sourceText;
+
+        public void SetCharArray(char[] sourceText, int start, int length) => text = new string(sourceText, start, length);
 
         public float fontSize { get; set; } = 4f;
 

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace FensaVio
@@ -27,12 +28,12 @@ namespace FensaVio
                 passRating *= multiplier;
                 techRating *= multiplier;
             }
-            float passPP = 15.2f * Mathf.Exp(Mathf.Pow(passRating, 1 / 2.62f)) - 30f;
+            float passPP = 15.2f * MathF.Exp(MathF.Pow(passRating, 1 / 2.62f)) - 30f;
             if (float.IsInfinity(passPP) || float.IsNaN(passPP) || passPP < 0)
                 passPP = 0;
             float accPP = AccCurve(accuracy) * accRating * 34f;
-            float techPP = Mathf.Exp(1.9f * accuracy) * 1.08f * techRating;
-            return 650f * Mathf.Pow(passPP + accPP + techPP, 1.3f) / Mathf.Pow(650f, 1.3f);
+            float techPP = MathF.Exp(1.9f * accuracy) * 1.08f * techRating;
+            return 650f * MathF.Pow(passPP + accPP + techPP, 1.3f) / MathF.Pow(650f, 1.3f);
         }
 
         private static float AccCurve(float accuracy)
