@@ -2,12 +2,14 @@
 // store is the plug-in's own config class, loaded from and saved to UserData/<Name>.json: each virtual
 // property's setter saves the file, as the loader's generated store does.
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using IPA.Utilities;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace IPA.Config
 {
@@ -31,7 +33,7 @@ namespace IPA.Config
                 ConfigRuntime.loading = true;
                 try
                 {
-                    JsonConvert.PopulateObject(File.ReadAllText(path), store);
+                    JsonConvert.PopulateObject(File.ReadAllText(path), store, ConfigRuntime.settings);
                 }
                 finally
                 {
@@ -46,12 +48,22 @@ namespace IPA.Config
         private static readonly ConcurrentBag<Config> configs = new ConcurrentBag<Config>();
         internal static bool loading;
 
+        /// <summary>Structs (vectors, colours) are kept by their public fields.</summary>
+        internal static readonly JsonSerializerSettings settings = new JsonSerializerSettings { Formatting = Formatting.Indented, ContractResolver = new FieldsOfStructs() };
+
+        private class FieldsOfStructs : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(System.Type objectType) => objectType.IsValueType && !objectType.IsPrimitive
+                ? objectType.GetFields(BindingFlags.Public | BindingFlags.Instance).Cast<MemberInfo>().ToList()
+                : base.GetSerializableMembers(objectType);
+        }
+
         internal static void Add(Config config) => configs.Add(config);
 
         internal static void Save(Config config)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(config.path));
-            File.WriteAllText(config.path, JsonConvert.SerializeObject(config.store, Formatting.Indented));
+            File.WriteAllText(config.path, JsonConvert.SerializeObject(config.store, settings));
         }
 
         /// <summary>Runs after a store property's setter: the file follows the change.</summary>

@@ -59,6 +59,7 @@ public static class Game
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
+        LogHud();
         _standardLevelSetupData.Finish(_results);
         PlayerLevelStatsData stats = _playerDataModel.playerData.GetPlayerLevelStatsData(difficultyBeatmap);
         bool newHighScore = _results.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared && _results.modifiedScore > stats.highScore;
@@ -75,6 +76,17 @@ public static class Game
     }
 
     internal static void LevelFinished(LevelCompletionResults results) => _results = results;
+
+    /// <summary>What the HUD's container shows at the level's end: each part with the texts a player sees on it.</summary>
+    private static void LogHud()
+    {
+        Transform container = Object.FindObjectOfType<CoreGameHUDController>()?.transform.Find("Container");
+        foreach (Transform part in container != null ? container.Cast<Transform>() : Enumerable.Empty<Transform>())
+        {
+            IEnumerable<string> texts = part.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.canvasRenderer.GetAlpha() > 0.5f).Select(t => t.text);
+            Log($"HUD {part.name}: {string.Join(" | ", texts)}");
+        }
+    }
 
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 

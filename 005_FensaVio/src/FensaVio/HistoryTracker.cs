@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace FensaVio
 {
@@ -13,18 +14,31 @@ namespace FensaVio
 
         private void OnEnable()
         {
-            _setupData = Resources.FindObjectsOfTypeAll<StandardLevelScenesTransitionSetupDataSO>().FirstOrDefault();
-            if (_setupData != null)
-            {
-                _setupData.didFinishEvent += OnLevelDidFinish;
-            }
+            SceneManager.activeSceneChanged += OnActiveSceneChanged;
         }
 
         private void OnDisable()
         {
+            SceneManager.activeSceneChanged -= OnActiveSceneChanged;
             if (_setupData != null)
             {
                 _setupData.didFinishEvent -= OnLevelDidFinish;
+            }
+        }
+
+        /// <summary>
+        /// The game's level setup data is looked up once a level is played, as it may not exist yet when
+        /// the tracker starts.
+        /// </summary>
+        private void OnActiveSceneChanged(Scene previousScene, Scene nextScene)
+        {
+            if (nextScene.name == "GameCore" && _setupData == null)
+            {
+                _setupData = Resources.FindObjectsOfTypeAll<StandardLevelScenesTransitionSetupDataSO>().FirstOrDefault();
+                if (_setupData != null)
+                {
+                    _setupData.didFinishEvent += OnLevelDidFinish;
+                }
             }
         }
 
