@@ -697,7 +697,10 @@ internal class CountersController : MonoBehaviour
                 }
             }
         }
-        StartCoroutine(UpdateHudColorsCoroutine());
+        if (PluginConfig.instance.coloredVanillaHud)
+        {
+            StartCoroutine(UpdateHudColorsCoroutine());
+        }
     }
 
     /// <summary>
@@ -745,9 +748,9 @@ internal class CountersController : MonoBehaviour
                 _comboText.fontMaterial.shader = BeatSaberObjects.textNoGlowShader;
                 _comboNumText.fontMaterial.shader = BeatSaberObjects.textNoGlowShader;
             }
-            // The glow is applied when the multiplier text reads "8". Otherwise the colors revert,
+            // The glow is applied when the multiplier number reads "8". Otherwise the colors revert,
             // with the texts taking the saved combo text color.
-            if (_multiplierXText.text == "8")
+            if (_multiplierNumText.text == "8")
             {
                 _multiplierBGCircle.color = _multiplierGlowColor;
                 _multiplierXText.color = _multiplierGlowColor;

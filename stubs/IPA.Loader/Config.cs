@@ -48,8 +48,8 @@ namespace IPA.Config
         private static readonly ConcurrentBag<Config> configs = new ConcurrentBag<Config>();
         internal static bool loading;
 
-        /// <summary>Structs (vectors, colours) are kept by their public fields.</summary>
-        internal static readonly JsonSerializerSettings settings = new JsonSerializerSettings { Formatting = Formatting.Indented, ContractResolver = new FieldsOfStructs() };
+        /// <summary>Structs (vectors, colours) are kept by their public fields; a loaded list replaces the one held.</summary>
+        internal static readonly JsonSerializerSettings settings = new JsonSerializerSettings { Formatting = Formatting.Indented, ObjectCreationHandling = ObjectCreationHandling.Replace, ContractResolver = new FieldsOfStructs() };
 
         private class FieldsOfStructs : DefaultContractResolver
         {

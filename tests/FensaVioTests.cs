@@ -1,0 +1,262 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using BeatSaberMarkupLanguage;
+using BeatSaberMarkupLanguage.Components.Settings;
+using BeatSaberMarkupLanguage.MenuButtons;
+using FensaVio;
+using HMUI;
+using IPA.Utilities;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class FensaVioTests : IDisposable
+{
+    private static readonly string ConfigFile = Path.Combine(UnityGame.UserDataPath, "FensaVio.json");
+    private static readonly string HistoryFile = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
+
+    /// <summary>The config as the mod makes it when it first starts; the loader keeps one config a plug-in for the whole run.</summary>
+    private static string _defaultConfig;
+
+    public FensaVioTests()
+    {
+        if (_defaultConfig == null)
+        {
+            if (!File.Exists(ConfigFile))
+            {
+                new HostRun().Dispose();
+            }
+            _defaultConfig = File.ReadAllText(ConfigFile);
+        }
+        Dispose();
+    }
+
+    public void Dispose()
+    {
+        File.WriteAllText(ConfigFile, _defaultConfig);
+        if (File.Exists(HistoryFile))
+        {
+            File.Delete(HistoryFile);
+        }
+    }
+
+    /// <summary>Each test plays its own song, so that the game's high scores of another test don't count.</summary>
+    private readonly string _song = "Song " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    /// <summary>A level of the test's song, a note every half second from 1 s, each played as given; 5 s long, or longer for more notes.</summary>
+    private string Level(params string[] players) =>
+        $"{{ \"songName\": \"{_song}\", \"songLength\": {Math.Max(5, 1 + players.Length / 2)}, \"notes\": [" + string.Join(",", players.Select((p, i) => $"{{ \"time\": {(1 + i * 0.5f).ToString(CultureInfo.InvariantCulture)}, \"player\": \"{p}\" }}")) + "] }";
+
+    private string AllGood => Level("goodCut", "goodCut", "goodCut", "goodCut", "goodCut", "goodCut", "goodCut", "goodCut");
+
+    private string Failing => Level("miss", "miss", "miss", "miss", "goodCut", "goodCut", "goodCut", "goodCut");
+
+    private static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-4f, $"expected {expected}, got {actual}");
+
+    /// <summary>Reads the level's objects as it ends, before its scene is gone.</summary>
+    private static T AtLevelEnd<T>(HostRun host, string level, Func<T> read)
+    {
+        StandardLevelScenesTransitionSetupDataSO setupData = Resources.FindObjectsOfTypeAll<StandardLevelScenesTransitionSetupDataSO>().First();
+        T value = default;
+        Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> onFinish = (_, _) => value = read();
+        setupData.didFinishEvent += onFinish;
+        try
+        {
+            host.Play(level);
+        }
+        catch (Exception e)
+        {
+            throw new Exception(host.Output, e);
+        }
+        finally
+        {
+            setupData.didFinishEvent -= onFinish;
+        }
+        return value;
+    }
+
+    private static Transform Hud(string path) => Object.FindObjectOfType<CoreGameHUDController>().transform.Find(path);
+
+    private static string Text(Transform parent, string path) => parent.Find(path).GetComponent<TMP_Text>().text;
+
+    private static (string text1, string text2, Color fill, string material, bool cursor) Ring(string counter)
+    {
+        Transform ring = Hud("Container/" + counter);
+        ImageView fg = ring.Find("FG").GetComponent<ImageView>();
+        return (Text(ring, "Text1"), Text(ring, "Text2"), fg.color, fg.material.name, ring.Find("Cursor").GetComponent<ImageView>().enabled);
+    }
+
+    private static void OpenSettings() => MenuButtons.instance.Click("FensaVio");
+
+    private static JObject SavedConfig() => JObject.Parse(File.ReadAllText(ConfigFile));
+
+    [Fact]
+    public void TheModIsSwitchedOffFromItsSettingsAndStaysOffAfterARestart()
+    {
+        using (HostRun host = new HostRun())
+        {
+            OpenSettings();
+            BSMLParser.Find<ToggleSetting>("enabled").Value = false;
+            host.Play(AllGood);
+            Assert.DoesNotContain("[Game] HUD AccuracyCounter", host.Output);
+        }
+        Assert.False((bool)SavedConfig()["enabled"]);
+        using (HostRun host = new HostRun())
+        {
+            host.Play(AllGood);
+            Assert.DoesNotContain("[Game] HUD AccuracyCounter", host.Output);
+            OpenSettings();
+            BSMLParser.Find<ToggleSetting>("enabled").Value = true;
+            host.Play(AllGood);
+            Assert.Contains("[Game] HUD AccuracyCounter", host.Output);
+        }
+    }
+
+    [Fact]
+    public void TheSettingsScreenBindsItsControlsToTheSavedConfigResetsAndPreviews()
+    {
+        using HostRun host = new HostRun();
+        OpenSettings();
+        ViewController view = BeatSaberUI.MainFlowCoordinator.shownFlowCoordinator.topViewController;
+        string[] texts = view.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text).ToArray();
+        Assert.Contains("FensaVio 1.0.0.0", texts);
+        Assert.Contains(texts, t => t.Contains("SongPlayHistory is licensed under the MIT License"));
+        TextSegmentedControlCell[] tabs = view.GetComponentsInChildren<TextSegmentedControlCell>(true);
+        Assert.Equal(10, tabs.Length);
+        Assert.All(tabs, cell => Assert.Equal(15f, ((RectTransform)cell.transform).sizeDelta.x));
+
+        BSMLParser.Find<SliderSetting>("comboOffset_y").Value = 0.5f;
+        BSMLParser.Find<ToggleSetting>("accuracyCounterShowRank").Value = true;
+        BSMLParser.Find<ListSetting>("ppSource").Value = 11;
+        Assert.Equal(0.5f, (float)SavedConfig()["comboOffset"]["y"]);
+        Assert.True((bool)SavedConfig()["accuracyCounterShowRank"]);
+        Assert.Equal("BeatLeader Only", BSMLParser.Find<ListSetting>("ppSource").valueText);
+
+        BSMLParser.Find<Button>("OnResetBltin1").onClick.Invoke();
+        BSMLParser.Find<Button>("OnResetAccu").onClick.Invoke();
+        Assert.True(FrameLoop.RunUntil(() => BSMLParser.Find<SliderSetting>("comboOffset_y").Value == 0f, 1f));
+        Assert.False(BSMLParser.Find<ToggleSetting>("accuracyCounterShowRank").Value);
+        Assert.Equal(0f, (float)SavedConfig()["comboOffset"]["y"]);
+
+        BSMLParser.Find<Button>("OnPreviewClick").onClick.Invoke();
+        Assert.Contains("[Game] 'Performance Test' plays", host.Output);
+        Assert.Contains("[Game] HUD AccuracyCounter", host.Output);
+    }
+
+    [Fact]
+    public void TheAccuracyRingShowsLiveAccuracyThenGlowsAboveThePersonalBest()
+    {
+        using HostRun host = new HostRun();
+        var first = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("AccuracyCounter"));
+        Assert.Equal(("50.00<size=50%> %", "- - - <size=50%> %"), (first.text1, first.text2));
+        Assert.Equal(Colors.orange, first.fill);
+        Assert.Equal("UINoGlow", first.material);
+
+        var second = AtLevelEnd(host, Level("goodCut", "goodCut", "goodCut", "goodCut"), () => Ring("AccuracyCounter"));
+        Assert.Equal(("100.0<size=50%> %", "50.00<size=50%> %"), (second.text1, second.text2));
+        Assert.Equal(Color.cyan.ColorWithAlpha(0.75f), second.fill);
+        Assert.Equal("UI/Default", second.material);
+        Assert.True(second.cursor);
+    }
+
+    [Fact]
+    public void TheProgressRingShowsTheTimesAndMarksWhereAFailedPlayEnded()
+    {
+        using HostRun host = new HostRun();
+        Assert.Equal(LevelCompletionResults.LevelEndStateType.Failed, host.Play(Failing).levelEndStateType);
+        var seen = AtLevelEnd(host, AllGood, () =>
+        {
+            Transform ring = Hud("Container/ProgressCounter");
+            Transform[] marks = ring.Cast<Transform>().Where(t => t.name == "x").ToArray();
+            return (Text(ring, "Text1"), Text(ring, "Text2"), ring.Cast<Transform>().Count(t => t.name == "BG"), marks.Select(m => m.localPosition).ToArray());
+        });
+        Assert.Equal(("0:04", "0:00", 90), (seen.Item1, seen.Item2, seen.Item3));
+        // The failed play ended on its 4th note, at 2.5 s of 5 s: half way round the ring.
+        Vector3 mark = Assert.Single(seen.Item4);
+        Near(new Vector3(0.013f, -0.555f, 0f), mark);
+    }
+
+    [Fact]
+    public void TheNotesRingCountsMissesAndNotesLeft()
+    {
+        using HostRun host = new HostRun();
+        var ring = AtLevelEnd(host, Level("goodCut", "badCut", "miss", "goodCut"), () => (Ring("NotesCounter"), Hud("Container/NotesCounter/FG").GetComponent<Image>().fillAmount));
+        Assert.Equal(("2<size=50%> MISS", "0"), (ring.Item1.text1, ring.Item1.text2));
+        Assert.Equal(1f, ring.Item2);
+        Assert.Equal((Color.white, "UINoGlow"), (ring.Item1.fill, ring.Item1.material));
+        Assert.Contains("[Game] HUD NotesCounter: 2<size=50%> MISS | 0", host.Output);
+    }
+
+    [Fact]
+    public void AFullComboGlowsTheNotesRingTheComboAndAtEightTimesTheMultiplier()
+    {
+        using HostRun host = new HostRun();
+        string fullCombo = Level(Enumerable.Repeat("goodCut", 16).ToArray());
+        var seen = AtLevelEnd(host, fullCombo, () => (Ring("NotesCounter"), Hud("LeftPanel/ComboPanel/ComboText").GetComponent<TMP_Text>().color,
+            Hud("RightPanel/MultiplierCanvas/BGCircle").GetComponent<Image>().color, Hud("LeftPanel/ScoreCanvas/ImmediateRankText").GetComponent<TMP_Text>().color));
+        Color glow = Color.cyan.ColorWithAlpha(0.75f);
+        Assert.Equal((glow, "UI/Default"), (seen.Item1.fill, seen.Item1.material));
+        Assert.Equal((glow, glow, glow), (seen.Item2, seen.Item3, seen.Item4));
+
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("coloredVanillaHud").Value = false;
+        var plain = AtLevelEnd(host, fullCombo, () => Hud("RightPanel/MultiplierCanvas/BGCircle").GetComponent<Image>().color);
+        Assert.Equal(Color.white, plain);
+    }
+
+    [Fact]
+    public void TheBuiltInPanelsAreHiddenMovedFadedAndUnskewedAsSet()
+    {
+        using HostRun host = new HostRun();
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("comboVisible").Value = false;
+        BSMLParser.Find<DropDownListSetting>("scoreAnchor").Value = "(ROOT)";
+        BSMLParser.Find<SliderSetting>("scoreOffset_x").Value = 1f;
+        BSMLParser.Find<SliderSetting>("scoreOffset_y").Value = 2f;
+        BSMLParser.Find<SliderSetting>("scoreOffset_z").Value = 3f;
+        BSMLParser.Find<DropDownListSetting>("energyAnchor").Value = "LeftPanel";
+        BSMLParser.Find<SliderSetting>("energyOffset_y").Value = 0.5f;
+        BSMLParser.Find<SliderSetting>("leftPanelBGAlpha").Value = 0.2f;
+        BSMLParser.Find<ToggleSetting>("noSkewVanillaHud").Value = true;
+        var hud = AtLevelEnd(host, AllGood, () => (Hud("LeftPanel/ComboPanel").gameObject.activeSelf, Hud("LeftPanel/ScoreCanvas").position,
+            Hud("EnergyPanel").position - Hud("LeftPanel").position, Hud("LeftPanel/BG").GetComponent<SpriteRenderer>().color.a,
+            Hud("RightPanel/MultiplierCanvas/BGCircle").GetComponent<ImageView>().GetField<float, ImageView>("_skew"), Hud("RightPanel/MultiplierCanvas/TextPanel/NumText").GetComponent<TMP_Text>().fontStyle));
+        Assert.False(hud.Item1);
+        Near(new Vector3(1f, 2f, 3f), hud.Item2);
+        Near(new Vector3(0f, 0.5f, 0f), hud.Item3);
+        Assert.Equal(0.2f, hud.Item4, 3);
+        Assert.Equal((0f, FontStyles.Normal), (hud.Item5, hud.Item6));
+    }
+
+    [Fact]
+    public void EachClearedOrFailedPlayIsSavedInThePlayHistoryUnlessSavingIsOff()
+    {
+        using HostRun host = new HostRun();
+        int score = host.Play(AllGood).modifiedScore;
+        host.Play(Failing);
+        JArray records = (JArray)JObject.Parse(File.ReadAllText(HistoryFile))[$"custom_level_{_song}___3___Standard"];
+        Assert.Equal(new[] { (score, -1), (0, 4) }, records.Select(r => ((int)r["ModifiedScore"], (int)r["LastNote"])));
+
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("saveSongPlayHistory").Value = false;
+        host.Play(AllGood);
+        Assert.Equal(2, ((JArray)JObject.Parse(File.ReadAllText(HistoryFile))[$"custom_level_{_song}___3___Standard"]).Count);
+    }
+
+    [Fact]
+    public void ACounterAnchoredAtTheRootStandsAtItsOffset()
+    {
+        using HostRun host = new HostRun();
+        OpenSettings();
+        BSMLParser.Find<DropDownListSetting>("accuracyCounterAnchor").Value = "(ROOT)";
+        BSMLParser.Find<SliderSetting>("accuracyCounterOffsetY").Value = 1.5f;
+        var ring = AtLevelEnd(host, AllGood, () => (Hud("Container/AccuracyCounter").gameObject.activeSelf, Hud("Container/AccuracyCounter").position));
+        Assert.True(ring.Item1);
+        Near(new Vector3(-1.1f, 1.5f, -0.05f), ring.Item2);
+    }
+}
