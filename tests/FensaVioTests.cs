@@ -143,6 +143,20 @@ public class FensaVioTests : IDisposable
         Assert.False(BSMLParser.Find<ToggleSetting>("accuracyCounterShowRank").Value);
         Assert.Equal(0f, (float)SavedConfig()["comboOffset"]["y"]);
 
+        // A link button hands its URL to the desktop's opener (xdg-open), which gives it to the program in BROWSER.
+        string opened = Path.GetTempFileName();
+        string browser = Path.GetTempFileName();
+        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> {opened}\n");
+        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("BROWSER", browser);
+        BSMLParser.Find<Button>("OnInformationLinkClick").onClick.Invoke();
+        BSMLParser.Find<Button>("OnPatreonLinkClick").onClick.Invoke();
+        for (int i = 0; i < 50 && File.ReadAllLines(opened).Length < 2; i++)
+        {
+            System.Threading.Thread.Sleep(100);
+        }
+        Assert.Equal(new[] { "https://github.com/examplecreator/FensaVio#readme", "https://www.patreon.com/examplecreator" }, File.ReadAllLines(opened).OrderBy(l => l));
+
         BSMLParser.Find<Button>("OnPreviewClick").onClick.Invoke();
         Assert.Contains("[Game] 'Performance Test' plays", host.Output);
         Assert.Contains("[Game] HUD AccuracyCounter", host.Output);
