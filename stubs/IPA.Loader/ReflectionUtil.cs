@@ -16,32 +16,20 @@ namespace IPA.Utilities
 
         public static void SetProperty<T, U>(this T obj, string propertyName, U value) => Property(obj.GetType(), propertyName).SetValue(obj, value);
 
-        private static FieldInfo Field(System.Type type, string name)
-        {
-            System.Type start = type;
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, Any);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new System.MissingFieldException(start.Name, name);
-        }
+        private static FieldInfo Field(System.Type type, string name) => Member(type, name, t => t.GetField(name, Any));
 
-        private static PropertyInfo Property(System.Type type, string name)
+        private static PropertyInfo Property(System.Type type, string name) => Member(type, name, t => t.GetProperty(name, Any));
+
+        private static T Member<T>(System.Type type, string name, System.Func<System.Type, T> find) where T : MemberInfo
         {
-            System.Type start = type;
-            for (; type != null; type = type.BaseType)
+            for (System.Type declaring = type; declaring != null; declaring = declaring.BaseType)
             {
-                PropertyInfo property = type.GetProperty(name, Any);
-                if (property != null)
+                if (find(declaring) is T member)
                 {
-                    return property;
+                    return member;
                 }
             }
-            throw new System.MissingMemberException(start.Name, name);
+            throw new System.MissingMemberException(type.Name, name);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace FensaVio
 {
@@ -31,21 +30,9 @@ namespace FensaVio
             float passPP = 15.2f * MathF.Exp(MathF.Pow(passRating, 1 / 2.62f)) - 30f;
             if (float.IsInfinity(passPP) || float.IsNaN(passPP) || passPP < 0)
                 passPP = 0;
-            float accPP = AccCurve(accuracy) * accRating * 34f;
+            float accPP = PpCurves.CurveAt(accCurve, accuracy) * accRating * 34f;
             float techPP = MathF.Exp(1.9f * accuracy) * 1.08f * techRating;
             return 650f * MathF.Pow(passPP + accPP + techPP, 1.3f) / MathF.Pow(650f, 1.3f);
-        }
-
-        private static float AccCurve(float accuracy)
-        {
-            if (accuracy >= accCurve[0].acc)
-                return accCurve[0].mult;
-            for (int i = 1; i < accCurve.Length; i++)
-            {
-                if (accuracy >= accCurve[i].acc)
-                    return Mathf.Lerp(accCurve[i].mult, accCurve[i - 1].mult, Mathf.InverseLerp(accCurve[i].acc, accCurve[i - 1].acc, accuracy));
-            }
-            return 0f;
         }
     }
 }

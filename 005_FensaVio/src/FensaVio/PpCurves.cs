@@ -27,7 +27,7 @@ namespace FensaVio
 
         internal static float Calculate(float accuracy, float stars)
         {
-            return stars * PpPerStar * CurveAt(accuracy);
+            return stars * PpPerStar * CurveAt(curve, accuracy);
         }
 
         internal static float CalculateForKnownMap(float accuracy, float stars)
@@ -35,7 +35,11 @@ namespace FensaVio
             return Calculate(accuracy, stars);
         }
 
-        private static float CurveAt(float accuracy)
+        /// <summary>
+        /// The multiplier of a curve of (accuracy, multiplier) points, from the highest accuracy down, at
+        /// an accuracy: linear between the points around it.
+        /// </summary>
+        internal static float CurveAt((float acc, float mult)[] curve, float accuracy)
         {
             if (accuracy >= curve[0].acc)
                 return curve[0].mult;
