@@ -26,7 +26,7 @@ using UnityEngine.UI;
 
 namespace BeatSaberMarkupLanguage
 {
-    public class BSMLParser : PersistentSingleton<BSMLParser>
+    public class BSMLParser : Util.PersistentSingleton<BSMLParser>
     {
         private const BindingFlags AllMembers = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private static readonly List<BSMLParserParams> _parsed = new List<BSMLParserParams>();
@@ -350,6 +350,13 @@ namespace BeatSaberMarkupLanguage
     {
         /// <summary>A sprite for the image bytes given: a blank one, as nothing is decoded or drawn.</summary>
         public static Sprite LoadSpriteRaw(byte[] image, float pixelsPerUnit = 100f) => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+
+        public static class ImageResources
+        {
+            private static Material _noGlowMat;
+
+            public static Material NoGlowMat => _noGlowMat ??= new Material(Shader.Find("UI/Default NoGlow")) { name = "UINoGlow" };
+        }
 
         public static string GetResourceContent(Assembly assembly, string resource)
         {

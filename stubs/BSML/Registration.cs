@@ -1,7 +1,7 @@
 // Stand-in for the UI library's (BSML) registries and attributes, plain: the singletons, the main menu's mod
 // buttons, the settings menus and the gameplay-setup tabs that mods register, and the attributes that bind a
 // host's members to a view. The host prints what is registered; a test or the host presses a menu button
-// with MenuButtons.Click, the stand-in's own.
+// with MenuButtons.Click, the stand-in's own, which clicks as the game's buttons do.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +108,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
     }
 
     /// <summary>The mod buttons of the main menu.</summary>
-    public class MenuButtons : PersistentSingleton<MenuButtons>
+    public class MenuButtons : Util.PersistentSingleton<MenuButtons>
     {
         private readonly List<MenuButton> _buttons = new List<MenuButton>();
 
@@ -130,6 +130,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
             MenuButton button = _buttons.Last(b => b.Text == text);
             if (button.Interactable)
             {
+                UnityEngine.Object.FindObjectOfType<BasicUIAudioManager>()?.HandleButtonClickEvent();
                 button.OnClick();
             }
         }
@@ -139,7 +140,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
 namespace BeatSaberMarkupLanguage.Settings
 {
     /// <summary>The mod settings menus: a name, the view's resource and the host that view binds to.</summary>
-    public class BSMLSettings : PersistentSingleton<BSMLSettings>
+    public class BSMLSettings : Util.PersistentSingleton<BSMLSettings>
     {
         private readonly List<(string name, string resource, object host)> _menus = new List<(string, string, object)>();
 

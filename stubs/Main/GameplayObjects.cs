@@ -403,7 +403,6 @@ public class CoreGameHUDController : MonoBehaviour
     {
         HMUI.ImageView image = NewChild(name, parent).AddComponent<HMUI.ImageView>();
         image.material = _uiNoGlow;
-        image.SetSkew(0.18f);
         return image;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game's helper library (HMLib), plain: the persistent singleton component, made on first use
-// and kept across scenes, and the colour helper.
+// and kept across scenes.
 using UnityEngine;
 
 public class PersistentSingleton<T> : MonoBehaviour where T : MonoBehaviour
@@ -21,9 +21,4 @@ public class PersistentSingleton<T> : MonoBehaviour where T : MonoBehaviour
     }
 
     public static void TouchInstance() => _ = instance;
-}
-
-public static class ColorExtensions
-{
-    public static Color ColorWithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
 }

@@ -179,12 +179,11 @@ namespace HMUI
     {
     }
 
-    /// <summary>An image that can be drawn skewed, as the game's HUD panels are.</summary>
+    /// <summary>An image, drawn skewed as the game's HUD panels are.</summary>
     public class ImageView : UnityEngine.UI.Image
     {
-        private float _skew;
-
-        internal void SetSkew(float skew) => _skew = skew;
+        private float _skew = 0.18f;
+        private bool _gradient;
     }
 
     /// <summary>Bends a canvas around the player at a radius; 0 leaves it flat.</summary>

@@ -52,6 +52,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A copy of the object, or of the component's object, with its children and components.</summary>
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            GameObject source = original is Component component ? component.gameObject : (GameObject)(Object)original;
+            GameObject copy = source.Copy(source.name + "(Clone)", parent, worldPositionStays);
+            return original is Component ? (T)(Object)copy.GetComponent(original.GetType()) : (T)(Object)copy;
+        }
+
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         /// <summary>The live objects of a type, leaving out components and objects that are inactive.</summary>
@@ -98,9 +108,9 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public int layer { get; set; }
-
         public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -112,16 +122,31 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            if (RectTransform.IsNeededBy(componentType) && !(transform is RectTransform))
-            {
-                RectTransform rectTransform = new RectTransform { gameObject = this };
-                transform.MoveTo(rectTransform);
-                _components[_components.IndexOf(transform)] = rectTransform;
-                transform = rectTransform;
-            }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
+            if (component is Transform replacement)
+            {
+                // A RectTransform takes the Transform's place in the hierarchy.
+                Transform old = transform;
+                replacement.localPosition = old.localPosition;
+                replacement.localRotation = old.localRotation;
+                replacement.localScale = old.localScale;
+                replacement.SetParent(old.parent);
+                old.SetParent(null);
+                foreach (Transform child in old.children.ToArray())
+                {
+                    child.SetParent(replacement);
+                }
+                _components[_components.IndexOf(old)] = transform = replacement;
+                old.destroyed = true;
+                LiveObjects.objects.Remove(old);
+                return replacement;
+            }
             _components.Add(component);
+            if ((component is EventSystems.UIBehaviour || component is Canvas) && !(transform is RectTransform))
+            {
+                AddComponent(typeof(RectTransform));
+            }
             if (activeInHierarchy)
             {
                 component.Activate();
@@ -178,6 +203,39 @@ namespace UnityEngine
             {
                 ActiveChanged(value);
             }
+        }
+
+        /// <summary>A copy with copies of the components (their fields, but not the listeners added to their events) and children.</summary>
+        internal GameObject Copy(string name, Transform parent, bool worldPositionStays)
+        {
+            GameObject copy = new GameObject(name) { _activeSelf = false, layer = layer, tag = tag };
+            foreach (Component component in _components.Where(c => !c.destroyed))
+            {
+                Component target = component is Transform ? copy.AddComponent(component.GetType()) : (Component)Activator.CreateInstance(component.GetType(), true);
+                for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Transform) && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)
+                        .Where(f => !typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType)))
+                    {
+                        field.SetValue(target, field.GetValue(component));
+                    }
+                }
+                if (!(component is Transform))
+                {
+                    target.gameObject = copy;
+                    copy._components.Add(target);
+                }
+            }
+            copy.transform.localPosition = transform.localPosition;
+            copy.transform.localRotation = transform.localRotation;
+            copy.transform.localScale = transform.localScale;
+            copy.transform.SetParent(parent, worldPositionStays);
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Copy(child.name, copy.transform, false);
+            }
+            copy.SetActive(_activeSelf);
+            return copy;
         }
 
         internal void ActiveChanged(bool active)
@@ -328,26 +386,6 @@ namespace UnityEngine
             localRotation = relativeTo == Space.Self ? localRotation * Quaternion.Euler(eulers) : Quaternion.Euler(eulers) * localRotation;
         }
 
-        /// <summary>Hands this transform's place, pose and children to the one that replaces it.</summary>
-        internal void MoveTo(Transform other)
-        {
-            other.localPosition = localPosition;
-            other.localRotation = localRotation;
-            other.localScale = localScale;
-            other._parent = _parent;
-            if (_parent != null)
-            {
-                _parent.children[_parent.children.IndexOf(this)] = other;
-            }
-            foreach (Transform child in children)
-            {
-                child._parent = other;
-            }
-            other.children.AddRange(children);
-            children.Clear();
-            LiveObjects.objects.Remove(this);
-        }
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 position = this.position;
@@ -376,61 +414,6 @@ namespace UnityEngine
     {
         World,
         Self
-    }
-
-    /// <summary>The transform of a UI object: a rectangle with anchors, size and offsets in its parent's rectangle.</summary>
-    public class RectTransform : Transform
-    {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-
-        public Vector2 anchoredPosition
-        {
-            get => localPosition;
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y);
-            set
-            {
-                Vector2 change = value - offsetMin;
-                sizeDelta -= change;
-                anchoredPosition += new Vector2(change.x * (1f - pivot.x), change.y * (1f - pivot.y));
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + new Vector2(sizeDelta.x * (1f - pivot.x), sizeDelta.y * (1f - pivot.y));
-            set
-            {
-                Vector2 change = value - offsetMax;
-                sizeDelta += change;
-                anchoredPosition += new Vector2(change.x * pivot.x, change.y * pivot.y);
-            }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        }
-
-        /// <summary>UI components (graphics, selectables, canvases) live on a RectTransform.</summary>
-        internal static bool IsNeededBy(Type componentType) =>
-            typeof(EventSystems.UIBehaviour).IsAssignableFrom(componentType) || typeof(Canvas).IsAssignableFrom(componentType);
     }
 
     internal static class LiveObjects

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI (UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
+// Stand-in for Unity's UI (RectTransform, UnityEngine.UI) and TextMeshPro (TMPro) components, plain: they hold what is shown
 // (text, colour, sprite, material) so that the mods and the tests can read it; nothing is drawn. A button's
 // onClick is what a press runs.
 using System.Collections.Generic;
@@ -27,6 +27,36 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>The place and size of a UI object within its parent's rectangle; it takes the place of the object's Transform.</summary>
+    public class RectTransform : Transform
+    {
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition { get; set; }
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 offsetMin { get; set; }
+
+        public Vector2 offsetMax { get; set; }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
+    }
+}
+
 namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
@@ -37,7 +67,7 @@ namespace UnityEngine.UI
 
         public virtual Material material { get; set; }
 
-        public RectTransform rectTransform => (RectTransform)transform;
+        public RectTransform rectTransform => transform as RectTransform;
 
         public CanvasRenderer canvasRenderer => _canvasRenderer ??= new CanvasRenderer();
 
@@ -73,6 +103,10 @@ namespace UnityEngine.UI
         public int fillOrigin { get; set; }
 
         public float fillAmount { get; set; } = 1f;
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
     }
 
     public class Selectable : UIBehaviour
@@ -119,33 +153,11 @@ namespace UnityEngine
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft,
-        Top,
-        Left,
-        Center,
-        Right
-    }
-
-    [System.Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4
-    }
-
     public class TMP_Text : UnityEngine.UI.Graphic
     {
         private UnityEngine.Material _fontMaterial;
 
         public string text { get; set; } = "";
-
-        public TextAlignmentOptions alignment { get; set; }
-
-        public FontStyles fontStyle { get; set; }
 
         /// <summary>This text's own copy of the font's material.</summary>
         public UnityEngine.Material fontMaterial
@@ -163,9 +175,32 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
 
         public bool richText { get; set; } = true;
+
+        public FontStyles fontStyle { get; set; }
+
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
     }
 
     public class TextMeshProUGUI : TMP_Text
     {
+    }
+
+    /// <summary>A text in the world rather than on a screen.</summary>
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft,
+        Left,
+        Center
     }
 }
