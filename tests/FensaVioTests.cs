@@ -273,4 +273,61 @@ public class FensaVioTests : IDisposable
         Assert.True(ring.Item1);
         Near(new Vector3(-1.1f, 1.5f, -0.05f), ring.Item2);
     }
+
+    /// <summary>Starts the host with the saved config changed as given.</summary>
+    private static HostRun StartWith(Action<JObject> change)
+    {
+        JObject config = JObject.Parse(_defaultConfig);
+        change(config);
+        File.WriteAllText(ConfigFile, config.ToString());
+        return new HostRun();
+    }
+
+    [Fact]
+    public void TheActivityRingShowsTheHeartRateReadFromTheConfiguredPulsoidUrl()
+    {
+        // A heart-rate service on this machine, at the URL the player sets in the config.
+        using System.Net.HttpListener pulsoid = new System.Net.HttpListener();
+        using System.Threading.ManualResetEventSlim served = new System.Threading.ManualResetEventSlim();
+        int port = new System.Random().Next(20000, 60000);
+        pulsoid.Prefixes.Add($"http://127.0.0.1:{port}/");
+        pulsoid.Start();
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            while (pulsoid.IsListening)
+            {
+                System.Net.HttpListenerContext request = pulsoid.GetContext();
+                byte[] body = System.Text.Encoding.UTF8.GetBytes($"{{ \"bpm\": 130, \"measured_at\": \"{DateTime.Now:o}\" }}");
+                request.Response.OutputStream.Write(body);
+                request.Response.Close();
+                served.Set();
+            }
+        });
+        using HostRun host = StartWith(config =>
+        {
+            config["activityCounter"] = true;
+            config["activityCounterPulsoidApiUrl"] = $"http://127.0.0.1:{port}/";
+        });
+        // The game's clock runs faster than real time: at the first cut the player waits until the service has answered.
+        UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.Scene> waitForService = (_, next) =>
+        {
+            if (next.name == "GameCore")
+            {
+                Object.FindObjectOfType<BeatmapObjectManager>().noteWasCutEvent += (NoteController _, in NoteCutInfo _) =>
+                {
+                    if (served.Wait(5000))
+                    {
+                        System.Threading.Thread.Sleep(200);
+                    }
+                };
+            }
+        };
+        UnityEngine.SceneManagement.SceneManager.activeSceneChanged += waitForService;
+        var ring = AtLevelEnd(host, AllGood, () => (Ring("ActivityCounter"), Hud("Container/ActivityCounter/FG").GetComponent<Image>().fillAmount));
+        UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= waitForService;
+        Assert.Equal(("130", "- -"), (ring.Item1.text1, ring.Item1.text2));
+        Assert.Equal(0.65f, ring.Item2, 3);
+        Assert.Equal(Color.Lerp(Color.green, Color.yellow, 0.5f), ring.Item1.fill);
+        pulsoid.Stop();
+    }
 }
