@@ -19,6 +19,7 @@ public class FensaVioTests : IDisposable
 {
     private static readonly string ConfigFile = Path.Combine(UnityGame.UserDataPath, "FensaVio.json");
     private static readonly string HistoryFile = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
+    private static readonly string SongDataFile = Path.Combine(UnityGame.UserDataPath, "SongData.json");
 
     /// <summary>The config as the mod makes it when it first starts; the loader keeps one config a plug-in for the whole run.</summary>
     private static string _defaultConfig;
@@ -39,14 +40,14 @@ public class FensaVioTests : IDisposable
     public void Dispose()
     {
         File.WriteAllText(ConfigFile, _defaultConfig);
-        if (File.Exists(HistoryFile))
+        foreach (string file in new[] { HistoryFile, SongDataFile }.Where(File.Exists))
         {
-            File.Delete(HistoryFile);
+            File.Delete(file);
         }
     }
 
     /// <summary>Each test plays its own song, so that the game's high scores of another test don't count.</summary>
-    private readonly string _song = "Song " + Guid.NewGuid().ToString("N").Substring(0, 8);
+    private readonly string _song = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
 
     /// <summary>A level of the test's song, a note every half second from 1 s, each played as given; 5 s long, or longer for more notes.</summary>
     private string Level(params string[] players) =>
@@ -329,5 +330,17 @@ public class FensaVioTests : IDisposable
         Assert.Equal(0.65f, ring.Item2, 3);
         Assert.Equal(Color.Lerp(Color.green, Color.yellow, 0.5f), ring.Item1.fill);
         pulsoid.Stop();
+    }
+
+    [Fact]
+    public void OnARankedMapThePPRingShowsLivePPAndThePersonalBestInPP()
+    {
+        // The song list rates the test's song (its hash is its name) 5 stars, ranked, on Expert.
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        using HostRun host = new HostRun();
+        var first = AtLevelEnd(host, Level("goodCut", "goodCut", "goodCut", "goodCut"), () => Ring("PPCounter"));
+        Assert.Equal(("1130.2<size=50%> pp", "- - - <size=50%> pp"), (first.text1, first.text2));
+        var second = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter"));
+        Assert.Equal(("98.4<size=50%> pp", "1130.2<size=50%> pp", true), (second.text1, second.text2, second.cursor));
     }
 }

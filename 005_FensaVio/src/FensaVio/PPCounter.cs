@@ -308,9 +308,8 @@ namespace FensaVio
             }
 
             float relativeScore = 0;
-            // Values above 1 are clamped to 1; exactly 1 falls through both branches and becomes
-            // 0.
-            if (_relativeScoreAndImmediateRankCounter.relativeScore > 1)
+            // Values above 1 are clamped to 1.
+            if (_relativeScoreAndImmediateRankCounter.relativeScore >= 1)
             {
                 relativeScore = 1;
             }

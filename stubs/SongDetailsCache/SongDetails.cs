@@ -1,16 +1,25 @@
-// Stand-in for the two song-data libraries other mods read map ratings from: SongDetailsCache (SongDetails,
-// Song, SongDifficulty) and SongDataCore (BeatStar songs). Both read the plain JSON song list
-// UserData/SongData.json (hash -> difficulties with stars and ranked flag), where the real ones fetch theirs.
+// Stand-in for the two song-data libraries other mods read map ratings from: SongDetailsCache (a plug-in the
+// mods find by name; SongDetails, Song, SongDifficulty) and SongDataCore (BeatStar songs; no plug-in here). Both
+// read the plain JSON song list UserData/SongData.json (hash -> difficulties with stars and ranked flag), where
+// the real ones fetch theirs.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using IPA;
+using IPA.Utilities;
 using Newtonsoft.Json;
 
 namespace SongDetailsCache
 {
     using SongDetailsCache.Structs;
+
+    /// <summary>The library as the loader lists it, which is how the mods find it.</summary>
+    [Plugin(RuntimeOptions.SingleStartInit)]
+    public class SongDetailsCachePlugin
+    {
+    }
 
     public class SongDetails
     {
@@ -21,7 +30,8 @@ namespace SongDetailsCache
             this.songs = songs;
         }
 
-        public static Task<SongDetails> Init() => Task.Run(() => new SongDetails(new SongArray(SongDataFile.Load())));
+        /// <summary>The song list, read at once from the file the real library would have downloaded.</summary>
+        public static Task<SongDetails> Init() => Task.FromResult(new SongDetails(new SongArray(SongDataFile.Load())));
     }
 
     public class SongArray
@@ -129,7 +139,7 @@ namespace SongDataCore.BeatStar
 
 internal static class SongDataFile
 {
-    internal static string path = Path.Combine(Environment.CurrentDirectory, "UserData", "SongData.json");
+    private static string path => Path.Combine(UnityGame.UserDataPath, "SongData.json");
 
     internal class Song
     {
