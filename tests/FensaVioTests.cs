@@ -343,4 +343,18 @@ public class FensaVioTests : IDisposable
         var second = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter"));
         Assert.Equal(("98.4<size=50%> pp", "1130.2<size=50%> pp", true), (second.text1, second.text2, second.cursor));
     }
+
+    [Fact]
+    public void OnAnUnrankedMapThePPRingShowsAccuracyOrIsRemovedAsSet()
+    {
+        using HostRun host = new HostRun();
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("showAccuracyOnNonRanked").Value = true;
+        var ring = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter"));
+        Assert.Equal("50.00<size=50%> %", ring.text1);
+
+        BSMLParser.Find<ToggleSetting>("hidePPCounterOnNonRanked").Value = true;
+        bool shown = AtLevelEnd(host, AllGood, () => Hud("Container/PPCounter") != null);
+        Assert.False(shown);
+    }
 }
