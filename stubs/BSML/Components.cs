@@ -10,26 +10,6 @@ using UnityEngine;
 
 namespace BeatSaberMarkupLanguage.Components
 {
-    /// <summary>A window shown over a view; hidden until shown.</summary>
-    public class ModalView : MonoBehaviour
-    {
-        public bool isShown { get; private set; }
-
-        public void Show(bool animated, bool moveToCenter = false, Action finishedCallback = null)
-        {
-            isShown = true;
-            gameObject.SetActive(true);
-            finishedCallback?.Invoke();
-        }
-
-        public void Hide(bool animated, Action finishedCallback = null)
-        {
-            isShown = false;
-            gameObject.SetActive(false);
-            finishedCallback?.Invoke();
-        }
-    }
-
     public class Tab : MonoBehaviour
     {
         /// <summary>The tab bar that shows this tab.</summary>
@@ -183,5 +163,12 @@ namespace BeatSaberMarkupLanguage.Components.Settings
 
     public class DropDownListSetting : ListSetting
     {
+    }
+
+    /// <summary>A setting shown as one of the game's sliders, with its value text; a tag that builds one sets it up.</summary>
+    public abstract class GenericSliderSetting : GenericInteractableSetting
+    {
+        public HMUI.RangeValuesTextSlider slider;
+        public TMPro.TextMeshProUGUI text;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game's boot and menu parts, plain: the scene transitions (GameScenesManager), the level
 // setup data a level starts from, the player's data and high scores, the leaderboard model, the menu's
-// flow coordinator, its buttons, the environments, the level list with its song preview, and the results
-// screen shown when a level ends.
+// flow coordinator, its buttons, the environments, the level list with its song preview, the solo free-play
+// screen, and the results screen shown when a level ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -310,11 +310,6 @@ public class LevelSelectionNavigationController : MonoBehaviour
     public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
 }
 
-public class SoloFreePlayFlowCoordinator : FlowCoordinator
-{
-    private ResultsViewController _resultsViewController;
-}
-
 /// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>
 public class SimpleLevelStarter : MonoBehaviour
 {
@@ -339,6 +334,31 @@ public class PlatformLeaderboardsModel : MonoBehaviour
         _gameplayModifiersModel = gameplayModifiersModel;
         _platformUserModel = platformUserModel;
     }
+}
+
+/// <summary>The levels screen of solo play; the results' restart button plays the level again.</summary>
+public class SoloFreePlayFlowCoordinator : FlowCoordinator
+{
+    private ResultsViewController _resultsViewController;
+
+    internal void Init(ResultsViewController resultsViewController)
+    {
+        _resultsViewController = resultsViewController;
+        resultsViewController.restartButtonPressedEvent += HandleResultsViewControllerRestartButtonPressed;
+    }
+
+    public void HandleResultsViewControllerRestartButtonPressed(ResultsViewController resultsViewController)
+    {
+        if (isActivated)
+        {
+            Game.PlayLastLevel();
+        }
+    }
+}
+
+/// <summary>The levels screen of party play, which the stand-in's player does not open.</summary>
+public class PartyFreePlayFlowCoordinator : SoloFreePlayFlowCoordinator
+{
 }
 
 public static class ScoreFormatter
@@ -480,6 +500,8 @@ public class ResultsViewController : ViewController
     private GameObject _failedBannerGo;
     private GameObject _clearedPanel;
     private GameObject _newHighScoreText;
+    private Button _restartButton;
+    private GameObject _resultEnvironmentGo;
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
     private bool _newHighScore;
@@ -496,7 +518,15 @@ public class ResultsViewController : ViewController
         _failedBannerGo = NewBanner("FailedBanner", "Level Failed");
         _clearedPanel = NewChild("ClearedPanel", transform);
         _newHighScoreText = NewText("NewHighScoreText").gameObject;
+        _restartButton = new GameObject("RestartButton", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        _restartButton.transform.SetParent(transform);
+        ((RectTransform)_restartButton.transform).sizeDelta = new Vector2(36f, 10f);
+        NewChild("Text", _restartButton.transform).AddComponent<CurvedTextMeshPro>().text = "Restart";
+        _restartButton.onClick.AddListener(() => restartButtonPressedEvent?.Invoke(this));
+        _resultEnvironmentGo = NewChild("ResultEnvironment", null);
     }
+
+    public event Action<ResultsViewController> restartButtonPressedEvent;
 
     public void Init(LevelCompletionResults levelCompletionResults, IDifficultyBeatmap difficultyBeatmap, bool newHighScore)
     {
@@ -507,6 +537,7 @@ public class ResultsViewController : ViewController
 
     protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
     {
+        _resultEnvironmentGo.SetActive(true);
         SetDataToUI();
         if (_clearedBannerGo.activeSelf)
         {
@@ -518,8 +549,11 @@ public class ResultsViewController : ViewController
         Game.Log($"results screen: {banner.GetComponentInChildren<CurvedTextMeshPro>().text.Replace("\r\n", " ")} | score {_scoreText.text} | rank {_rankText.text} | good cuts {_goodCutsPercentageText.text} | {_comboText.text}");
     }
 
+    /// <summary>Takes down the scenery shown behind the results.</summary>
+    private void DisableResultEnvironmentController() => _resultEnvironmentGo.SetActive(false);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SetDataToUI()
+    public void SetDataToUI()
     {
         bool cleared = _levelCompletionResults.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared;
         _clearedBannerGo.SetActive(cleared);
@@ -554,4 +588,13 @@ public class ResultsViewController : ViewController
 public static class ColorExtensions
 {
     public static Color ColorWithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
+}
+
+public static class FloatExtensions
+{
+    /// <summary>The whole minutes of a time in seconds.</summary>
+    public static int Minutes(this float time) => (int)(time / 60f);
+
+    /// <summary>The seconds of a time past its whole minutes.</summary>
+    public static int Seconds(this float time) => (int)(time % 60f);
 }

@@ -158,6 +158,7 @@ public class NoteCutSoundEffect : MonoBehaviour
     private float _noteMissedTimeOffset;
     private bool _noteWasCut;
     private NoteController _noteController;
+    internal MemoryPoolContainer<NoteCutSoundEffect> container;
 
     private void Awake() => _audioSource = gameObject.AddComponent<AudioSource>();
 
@@ -190,6 +191,12 @@ public class NoteCutSoundEffect : MonoBehaviour
         Game.Log($"{(noteCutInfo.allIsOK ? "good" : "bad")} cut sound at volume {_audioSource.volume:0.00}, the swing before it at {swingVolume:0.00}");
     }
 
+    public void StopPlayingAndFinish()
+    {
+        _audioSource.Stop();
+        container.Despawn(this);
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void LateUpdate()
     {
@@ -220,12 +227,19 @@ public class BombCutSoundEffect : MonoBehaviour
     }
 }
 
-/// <summary>Starts each note's swing sound ahead of it, holds them during a pause, and plays the cut of a note or a bomb.</summary>
+/// <summary>
+/// Starts the swing sound of each spawned note ahead of it, holds them during a pause, and plays the cut of a
+/// note or a bomb. A note gets its sound only after the last note of its colour that got one.
+/// </summary>
 public class NoteCutSoundEffectManager : MonoBehaviour
 {
     private const float AheadTime = 0.4f;
     private const float NoteMissedTimeOffset = 0.15f;
+    private readonly List<NoteController> _spawnedNotes = new List<NoteController>();
     private readonly Dictionary<NoteController, NoteCutSoundEffect> _effects = new Dictionary<NoteController, NoteCutSoundEffect>();
+    private readonly MemoryPoolContainer<NoteCutSoundEffect> _noteCutSoundEffectPoolContainer = new MemoryPoolContainer<NoteCutSoundEffect>();
+    private float _prevNoteATime = -1f;
+    private float _prevNoteBTime = -1f;
     private AudioTimeSyncController _audioTimeSyncController;
     private AudioClip _swingClip;
     private AudioClip _bombClip;
@@ -235,7 +249,9 @@ public class NoteCutSoundEffectManager : MonoBehaviour
         _audioTimeSyncController = FindObjectOfType<AudioTimeSyncController>();
         _swingClip = AudioClip.Create("NoteCutSound", 44100, 2, 44100, false);
         _bombClip = AudioClip.Create("BombCutSound", 44100, 2, 44100, false);
-        FindObjectOfType<BeatmapObjectManager>().noteWasCutEvent += HandleNoteWasCut;
+        BeatmapObjectManager beatmapObjectManager = FindObjectOfType<BeatmapObjectManager>();
+        beatmapObjectManager.noteWasCutEvent += HandleNoteWasCut;
+        beatmapObjectManager.noteWasSpawnedEvent += HandleNoteWasSpawned;
         PauseController pauseController = FindObjectOfType<PauseController>();
         pauseController.didPauseEvent += () => SetEffectsActive(false);
         pauseController.didResumeEvent += () => SetEffectsActive(true);
@@ -250,22 +266,43 @@ public class NoteCutSoundEffectManager : MonoBehaviour
         }
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HandleNoteWasSpawned(NoteController noteController)
+    {
+        if (noteController.noteData.gameplayType == NoteData.GameplayType.Normal && !_spawnedNotes.Contains(noteController))
+        {
+            _spawnedNotes.Add(noteController);
+        }
+    }
+
     private void Update()
     {
         float pitch = _audioTimeSyncController.timeScale;
-        foreach (NoteController note in FindObjectsOfType<NoteController>().Where(n => n.noteData.gameplayType == NoteData.GameplayType.Normal && !_effects.ContainsKey(n)))
+        _spawnedNotes.RemoveAll(note => note == null);
+        foreach (NoteController note in _spawnedNotes.Where(n => n.isActiveAndEnabled && (!_effects.TryGetValue(n, out NoteCutSoundEffect e) || e == null)).OrderBy(n => n.noteData.time).ToList())
         {
             float timeToNote = note.noteData.time - _audioTimeSyncController.songTime;
-            if (timeToNote <= AheadTime * pitch)
+            bool colorA = note.noteData.colorType == ColorType.ColorA;
+            if (timeToNote <= AheadTime * pitch && note.noteData.time >= (colorA ? _prevNoteATime : _prevNoteBTime))
             {
-                NoteCutSoundEffect effect = new GameObject("NoteCutSoundEffect").AddComponent<NoteCutSoundEffect>();
+                NoteCutSoundEffect effect = _noteCutSoundEffectPoolContainer.Spawn();
+                effect.container = _noteCutSoundEffectPoolContainer;
                 effect.Init(_swingClip, note, timeToNote, AheadTime, NoteMissedTimeOffset, pitch, 1f);
                 _effects[note] = effect;
+                if (colorA)
+                {
+                    _prevNoteATime = note.noteData.time;
+                }
+                else
+                {
+                    _prevNoteBTime = note.noteData.time;
+                }
             }
         }
     }
 
-    private void HandleNoteWasCut(NoteController noteController, in NoteCutInfo noteCutInfo)
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HandleNoteWasCut(NoteController noteController, in NoteCutInfo noteCutInfo)
     {
         NoteCutInfo info = noteCutInfo;
         if (noteController.noteData.gameplayType == NoteData.GameplayType.Bomb)

@@ -41,6 +41,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The stand-in destroys at once either way.</summary>
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         public static void DontDestroyOnLoad(Object target)
@@ -104,6 +105,14 @@ namespace UnityEngine
             _components.Add(transform);
             sceneOf = SceneManager.GetActiveScene();
             LiveObjects.gameObjects.Add(this);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type type in components)
+            {
+                AddComponent(type);
+            }
         }
 
         public Transform transform { get; private set; }
@@ -365,6 +374,12 @@ namespace UnityEngine
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(localScale, point);
 

@@ -50,6 +50,8 @@ namespace UnityEngine
 
         public Vector2 offsetMax { get; set; }
 
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
@@ -107,6 +109,7 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
+        public float preferredWidth { get; set; } = -1f;
     }
 
     public class Selectable : UIBehaviour
@@ -117,6 +120,15 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        /// <summary>The stand-in's own: the player presses the button, which only a shown, interactable button takes.</summary>
+        public void Press()
+        {
+            if (interactable && isActiveAndEnabled)
+            {
+                onClick.Invoke();
+            }
+        }
 
         public class ButtonClickedEvent : UnityEvent
         {
