@@ -244,6 +244,8 @@ public class SpawnRotationBeatmapEventData : BeatmapEventData
 public interface IReadonlyBeatmapData
 {
     LinkedList<BeatmapDataItem> allBeatmapDataItems { get; }
+
+    int spawnRotationEventsCount { get; }
 }
 
 public class BeatmapData : IReadonlyBeatmapData
@@ -261,4 +263,6 @@ public class BeatmapData : IReadonlyBeatmapData
     }
 
     public LinkedList<BeatmapDataItem> allBeatmapDataItems { get; }
+
+    public int spawnRotationEventsCount => allBeatmapDataItems.OfType<SpawnRotationBeatmapEventData>().Count();
 }

@@ -145,7 +145,7 @@ namespace UnityEngine
     {
         public static Material GetDefaultCanvasMaterial() => Material.defaultCanvasMaterial;
 
-        public RenderMode renderMode { get; set; }
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
         public int sortingOrder { get; set; }
     }
@@ -157,8 +157,11 @@ namespace UnityEngine
         WorldSpace
     }
 
-    public class CanvasRenderer : Component
+    public class SpriteRenderer : Behaviour
     {
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
     }
 
 

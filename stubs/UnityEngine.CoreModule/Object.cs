@@ -173,7 +173,7 @@ namespace UnityEngine
                 return replacement;
             }
             _components.Add(component);
-            if (component is EventSystems.UIBehaviour && !(transform is RectTransform))
+            if ((component is EventSystems.UIBehaviour || component is Canvas) && !(transform is RectTransform))
             {
                 AddComponent(typeof(RectTransform));
             }
@@ -417,6 +417,11 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            localRotation = relativeTo == Space.Self ? localRotation * Quaternion.Euler(eulers) : Quaternion.Euler(eulers) * localRotation;
+        }
+
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 position = this.position;
@@ -440,6 +445,14 @@ namespace UnityEngine
 
         public void SetParent(Transform parent)
         {
+            // Unity refuses a parent that is the transform itself or one of its children.
+            for (Transform t = parent; t != null; t = t._parent)
+            {
+                if (ReferenceEquals(t, this))
+                {
+                    return;
+                }
+            }
             this.parent?.children.Remove(this);
             _parent = parent;
             parent?.children.Add(this);
@@ -448,6 +461,12 @@ namespace UnityEngine
                 gameObject.sceneOf = parent.gameObject.scene;
             }
         }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
     }
 
     internal static class LiveObjects

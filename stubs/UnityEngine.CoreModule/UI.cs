@@ -32,6 +32,12 @@ namespace UnityEngine
     /// <summary>The place and size of a UI object within its parent's rectangle; it takes the place of the object's Transform.</summary>
     public class RectTransform : Transform
     {
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -45,6 +51,11 @@ namespace UnityEngine
         public Vector2 offsetMax { get; set; }
 
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
     }
 }
 
@@ -52,20 +63,23 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
+        private CanvasRenderer _canvasRenderer;
+
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
 
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
+
+        public CanvasRenderer canvasRenderer => _canvasRenderer ??= new CanvasRenderer();
+
+        /// <summary>Fades what is drawn to the alpha over the duration, on the real-time or the game clock.</summary>
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.FadeTo(alpha, duration, ignoreTimeScale);
     }
 
     public class Image : Graphic
     {
-        public Sprite sprite { get; set; }
-
-        public Type type { get; set; }
-
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
 
         public enum Type
@@ -75,6 +89,25 @@ namespace UnityEngine.UI
             Tiled,
             Filled
         }
+
+        public enum FillMethod
+        {
+            Horizontal,
+            Vertical,
+            Radial90,
+            Radial180,
+            Radial360
+        }
+
+        public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+
+        public int fillOrigin { get; set; }
+
+        public float fillAmount { get; set; } = 1f;
     }
 
     public class LayoutElement : UIBehaviour
@@ -106,11 +139,51 @@ namespace UnityEngine.UI
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>What a graphic is drawn with: here only its alpha, which a cross-fade moves over time.</summary>
+    public class CanvasRenderer : Component
+    {
+        private float _from = 1f, _to = 1f, _start, _duration;
+        private bool _realTime;
+
+        public void SetAlpha(float alpha) => FadeTo(alpha, 0f, true);
+
+        public float GetAlpha()
+        {
+            float elapsed = (_realTime ? Time.unscaledTime : Time.time) - _start;
+            return _duration <= 0f ? _to : Mathf.Lerp(_from, _to, elapsed / _duration);
+        }
+
+        internal void FadeTo(float alpha, float duration, bool realTime)
+        {
+            _from = GetAlpha();
+            _to = alpha;
+            _duration = duration;
+            _realTime = realTime;
+            _start = realTime ? Time.unscaledTime : Time.time;
+        }
+    }
+}
+
 namespace TMPro
 {
     public class TMP_Text : UnityEngine.UI.Graphic
     {
+        private UnityEngine.Material _fontMaterial;
+
         public string text { get; set; } = "";
+
+        /// <summary>This text's own copy of the font's material.</summary>
+        public UnityEngine.Material fontMaterial
+        {
+            get => _fontMaterial ??= new UnityEngine.Material(UnityEngine.Shader.Find("TextMeshPro/Mobile/Distance Field"));
+            set => _fontMaterial = value;
+        }
+
+        public void SetText(string sourceText) => text = sourceText;
+
+        public void SetCharArray(char[] sourceText, int start, int length) => text = new string(sourceText, start, length);
 
         public float fontSize { get; set; } = 4f;
 

@@ -2,6 +2,7 @@ using BS_Utils.Utilities;
 using SongDataCore.BeatStar;
 using System.Linq;
 using UnityEngine;
+using LeaderboardData = CountersController;
 
 namespace FensaVio
 {
@@ -109,7 +110,7 @@ namespace FensaVio
             // frame.
             if (_showAccuracyInsteadOfPP && PluginConfig.instance.hidePPCounterOnNonRanked)
             {
-                GameObject.Destroy(CircleCounterBase._parent);
+                GameObject.Destroy(_parent);
                 GameObject.Destroy(gameObject);
                 return;
             }
@@ -307,9 +308,8 @@ namespace FensaVio
             }
 
             float relativeScore = 0;
-            // Values above 1 are clamped to 1; exactly 1 falls through both branches and becomes
-            // 0.
-            if (_relativeScoreAndImmediateRankCounter.relativeScore > 1)
+            // Values above 1 are clamped to 1.
+            if (_relativeScoreAndImmediateRankCounter.relativeScore >= 1)
             {
                 relativeScore = 1;
             }

@@ -18,6 +18,7 @@ using Quaternion = UnityEngine.Quaternion;
 namespace BeatSaberPlus_Multiplayer.Managers
 {
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    using CP_SDK.Unity;
 
     internal class AvatarManager : PersistentSingleton<AvatarManager>
     {

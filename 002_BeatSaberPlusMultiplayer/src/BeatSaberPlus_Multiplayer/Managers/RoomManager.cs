@@ -20,6 +20,7 @@ using Time = CP_SDK.Misc.Time;
 namespace BeatSaberPlus_Multiplayer.Managers
 {
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    using CP_SDK.Unity;
 
     internal class RoomManager : PersistentSingleton<RoomManager>, IProgress<float>
     {

@@ -18,6 +18,7 @@ using UnityEngine.UI;
 namespace BeatSaberPlus_Multiplayer.UI
 {
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    using CP_SDK.Unity;
 
 	/// <summary>
 	/// Multiplayer FlowCoordinator

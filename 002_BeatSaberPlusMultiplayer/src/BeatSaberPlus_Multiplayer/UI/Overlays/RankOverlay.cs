@@ -12,6 +12,8 @@ using static CP_SDK.UI.UISystem;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
+    using CP_SDK.Unity;
+
     /// <summary>
     /// World-space rank readout shown during play while in a room. It is hidden again in the menu
     /// and whenever its conditions stop holding.

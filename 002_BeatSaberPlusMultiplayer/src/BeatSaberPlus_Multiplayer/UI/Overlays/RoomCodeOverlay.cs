@@ -15,6 +15,7 @@ using Object = UnityEngine.Object;
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    using CP_SDK.Unity;
 
     /// <summary>
     /// Same single shared panel pattern as LevelInfos, showing host controls for the room privacy
