@@ -108,7 +108,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
     }
 
     /// <summary>The mod buttons of the main menu.</summary>
-    public class MenuButtons : PersistentSingleton<MenuButtons>
+    public class MenuButtons : Util.PersistentSingleton<MenuButtons>
     {
         private readonly List<MenuButton> _buttons = new List<MenuButton>();
 
@@ -140,7 +140,7 @@ namespace BeatSaberMarkupLanguage.MenuButtons
 namespace BeatSaberMarkupLanguage.Settings
 {
     /// <summary>The mod settings menus: a name, the view's resource and the host that view binds to.</summary>
-    public class BSMLSettings : PersistentSingleton<BSMLSettings>
+    public class BSMLSettings : Util.PersistentSingleton<BSMLSettings>
     {
         private readonly List<(string name, string resource, object host)> _menus = new List<(string, string, object)>();
 

@@ -73,6 +73,8 @@ namespace CP_SDK
 
         public bool IsActive { get; private set; }
 
+        public (UI.IViewController, UI.IViewController, UI.IViewController) GetSettingsViewControllers() => GetSettingsViewControllersImplementation();
+
         public void Enable()
         {
             if (IsActive) return;
@@ -90,6 +92,7 @@ namespace CP_SDK
 
     public interface IModuleBase
     {
+        (UI.IViewController, UI.IViewController, UI.IViewController) GetSettingsViewControllers();
         bool IsEnabled { get; }
         EIModuleBaseActivationType ActivationType { get; }
         void Enable();
@@ -108,7 +111,9 @@ namespace CP_SDK
             SceneManager.activeSceneChanged += ChatPlexSDK.SceneChanged;
             // Made here on the main thread: the network thread only enqueues.
             Unity.MTMainThreadInvoker.TouchInstance();
+            string l_Self = typeof(SDKPlugin).Assembly.GetName().Name;
             Modules = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == l_Self))
                 .SelectMany(a => a.GetTypes())
                 .Where(t => !t.IsAbstract && typeof(IModuleBase).IsAssignableFrom(t))
                 .Select(t => (IModuleBase)Activator.CreateInstance(t, true))

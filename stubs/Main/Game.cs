@@ -59,9 +59,11 @@ public static class Game
     }
 
     /// <summary>Plays the level of the file from the menu to its end, failure or quit, then goes back to the menu's results.</summary>
-    public static LevelCompletionResults PlayLevel(string levelFile)
+    public static LevelCompletionResults PlayLevel(string levelFile) => PlayLevel(JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile)));
+
+    internal static LevelCompletionResults PlayLevel(LevelFile levelFile)
     {
-        _level = JsonConvert.DeserializeObject<LevelFile>(File.ReadAllText(levelFile));
+        _level = levelFile;
         _beatmapLevel = new CustomBeatmapLevel(_level);
         _difficultyBeatmap = new CustomDifficultyBeatmap(_beatmapLevel, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
         if (!_soloFreePlayFlowCoordinator.isActivated)
@@ -81,6 +83,7 @@ public static class Game
         _levelCollection.SongPlayerCrossfadeToLevelAsync(level);
         FrameLoop.RunUntil(() => false, 1f);
         CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
+        Object.FindObjectOfType<LevelSelectionNavigationController>().selectedDifficultyBeatmap = difficultyBeatmap;
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, _level.practice ? new PracticeSettings() : null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         return EndLevel(difficultyBeatmap, true);
@@ -107,6 +110,7 @@ public static class Game
     private static LevelCompletionResults EndLevel(CustomDifficultyBeatmap difficultyBeatmap, bool showResults)
     {
         Log($"results: {_results.levelEndStateType}, {_results.goodCutsCount} good cuts, {_results.badCutsCount} bad cuts, {_results.missedCount} missed, max combo {_results.maxCombo}, score {_results.modifiedScore}, energy {_results.energy:0.00}");
+        LogHud();
         _standardLevelSetupData.Finish(_results);
         PlayerLevelStatsData stats = _playerDataModel.playerData.GetPlayerLevelStatsData(difficultyBeatmap);
         bool newHighScore = _results.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared && _results.modifiedScore > stats.highScore;
@@ -146,6 +150,17 @@ public static class Game
 
     /// <summary>The game closes: Unity raises Application.quitting.</summary>
     public static void Quit() => Application.Quit();
+
+    /// <summary>What the HUD's container shows at the level's end: each part with the texts a player sees on it.</summary>
+    private static void LogHud()
+    {
+        Transform container = Object.FindObjectOfType<CoreGameHUDController>()?.transform.Find("Container");
+        foreach (Transform part in container != null ? container.Cast<Transform>() : Enumerable.Empty<Transform>())
+        {
+            IEnumerable<string> texts = part.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.canvasRenderer.GetAlpha() > 0.5f).Select(t => t.text);
+            Log($"HUD {part.name}: {string.Join(" | ", texts)}");
+        }
+    }
 
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 
@@ -188,6 +203,8 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
+        NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
+        NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject environmentCore = NewObject("MenuEnvironmentCore");
         GameObject defaultEnvironment = NewObject("DefaultMenuEnvironment", environmentCore.transform);
         foreach (string part in new[] { "Floor", "Notes", "PileOfNotes", "MenuFogRing" })
@@ -269,12 +286,12 @@ public static class Game
     {
         PracticeSettings practice = _standardLevelSetupData.practiceSettings;
         GameplayModifiers modifiers = practice != null ? new GameplayModifiers(practice.songSpeedMul) : _standardLevelSetupData.gameplayModifiers;
-        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, modifiers);
+        GameplayCoreSceneSetupData sceneSetupData = new GameplayCoreSceneSetupData(_level, modifiers, _standardLevelSetupData.difficultyBeatmap, _standardLevelSetupData.previewBeatmapLevel);
+        BS_Utils.Plugin.LevelData.Set(sceneSetupData, BS_Utils.Gameplay.Mode.Standard);
         NewObject("StandardGameplay", NewObject("Wrapper").transform).AddComponent<GameplayCoreInstaller>().Setup(sceneSetupData, _audioManager);
         GameObject environment = NewObject("Environment");
         NewObject("CoreGameHUD", environment.transform).AddComponent<CoreGameHUDController>();
         NewObject("FlyingGameHUD", environment.transform).AddComponent<FlyingGameHUDRotation>();
-        NewObject("EnergyPanel", environment.transform).AddComponent<GameEnergyUIPanel>();
         NewObject("NoteCutScoreSpawner(Clone)").AddComponent<NoteCutScoreSpawner>();
         GameObject missed = NewObject("MissedNoteEffectSpawner(Clone)");
         missed.AddComponent<MissedNoteEffectSpawner>();

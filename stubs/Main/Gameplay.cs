@@ -11,13 +11,19 @@ using Object = UnityEngine.Object;
 
 public class GameplayCoreSceneSetupData
 {
-    public GameplayCoreSceneSetupData(LevelFile level, GameplayModifiers gameplayModifiers)
+    public GameplayCoreSceneSetupData(LevelFile level, GameplayModifiers gameplayModifiers, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel)
     {
         this.level = level;
         this.gameplayModifiers = gameplayModifiers;
+        this.difficultyBeatmap = difficultyBeatmap;
+        this.previewBeatmapLevel = previewBeatmapLevel;
     }
 
     public LevelFile level { get; }
+
+    public IDifficultyBeatmap difficultyBeatmap { get; }
+
+    public IPreviewBeatmapLevel previewBeatmapLevel { get; }
 
     public GameplayModifiers gameplayModifiers { get; }
 }
@@ -57,6 +63,7 @@ public class GameplayCoreInstaller : MonoBehaviour
         gameEnergyCounter.Init(beatmapObjectManager);
         ScoreController scoreController = gameObject.AddComponent<ScoreController>();
         scoreController.Init(beatmapObjectManager, _sceneSetupData.gameplayModifiers, ScriptableObject.CreateInstance<GameplayModifiersModelSO>());
+        gameObject.AddComponent<RelativeScoreAndImmediateRankCounter>().Init(scoreController);
         ComboController comboController = gameObject.AddComponent<ComboController>();
         comboController.Init(beatmapObjectManager);
         BeatmapCallbacksController beatmapCallbacksController = gameObject.AddComponent<BeatmapCallbacksController>().Init(beatmapData);
@@ -69,7 +76,7 @@ public class GameplayCoreInstaller : MonoBehaviour
         PauseController pauseController = gameObject.AddComponent<PauseController>();
         pauseController.Init(pauseMenuManager, audioTimeSyncController, beatmapCallbacksUpdater, beatmapObjectManager);
         GameSongController gameSongController = gameObject.AddComponent<GameSongController>();
-        gameSongController.Init(audioTimeSyncController);
+        gameSongController.Init(audioTimeSyncController, beatmapCallbacksController);
         gameObject.AddComponent<StandardLevelGameplayManager>().Init(audioTimeSyncController, gameEnergyCounter, prepareLevelCompletionResults, pauseController, pauseMenuManager, gameSongController, _sceneSetupData.gameplayModifiers);
         gameObject.AddComponent<PlayerTransforms>().Init(NewChild("Head").transform);
         gameObject.AddComponent<SaberManager>().Init(NewSaber("LeftHand", XRNode.LeftHand, SaberType.SaberA), NewSaber("RightHand", XRNode.RightHand, SaberType.SaberB), beatmapObjectManager, audioTimeSyncController);
@@ -197,9 +204,9 @@ public class AudioTimeSyncController : MonoBehaviour
 
 public enum ColorType
 {
+    None = -1,
     ColorA,
-    ColorB,
-    None = -1
+    ColorB
 }
 
 public enum NoteCutDirection
@@ -228,6 +235,19 @@ public class NoteData : BeatmapObjectData
         this.noteLineLayer = noteLineLayer;
     }
 
+    public enum ScoringType
+    {
+        Ignore,
+        NoScore,
+        Normal,
+        ArcHead,
+        ArcTail,
+        ChainHead,
+        ChainLink
+    }
+
+    public ScoringType scoringType => ScoringType.Normal;
+
     public enum GameplayType
     {
         Normal,
@@ -245,15 +265,6 @@ public class NoteData : BeatmapObjectData
     public NoteLineLayer noteLineLayer { get; }
 
     public NoteData CopyWith() => new NoteData(time, colorType, cutDirection, lineIndex, noteLineLayer) { gameplayType = gameplayType };
-
-    public enum ScoringType
-    {
-        Ignore,
-        NoScore,
-        Normal
-    }
-
-    public ScoringType scoringType => ScoringType.Normal;
 }
 
 public class ObstacleData : BeatmapObjectData
@@ -266,14 +277,27 @@ public class ObstacleData : BeatmapObjectData
     public float duration { get; }
 }
 
+/// <summary>An arc from a head note to a tail, or a burst slider: a chain cut into slices.</summary>
 public class SliderData : BeatmapObjectData
 {
-    public SliderData(float time, float tailTime) : base(time)
+    public SliderData(float time, float tailTime, Type sliderType = Type.Normal, int sliceCount = 1) : base(time)
     {
         this.tailTime = tailTime;
+        this.sliderType = sliderType;
+        this.sliceCount = sliceCount;
+    }
+
+    public enum Type
+    {
+        Normal,
+        Burst
     }
 
     public float tailTime { get; }
+
+    public Type sliderType { get; }
+
+    public int sliceCount { get; }
 }
 
 public readonly struct NoteCutInfo
@@ -768,10 +792,15 @@ public class StandardLevelGameplayManager : MonoBehaviour
 public class GameSongController : MonoBehaviour
 {
     private AudioTimeSyncController _audioTimeSyncController;
+    private BeatmapCallbacksController _beatmapCallbacksController;
 
     public event Action songDidFinishEvent;
 
-    internal void Init(AudioTimeSyncController audioTimeSyncController) => _audioTimeSyncController = audioTimeSyncController;
+    internal void Init(AudioTimeSyncController audioTimeSyncController, BeatmapCallbacksController beatmapCallbacksController)
+    {
+        _audioTimeSyncController = audioTimeSyncController;
+        _beatmapCallbacksController = beatmapCallbacksController;
+    }
 
     private void Update()
     {

@@ -1,5 +1,5 @@
-// Stand-in for the rest of the game's menu the multiplayer mod touches, plain: the modifiers panel, the
-// player's overall stats and score processing, the screen system and curved canvases.
+// Stand-in for the rest of the game's menu the multiplayer mod touches, plain: the player's overall stats
+// and score processing, and the screen system.
 using System;
 using UnityEngine;
 
@@ -7,26 +7,6 @@ using UnityEngine;
 public interface IRefreshable
 {
     void Refresh();
-}
-
-public class GameplayModifiersPanelController : MonoBehaviour, IRefreshable
-{
-    public event Action didChangeGameplayModifiersEvent;
-
-    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
-
-    public void SetData(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
-
-    public void Refresh()
-    {
-    }
-
-    /// <summary>The stand-in's own: the player changes the modifiers on the panel.</summary>
-    public void Change(GameplayModifiers gameplayModifiers)
-    {
-        this.gameplayModifiers = gameplayModifiers;
-        didChangeGameplayModifiersEvent?.Invoke();
-    }
 }
 
 public class PlayerAllOverallStatsData
@@ -62,10 +42,4 @@ namespace HMUI
     {
     }
 
-    public class CurvedCanvasSettings : MonoBehaviour
-    {
-        public float radius { get; private set; }
-
-        public void SetRadius(float radius) => this.radius = radius;
-    }
 }

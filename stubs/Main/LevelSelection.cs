@@ -21,42 +21,6 @@ public enum SelectLevelCategoryViewController_LevelCategory
     All
 }
 
-public class LevelSelectionNavigationController : ViewController
-{
-    public event Action<LevelSelectionNavigationController> didChangeDifficultyBeatmapEvent;
-    public event Action<LevelSelectionNavigationController, BeatmapLevelPack> didSelectLevelPackEvent;
-    public event Action<LevelSelectionNavigationController> didPressActionButtonEvent;
-    public event Action<LevelSelectionNavigationController, StandardLevelDetailViewController.ContentType> didChangeLevelDetailContentEvent;
-
-    public BeatmapLevelPack selectedBeatmapLevelPack { get; private set; }
-    public BeatmapLevel beatmapLevel { get; private set; }
-    public BeatmapKey beatmapKey { get; private set; }
-    public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
-    public string actionButtonText { get; private set; }
-
-    public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
-        bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
-        BeatmapLevel beatmapLevelToBeSelectedAfterPresent, bool enableCustomLevels)
-    {
-        this.actionButtonText = actionButtonText;
-        selectedBeatmapLevelPack = levelPackToBeSelectedAfterPresent;
-        selectedLevelCategory = startLevelCategory;
-        beatmapLevel = beatmapLevelToBeSelectedAfterPresent;
-    }
-
-    /// <summary>The stand-in's own: the player picks a level and its difficulty.</summary>
-    public void SelectLevel(BeatmapLevel level, BeatmapKey key)
-    {
-        beatmapLevel = level;
-        beatmapKey = key;
-        didChangeLevelDetailContentEvent?.Invoke(this, StandardLevelDetailViewController.ContentType.OwnedAndReady);
-        didChangeDifficultyBeatmapEvent?.Invoke(this);
-    }
-
-    /// <summary>The stand-in's own: the player presses the action button.</summary>
-    public void PressActionButton() => didPressActionButtonEvent?.Invoke(this);
-}
-
 public class StandardLevelDetailViewController : ViewController
 {
     public enum ContentType

@@ -247,9 +247,12 @@ public class PlayerData
         return stats;
     }
 
-    public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap)
+    public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap) =>
+        GetPlayerLevelStatsData(difficultyBeatmap.level.levelID, difficultyBeatmap.difficulty, difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic);
+
+    public PlayerLevelStatsData GetPlayerLevelStatsData(string levelID, BeatmapDifficulty difficulty, BeatmapCharacteristicSO beatmapCharacteristic)
     {
-        string key = difficultyBeatmap.level.levelID + difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName + difficultyBeatmap.difficulty;
+        string key = levelID + beatmapCharacteristic.serializedName + difficulty;
         if (!_levelsStatsData.TryGetValue(key, out PlayerLevelStatsData stats))
         {
             _levelsStatsData[key] = stats = new PlayerLevelStatsData();
@@ -272,14 +275,33 @@ public interface IPlatformUserModel
 {
 }
 
-/// <summary>The local player, signed in to no platform.</summary>
+/// <summary>The local player, signed in to no platform: known by the name of the machine's user.</summary>
 public class LocalPlatformUserModel : IPlatformUserModel
 {
+    public System.Threading.Tasks.Task<UserInfo> GetUserInfo() => System.Threading.Tasks.Task.FromResult(new UserInfo("local-" + Environment.UserName, Environment.UserName));
+}
+
+public class UserInfo
+{
+    public UserInfo(string platformUserId, string userName)
+    {
+        this.platformUserId = platformUserId;
+        this.userName = userName;
+    }
+
+    public string platformUserId { get; }
+
+    public string userName { get; }
 }
 
 public class GameplayModifierParamsSO : ScriptableObject
 {
     public float multiplier { get; internal set; }
+
+    public string modifierNameLocalizationKey { get; internal set; }
+
+    /// <summary>True for a modifier whose multiplier counts only while its condition holds (no fail, at 0 energy).</summary>
+    public bool multiplierConditionallyValid { get; internal set; }
 }
 
 public class GameplayModifiersModelSO : ScriptableObject
@@ -298,6 +320,12 @@ public class GameplayModifiersModelSO : ScriptableObject
         {
             GameplayModifierParamsSO songSpeed = CreateInstance<GameplayModifierParamsSO>();
             songSpeed.multiplier = multiplier;
+            songSpeed.modifierNameLocalizationKey = gameplayModifiers.songSpeed switch
+            {
+                GameplayModifiers.SongSpeed.Faster => "MODIFIER_FASTER_SONG",
+                GameplayModifiers.SongSpeed.SuperFast => "MODIFIER_SUPER_FAST_SONG",
+                _ => "MODIFIER_SLOWER_SONG"
+            };
             list.Add(songSpeed);
         }
         return list;
@@ -306,6 +334,98 @@ public class GameplayModifiersModelSO : ScriptableObject
     public int GetModifiedScoreForGameplayModifiers(int multipliedScore, List<GameplayModifierParamsSO> modifierParams, float energy)
     {
         return (int)Math.Round(multipliedScore * Math.Max(0f, 1f + modifierParams.Sum(p => p.multiplier)));
+    }
+}
+
+/// <summary>The modifiers panel beside the level list.</summary>
+public class GameplayModifiersPanelController : MonoBehaviour, IRefreshable
+{
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+
+    public event Action didChangeGameplayModifiersEvent;
+
+    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
+
+    public void SetData(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
+
+    public void Refresh()
+    {
+    }
+
+    /// <summary>The stand-in's own: the player changes the modifiers on the panel.</summary>
+    public void Change(GameplayModifiers gameplayModifiers)
+    {
+        this.gameplayModifiers = gameplayModifiers;
+        didChangeGameplayModifiersEvent?.Invoke();
+    }
+}
+
+/// <summary>The level list of the solo menu, with the level and difficulty the player has chosen.</summary>
+public class LevelSelectionNavigationController : ViewController
+{
+    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
+
+    private StandardLevelDetailView _levelDetailView;
+
+    public event Action<LevelSelectionNavigationController> didChangeDifficultyBeatmapEvent;
+    public event Action<LevelSelectionNavigationController, BeatmapLevelPack> didSelectLevelPackEvent;
+    public event Action<LevelSelectionNavigationController> didPressActionButtonEvent;
+    public event Action<LevelSelectionNavigationController, StandardLevelDetailViewController.ContentType> didChangeLevelDetailContentEvent;
+
+    public BeatmapLevelPack selectedBeatmapLevelPack { get; private set; }
+    public BeatmapLevel beatmapLevel { get; private set; }
+    public BeatmapKey beatmapKey { get; private set; }
+    public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
+    public string actionButtonText { get; private set; }
+
+    /// <summary>The level detail view sits in its panel three levels under the detail view controller, as in the game.</summary>
+    private void Awake()
+    {
+        Transform detailViewController = new GameObject("StandardLevelDetailViewController", typeof(RectTransform), typeof(CanvasGroup), typeof(StandardLevelDetailViewController)).transform;
+        detailViewController.SetParent(transform, false);
+        Transform levelDetail = new GameObject("LevelDetail").transform;
+        levelDetail.SetParent(detailViewController, false);
+        Transform panel = new GameObject("Panel").transform;
+        panel.SetParent(levelDetail, false);
+        _levelDetailView = new GameObject("StandardLevelDetailView").AddComponent<StandardLevelDetailView>();
+        _levelDetailView.transform.SetParent(panel, false);
+    }
+
+    public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
+        bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
+        BeatmapLevel beatmapLevelToBeSelectedAfterPresent, bool enableCustomLevels)
+    {
+        this.actionButtonText = actionButtonText;
+        selectedBeatmapLevelPack = levelPackToBeSelectedAfterPresent;
+        selectedLevelCategory = startLevelCategory;
+        beatmapLevel = beatmapLevelToBeSelectedAfterPresent;
+    }
+
+    /// <summary>The stand-in's own: the player picks a level and its difficulty.</summary>
+    public void SelectLevel(BeatmapLevel level, BeatmapKey key)
+    {
+        beatmapLevel = level;
+        beatmapKey = key;
+        _levelDetailView.RefreshContent();
+        didChangeLevelDetailContentEvent?.Invoke(this, StandardLevelDetailViewController.ContentType.OwnedAndReady);
+        didChangeDifficultyBeatmapEvent?.Invoke(this);
+    }
+
+    /// <summary>The stand-in's own: the player presses the action button.</summary>
+    public void PressActionButton() => didPressActionButtonEvent?.Invoke(this);
+}
+
+/// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>
+public class SimpleLevelStarter : MonoBehaviour
+{
+    protected void StartLevel()
+    {
+        LevelFile testLevel = new LevelFile { songName = "Performance Test", songLength = 4f };
+        for (float time = 1f; time < 4f; time += 0.5f)
+        {
+            testLevel.notes.Add(new LevelFile.Note { time = time, player = LevelFile.PlayerAction.GoodCut });
+        }
+        Game.PlayLevel(testLevel);
     }
 }
 
@@ -327,7 +447,13 @@ public class SoloFreePlayFlowCoordinator : FlowCoordinator
     public LevelSelectionNavigationController levelSelectionNavigationController;
     public PlatformLeaderboardViewController _platformLeaderboardViewController;
 
-    internal void Init(ResultsViewController resultsViewController) => resultsViewController.restartButtonPressedEvent += HandleResultsViewControllerRestartButtonPressed;
+    private ResultsViewController _resultsViewController;
+
+    internal void Init(ResultsViewController resultsViewController)
+    {
+        _resultsViewController = resultsViewController;
+        resultsViewController.restartButtonPressedEvent += HandleResultsViewControllerRestartButtonPressed;
+    }
 
     public void HandleResultsViewControllerRestartButtonPressed(ResultsViewController resultsViewController)
     {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityWebRequest, as the mods use it: to load an audio clip from a local file (file://).
+// Stand-in for Unity's UnityWebRequest, as the mods use it: to load an audio clip or a text from a local file (file://).
 // The request is done when sent; the clip's channels, frequency and length come from the WAV or Ogg Vorbis
 // file's headers.
 using System;
@@ -42,6 +42,10 @@ namespace UnityEngine.Networking
 
         public string error { get; private set; }
 
+        public bool isNetworkError => result == Result.ConnectionError;
+
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, new DownloadHandlerBuffer());
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             byte[] data = null;
@@ -70,7 +74,14 @@ namespace UnityEngine.Networking
 
     public abstract class DownloadHandler
     {
+        public string text { get; protected set; }
+
         internal abstract void Receive(string name, byte[] data);
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler
+    {
+        internal override void Receive(string name, byte[] data) => text = Encoding.UTF8.GetString(data);
     }
 
     public sealed class DownloadHandlerAudioClip : DownloadHandler

@@ -175,7 +175,6 @@ namespace UnityEngine
                 return replacement;
             }
             _components.Add(component);
-            // UI components and canvases lay out in a RectTransform, which takes the Transform's place.
             if ((component is EventSystems.UIBehaviour || component is Canvas) && !(transform is RectTransform))
             {
                 AddComponent(typeof(RectTransform));
@@ -420,6 +419,11 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            localRotation = relativeTo == Space.Self ? localRotation * Quaternion.Euler(eulers) : Quaternion.Euler(eulers) * localRotation;
+        }
+
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 position = this.position;
@@ -441,12 +445,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A transform never becomes its own parent or its child's child: Unity refuses that and keeps the old parent.</summary>
         public void SetParent(Transform parent)
         {
-            for (Transform ancestor = parent; ancestor != null; ancestor = ancestor.parent)
+            // Unity refuses a parent that is the transform itself or one of its children.
+            for (Transform t = parent; t != null; t = t._parent)
             {
-                if (ancestor == this)
+                if (ReferenceEquals(t, this))
                 {
                     return;
                 }
@@ -459,6 +463,12 @@ namespace UnityEngine
                 gameObject.sceneOf = parent.gameObject.scene;
             }
         }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
     }
 
     internal static class LiveObjects

@@ -22,6 +22,8 @@ using static GameplayModifiersModelSO;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    using CP_SDK.Unity;
+
     /// <summary>
     /// In game manager
     /// </summary>

@@ -12,6 +12,8 @@ using static CP_SDK.UI.UISystem;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
+    using CP_SDK.Unity;
+
     /// <summary>
     /// Large world-space countdown placed far ahead of the player, with an optional gong on start.
     /// </summary>
