@@ -93,8 +93,8 @@ public sealed class MultiplayerMatchTests : IDisposable
     private static readonly ChatUser Viewer = new ChatUser { DisplayName = "viewer" };
     private static readonly ChatUser Broadcaster = new ChatUser { DisplayName = "streamer", IsBroadcaster = true };
 
-    [Fact]
-    public void AnOverlayOnTheFeedSeesTheHandshakeThenTheRoom()
+    /// <summary>A stream overlay connects to the feed; what it receives is collected as JSON.</summary>
+    private static (IDisposable, BlockingCollection<JObject>) ConnectOverlay()
     {
         // The package's own client raises a message that arrives while it opens through BeginInvoke, which this
         // runtime lacks; the overlay here is the runtime's client.
@@ -113,7 +113,6 @@ public sealed class MultiplayerMatchTests : IDisposable
                 return false;
             }
         });
-        using IDisposable closing = overlay;
         BlockingCollection<JObject> received = new BlockingCollection<JObject>();
         _ = Task.Run(async () =>
         {
@@ -130,6 +129,14 @@ public sealed class MultiplayerMatchTests : IDisposable
                 }
             }
         });
+        return (overlay, received);
+    }
+
+    [Fact]
+    public void AnOverlayOnTheFeedSeesTheHandshakeThenTheRoom()
+    {
+        (IDisposable overlay, BlockingCollection<JObject> received) = ConnectOverlay();
+        using IDisposable closing = overlay;
         JObject Next(string type)
         {
             JObject message = null;
@@ -230,6 +237,8 @@ public sealed class MultiplayerMatchTests : IDisposable
     public void TheHostStartsASharedSongThatIsFetchedStartedTogetherAfterTheStreamDelayWithTheRoomsModifiersAndScoredLive()
     {
         ServeOneMap();
+        (IDisposable overlay, BlockingCollection<JObject> received) = ConnectOverlay();
+        using IDisposable closing = overlay;
         QuickPlayFromTheMenu();
         MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
         NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Hard);
@@ -257,6 +266,9 @@ public sealed class MultiplayerMatchTests : IDisposable
         Assert.InRange(resumedAt.Value, startTime.Value, startTime.Value.AddSeconds(1));
         Assert.Single(_host.Output.Split('\n'), line => line.StartsWith("[Game] paused at"));
         Assert.Contains("plays at song speed 1.20", _host.Output);
+        // The overlay saw the room play and the final score.
+        WaitFor(() => received.Any(e => (string)e["_type"] == "roomState" && (string)e["RoomState"] == "Playing")
+            && received.Any(e => (string)e["_type"] == "score" && (uint)e["Score"]["Score"] == NetworkManager.SelfPlayer.Score && (int)e["Score"]["MissCount"] == 1));
         Assert.Equal(1, NetworkManager.SelfPlayer.MissCount);
         Assert.True(NetworkManager.SelfPlayer.Score > 0);
     }
