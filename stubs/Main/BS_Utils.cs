@@ -1,5 +1,7 @@
 // Stand-in for the BS_Utils mod, plain: the data of the level being played (set by the game stand-in as the
-// level's scene is built) and the player's platform user.
+// level's scene is built), the player's platform user, and the score submission switch (the mods keeping
+// submission off).
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace BS_Utils
@@ -34,6 +36,18 @@ namespace BS_Utils.Gameplay
             Mode = mode;
             IsSet = true;
         }
+    }
+
+    public static class ScoreSubmission
+    {
+        private static readonly HashSet<string> _prolongedDisablers = new HashSet<string>();
+
+        /// <summary>Scores are not submitted while any mod keeps submission disabled.</summary>
+        public static bool Disabled => _prolongedDisablers.Count > 0;
+
+        public static void ProlongedDisableSubmission(string mod) => _prolongedDisablers.Add(mod);
+
+        public static void RemoveProlongedDisable(string mod) => _prolongedDisablers.Remove(mod);
     }
 
     public static class GetUserInfo
