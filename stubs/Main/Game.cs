@@ -115,6 +115,9 @@ public static class Game
         }
     }
 
+    /// <summary>The game closes: Unity raises Application.quitting.</summary>
+    public static void Quit() => Application.Quit();
+
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 
     private static GameObject NewObject(string name, Transform parent = null)
@@ -176,11 +179,17 @@ public static class Game
         }).ToArray();
         SongPreviewPlayer songPreviewPlayer = NewObject("SongPreviewPlayer", menuCore.transform).AddComponent<SongPreviewPlayer>();
         NewObject("BasicUIAudioManager", menuCore.transform).AddComponent<BasicUIAudioManager>();
-        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform).transform).transform);
+        GameObject screenSystem = NewObject("ScreenSystem", NewObject("UI", menuCore.transform).transform);
+        screenSystem.AddComponent<ScreenSystem>();
+        GameObject screens = NewObject("MainScreen", NewObject("ScreenContainer", screenSystem.transform).transform);
         NewObject("EnvironmentOverrideSettingsPanel", screens.transform).AddComponent<EnvironmentOverrideSettingsPanelController>().Init(environments);
         _levelCollection = NewObject("LevelCollectionViewController", screens.transform).AddComponent<LevelCollectionViewController>();
         _levelCollection.Init(songPreviewPlayer);
         _levelCollection.gameObject.SetActive(false);
+        NewObject("BeatAvatarEditorViewController", screens.transform).AddComponent<BeatSaber.BeatAvatarAdapter.AvatarEditor.BeatAvatarEditorViewController>().gameObject.SetActive(false);
+        GameplaySetupViewController gameplaySetup = NewObject("GameplaySetupViewController", screens.transform).AddComponent<GameplaySetupViewController>();
+        NewObject("GameplayModifiersPanelController", gameplaySetup.transform).AddComponent<GameplayModifiersPanelController>();
+        gameplaySetup.gameObject.SetActive(false);
         MainMenuViewController mainMenu = NewObject("MainMenuViewController", screens.transform).AddComponent<MainMenuViewController>();
         ResultsViewController results = NewObject("StandardLevelResultsViewController", screens.transform).AddComponent<ResultsViewController>();
         results.gameObject.SetActive(false);
@@ -189,6 +198,10 @@ public static class Game
         mainFlowCoordinator.PresentedOnScreen();
         _soloFreePlayFlowCoordinator = NewObject("SoloFreePlayFlowCoordinator", screens.transform).AddComponent<SoloFreePlayFlowCoordinator>();
         _soloFreePlayFlowCoordinator.Init(results);
+        _soloFreePlayFlowCoordinator.levelSelectionNavigationController = NewObject("LevelSelectionNavigationController", screens.transform).AddComponent<LevelSelectionNavigationController>();
+        _soloFreePlayFlowCoordinator._platformLeaderboardViewController = NewObject("PlatformLeaderboardViewController", screens.transform).AddComponent<PlatformLeaderboardViewController>();
+        _soloFreePlayFlowCoordinator.levelSelectionNavigationController.gameObject.SetActive(false);
+        _soloFreePlayFlowCoordinator._platformLeaderboardViewController.gameObject.SetActive(false);
         NewObject("PartyFreePlayFlowCoordinator", screens.transform).AddComponent<PartyFreePlayFlowCoordinator>().Init(results);
         BuildSettingsTemplates(NewObject("SettingsTemplates", screens.transform));
     }

@@ -322,6 +322,17 @@ public readonly struct NoteCutInfo
     }
 
     public bool allIsOK => speedOK && directionOK && saberTypeOK && !wasCutTooSoon;
+
+    public enum FailReason
+    {
+        None,
+        WrongColor,
+        TooSlow,
+        WrongDirection,
+        CutTooSoon
+    }
+
+    public FailReason failReason => !saberTypeOK ? FailReason.WrongColor : !speedOK ? FailReason.TooSlow : !directionOK ? FailReason.WrongDirection : wasCutTooSoon ? FailReason.CutTooSoon : FailReason.None;
 }
 
 public interface ISaberMovementData
@@ -618,7 +629,17 @@ public class GameEnergyCounter : MonoBehaviour
         beatmapObjectManager.noteWasMissedEvent += _ => AddEnergy(-0.15f);
     }
 
-    private void AddEnergy(float value) => energy = Mathf.Clamp01(energy + value);
+    public event Action gameEnergyDidReach0Event;
+
+    private void AddEnergy(float value)
+    {
+        bool wasAbove0 = energy > 0f;
+        energy = Mathf.Clamp01(energy + value);
+        if (wasAbove0 && energy <= 0f)
+        {
+            gameEnergyDidReach0Event?.Invoke();
+        }
+    }
 }
 
 public class LevelCompletionResults
@@ -739,7 +760,7 @@ public class StandardLevelGameplayManager : MonoBehaviour
         _gameEnergyCounter = gameEnergyCounter;
         _prepareLevelCompletionResults = prepareLevelCompletionResults;
         _initData = new InitData(!gameplayModifiers.noFailOn0Energy);
-        pauseMenuManager.didPressMenuButtonEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
+        pauseController.didReturnToMenuEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Incomplete, LevelCompletionResults.LevelEndAction.Quit);
         gameSongController.songDidFinishEvent += () => Finish(LevelCompletionResults.LevelEndStateType.Cleared, LevelCompletionResults.LevelEndAction.None);
     }
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -27,7 +28,7 @@ public class ScoreController : MonoBehaviour
     private GameplayModifiers _gameplayModifiers;
     private GameplayModifiersModelSO _gameplayModifiersModel;
     private List<GameplayModifierParamsSO> _gameplayModifierParams;
-    private BeatmapObjectManager _beatmapObjectManager;
+    public BeatmapObjectManager _beatmapObjectManager;
 
     public event Action<int, int> scoreDidChangeEvent;
 
@@ -175,6 +176,19 @@ public class ComboController : MonoBehaviour
 /// <summary>The pause menu's buttons, as the player presses them.</summary>
 public class PauseMenuManager : MonoBehaviour
 {
+    public float _disabledInteractionRemainingTime;
+    public PauseAnimationController _pauseAnimationController;
+    public Transform _pauseContainerTransform;
+    public EnvironmentSpawnRotation _environmentSpawnRotation;
+    public Button _backButton;
+    public Button _restartButton;
+    public Button _continueButton;
+    public InitData _initData = new InitData();
+
+    public class InitData
+    {
+        public readonly bool showRestartButton = true;
+    }
     private LevelBar _levelBar;
 
     public event Action didPressContinueButtonEvent;
@@ -188,19 +202,34 @@ public class PauseMenuManager : MonoBehaviour
         _levelBar.transform.localPosition = new Vector3(0f, 1.8f, 2.5f);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     internal void ShowMenu() => gameObject.SetActive(true);
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ContinueButtonPressed()
     {
         gameObject.SetActive(false);
         didPressContinueButtonEvent?.Invoke();
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void MenuButtonPressed()
     {
         gameObject.SetActive(false);
         didPressMenuButtonEvent?.Invoke();
     }
+}
+
+public class PauseAnimationController : MonoBehaviour
+{
+    public void StartEnterPauseAnimation()
+    {
+    }
+}
+
+public class EnvironmentSpawnRotation : MonoBehaviour
+{
+    public float targetRotation { get; set; }
 }
 
 /// <summary>Pauses the song and shows the pause menu; the menu's continue button resumes.</summary>
@@ -215,7 +244,23 @@ public class PauseController : MonoBehaviour
 
     public event Action didResumeEvent;
 
-    public bool paused { get; private set; }
+    public event Action didReturnToMenuEvent;
+
+    public event Action<Action<bool>> canPauseEvent;
+
+    public enum PauseState
+    {
+        Unpaused,
+        Paused
+    }
+
+    public PauseState _paused;
+
+    public bool paused
+    {
+        get => _paused != PauseState.Unpaused;
+        private set => _paused = value ? PauseState.Paused : PauseState.Unpaused;
+    }
 
     internal void Init(PauseMenuManager pauseMenuManager, AudioTimeSyncController audioTimeSyncController, BeatmapCallbacksUpdater beatmapCallbacksUpdater, BeatmapObjectManager beatmapObjectManager)
     {
@@ -225,11 +270,14 @@ public class PauseController : MonoBehaviour
         _beatmapObjectManager = beatmapObjectManager;
         pauseMenuManager.gameObject.SetActive(false);
         pauseMenuManager.didPressContinueButtonEvent += HandlePauseMenuManagerDidPressContinueButton;
+        pauseMenuManager.didPressMenuButtonEvent += HandlePauseMenuManagerDidPressMenuButton;
     }
 
     public void Pause()
     {
-        if (paused || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
+        bool canPause = true;
+        canPauseEvent?.Invoke(value => canPause &= value);
+        if (paused || !canPause || _audioTimeSyncController.state != AudioTimeSyncController.State.Playing)
         {
             return;
         }
@@ -242,6 +290,14 @@ public class PauseController : MonoBehaviour
         Game.Log($"paused at {_audioTimeSyncController.songTime:0.00} s");
         didPauseEvent?.Invoke();
     }
+
+    /// <summary>Nothing here asks to start a level paused (the game does when the headset is off).</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void PauseGameOnStartupIfItShouldBePaused()
+    {
+    }
+
+    public void HandlePauseMenuManagerDidPressMenuButton() => didReturnToMenuEvent?.Invoke();
 
     private void HandlePauseMenuManagerDidPressContinueButton() => StartCoroutine(ResumeAfterCountdown());
 
@@ -292,6 +348,9 @@ public class SaberManager : MonoBehaviour
     private BeatmapObjectManager _beatmapObjectManager;
     private AudioTimeSyncController _audioTimeSyncController;
 
+    /// <summary>Sabers off (the pause menu's pointers instead) once RefreshSabers applies it.</summary>
+    public bool disableSabers { get; set; }
+
     public class InitData
     {
         public readonly bool oneSaberMode;
@@ -310,12 +369,12 @@ public class SaberManager : MonoBehaviour
         _audioTimeSyncController = audioTimeSyncController;
     }
 
-    /// <summary>Shows the sabers in play: both, or the one of one-saber mode.</summary>
+    /// <summary>Shows the sabers in play: both, or the one of one-saber mode; none while they are disabled.</summary>
     public void RefreshSabers()
     {
         foreach (Saber saber in new[] { _leftSaber, _rightSaber })
         {
-            saber.gameObject.SetActive(!_initData.oneSaberMode || saber.saberType == _initData.oneSaberType);
+            saber.gameObject.SetActive(!disableSabers && (!_initData.oneSaberMode || saber.saberType == _initData.oneSaberType));
         }
     }
 

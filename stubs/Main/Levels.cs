@@ -123,7 +123,7 @@ public class GameplayModifiers
         this.ghostNotes = ghostNotes;
         this.proMode = proMode;
         this.zenMode = zenMode;
-        this.smallCubes = smallCubes;
+        _smallCubes = smallCubes;
     }
 
     public enum EnergyType
@@ -177,7 +177,9 @@ public class GameplayModifiers
 
     public bool proMode { get; }
 
-    public bool smallCubes { get; }
+    public bool _smallCubes;
+
+    public bool smallCubes => _smallCubes;
 }
 
 public class PracticeSettings

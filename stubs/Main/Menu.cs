@@ -83,6 +83,12 @@ public class StandardLevelScenesTransitionSetupDataSO : ScenesTransitionSetupDat
 
     public PracticeSettings practiceSettings { get; set; }
 
+    public BeatmapKey beatmapKey { get; set; }
+
+    public BeatmapLevel beatmapLevel { get; set; }
+
+    public IReadonlyBeatmapData transformedBeatmapData { get; set; }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Init(string gameMode, IDifficultyBeatmap difficultyBeatmap, IPreviewBeatmapLevel previewBeatmapLevel, GameplayModifiers gameplayModifiers, PlayerSpecificSettings playerSpecificSettings, PracticeSettings practiceSettings, string backButtonText)
     {
@@ -213,6 +219,34 @@ public class PlayerData
 
     public PlayerSpecificSettings playerSpecificSettings { get; } = new PlayerSpecificSettings();
 
+    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
+
+    public ColorSchemesSettings colorSchemesSettings { get; } = new ColorSchemesSettings();
+
+    public OverrideEnvironmentSettings overrideEnvironmentSettings { get; } = new OverrideEnvironmentSettings();
+
+    public PlayerAllOverallStatsData playerAllOverallStatsData { get; } = new PlayerAllOverallStatsData();
+
+    public BeatmapCharacteristicSO lastSelectedBeatmapCharacteristic { get; private set; }
+
+    public BeatmapDifficulty lastSelectedBeatmapDifficulty { get; private set; }
+
+    public void SetGameplayModifiers(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
+
+    public void SetLastSelectedBeatmapCharacteristic(BeatmapCharacteristicSO beatmapCharacteristic) => lastSelectedBeatmapCharacteristic = beatmapCharacteristic;
+
+    public void SetLastSelectedBeatmapDifficulty(BeatmapDifficulty beatmapDifficulty) => lastSelectedBeatmapDifficulty = beatmapDifficulty;
+
+    public PlayerLevelStatsData GetOrCreatePlayerLevelStatsData(ref BeatmapKey beatmapKey)
+    {
+        string key = beatmapKey.levelId + beatmapKey.beatmapCharacteristic?.serializedName + beatmapKey.difficulty;
+        if (!_levelsStatsData.TryGetValue(key, out PlayerLevelStatsData stats))
+        {
+            _levelsStatsData[key] = stats = new PlayerLevelStatsData();
+        }
+        return stats;
+    }
+
     public PlayerLevelStatsData GetPlayerLevelStatsData(IDifficultyBeatmap difficultyBeatmap) =>
         GetPlayerLevelStatsData(difficultyBeatmap.level.levelID, difficultyBeatmap.difficulty, difficultyBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic);
 
@@ -230,6 +264,11 @@ public class PlayerData
 public class PlayerDataModel : MonoBehaviour
 {
     public PlayerData playerData { get; } = new PlayerData();
+
+    /// <summary>The game stand-in keeps the player's data in memory only: nothing to write.</summary>
+    public void Save()
+    {
+    }
 }
 
 public interface IPlatformUserModel
@@ -299,17 +338,6 @@ public class GameplayModifiersModelSO : ScriptableObject
 }
 
 /// <summary>The modifiers panel beside the level list.</summary>
-public class GameplayModifiersPanelController : MonoBehaviour
-{
-    private GameplayModifiersModelSO _gameplayModifiersModel;
-}
-
-/// <summary>The level list of the solo menu, with the level and difficulty the player has chosen.</summary>
-public class LevelSelectionNavigationController : MonoBehaviour
-{
-    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
-}
-
 /// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>
 public class SimpleLevelStarter : MonoBehaviour
 {
@@ -339,6 +367,10 @@ public class PlatformLeaderboardsModel : MonoBehaviour
 /// <summary>The levels screen of solo play; the results' restart button plays the level again.</summary>
 public class SoloFreePlayFlowCoordinator : FlowCoordinator
 {
+    public LevelSelectionNavigationController levelSelectionNavigationController;
+    public PlatformLeaderboardViewController _platformLeaderboardViewController;
+
+
     private ResultsViewController _resultsViewController;
 
     internal void Init(ResultsViewController resultsViewController)
@@ -500,7 +532,8 @@ public class ResultsViewController : ViewController
     private GameObject _failedBannerGo;
     private GameObject _clearedPanel;
     private GameObject _newHighScoreText;
-    private Button _restartButton;
+    public Button _restartButton;
+    public Button _continueButton;
     private GameObject _resultEnvironmentGo;
     private LevelCompletionResults _levelCompletionResults;
     private IDifficultyBeatmap _difficultyBeatmap;
@@ -523,7 +556,19 @@ public class ResultsViewController : ViewController
         ((RectTransform)_restartButton.transform).sizeDelta = new Vector2(36f, 10f);
         NewChild("Text", _restartButton.transform).AddComponent<CurvedTextMeshPro>().text = "Restart";
         _restartButton.onClick.AddListener(() => restartButtonPressedEvent?.Invoke(this));
+        _continueButton = new GameObject("ContinueButton", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        _continueButton.transform.SetParent(transform);
+        NewChild("Text", _continueButton.transform).AddComponent<CurvedTextMeshPro>().text = "Continue";
+        _continueButton.onClick.AddListener(() => continueButtonPressedEvent?.Invoke(this));
         _resultEnvironmentGo = NewChild("ResultEnvironment", null);
+    }
+
+    public event Action<ResultsViewController> continueButtonPressedEvent;
+
+    public void Init(LevelCompletionResults levelCompletionResults, IReadonlyBeatmapData transformedBeatmapData, ref BeatmapKey beatmapKey, BeatmapLevel beatmapLevel, bool practice, bool newHighScore)
+    {
+        _levelCompletionResults = levelCompletionResults;
+        _newHighScore = newHighScore;
     }
 
     public event Action<ResultsViewController> restartButtonPressedEvent;

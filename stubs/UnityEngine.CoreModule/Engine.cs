@@ -40,6 +40,8 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
 
+        public Texture mainTexture { get; set; }
+
         internal static Material defaultCanvasMaterial => _defaultCanvasMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
     }
 
@@ -144,6 +146,8 @@ namespace UnityEngine
         public static Material GetDefaultCanvasMaterial() => Material.defaultCanvasMaterial;
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+
+        public int sortingOrder { get; set; }
     }
 
     public enum RenderMode
@@ -159,6 +163,7 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
     }
+
 
     public class Camera : Behaviour
     {
@@ -193,6 +198,11 @@ namespace UnityEngine
 
         /// <summary>The stand-in's own: the game is closing.</summary>
         public static void Quit() => quitting?.Invoke();
+
+        public static string version => "1.29.4";
+
+        /// <summary>Hands the URL to the system's browser, as Unity does.</summary>
+        public static void OpenURL(string url) => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
     }
 }
 

@@ -129,6 +129,23 @@ namespace UnityEngine
 
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
+        /// <summary>Turns current toward target by at most the angle given (radians), its length by at most the length given.</summary>
+        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+        {
+            float currentLength = current.magnitude;
+            float targetLength = target.magnitude;
+            float length = currentLength + Mathf.Clamp(targetLength - currentLength, -maxMagnitudeDelta, maxMagnitudeDelta);
+            float angle = (float)Math.Acos(Mathf.Clamp(Dot(current.normalized, target.normalized), -1f, 1f));
+            if (angle < 1e-5f)
+            {
+                return target.normalized * length;
+            }
+            float t = Math.Min(1f, maxRadiansDelta / angle);
+            Vector3 axis = Cross(current, target).normalized;
+            Vector3 direction = axis == zero ? target.normalized : Quaternion.AngleAxis(angle * t * 57.29578f, axis) * current.normalized;
+            return direction * length;
+        }
+
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
@@ -215,6 +232,24 @@ namespace UnityEngine
             Quaternion q = new Quaternion(a.x + (sign * b.x - a.x) * t, a.y + (sign * b.y - a.y) * t, a.z + (sign * b.z - a.z) * t, a.w + (sign * b.w - a.w) * t);
             float length = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
             return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
+        }
+
+        public Quaternion normalized
+        {
+            get
+            {
+                float length = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
+                return length < 1e-5f ? identity : new Quaternion(x / length, y / length, z / length, w / length);
+            }
+        }
+
+        /// <summary>The rotation that looks along forward with up as near Vector3.up as it can.</summary>
+        public static Quaternion LookRotation(Vector3 forward)
+        {
+            Vector3 f = forward.normalized;
+            float yaw = (float)Math.Atan2(f.x, f.z) * 57.29578f;
+            float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * 57.29578f;
+            return Euler(pitch, yaw, 0f);
         }
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
@@ -351,5 +386,9 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask._mask;
 
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
+
+        private static readonly string[] _layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public static int NameToLayer(string layerName) => Array.IndexOf(_layers, layerName);
     }
 }

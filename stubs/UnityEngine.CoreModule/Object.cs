@@ -44,6 +44,25 @@ namespace UnityEngine
         /// <summary>The stand-in destroys at once either way.</summary>
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
+        /// <summary>A copy of the object and its children, each with components of the same types (their values are not copied).</summary>
+        public static GameObject Instantiate(GameObject original)
+        {
+            GameObject copy = new GameObject(original.name + "(Clone)", original.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            copy.transform.localPosition = original.transform.localPosition;
+            copy.transform.localRotation = original.transform.localRotation;
+            copy.transform.localScale = original.transform.localScale;
+            foreach (Component component in original.GetComponents<Component>().Where(c => !(c is Transform)))
+            {
+                copy.AddComponent(component.GetType());
+            }
+            foreach (Transform child in original.transform)
+            {
+                Instantiate(child.gameObject).transform.SetParent(copy.transform, false);
+            }
+            copy.SetActive(original.activeSelf);
+            return copy;
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component component ? component.gameObject : target as GameObject;
@@ -120,6 +139,8 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }
+
+        public GameObject gameObject => this;
 
         public Scene scene => transform.root.gameObject.sceneOf;
 
@@ -413,8 +434,25 @@ namespace UnityEngine
             }
         }
 
+        public void SetAsLastSibling()
+        {
+            if (parent != null)
+            {
+                parent.children.Remove(this);
+                parent.children.Add(this);
+            }
+        }
+
+        /// <summary>As Unity does, a transform is never made a child of itself or of its own descendant.</summary>
         public void SetParent(Transform parent)
         {
+            for (Transform ancestor = parent; ancestor != null; ancestor = ancestor._parent)
+            {
+                if (ReferenceEquals(ancestor, this))
+                {
+                    return;
+                }
+            }
             this.parent?.children.Remove(this);
             _parent = parent;
             parent?.children.Add(this);

@@ -63,15 +63,15 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
-        private CanvasRenderer _canvasRenderer;
 
         public Color color { get; set; } = Color.white;
 
         public virtual Material material { get; set; }
 
+        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
 
-        public CanvasRenderer canvasRenderer => _canvasRenderer ??= new CanvasRenderer();
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 
         /// <summary>Fades what is drawn to the alpha over the duration, on the real-time or the game clock.</summary>
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.FadeTo(alpha, duration, ignoreTimeScale);
@@ -79,6 +79,12 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
+        public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
+
         public enum Type
         {
             Simple,
@@ -95,10 +101,6 @@ namespace UnityEngine.UI
             Radial180,
             Radial360
         }
-
-        public Sprite sprite { get; set; }
-
-        public Type type { get; set; }
 
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
@@ -139,7 +141,8 @@ namespace UnityEngine.UI
 namespace UnityEngine
 {
     /// <summary>What a graphic is drawn with: here only its alpha, which a cross-fade moves over time.</summary>
-    public class CanvasRenderer
+    /// <summary>What a UI object draws with; its alpha fades over time.</summary>
+    public class CanvasRenderer : Component
     {
         private float _from = 1f, _to = 1f, _start, _duration;
         private bool _realTime;
@@ -191,6 +194,25 @@ namespace TMPro
         public FontStyles fontStyle { get; set; }
 
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+
+        public TextOverflowModes overflowMode { get; set; }
+
+        public UnityEngine.Vector4 margin { get; set; }
+
+        public TMP_FontAsset font { get; set; }
+
+        public UnityEngine.Material fontSharedMaterial { get; set; }
+    }
+
+    public class TMP_FontAsset : UnityEngine.ScriptableObject
+    {
+        public UnityEngine.Material material { get; set; }
+    }
+
+    public enum TextOverflowModes
+    {
+        Overflow,
+        Ellipsis
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -213,6 +235,9 @@ namespace TMPro
     {
         TopLeft,
         Left,
-        Center
+        Center,
+        Capline,
+        CaplineLeft,
+        MidlineLeft
     }
 }

@@ -9,17 +9,20 @@ using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_NoteTweaker.Patches;
 
-using CP_SDK.Unity;
 using CP_SDK_BS.Game;
 
 using IPA.Utilities;
 
 using UnityEngine;
+using Color = UnityEngine.Color;
+using Vector3 = UnityEngine.Vector3;
 
 using static GameplayModifiersModelSO;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    // The SDK's singleton, not the game's global one of the same name.
+    using CP_SDK.Unity;
     /// <summary>
     /// In game manager
     /// </summary>

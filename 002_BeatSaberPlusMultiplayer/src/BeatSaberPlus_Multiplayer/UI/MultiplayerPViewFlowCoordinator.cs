@@ -1,12 +1,12 @@
 using BeatSaberPlus_Multiplayer.Managers;
 using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.Network.Types;
-using BeatSaberPlus_Multiplayer.Patches.PStandardLevelDetailView;
+using static BeatSaberPlus_Multiplayer.Patches.PStandardLevelDetailView;
 using BeatSaberPlus_Multiplayer.UI.Overlays;
 using CP_SDK;
 using CP_SDK_BS.Game;
+using CP_SDK_BS.Game.BeatMaps;
 using CP_SDK_BS.UI;
-using CP_SDK.Unity;
 using HMUI;
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,10 @@ using UnityEngine.UI;
 
 namespace BeatSaberPlus_Multiplayer.UI
 {
+	// The SDK's singleton, not the game's global one of the same name.
+	using CP_SDK.Unity;
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+
 	/// <summary>
 	/// Multiplayer FlowCoordinator
 	/// </summary>
@@ -482,7 +486,7 @@ namespace BeatSaberPlus_Multiplayer.UI
 			if(Levels.LevelID_IsCustom(l_SelectedLevelID) && Levels.TryGetHashFromLevelID(l_SelectedLevelID, out string l_LevelHash))
             {
 				l_UI.ShowLoadingModal("<color=yellow>Verifying map on BeatSaver...");
-				BeatMapsClient.GetOnlineByHash(l_LevelHash, (bool p_Valid, BeatMaps.MapDetail p_Result) =>
+				BeatMapsClient.GetOnlineByHash(l_LevelHash, (bool p_Valid, MapDetail p_Result) =>
 				{
 					if (p_Valid && p_Result != null)
 					{
