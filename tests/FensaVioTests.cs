@@ -333,6 +333,26 @@ public class FensaVioTests : IDisposable
     }
 
     [Fact]
+    public void TheActivityRingShowsTheHeartRateAndTodaysCaloriesFromTheFitnessService()
+    {
+        // The wearer's fitness service measures 110 bpm, and 120 then 30 kcal burnt today.
+        YurFitCoreServiceManager.Measure(100, 120);
+        YurFitCoreServiceManager.Measure(110, 30);
+        try
+        {
+            using HostRun host = StartWith(config => config["activityCounter"] = true);
+            var ring = AtLevelEnd(host, AllGood, () => (Ring("ActivityCounter"), Hud("Container/ActivityCounter/FG").GetComponent<Image>().fillAmount));
+            Assert.Equal(("110", "150"), (ring.Item1.text1, ring.Item1.text2));
+            Assert.Equal(0.55f, ring.Item2, 3);
+            Assert.Equal(Color.Lerp(Color.cyan, Color.green, 0.5f), ring.Item1.fill);
+        }
+        finally
+        {
+            YurFitCoreServiceManager.Stop();
+        }
+    }
+
+    [Fact]
     public void OnARankedMapThePPRingShowsLivePPAndThePersonalBestInPP()
     {
         // The song list rates the test's song (its hash is its name) 5 stars, ranked, on Expert.
