@@ -20,6 +20,7 @@ public class FensaVioTests : IDisposable
     private static readonly string ConfigFile = Path.Combine(UnityGame.UserDataPath, "FensaVio.json");
     private static readonly string HistoryFile = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
     private static readonly string SongDataFile = Path.Combine(UnityGame.UserDataPath, "SongData.json");
+    private static readonly string ScoreSaberFile = Path.Combine(UnityGame.UserDataPath, "ScoreSaber.json");
 
     /// <summary>The config as the mod makes it when it first starts; the loader keeps one config a plug-in for the whole run.</summary>
     private static string _defaultConfig;
@@ -40,7 +41,7 @@ public class FensaVioTests : IDisposable
     public void Dispose()
     {
         File.WriteAllText(ConfigFile, _defaultConfig);
-        foreach (string file in new[] { HistoryFile, SongDataFile }.Where(File.Exists))
+        foreach (string file in new[] { HistoryFile, SongDataFile, ScoreSaberFile }.Where(File.Exists))
         {
             File.Delete(file);
         }
@@ -362,6 +363,30 @@ public class FensaVioTests : IDisposable
         Assert.Equal(("1130.2<size=50%> pp", "- - - <size=50%> pp"), (first.text1, first.text2));
         var second = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter"));
         Assert.Equal(("98.4<size=50%> pp", "1130.2<size=50%> pp", true), (second.text1, second.text2, second.cursor));
+    }
+
+    [Fact]
+    public void OnAMapTheScoreSaberLeaderboardRanksThePPRingTakesItsStarsOverTheSongList()
+    {
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        File.WriteAllText(ScoreSaberFile, $"{{ \"{_song}\": [ {{ \"difficulty\": \"Expert\", \"characteristic\": \"Standard\", \"ranked\": true, \"stars\": 6 }} ] }}");
+        using HostRun host = new HostRun();
+        var ring = AtLevelEnd(host, Level("goodCut", "goodCut", "goodCut", "goodCut"), () => Ring("PPCounter"));
+        Assert.Equal("1356.3<size=50%> pp", ring.text1);
+    }
+
+    [Fact]
+    public void APPSourceFallsBackToTheOtherLeaderboardUnlessItIsThatLeaderboardOnly()
+    {
+        // Only the song list (ScoreSaber's stars) rates the map; BeatLeader rates nothing here.
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        using HostRun host = new HostRun();
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("showAccuracyOnNonRanked").Value = true;
+        BSMLParser.Find<ListSetting>("ppSource").Value = 10;
+        Assert.Equal("98.4<size=50%> pp", AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter")).text1);
+        BSMLParser.Find<ListSetting>("ppSource").Value = 11;
+        Assert.Equal("50.00<size=50%> %", AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter")).text1);
     }
 
     [Fact]

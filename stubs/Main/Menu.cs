@@ -307,7 +307,19 @@ public class GameplayModifiersPanelController : MonoBehaviour
 /// <summary>The level list of the solo menu, with the level and difficulty the player has chosen.</summary>
 public class LevelSelectionNavigationController : MonoBehaviour
 {
-    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
+    private IDifficultyBeatmap _selectedDifficultyBeatmap;
+
+    public event Action<LevelSelectionNavigationController, IDifficultyBeatmap> didChangeDifficultyBeatmapEvent;
+
+    public IDifficultyBeatmap selectedDifficultyBeatmap
+    {
+        get => _selectedDifficultyBeatmap;
+        internal set
+        {
+            _selectedDifficultyBeatmap = value;
+            didChangeDifficultyBeatmapEvent?.Invoke(this, value);
+        }
+    }
 }
 
 /// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>

@@ -45,17 +45,22 @@ namespace FensaVio
     }
 
     /// <summary>
-    /// Fetches a map's difficulties with their modifier values and ratings from the BeatLeader
-    /// web service at apiUrl.
+    /// Fetches a map's difficulties with their modifier values and ratings from the map-info
+    /// service at the address the config sets (none by default).
     /// </summary>
     internal static class ModifiersRatingClient
     {
-        internal static string apiUrl = "https://api.beatleader.xyz";
         private static readonly HttpClient client = new HttpClient();
 
         internal static IEnumerator GetMapInfo(string hash, Action<MapInfoResponse> onSuccess, Action<string> onFailure)
         {
-            Task<string> request = client.GetStringAsync($"{apiUrl}/map/hash/{hash}");
+            string apiUrl = PluginConfig.instance.modifiersRatingApiUrl;
+            if (apiUrl == "")
+            {
+                onFailure("no map-info service set");
+                yield break;
+            }
+            Task<string> request = client.GetStringAsync($"{apiUrl.TrimEnd('/')}/map/hash/{hash}");
             yield return new WaitUntil(() => request.IsCompleted);
             if (request.IsFaulted)
             {

@@ -82,6 +82,10 @@ namespace FensaVio
         /// </summary>
         public virtual string activityCounterPulsoidApiUrl { get; set; } = "";
         /// <summary>
+        /// The map-info service giving the BeatLeader modifier ratings; empty asks none.
+        /// </summary>
+        public virtual string modifiersRatingApiUrl { get; set; } = "";
+        /// <summary>
         /// The list needs an explicit ListConverter because the store cannot convert a list of
         /// nested class items on its own. The entries run from the highest score to the lowest, and
         /// the last one is 0.0f. Code that searches for the first entry at or below a value relies
