@@ -21,6 +21,7 @@ public class FensaVioTests : IDisposable
     private static readonly string HistoryFile = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
     private static readonly string SongDataFile = Path.Combine(UnityGame.UserDataPath, "SongData.json");
     private static readonly string ScoreSaberFile = Path.Combine(UnityGame.UserDataPath, "ScoreSaber.json");
+    private static readonly string LeaderboardsFile = Path.Combine(UnityGame.UserDataPath, "Leaderboards.json");
 
     /// <summary>The config as the mod makes it when it first starts; the loader keeps one config a plug-in for the whole run.</summary>
     private static string _defaultConfig;
@@ -41,7 +42,7 @@ public class FensaVioTests : IDisposable
     public void Dispose()
     {
         File.WriteAllText(ConfigFile, _defaultConfig);
-        foreach (string file in new[] { HistoryFile, SongDataFile, ScoreSaberFile }.Where(File.Exists))
+        foreach (string file in new[] { HistoryFile, SongDataFile, ScoreSaberFile, LeaderboardsFile }.Where(File.Exists))
         {
             File.Delete(file);
         }
@@ -373,6 +374,18 @@ public class FensaVioTests : IDisposable
         using HostRun host = new HostRun();
         var ring = AtLevelEnd(host, Level("goodCut", "goodCut", "goodCut", "goodCut"), () => Ring("PPCounter"));
         Assert.Equal("1356.3<size=50%> pp", ring.text1);
+    }
+
+    [Fact]
+    public void TheLeaderboardShownForTheChosenLevelGivesTheModThePlayersOwnPP()
+    {
+        string player = BS_Utils.Gameplay.GetUserInfo.GetUserAsync().Result.platformUserId;
+        File.WriteAllText(LeaderboardsFile, $"{{ \"custom_level_{_song}\": [ {{ \"difficulty\": \"Expert\", \"characteristic\": \"Standard\", \"id\": \"{_song}-E\", \"scores\": [ {{ \"playerId\": \"someone\", \"pp\": 400 }}, {{ \"playerId\": \"{player}\", \"pp\": 250.5 }} ] }} ] }}");
+        using HostRun host = new HostRun();
+        host.Play(AllGood);
+        var playersPP = (System.Collections.Generic.Dictionary<string, float>)typeof(PPCounter).Assembly.GetType("FensaVio.HarmonyPatches.ScoresTableShowScores")
+            .GetField("playersPP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(250.5f, playersPP[$"{_song}-E"]);
     }
 
     [Fact]

@@ -157,6 +157,7 @@ public static class Game
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
         NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
+        NewObject("PlatformLeaderboardViewController", menuCore.transform).AddComponent<PlatformLeaderboardViewController>();
         NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject environmentCore = NewObject("MenuEnvironmentCore");
         NewObject("Floor", NewObject("DefaultMenuEnvironment", environmentCore.transform).transform);
