@@ -403,6 +403,16 @@ public class FensaVioTests : IDisposable
     }
 
     [Fact]
+    public void AMapNoListRatesAfterARankedOneIsUnranked()
+    {
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        using HostRun host = new HostRun();
+        host.Play(AllGood);
+        string unrated = AllGood.Replace(_song, "Unrated" + _song);
+        Assert.Equal("- - - <size=50%> pp", AtLevelEnd(host, unrated, () => Ring("PPCounter")).text1);
+    }
+
+    [Fact]
     public void OnAnUnrankedMapThePPRingShowsAccuracyOrIsRemovedAsSet()
     {
         using HostRun host = new HostRun();

@@ -396,9 +396,11 @@ internal class CountersController : MonoBehaviour
         // chosen. Transitions out of a level are ignored.
         if (SceneManager.GetActiveScene().name == "MainMenu" && PluginConfig.instance.ppCounter)
         {
-            // Cleared up front so that non-standard or missing selections leave no stale key for
-            // LoadFromScoreSaber.
+            // Cleared up front so that a map no list rates, and non-standard or missing selections,
+            // keep no stale key, stars or ranked flag of the map chosen before.
             mapKey = "";
+            starRating = 0;
+            isScoreSaberRanked = false;
             selectedDifficultyBeatmap = BeatSaberObjects.levelSelectionNavigationController?.selectedDifficultyBeatmap;
             if (selectedDifficultyBeatmap != null)
             {
@@ -415,8 +417,7 @@ internal class CountersController : MonoBehaviour
                 {
                     hash = "";
                 }
-                // Rating lookups are done only for the standard characteristic. For other
-                // characteristics, stars and ranked keep their previous values.
+                // Rating lookups are done only for the standard characteristic.
                 if (characteristic == "standard")
                 {
                     mapKey = hash + "," + difficulty + "," + characteristic;
