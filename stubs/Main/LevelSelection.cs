@@ -33,7 +33,17 @@ public class LevelSelectionNavigationController : ViewController
     public BeatmapKey beatmapKey { get; private set; }
     public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
     public string actionButtonText { get; private set; }
-    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
+    private IDifficultyBeatmap _selectedDifficultyBeatmap;
+
+    public IDifficultyBeatmap selectedDifficultyBeatmap
+    {
+        get => _selectedDifficultyBeatmap;
+        internal set
+        {
+            _selectedDifficultyBeatmap = value;
+            didChangeDifficultyBeatmapEvent?.Invoke(this);
+        }
+    }
 
     public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
         bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
@@ -74,15 +84,6 @@ public class StandardLevelDetailView : MonoBehaviour
     public void RefreshContent()
     {
     }
-}
-
-public class PlatformLeaderboardViewController : ViewController
-{
-    public BeatmapKey beatmapKey { get; private set; }
-
-    public PlatformLeaderboardsModel leaderboardsModel { get; } = null;
-
-    public void SetData(ref BeatmapKey beatmapKey) => this.beatmapKey = beatmapKey;
 }
 
 public class PlayerSettingsPanelController
