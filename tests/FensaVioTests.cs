@@ -20,6 +20,8 @@ public class FensaVioTests : IDisposable
     private static readonly string ConfigFile = Path.Combine(UnityGame.UserDataPath, "FensaVio.json");
     private static readonly string HistoryFile = Path.Combine(UnityGame.UserDataPath, "SongPlayData.json");
     private static readonly string SongDataFile = Path.Combine(UnityGame.UserDataPath, "SongData.json");
+    private static readonly string ScoreSaberFile = Path.Combine(UnityGame.UserDataPath, "ScoreSaber.json");
+    private static readonly string LeaderboardsFile = Path.Combine(UnityGame.UserDataPath, "Leaderboards.json");
 
     /// <summary>The config as the mod makes it when it first starts; the loader keeps one config a plug-in for the whole run.</summary>
     private static string _defaultConfig;
@@ -40,7 +42,7 @@ public class FensaVioTests : IDisposable
     public void Dispose()
     {
         File.WriteAllText(ConfigFile, _defaultConfig);
-        foreach (string file in new[] { HistoryFile, SongDataFile }.Where(File.Exists))
+        foreach (string file in new[] { HistoryFile, SongDataFile, ScoreSaberFile, LeaderboardsFile }.Where(File.Exists))
         {
             File.Delete(file);
         }
@@ -333,6 +335,26 @@ public class FensaVioTests : IDisposable
     }
 
     [Fact]
+    public void TheActivityRingShowsTheHeartRateAndTodaysCaloriesFromTheFitnessService()
+    {
+        // The wearer's fitness service measures 110 bpm, and 120 then 30 kcal burnt today.
+        YurFitCoreServiceManager.Measure(100, 120);
+        YurFitCoreServiceManager.Measure(110, 30);
+        try
+        {
+            using HostRun host = StartWith(config => config["activityCounter"] = true);
+            var ring = AtLevelEnd(host, AllGood, () => (Ring("ActivityCounter"), Hud("Container/ActivityCounter/FG").GetComponent<Image>().fillAmount));
+            Assert.Equal(("110", "150"), (ring.Item1.text1, ring.Item1.text2));
+            Assert.Equal(0.55f, ring.Item2, 3);
+            Assert.Equal(Color.Lerp(Color.cyan, Color.green, 0.5f), ring.Item1.fill);
+        }
+        finally
+        {
+            YurFitCoreServiceManager.Stop();
+        }
+    }
+
+    [Fact]
     public void OnARankedMapThePPRingShowsLivePPAndThePersonalBestInPP()
     {
         // The song list rates the test's song (its hash is its name) 5 stars, ranked, on Expert.
@@ -342,6 +364,52 @@ public class FensaVioTests : IDisposable
         Assert.Equal(("1130.2<size=50%> pp", "- - - <size=50%> pp"), (first.text1, first.text2));
         var second = AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter"));
         Assert.Equal(("98.4<size=50%> pp", "1130.2<size=50%> pp", true), (second.text1, second.text2, second.cursor));
+    }
+
+    [Fact]
+    public void OnAMapTheScoreSaberLeaderboardRanksThePPRingTakesItsStarsOverTheSongList()
+    {
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        File.WriteAllText(ScoreSaberFile, $"{{ \"{_song}\": [ {{ \"difficulty\": \"Expert\", \"characteristic\": \"Standard\", \"ranked\": true, \"stars\": 6 }} ] }}");
+        using HostRun host = new HostRun();
+        var ring = AtLevelEnd(host, Level("goodCut", "goodCut", "goodCut", "goodCut"), () => Ring("PPCounter"));
+        Assert.Equal("1356.3<size=50%> pp", ring.text1);
+    }
+
+    [Fact]
+    public void TheLeaderboardShownForTheChosenLevelGivesTheModThePlayersOwnPP()
+    {
+        string player = BS_Utils.Gameplay.GetUserInfo.GetUserAsync().Result.platformUserId;
+        File.WriteAllText(LeaderboardsFile, $"{{ \"custom_level_{_song}\": [ {{ \"difficulty\": \"Expert\", \"characteristic\": \"Standard\", \"id\": \"{_song}-E\", \"scores\": [ {{ \"playerId\": \"someone\", \"pp\": 400 }}, {{ \"playerId\": \"{player}\", \"pp\": 250.5 }} ] }} ] }}");
+        using HostRun host = new HostRun();
+        host.Play(AllGood);
+        var playersPP = (System.Collections.Generic.Dictionary<string, float>)typeof(PPCounter).Assembly.GetType("FensaVio.HarmonyPatches.ScoresTableShowScores")
+            .GetField("playersPP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(250.5f, playersPP[$"{_song}-E"]);
+    }
+
+    [Fact]
+    public void APPSourceFallsBackToTheOtherLeaderboardUnlessItIsThatLeaderboardOnly()
+    {
+        // Only the song list (ScoreSaber's stars) rates the map; BeatLeader rates nothing here.
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        using HostRun host = new HostRun();
+        OpenSettings();
+        BSMLParser.Find<ToggleSetting>("showAccuracyOnNonRanked").Value = true;
+        BSMLParser.Find<ListSetting>("ppSource").Value = 10;
+        Assert.Equal("98.4<size=50%> pp", AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter")).text1);
+        BSMLParser.Find<ListSetting>("ppSource").Value = 11;
+        Assert.Equal("50.00<size=50%> %", AtLevelEnd(host, Level("goodCut", "miss", "goodCut", "goodCut"), () => Ring("PPCounter")).text1);
+    }
+
+    [Fact]
+    public void AMapNoListRatesAfterARankedOneIsUnranked()
+    {
+        File.WriteAllText(SongDataFile, $"{{ \"{_song}\": {{ \"difficulties\": [ {{ \"difficulty\": \"Expert\", \"stars\": 5, \"ranked\": true }} ] }} }}");
+        using HostRun host = new HostRun();
+        host.Play(AllGood);
+        string unrated = AllGood.Replace(_song, "Unrated" + _song);
+        Assert.Equal("- - - <size=50%> pp", AtLevelEnd(host, unrated, () => Ring("PPCounter")).text1);
     }
 
     [Fact]

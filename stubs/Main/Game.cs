@@ -104,9 +104,6 @@ public static class Game
 
     internal static void LevelFinished(LevelCompletionResults results) => _results = results;
 
-    /// <summary>The game closes: Unity raises Application.quitting.</summary>
-    public static void Quit() => Application.Quit();
-
     /// <summary>What the HUD's container shows at the level's end: each part with the texts a player sees on it.</summary>
     private static void LogHud()
     {
@@ -117,6 +114,9 @@ public static class Game
             Log($"HUD {part.name}: {string.Join(" | ", texts)}");
         }
     }
+
+    /// <summary>The game closes: Unity raises Application.quitting.</summary>
+    public static void Quit() => Application.Quit();
 
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 
@@ -160,6 +160,7 @@ public static class Game
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
         NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
+        NewObject("PlatformLeaderboardViewController", menuCore.transform).AddComponent<PlatformLeaderboardViewController>();
         NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject environmentCore = NewObject("MenuEnvironmentCore");
         NewObject("Floor", NewObject("DefaultMenuEnvironment", environmentCore.transform).transform);

@@ -1,5 +1,5 @@
-// Stand-in for the rest of the game's menu the multiplayer mod touches, plain: the player's overall stats
-// and score processing, and the screen system.
+// Stand-in for the rest of the game's menu the multiplayer mod touches, plain: the modifiers panel, the
+// player's overall stats and score processing, the screen system and curved canvases.
 using System;
 using UnityEngine;
 
@@ -7,6 +7,28 @@ using UnityEngine;
 public interface IRefreshable
 {
     void Refresh();
+}
+
+public class GameplayModifiersPanelController : MonoBehaviour, IRefreshable
+{
+    private GameplayModifiersModelSO _gameplayModifiersModel;
+
+    public event Action didChangeGameplayModifiersEvent;
+
+    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
+
+    public void SetData(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
+
+    public void Refresh()
+    {
+    }
+
+    /// <summary>The stand-in's own: the player changes the modifiers on the panel.</summary>
+    public void Change(GameplayModifiers gameplayModifiers)
+    {
+        this.gameplayModifiers = gameplayModifiers;
+        didChangeGameplayModifiersEvent?.Invoke();
+    }
 }
 
 public class PlayerAllOverallStatsData
@@ -41,5 +63,6 @@ namespace HMUI
     public class ScreenSystem : MonoBehaviour
     {
     }
+
 
 }

@@ -443,12 +443,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As Unity does, a transform is never made a child of itself or of its own descendant.</summary>
         public void SetParent(Transform parent)
         {
-            // Unity refuses a parent that is the transform itself or one of its children.
-            for (Transform t = parent; t != null; t = t._parent)
+            for (Transform ancestor = parent; ancestor != null; ancestor = ancestor._parent)
             {
-                if (ReferenceEquals(t, this))
+                if (ReferenceEquals(ancestor, this))
                 {
                     return;
                 }

@@ -5,7 +5,6 @@ using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_Multiplayer.Utils;
 using CP_SDK;
 using CP_SDK.Config;
-using CP_SDK.Unity;
 using IPA.Utilities;
 using System;
 using System.Collections;
@@ -17,6 +16,8 @@ using Quaternion = UnityEngine.Quaternion;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    // The SDK's singleton, not the game's global one of the same name.
+    using CP_SDK.Unity;
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
     using CP_SDK.Unity;
 

@@ -9,7 +9,6 @@ using BeatSaberPlus_Multiplayer.Network;
 using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_NoteTweaker.Patches;
 
-using CP_SDK.Unity;
 using CP_SDK_BS.Game;
 
 using IPA.Utilities;
@@ -22,8 +21,8 @@ using static GameplayModifiersModelSO;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
-
     /// <summary>
     /// In game manager
     /// </summary>

@@ -7,7 +7,6 @@ using CP_SDK;
 using CP_SDK_BS.Game;
 using CP_SDK_BS.Game.BeatMaps;
 using CP_SDK_BS.UI;
-using CP_SDK.Unity;
 using HMUI;
 using System;
 using System.Collections.Generic;
@@ -17,6 +16,8 @@ using UnityEngine.UI;
 
 namespace BeatSaberPlus_Multiplayer.UI
 {
+	// The SDK's singleton, not the game's global one of the same name.
+	using CP_SDK.Unity;
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
     using CP_SDK.Unity;
 
