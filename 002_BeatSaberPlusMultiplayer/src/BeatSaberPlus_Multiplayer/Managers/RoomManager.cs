@@ -21,7 +21,6 @@ namespace BeatSaberPlus_Multiplayer.Managers
     // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
-    using CP_SDK.Unity;
 
     internal class RoomManager : PersistentSingleton<RoomManager>, IProgress<float>
     {

@@ -19,7 +19,6 @@ namespace BeatSaberPlus_Multiplayer.UI
 	// The SDK's singleton, not the game's global one of the same name.
 	using CP_SDK.Unity;
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
-    using CP_SDK.Unity;
 
 	/// <summary>
 	/// Multiplayer FlowCoordinator

@@ -16,7 +16,6 @@ namespace BeatSaberPlus_Multiplayer.UI.Overlays
     // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
     using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
-    using CP_SDK.Unity;
 
     /// <summary>
     /// Same single shared panel pattern as LevelInfos, showing host controls for the room privacy
