@@ -148,9 +148,6 @@ public static class Game
         }
     }
 
-    /// <summary>The game closes: Unity raises Application.quitting.</summary>
-    public static void Quit() => Application.Quit();
-
     /// <summary>What the HUD's container shows at the level's end: each part with the texts a player sees on it.</summary>
     private static void LogHud()
     {
@@ -161,6 +158,9 @@ public static class Game
             Log($"HUD {part.name}: {string.Join(" | ", texts)}");
         }
     }
+
+    /// <summary>The game closes: Unity raises Application.quitting.</summary>
+    public static void Quit() => Application.Quit();
 
     internal static void Log(string text) => Console.WriteLine($"[Game] {text}");
 
@@ -204,6 +204,7 @@ public static class Game
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
         NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
+        NewObject("PlatformLeaderboardViewController", menuCore.transform).AddComponent<PlatformLeaderboardViewController>();
         NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject environmentCore = NewObject("MenuEnvironmentCore");
         GameObject defaultEnvironment = NewObject("DefaultMenuEnvironment", environmentCore.transform);

@@ -338,83 +338,6 @@ public class GameplayModifiersModelSO : ScriptableObject
 }
 
 /// <summary>The modifiers panel beside the level list.</summary>
-public class GameplayModifiersPanelController : MonoBehaviour, IRefreshable
-{
-    private GameplayModifiersModelSO _gameplayModifiersModel;
-
-    public event Action didChangeGameplayModifiersEvent;
-
-    public GameplayModifiers gameplayModifiers { get; private set; } = new GameplayModifiers(1f);
-
-    public void SetData(GameplayModifiers gameplayModifiers) => this.gameplayModifiers = gameplayModifiers;
-
-    public void Refresh()
-    {
-    }
-
-    /// <summary>The stand-in's own: the player changes the modifiers on the panel.</summary>
-    public void Change(GameplayModifiers gameplayModifiers)
-    {
-        this.gameplayModifiers = gameplayModifiers;
-        didChangeGameplayModifiersEvent?.Invoke();
-    }
-}
-
-/// <summary>The level list of the solo menu, with the level and difficulty the player has chosen.</summary>
-public class LevelSelectionNavigationController : ViewController
-{
-    public IDifficultyBeatmap selectedDifficultyBeatmap { get; internal set; }
-
-    private StandardLevelDetailView _levelDetailView;
-
-    public event Action<LevelSelectionNavigationController> didChangeDifficultyBeatmapEvent;
-    public event Action<LevelSelectionNavigationController, BeatmapLevelPack> didSelectLevelPackEvent;
-    public event Action<LevelSelectionNavigationController> didPressActionButtonEvent;
-    public event Action<LevelSelectionNavigationController, StandardLevelDetailViewController.ContentType> didChangeLevelDetailContentEvent;
-
-    public BeatmapLevelPack selectedBeatmapLevelPack { get; private set; }
-    public BeatmapLevel beatmapLevel { get; private set; }
-    public BeatmapKey beatmapKey { get; private set; }
-    public SelectLevelCategoryViewController_LevelCategory selectedLevelCategory { get; private set; }
-    public string actionButtonText { get; private set; }
-
-    /// <summary>The level detail view sits in its panel three levels under the detail view controller, as in the game.</summary>
-    private void Awake()
-    {
-        Transform detailViewController = new GameObject("StandardLevelDetailViewController", typeof(RectTransform), typeof(CanvasGroup), typeof(StandardLevelDetailViewController)).transform;
-        detailViewController.SetParent(transform, false);
-        Transform levelDetail = new GameObject("LevelDetail").transform;
-        levelDetail.SetParent(detailViewController, false);
-        Transform panel = new GameObject("Panel").transform;
-        panel.SetParent(levelDetail, false);
-        _levelDetailView = new GameObject("StandardLevelDetailView").AddComponent<StandardLevelDetailView>();
-        _levelDetailView.transform.SetParent(panel, false);
-    }
-
-    public void Setup(SongPackMask songPackMask, BeatmapDifficultyMask allowedBeatmapDifficultyMask, BeatmapCharacteristicSO[] notAllowedCharacteristics, bool hidePacksIfOneOrNone,
-        bool hidePracticeButton, string actionButtonText, BeatmapLevelPack levelPackToBeSelectedAfterPresent, SelectLevelCategoryViewController_LevelCategory startLevelCategory,
-        BeatmapLevel beatmapLevelToBeSelectedAfterPresent, bool enableCustomLevels)
-    {
-        this.actionButtonText = actionButtonText;
-        selectedBeatmapLevelPack = levelPackToBeSelectedAfterPresent;
-        selectedLevelCategory = startLevelCategory;
-        beatmapLevel = beatmapLevelToBeSelectedAfterPresent;
-    }
-
-    /// <summary>The stand-in's own: the player picks a level and its difficulty.</summary>
-    public void SelectLevel(BeatmapLevel level, BeatmapKey key)
-    {
-        beatmapLevel = level;
-        beatmapKey = key;
-        _levelDetailView.RefreshContent();
-        didChangeLevelDetailContentEvent?.Invoke(this, StandardLevelDetailViewController.ContentType.OwnedAndReady);
-        didChangeDifficultyBeatmapEvent?.Invoke(this);
-    }
-
-    /// <summary>The stand-in's own: the player presses the action button.</summary>
-    public void PressActionButton() => didPressActionButtonEvent?.Invoke(this);
-}
-
 /// <summary>A menu button that starts a level of the game's own: the short test level that shows the HUD.</summary>
 public class SimpleLevelStarter : MonoBehaviour
 {
@@ -446,6 +369,7 @@ public class SoloFreePlayFlowCoordinator : FlowCoordinator
 {
     public LevelSelectionNavigationController levelSelectionNavigationController;
     public PlatformLeaderboardViewController _platformLeaderboardViewController;
+
 
     private ResultsViewController _resultsViewController;
 

@@ -63,7 +63,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
-        private CanvasRenderer _canvasRenderer;
 
         public Color color { get; set; } = Color.white;
 
@@ -72,7 +71,7 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
 
-        public CanvasRenderer canvasRenderer => _canvasRenderer ??= new CanvasRenderer();
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 
         /// <summary>Fades what is drawn to the alpha over the duration, on the real-time or the game clock.</summary>
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.FadeTo(alpha, duration, ignoreTimeScale);
@@ -80,6 +79,10 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
+        public Sprite sprite { get; set; }
+
+        public Type type { get; set; }
+
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
 
         public enum Type
@@ -98,10 +101,6 @@ namespace UnityEngine.UI
             Radial180,
             Radial360
         }
-
-        public Sprite sprite { get; set; }
-
-        public Type type { get; set; }
 
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
@@ -142,6 +141,7 @@ namespace UnityEngine.UI
 namespace UnityEngine
 {
     /// <summary>What a graphic is drawn with: here only its alpha, which a cross-fade moves over time.</summary>
+    /// <summary>What a UI object draws with; its alpha fades over time.</summary>
     public class CanvasRenderer : Component
     {
         private float _from = 1f, _to = 1f, _start, _duration;

@@ -5,7 +5,6 @@ using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_Multiplayer.Utils;
 using CP_SDK;
 using CP_SDK.Config;
-using CP_SDK.Unity;
 using IPA.Utilities;
 using System;
 using System.Collections;
@@ -17,8 +16,9 @@ using Quaternion = UnityEngine.Quaternion;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
-    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
 
     internal class AvatarManager : PersistentSingleton<AvatarManager>
     {

@@ -10,7 +10,6 @@ using BS_Utils.Gameplay;
 using CP_SDK;
 using CP_SDK.Config;
 using CP_SDK.Misc;
-using CP_SDK.Unity;
 using CP_SDK_BS.Game;
 using CP_SDK_BS.Game.BeatMaps;
 using CP_SDK_BS.UI;
@@ -19,8 +18,9 @@ using Time = CP_SDK.Misc.Time;
 
 namespace BeatSaberPlus_Multiplayer.Managers
 {
-    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
 
     internal class RoomManager : PersistentSingleton<RoomManager>, IProgress<float>
     {

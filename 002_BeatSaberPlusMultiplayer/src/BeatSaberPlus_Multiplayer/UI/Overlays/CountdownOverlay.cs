@@ -1,7 +1,6 @@
 using BeatSaberPlus_Multiplayer.Components;
 using CP_SDK;
 using CP_SDK.UI.Components;
-using CP_SDK.Unity;
 using CP_SDK.Unity.Extensions;
 using CP_SDK.XUI;
 using CP_SDK_BS.UI;
@@ -12,8 +11,8 @@ using static CP_SDK.UI.UISystem;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
-
     /// <summary>
     /// Large world-space countdown placed far ahead of the player, with an optional gong on start.
     /// </summary>

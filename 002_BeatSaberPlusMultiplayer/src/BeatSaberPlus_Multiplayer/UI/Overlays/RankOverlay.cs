@@ -1,7 +1,6 @@
 using BeatSaberPlus_Multiplayer.Components;
 using BeatSaberPlus_Multiplayer.Network;
 using CP_SDK;
-using CP_SDK.Unity;
 using CP_SDK.Unity.Extensions;
 using UnityEngine;
 using CP_SDK.UI.Components;
@@ -12,8 +11,8 @@ using static CP_SDK.UI.UISystem;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
-
     /// <summary>
     /// World-space rank readout shown during play while in a room. It is hidden again in the menu
     /// and whenever its conditions stop holding.

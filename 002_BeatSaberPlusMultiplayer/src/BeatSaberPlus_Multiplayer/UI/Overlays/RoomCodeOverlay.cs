@@ -4,7 +4,6 @@ using BeatSaberPlus_Multiplayer.Network.Types;
 using CP_SDK;
 using CP_SDK.UI;
 using CP_SDK.UI.Components;
-using CP_SDK.Unity;
 using CP_SDK.XUI;
 using System;
 using System.Linq;
@@ -14,8 +13,9 @@ using Object = UnityEngine.Object;
 
 namespace BeatSaberPlus_Multiplayer.UI.Overlays
 {
-    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
+    // The SDK's singleton, not the game's global one of the same name.
     using CP_SDK.Unity;
+    using PlayerData = BeatSaberPlus_Multiplayer.Network.Types.PlayerData;
 
     /// <summary>
     /// Same single shared panel pattern as LevelInfos, showing host controls for the room privacy
