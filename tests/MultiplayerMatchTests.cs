@@ -353,4 +353,17 @@ public sealed class MultiplayerMatchTests : IDisposable
         Assert.Equal("Kicked: Kicked by the host", mainView.ModalHost.ShownModal<CP_SDK.UI.Modals.Message>().Text);
         Assert.Null(NetworkManager.RoomData);
     }
+
+    [Fact]
+    public void TheRoomsTitleHidesItsCodeUntilTheEyeIsClicked()
+    {
+        QuickPlayFromTheMenu();
+        MultiplayerPViewFlowCoordinator flow = MultiplayerPViewFlowCoordinator.Instance();
+        string hidden = flow.title;
+
+        Resources.FindObjectsOfTypeAll<BeatSaberPlus_Multiplayer.UI.Overlays.RoomCodeOverlay>().Single().GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "👁").Click();
+
+        Assert.Contains("PUBLIC <color=green><b>*****</b>", hidden);
+        Assert.Contains($"<b>{NetworkManager.RoomData.RoomCode}</b>", flow.title);
+    }
 }
