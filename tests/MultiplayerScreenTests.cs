@@ -42,16 +42,17 @@ public sealed class MultiplayerScreenTests : IDisposable
         }
         NetworkManager.Close();
         WaitFor(() => _server.ConnectedCount == 0);
+        BeatmapLevelsModel.Levels.RemoveAll(l => l.levelID == "RoomSong");
         _host.Dispose();
         _server.Dispose();
     }
 
-    private static void WaitFor(Func<bool> condition)
+    private static void WaitFor(Func<bool> condition, int seconds = 5)
     {
         Stopwatch watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "timed out");
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds), "timed out");
             FrameLoop.Step();
             Thread.Sleep(5);
         }
@@ -305,5 +306,86 @@ public sealed class MultiplayerScreenTests : IDisposable
         WaitForRoomView();
 
         Assert.Equal(NetworkManager.SelfPlayer.LUID, NetworkManager.RoomData.HostLUID);
+    }
+
+    /// <summary>The host picks a short level the game has in the level browser and starts it; a player who is given ("Carol") never loads it and keeps the room warming up.</summary>
+    private MultiplayerPRoomMainView StartTheRoomSong(string holder)
+    {
+        BeatmapCharacteristicSO standard = Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard");
+        BeatmapKey key = new BeatmapKey("RoomSong", standard, BeatmapDifficulty.Expert);
+        BeatmapLevel level = new BeatmapLevel("RoomSong", "Room Song", key)
+        {
+            levelData = Newtonsoft.Json.JsonConvert.DeserializeObject<LevelFile>("""{ "songName": "Room Song", "songLength": 2.0, "notes": [ { "time": 0.5, "player": "goodCut" }, { "time": 1.0, "player": "goodCut" } ] }""")
+        };
+        BeatmapLevelsModel.Levels.Add(level);
+        MultiplayerPRoomMainView roomView = HostARoom();
+        if (holder != null)
+            _server.JoinRoom(NetworkManager.RoomData.RoomCode, holder);
+
+        Click(roomView, "Select\nLevel");
+        LevelSelectionNavigationController levelBrowser = (LevelSelectionNavigationController)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        levelBrowser.SelectLevel(level, key);
+        FrameLoop.Step();
+        levelBrowser.PressActionButton();
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "RoomSong");
+        Click(roomView, "Start");
+        return roomView;
+    }
+
+    [Fact]
+    public void TheSwitcherTurnsTheRightScreenBetweenTheRoomsScoreboardAndTheSongsLeaderboard()
+    {
+        StartTheRoomSong("Carol");
+        MultiplayerPRoomScoreBoard scoreboard = Resources.FindObjectsOfTypeAll<MultiplayerPRoomScoreBoard>().Single();
+        PlatformLeaderboardViewController leaderboard = Resources.FindObjectsOfTypeAll<SoloFreePlayFlowCoordinator>().First()._platformLeaderboardViewController;
+        CTextSegmentedControl tabs = Resources.FindObjectsOfTypeAll<LeaderboardSwitcher>().Single().GetComponentInChildren<CTextSegmentedControl>(true);
+        WaitFor(() => tabs.GetTextCount() == 2 && leaderboard.isInViewControllerHierarchy);
+
+        tabs.SetActiveText(0);
+        Assert.True(scoreboard.isInViewControllerHierarchy);
+        tabs.SetActiveText(1);
+
+        Assert.True(leaderboard.isInViewControllerHierarchy);
+        Assert.False(scoreboard.isInViewControllerHierarchy);
+    }
+
+    [Fact]
+    public void StartingTheSongCountsDownToTheWarmUpsDeadlineUntilTheHostCancels()
+    {
+        MultiplayerPRoomMainView roomView = StartTheRoomSong("Carol");
+        Canvas canvas = CountdownOverlay.Instance.GetComponent<Canvas>();
+        TMPro.TextMeshProUGUI digits = CountdownOverlay.Instance.GetComponentInChildren<CText>(true).TMProUGUI;
+        WaitFor(() => canvas.enabled && digits.text != "");
+        int first = int.Parse(digits.text);
+        WaitFor(() => int.Parse(digits.text) < first);
+
+        Click(roomView, "Cancel");
+        WaitFor(() => !canvas.enabled);
+
+        Assert.InRange(first, 9, 12);
+        Assert.Equal(ERoomState.SelectingSong, NetworkManager.RoomData.State);
+    }
+
+    [Fact]
+    public void TheWarmingUpSongsDetailsShowAboveTheRoom()
+    {
+        StartTheRoomSong("Carol");
+        LevelInfos details = null;
+        WaitFor(() => (details = Resources.FindObjectsOfTypeAll<LevelInfos>().SingleOrDefault()) != null && details.gameObject.activeInHierarchy);
+
+        Assert.Equal("Room Song\nStandard Expert", details.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text);
+    }
+
+    [Fact]
+    public void AfterTheSharedSongItsResultsShowAndContinueGoesBackToTheRoom()
+    {
+        StartTheRoomSong(null);
+        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is ResultsViewController, 15);
+        ResultsViewController results = (ResultsViewController)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+
+        Assert.False(results._restartButton.gameObject.activeSelf);
+        Assert.Contains("results screen: Level Cleared", _host.Output);
+        results._continueButton.Press();
+        Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
     }
 }

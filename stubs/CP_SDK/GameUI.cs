@@ -142,16 +142,15 @@ namespace CP_SDK_BS.UI
     public class LevelDetail
     {
         private readonly GameObject m_GameObject;
+        private readonly TextMeshProUGUI m_Text;
 
-        public string Name { get; private set; }
         public Sprite Cover { get; private set; }
-        public BeatmapCharacteristicSO Characteristic { get; private set; }
-        public BeatmapDifficulty Difficulty { get; private set; }
 
         public LevelDetail(Transform p_Parent)
         {
             m_GameObject = new GameObject("LevelDetail", typeof(RectTransform));
             m_GameObject.transform.SetParent(p_Parent, false);
+            m_Text = m_GameObject.AddComponent<TextMeshProUGUI>();
         }
 
         public void SetFavoriteToggleEnabled(bool p_Enabled) { }
@@ -161,10 +160,8 @@ namespace CP_SDK_BS.UI
 
         public void FromGame(BeatmapLevel p_Level, Sprite p_Cover, BeatmapCharacteristicSO p_Characteristic, BeatmapDifficulty p_Difficulty)
         {
-            Name = p_Level?.songName;
             Cover = p_Cover;
-            Characteristic = p_Characteristic;
-            Difficulty = p_Difficulty;
+            m_Text.text = $"{p_Level?.songName}\n{p_Characteristic?.serializedName} {p_Difficulty}";
         }
     }
 

@@ -18,6 +18,8 @@ namespace MultiplayerServer
     public sealed class GameServer : IDisposable
     {
         private const int ProtocolVersion = 16;
+        /// <summary>The warm-up's deadline, which the room's clients count down, is this far after the host's start.</summary>
+        private const int WarmUpMs = 10000;
 
         private sealed class Client
         {
@@ -495,7 +497,7 @@ namespace MultiplayerServer
                 if (string.IsNullOrEmpty(l_Room.Data.SelectedLevel.LevelID))
                     Send(s_From, new SMsgRoomMapError());
                 else
-                    SendRoomState(l_Room, ERoomState.WarmingUp, 0);
+                    SendRoomState(l_Room, ERoomState.WarmingUp, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + WarmUpMs);
             }
             else if (IsHost && !p_Packet.Ready && l_Room.Data.State == ERoomState.WarmingUp)
                 SendRoomState(l_Room, ERoomState.SelectingSong, 0);
