@@ -350,7 +350,7 @@ public sealed class MultiplayerScreenTests : IDisposable
     }
 
     [Fact]
-    public void StartingTheSongCountsDownToTheWarmUpsDeadlineUntilTheHostCancels()
+    public void StartingTheSongSoundsTheGongAndCountsDownToTheWarmUpsDeadlineUntilTheHostCancels()
     {
         MultiplayerPRoomMainView roomView = StartTheRoomSong("Carol");
         Canvas canvas = CountdownOverlay.Instance.GetComponent<Canvas>();
@@ -363,6 +363,7 @@ public sealed class MultiplayerScreenTests : IDisposable
         WaitFor(() => !canvas.enabled);
 
         Assert.InRange(first, 9, 12);
+        Assert.Equal(0.8f, CountdownOverlay.Instance.GetComponent<AudioSource>().oneShotVolume);
         Assert.Equal(ERoomState.SelectingSong, NetworkManager.RoomData.State);
     }
 

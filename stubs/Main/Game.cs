@@ -25,6 +25,8 @@ public static class Game
     private static readonly MultiplayerLevelScenesTransitionSetupDataSO _multiplayerLevelSetupData = ScriptableObject.CreateInstance<MultiplayerLevelScenesTransitionSetupDataSO>();
     private static readonly MenuScenesTransitionSetupDataSO _menuSetupData = ScriptableObject.CreateInstance<MenuScenesTransitionSetupDataSO>();
     private static readonly BeatmapCharacteristicSO _standardCharacteristic = ScriptableObject.CreateInstance<BeatmapCharacteristicSO>();
+    /// <summary>The gong of the game's multiplayer lobby, a silent clip, loaded with the game.</summary>
+    private static readonly AudioClip _multiplayerLobbyGong = AudioClip.Create("MultiplayerLobbyGong", 44100 * 3, 2, 44100, false);
     private static GameScenesManager _gameScenesManager;
     private static PlayerDataModel _playerDataModel;
     private static LevelCollectionViewController _levelCollection;
