@@ -384,8 +384,12 @@ public sealed class MultiplayerScreenTests : IDisposable
         WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is ResultsViewController, 15);
         ResultsViewController results = (ResultsViewController)MultiplayerPViewFlowCoordinator.Instance().topViewController;
 
+        BeatmapKey key = new BeatmapKey("RoomSong", Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard"), BeatmapDifficulty.Expert);
+
         Assert.False(results._restartButton.gameObject.activeSelf);
         Assert.Contains("results screen: Level Cleared", _host.Output);
+        // A cleared run with good cuts goes into the player's stats as the level's high score.
+        Assert.True(Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData.GetOrCreatePlayerLevelStatsData(ref key).highScore > 0);
         results._continueButton.Press();
         Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
     }

@@ -96,7 +96,7 @@ namespace CP_SDK_BS.Game
         public static void StartBeatmapLevel(BeatmapLevel p_Level, BeatmapCharacteristicSO p_Characteristic, BeatmapDifficulty p_Difficulty, IBeatmapLevelData p_LevelData,
             OverrideEnvironmentSettings p_OverrideEnvironmentSettings, ColorScheme p_ColorScheme, GameplayModifiers p_GameplayModifiers, PlayerSpecificSettings p_PlayerSettings,
             Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> p_Callback)
-            => global::Game.StartLevel((LevelFile)p_LevelData, p_GameplayModifiers, p_Callback);
+            => global::Game.StartLevel((LevelFile)p_LevelData, p_Level, new BeatmapKey(p_Level.levelID, p_Characteristic, p_Difficulty), p_GameplayModifiers, p_Callback);
     }
 
     /// <summary>The cinema mod's selected level; no cinema mod is installed here.</summary>

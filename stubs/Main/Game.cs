@@ -92,13 +92,15 @@ public static class Game
     }
 
     /// <summary>
-    /// Starts a level of the library with the modifiers given and returns at once: the level plays as the frame
+    /// Starts a level of the library (its key given) with the modifiers given and returns at once: the level plays as the frame
     /// loop runs, and the frame after its end the game is back at the menu and hands the results to finished.
     /// </summary>
-    public static void StartLevel(LevelFile level, GameplayModifiers gameplayModifiers, Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> finished)
+    public static void StartLevel(LevelFile level, BeatmapLevel libraryLevel, BeatmapKey beatmapKey, GameplayModifiers gameplayModifiers, Action<StandardLevelScenesTransitionSetupDataSO, LevelCompletionResults> finished)
     {
         _level = level;
         _results = null;
+        _standardLevelSetupData.beatmapLevel = libraryLevel;
+        _standardLevelSetupData.beatmapKey = beatmapKey;
         CustomBeatmapLevel beatmapLevel = new CustomBeatmapLevel(_level);
         CustomDifficultyBeatmap difficultyBeatmap = new CustomDifficultyBeatmap(beatmapLevel, _level.difficulty, new CustomDifficultyBeatmapSet(_standardCharacteristic));
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, beatmapLevel, gameplayModifiers, _playerDataModel.playerData.playerSpecificSettings, null, "Menu");
