@@ -40,6 +40,12 @@ public sealed class MultiplayerMatchTests : IDisposable
     {
         Service.Multiplexer.Services.Remove(_chat);
         Constants.StreamSyncLatency = 0;
+        // Leaves the room and the screen, as the back button does.
+        if (MultiplayerPViewFlowCoordinator.Instance().isActivated)
+        {
+            MultiplayerPViewFlowCoordinator.Instance().SwitchToInitialView();
+            MultiplayerPViewFlowCoordinator.Instance().Dismiss();
+        }
         NetworkManager.Close();
         WaitFor(() => _server.ConnectedCount == 0);
         _host.Dispose();
@@ -60,8 +66,10 @@ public sealed class MultiplayerMatchTests : IDisposable
     private void SignIn()
     {
         NetworkManager.ConnectToServer("127.0.0.1", (ushort)_server.Port);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.Connected);
-        NetworkManager.Auth();
+        // A multiplayer screen left open by an earlier test signs in by itself once connected.
+        WaitFor(() => NetworkManager.Status == ENetworkStatus.Connected || NetworkManager.Status == ENetworkStatus.Authing || NetworkManager.Status == ENetworkStatus.Authed);
+        if (NetworkManager.Status == ENetworkStatus.Connected)
+            NetworkManager.Auth();
         WaitFor(() => NetworkManager.Status == ENetworkStatus.Authed);
     }
 
@@ -145,6 +153,11 @@ public sealed class MultiplayerMatchTests : IDisposable
         }
 
         JObject handshake = Next("handshake");
+        // Events queued for an overlay of an earlier session that left before they went out come first: let them pass.
+        Thread.Sleep(300);
+        while (received.TryTake(out _))
+        {
+        }
         CreateRoom();
         Next("roomJoined");
         JObject player = Next("playerJoined");
