@@ -52,8 +52,12 @@ public sealed class MultiplayerTests : IDisposable
     private void SignIn()
     {
         NetworkManager.ConnectToServer("127.0.0.1", (ushort)_server.Port);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.Connected);
-        NetworkManager.Auth();
+        // A multiplayer screen left open by an earlier test signs in by itself once connected.
+        WaitFor(() => NetworkManager.Status is ENetworkStatus.Connected or ENetworkStatus.Authing or ENetworkStatus.Authed);
+        if (NetworkManager.Status == ENetworkStatus.Connected)
+        {
+            NetworkManager.Auth();
+        }
         WaitFor(() => NetworkManager.Status == ENetworkStatus.Authed);
     }
 
