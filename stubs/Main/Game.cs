@@ -85,7 +85,7 @@ public static class Game
         _levelCollection.SongPlayerCrossfadeToLevelAsync(level);
         FrameLoop.RunUntil(() => false, 1f);
         CustomDifficultyBeatmap difficultyBeatmap = _difficultyBeatmap;
-        Object.FindObjectOfType<LevelSelectionNavigationController>().selectedDifficultyBeatmap = difficultyBeatmap;
+        _soloFreePlayFlowCoordinator.levelSelectionNavigationController.selectedDifficultyBeatmap = difficultyBeatmap;
         Object.FindObjectOfType<MenuTransitionsHelper>().StartStandardLevel("Solo", difficultyBeatmap, level, new GameplayModifiers(_level.songSpeed), _playerDataModel.playerData.playerSpecificSettings, _level.practice ? new PracticeSettings() : null, "Menu");
         FrameLoop.RunUntil(() => _results != null, _level.songLength / _level.songSpeed + 10f + _level.pauses.Sum(p => p.after));
         return EndLevel(difficultyBeatmap, true);
@@ -207,8 +207,6 @@ public static class Game
         eventSystem.AddComponent<VRInputModule>().Init(ScriptableObject.CreateInstance<HapticPresetSO>(), eventSystem.AddComponent<HapticFeedbackManager>());
         eventSystem.AddComponent<VRPointer>().Init(left, right);
         eventSystem.AddComponent<EventSystem>();
-        NewObject("LevelSelectionNavigationController", menuCore.transform).AddComponent<LevelSelectionNavigationController>();
-        NewObject("PlatformLeaderboardViewController", menuCore.transform).AddComponent<PlatformLeaderboardViewController>();
         NewObject("PerformanceTestLevelButton", menuCore.transform).AddComponent<SimpleLevelStarter>();
         GameObject environmentCore = NewObject("MenuEnvironmentCore");
         GameObject defaultEnvironment = NewObject("DefaultMenuEnvironment", environmentCore.transform);

@@ -23,7 +23,7 @@ public class PlatformLeaderboardViewController : HMUI.ViewController
     {
         _scoresTable = new GameObject("ScoresTable").AddComponent<ScoresTable>();
         _scoresTable.transform.SetParent(transform);
-        FindObjectOfType<LevelSelectionNavigationController>().didChangeDifficultyBeatmapEvent += levels => SetData(levels.selectedDifficultyBeatmap);
+        Resources.FindObjectsOfTypeAll<SoloFreePlayFlowCoordinator>().First().levelSelectionNavigationController.didChangeDifficultyBeatmapEvent += levels => SetData(levels.selectedDifficultyBeatmap);
     }
 
     public void SetData(IDifficultyBeatmap difficultyBeatmap)

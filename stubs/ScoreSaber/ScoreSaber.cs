@@ -28,7 +28,7 @@ namespace ScoreSaber
 
         private static void OnActiveSceneChanged(Scene previous, Scene next)
         {
-            LevelSelectionNavigationController levels = Object.FindObjectOfType<LevelSelectionNavigationController>();
+            LevelSelectionNavigationController levels = Resources.FindObjectsOfTypeAll<SoloFreePlayFlowCoordinator>().FirstOrDefault()?.levelSelectionNavigationController;
             if (next.name == "MainMenu" && levels != null)
             {
                 levels.didChangeDifficultyBeatmapEvent -= OnDifficultyBeatmapChosen;
