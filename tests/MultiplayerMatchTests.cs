@@ -229,16 +229,12 @@ public sealed class MultiplayerMatchTests : IDisposable
 
     private const string MapHash = "0123456789ABCDEF0123456789ABCDEF01234567";
 
-    /// <summary>The map service's folder holds one map; the game has no custom level yet.</summary>
+    /// <summary>The map service's folder holds one map, the host's shipped level; the game has no custom level yet.</summary>
     private static void ServeOneMap()
     {
         string folder = Path.Combine(Path.GetTempPath(), "w013-maps");
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, MapHash + ".json"), """
-            { "songName": "Shared Song", "songLength": 3.0, "difficulty": "Hard",
-              "notes": [ { "time": 0.5, "player": "goodCut" }, { "time": 1.0, "player": "goodCut" }, { "time": 1.5, "player": "miss" }, { "time": 2.0, "player": "goodCut" } ],
-              "pauses": [ { "time": 1.2, "after": 0.5, "then": "continue" } ] }
-            """);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "level.json"), Path.Combine(folder, MapHash + ".json"), true);
         CP_SDK_BS.Game.BeatMaps.BeatMapsClient.MapsFolder = folder;
         string installed = Path.Combine(Directory.GetCurrentDirectory(), "Beat Saber_Data", "CustomLevels");
         if (Directory.Exists(installed))
@@ -254,7 +250,7 @@ public sealed class MultiplayerMatchTests : IDisposable
         using IDisposable closing = overlay;
         QuickPlayFromTheMenu();
         MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
-        NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Hard);
+        NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Expert);
         WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "custom_level_" + MapHash);
         UnityEngine.Object.FindObjectOfType<GameplayModifiersPanelController>().Change(new GameplayModifiers(1.2f));
         WaitFor(() => NetworkManager.RoomData.Modifiers.songSpeed == (int)GameplayModifiers.SongSpeed.Faster);
@@ -271,7 +267,7 @@ public sealed class MultiplayerMatchTests : IDisposable
         WaitFor(() => GameObject.Find("[UI.Overlays.BigRankOverlay]")?.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.StartsWith("<line-height=30%>1<alpha=#88>/1") == true);
         Assert.Equal(CP_SDK.EGenericScene.Playing, CP_SDK.ChatPlexSDK.ActiveGenericScene);
         WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
-        WaitFor(() => NetworkManager.SelfPlayer.HitCount == 3);
+        WaitFor(() => NetworkManager.SelfPlayer.HitCount == 6);
 
         // The server's start time, 2 s for loading, and the stream's 500 ms delay.
         DateTime serverStart = CP_SDK.Misc.Time.FromUnixTimeMS(NetworkManager.RoomData.StateTime.Raw());
@@ -281,8 +277,8 @@ public sealed class MultiplayerMatchTests : IDisposable
         Assert.Contains("plays at song speed 1.20", _host.Output);
         // The overlay saw the room play and the final score.
         WaitFor(() => received.Any(e => (string)e["_type"] == "roomState" && (string)e["RoomState"] == "Playing")
-            && received.Any(e => (string)e["_type"] == "score" && (uint)e["Score"]["Score"] == NetworkManager.SelfPlayer.Score && (int)e["Score"]["MissCount"] == 1));
-        Assert.Equal(1, NetworkManager.SelfPlayer.MissCount);
+            && received.Any(e => (string)e["_type"] == "score" && (uint)e["Score"]["Score"] == NetworkManager.SelfPlayer.Score && (int)e["Score"]["MissCount"] == 2));
+        Assert.Equal(2, NetworkManager.SelfPlayer.MissCount);
         Assert.True(NetworkManager.SelfPlayer.Score > 0);
     }
 

@@ -244,6 +244,31 @@ public sealed class MultiplayerScreenTests : IDisposable
         Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
     }
 
+    [Fact]
+    public void ACustomLevelTheMapServiceLacksIsPickedOnceConfirmedOnTheLevelDetailScreen()
+    {
+        BeatmapCharacteristicSO standard = Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard");
+        const string levelID = "custom_level_0123456789ABCDEF0123456789ABCDEF01234567";
+        BeatmapKey key = new BeatmapKey(levelID, standard, BeatmapDifficulty.Hard);
+        MultiplayerPRoomMainView roomView = HostARoom();
+
+        Click(roomView, "Select\nLevel");
+        LevelSelectionNavigationController levelBrowser = (LevelSelectionNavigationController)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        levelBrowser.SelectLevel(new BeatmapLevel(levelID, "Local Song", key), key);
+        FrameLoop.Step();
+        levelBrowser.PressActionButton();
+        // The map service is asked first; its answer comes as a question in the modal host over the level detail.
+        Confirmation question = null;
+        WaitFor(() => (question = levelBrowser.GetComponentsInChildren<Confirmation>(true).FirstOrDefault(c => c.gameObject.activeSelf)) != null);
+        Assert.NotNull(question.GetComponentInParent<StandardLevelDetailViewController>());
+        Assert.Contains("not available on BeatSaver", question.Message);
+        question.Answer(true);
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == levelID);
+
+        Assert.False(question.gameObject.activeSelf);
+        Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+    }
+
     /// <summary>The toggle under a label, as the settings lay them out.</summary>
     private static CToggle ToggleUnder(Component view, string label)
     {

@@ -30,6 +30,16 @@ namespace CP_SDK_WebSocketSharp.Server
 
         protected virtual void OnClose(CloseEventArgs p_Event) { }
 
-        protected new void Send(string p_Data) => base.Send(p_Data);
+        /// <summary>A session that closed while the feed's thread was sending to it drops the message: that thread sends unguarded.</summary>
+        protected new void Send(string p_Data)
+        {
+            try
+            {
+                base.Send(p_Data);
+            }
+            catch (System.InvalidOperationException)
+            {
+            }
+        }
     }
 }
