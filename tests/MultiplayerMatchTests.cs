@@ -298,6 +298,33 @@ public sealed class MultiplayerMatchTests : IDisposable
     }
 
     [Fact]
+    public void DuringTheSharedSongAnotherPlayersAvatarStandsInTheArenaBesideThePlayer()
+    {
+        ServeOneMap();
+        // An earlier room's avatars fade out for a second before they go.
+        WaitFor(() => !Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().Any());
+        QuickPlayFromTheMenu();
+        MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
+        string code = NetworkManager.RoomData.RoomCode;
+        uint aliceLUID = _server.JoinRoom(code, "Alice");
+        RemotePlayerAvatarController alice = null;
+        WaitFor(() => (alice = Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().FirstOrDefault(a => a.PlayerLUID == aliceLUID)) != null);
+        NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Expert);
+        WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "custom_level_" + MapHash);
+
+        roomView.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "Start").Click();
+        WaitFor(() => NetworkManager.RoomData.State == ERoomState.WarmingUp);
+        _server.MapReady(code, "Alice");
+        WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Playing);
+
+        // The first other player stands in the middle-left column, 12 ahead, facing the player.
+        WaitFor(() => alice.gameObject.activeInHierarchy && alice.transform.position.z == 12f);
+        Assert.Equal(-6.736f, alice.transform.position.x, 3);
+        Assert.Equal(0f, alice.transform.position.y, 3);
+        WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
+    }
+
+    [Fact]
     public void ASharedSongTheMapServiceLacksOrThatNeedsAMissingModIsReportedToTheRoom()
     {
         ServeOneMap();

@@ -248,7 +248,7 @@ public sealed class MultiplayerScreenTests : IDisposable
     public void ACustomLevelTheMapServiceLacksIsPickedOnceConfirmedOnTheLevelDetailScreen()
     {
         BeatmapCharacteristicSO standard = Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard");
-        const string levelID = "custom_level_0123456789ABCDEF0123456789ABCDEF01234567";
+        const string levelID = "custom_level_ABCDEF0123456789ABCDEF0123456789ABCDEF01";
         BeatmapKey key = new BeatmapKey(levelID, standard, BeatmapDifficulty.Hard);
         MultiplayerPRoomMainView roomView = HostARoom();
 

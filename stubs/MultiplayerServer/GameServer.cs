@@ -175,6 +175,17 @@ namespace MultiplayerServer
             }
         }
 
+        /// <summary>A player of the room (one not connected here) has the warming-up room's map loaded, as their game would report it.</summary>
+        public void MapReady(string p_RoomCode, string p_UserName)
+        {
+            lock (this)
+            {
+                s_Handling = this;
+                s_From = m_Rooms.First(r => r.Data.RoomCode == p_RoomCode).Clients.First(c => c.Player.UserName == p_UserName);
+                SetPlayerState(EPlayerState.MapReady, 1f);
+            }
+        }
+
         /// <summary>A player of the room (one not connected here) goes live on the stream channel given.</summary>
         public void GoLive(string p_RoomCode, string p_UserName, string p_Service, string p_Channel)
         {
