@@ -2,55 +2,21 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using HarmonyLib;
 
 namespace PelviVik;
 
 /// <summary>
-/// Finds an instance member by name on a type or its base types, public or not. With T = object
+/// Finds a member by name on a type or its base types, public or not, through Harmony's lookup. With T = object
 /// the accessors below look on the object's runtime type.
 /// </summary>
 internal static class Members
 {
-	private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+	internal static FieldInfo Field(Type type, string name) => AccessTools.Field(type, name) ?? throw new MissingFieldException(type.FullName, name);
 
-	internal static FieldInfo Field(Type type, string name)
-	{
-		for (Type t = type; t != null; t = t.BaseType)
-		{
-			FieldInfo field = t.GetField(name, Flags);
-			if (field != null)
-			{
-				return field;
-			}
-		}
-		throw new MissingFieldException(type.FullName, name);
-	}
+	internal static PropertyInfo Property(Type type, string name) => AccessTools.Property(type, name) ?? throw new MissingMemberException(type.FullName, name);
 
-	internal static PropertyInfo Property(Type type, string name)
-	{
-		for (Type t = type; t != null; t = t.BaseType)
-		{
-			PropertyInfo property = t.GetProperty(name, Flags);
-			if (property != null)
-			{
-				return property;
-			}
-		}
-		throw new MissingMemberException(type.FullName, name);
-	}
-
-	internal static MethodInfo Method(Type type, string name, Type[] parameterTypes)
-	{
-		for (Type t = type; t != null; t = t.BaseType)
-		{
-			MethodInfo method = t.GetMethods(Flags).FirstOrDefault(m => m.Name == name && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(parameterTypes));
-			if (method != null)
-			{
-				return method;
-			}
-		}
-		throw new MissingMethodException(type.FullName, name);
-	}
+	internal static MethodInfo Method(Type type, string name, Type[] parameterTypes) => AccessTools.Method(type, name, parameterTypes) ?? throw new MissingMethodException(type.FullName, name);
 }
 
 public static class FieldAccessor<T, U>
