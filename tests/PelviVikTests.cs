@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using BeatSaberMarkupLanguage;
 using BeatSaberMarkupLanguage.Components.Settings;
 using BeatSaberMarkupLanguage.GameplaySetup;
+using HarmonyLib;
 using PelviVik;
 using UnityEngine;
 using UnityEngine.Events;
@@ -137,6 +139,52 @@ public class PelviVikTests
             Input.SetAxis("Oculus_CrossPlatform_PrimaryIndexTrigger", 0f);
             BSMLParser.Find<SliderSetting>("triggerThreshold").Value = 0.1f;
         }
+    }
+
+    [Fact]
+    public void AnEditOfTheSettingsFileByAnotherProgramIsReadButTheModsOwnSaveIsNot()
+    {
+        // Every host run in this process builds another watcher, and Harmony can't patch the store's "<>Serialize"
+        // again while a prefix from the generic watcher is on it. The game's quit stops a watcher, so the earlier
+        // runs' prefixes come off first.
+        string watcher = "com.github.exampleuser.PelviVik.ConfigFileWatcher";
+        new Harmony(watcher).UnpatchAll(watcher);
+        using HostRun host = new HostRun();
+        float trigger = Inputs.triggerThreshold, thumbstick = Inputs.thumbstickThreshold;
+        FrameLoop.RunUntil(() => false, 1f);
+        try
+        {
+            File.WriteAllText("UserData/PelviVik.json", "{ \"triggerThreshold\": 0.8, \"thumbstickThreshold\": 0.3 }");
+            Assert.True(StepInRealTime(() => Inputs.triggerThreshold == 0.8f, 1f));
+            Assert.Equal(0.3f, Inputs.thumbstickThreshold);
+            GameplaySetup.instance.Open("PelviVik");
+            Assert.Equal(0.8f, BSMLParser.Find<SliderSetting>("triggerThreshold").Value);
+
+            // An edit within a second of the mod's own save is taken for that save.
+            BSMLParser.Find<SliderSetting>("triggerThreshold").Value = 0.6f;
+            File.WriteAllText("UserData/PelviVik.json", "{ \"triggerThreshold\": 0.2, \"thumbstickThreshold\": 0.3 }");
+            Assert.False(StepInRealTime(() => Inputs.triggerThreshold != 0.6f, 1.5f));
+        }
+        finally
+        {
+            Inputs.triggerThreshold = trigger;
+            Inputs.thumbstickThreshold = thumbstick;
+        }
+    }
+
+    /// <summary>Steps frames at the frame loop's pace in real time, as the file's notice comes in real time.</summary>
+    private static bool StepInRealTime(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += FrameLoop.FrameTime)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(FrameLoop.FrameTime));
+            FrameLoop.Step();
+            if (condition())
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     [Fact]

@@ -39,6 +39,7 @@ namespace PelviVik
             // The config must exist before the controllers below read thresholds through
             // PluginConfig.instance.
             GeneratedStore.Generated<PluginConfig>(config);
+            new ConfigFileWatcher<PluginConfig>(PluginConfig.instance);
             Logger.Debug("Config loaded");
             // These calls create the persistent components now instead of on first access.
             BeatSaber.TouchInstance();

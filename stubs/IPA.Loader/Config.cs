@@ -1,11 +1,14 @@
 // Stand-in for the mod loader's config objects: one Config a plug-in, named after its assembly. The generated
-// store is the plug-in's own config class, loaded from and saved to UserData/<Name>.json: each virtual
-// property's setter saves the file, as the loader's generated store does.
+// store is a subclass of the plug-in's config class made at run time, loaded from and saved to
+// UserData/<Name>.json: each virtual property's setter saves the file, as the loader's generated store does, and
+// every save goes through the store's "<>Serialize".
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using HarmonyLib;
 using IPA.Utilities;
 using Newtonsoft.Json;
@@ -60,10 +63,37 @@ namespace IPA.Config
 
         internal static void Add(Config config) => configs.Add(config);
 
-        internal static void Save(Config config)
+        internal static void Save(Config config) => config.store.GetType().GetMethod("<>Serialize").Invoke(config.store, null);
+
+        /// <summary>The body of the store's "&lt;&gt;Serialize": writes the store to its file.</summary>
+        private static void Write(object store)
         {
+            Config config = configs.First(c => c.store == store);
             Directory.CreateDirectory(Path.GetDirectoryName(config.path));
-            File.WriteAllText(config.path, JsonConvert.SerializeObject(config.store, settings));
+            File.WriteAllText(config.path, JsonConvert.SerializeObject(store, settings));
+        }
+
+        /// <summary>The store's type: a subclass of the plug-in's config class, with a public "&lt;&gt;Serialize" that
+        /// writes the file.</summary>
+        internal static System.Type StoreType(System.Type type)
+        {
+            AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName(type.Assembly.GetName().Name + ".GeneratedStore"), AssemblyBuilderAccess.Run);
+            // The plug-ins' config classes are internal, as is the writer: the made assembly may reach both.
+            ConstructorInfo ignoresAccessChecks = typeof(IgnoresAccessChecksToAttribute).GetConstructor(new[] { typeof(string) });
+            foreach (Assembly reached in new[] { type.Assembly, typeof(ConfigRuntime).Assembly })
+            {
+                assembly.SetCustomAttribute(new CustomAttributeBuilder(ignoresAccessChecks, new object[] { reached.GetName().Name }));
+            }
+            TypeBuilder store = assembly.DefineDynamicModule(type.Name).DefineType(type.FullName + "<Generated>", TypeAttributes.Public, type);
+            ILGenerator il = store.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, System.Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, System.Type.EmptyTypes));
+            il.Emit(OpCodes.Ret);
+            il = store.DefineMethod("<>Serialize", MethodAttributes.Public, typeof(void), System.Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(ConfigRuntime).GetMethod(nameof(Write), BindingFlags.Static | BindingFlags.NonPublic));
+            il.Emit(OpCodes.Ret);
+            return store.CreateType();
         }
 
         /// <summary>Runs after a store property's setter: the file follows the change.</summary>
@@ -92,14 +122,14 @@ namespace IPA.Config.Stores
 {
     public static class GeneratedStore
     {
-        /// <summary>The plug-in's config object, made once and filled from its file; it is saved back as it changes.</summary>
+        /// <summary>The plug-in's config object (of the store type), made once and filled from its file; it is saved back as it changes.</summary>
         public static T Generated<T>(this Config config, bool loadSync = true) where T : class
         {
             if (config.store == null)
             {
                 ConfigRuntime.Watch(typeof(T));
                 ConfigRuntime.Add(config);
-                config.store = System.Activator.CreateInstance(typeof(T), true);
+                config.store = System.Activator.CreateInstance(ConfigRuntime.StoreType(typeof(T)));
             }
             if (loadSync)
             {
@@ -111,5 +141,21 @@ namespace IPA.Config.Stores
             }
             return (T)config.store;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Lets the assembly that carries it reach the internals of the one it names; the runtime knows it by
+    /// name.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    internal sealed class IgnoresAccessChecksToAttribute : Attribute
+    {
+        public IgnoresAccessChecksToAttribute(string assemblyName)
+        {
+            AssemblyName = assemblyName;
+        }
+
+        public string AssemblyName { get; }
     }
 }

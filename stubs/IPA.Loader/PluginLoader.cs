@@ -70,6 +70,7 @@ namespace IPA.Loader
 
         public static void StartPlugins()
         {
+            Utilities.Async.UnityMainThreadTaskScheduler.Start();
             foreach ((PluginMetadata _, object plugin) in _plugins)
             {
                 Call<OnStartAttribute>(plugin);

@@ -1,10 +1,13 @@
 // Stand-in for the mod loader's utilities: the game's version, folder and user-data folder, the version type the
 // mods compare, and the main-thread scheduler.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using UnityEngine;
 
 namespace IPA.Utilities
 {
@@ -58,9 +61,41 @@ namespace IPA.Utilities
 
 namespace IPA.Utilities.Async
 {
-    /// <summary>Runs work for the main thread. Only the mods' unused file watcher names it; here it runs on the thread pool.</summary>
-    public static class UnityMainThreadTaskScheduler
+    /// <summary>Runs work on the frame loop's thread: what is queued runs in the next frame, in the Update of an object
+    /// the loader makes when it starts the plug-ins.</summary>
+    public class UnityMainThreadTaskScheduler : TaskScheduler
     {
-        public static TaskFactory Factory { get; } = new TaskFactory();
+        private static readonly UnityMainThreadTaskScheduler scheduler = new UnityMainThreadTaskScheduler();
+        private static Runner runner;
+        private readonly ConcurrentQueue<Task> _tasks = new ConcurrentQueue<Task>();
+
+        public static TaskFactory Factory { get; } = new TaskFactory(scheduler);
+
+        internal static void Start()
+        {
+            if (runner == null)
+            {
+                GameObject gameObject = new GameObject(nameof(UnityMainThreadTaskScheduler));
+                UnityEngine.Object.DontDestroyOnLoad(gameObject);
+                runner = gameObject.AddComponent<Runner>();
+            }
+        }
+
+        protected override void QueueTask(Task task) => _tasks.Enqueue(task);
+
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => false;
+
+        protected override IEnumerable<Task> GetScheduledTasks() => _tasks.ToArray();
+
+        private class Runner : MonoBehaviour
+        {
+            private void Update()
+            {
+                while (scheduler._tasks.TryDequeue(out Task task))
+                {
+                    scheduler.TryExecuteTask(task);
+                }
+            }
+        }
     }
 }
