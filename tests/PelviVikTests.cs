@@ -173,19 +173,11 @@ public class PelviVikTests
     }
 
     /// <summary>Steps frames at the frame loop's pace in real time, as the file's notice comes in real time.</summary>
-    private static bool StepInRealTime(Func<bool> condition, float seconds)
+    private static bool StepInRealTime(Func<bool> condition, float seconds) => FrameLoop.RunUntil(() =>
     {
-        for (float t = 0f; t < seconds; t += FrameLoop.FrameTime)
-        {
-            Thread.Sleep(TimeSpan.FromSeconds(FrameLoop.FrameTime));
-            FrameLoop.Step();
-            if (condition())
-            {
-                return true;
-            }
-        }
-        return false;
-    }
+        Thread.Sleep(TimeSpan.FromSeconds(FrameLoop.FrameTime));
+        return condition();
+    }, seconds);
 
     [Fact]
     public void TheMenusControllersCameraAndHapticsAreFound()

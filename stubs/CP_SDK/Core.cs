@@ -109,8 +109,6 @@ namespace CP_SDK
         public void OnEnable()
         {
             SceneManager.activeSceneChanged += ChatPlexSDK.SceneChanged;
-            // Made here on the main thread: the network thread only enqueues.
-            Unity.MTMainThreadInvoker.TouchInstance();
             string l_Self = typeof(SDKPlugin).Assembly.GetName().Name;
             Modules = AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == l_Self))

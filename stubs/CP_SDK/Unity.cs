@@ -1,10 +1,11 @@
 // Stand-in for the maker's SDK Unity helpers (CP_SDK.Unity, CP_SDK.Pool): singletons made on first use, a
-// coroutine starter, a queue of actions run on the main thread each frame, a worker thread for queued
+// coroutine starter, actions handed on to the loader's main-thread scheduler, a worker thread for queued
 // actions, and a thread-safe object pool.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Threading;
+using IPA.Utilities.Async;
 using UnityEngine;
 
 namespace CP_SDK.Unity
@@ -35,22 +36,16 @@ namespace CP_SDK.Unity
         public static Coroutine Start(IEnumerator p_Coroutine) => Instance.StartCoroutine(p_Coroutine);
     }
 
-    public class MTMainThreadInvoker : PersistentSingleton<MTMainThreadInvoker>
+    /// <summary>Hands the action on to the loader's main-thread scheduler, which runs it in the next frame.</summary>
+    public static class MTMainThreadInvoker
     {
-        private static readonly ConcurrentQueue<Action> m_Queue = new ConcurrentQueue<Action>();
-
         public static void Enqueue(Action p_Action)
         {
-            m_Queue.Enqueue(p_Action);
-        }
-
-        private void Update()
-        {
-            while (m_Queue.TryDequeue(out Action l_Action))
+            UnityMainThreadTaskScheduler.Factory.StartNew(() =>
             {
-                try { l_Action(); }
+                try { p_Action(); }
                 catch (Exception l_Exception) { ChatPlexSDK.Logger.Error(l_Exception); }
-            }
+            });
         }
     }
 
