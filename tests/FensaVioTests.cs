@@ -207,6 +207,12 @@ public class FensaVioTests : IDisposable
         Assert.Equal(1f, ring.Item2);
         Assert.Equal((Color.white, "UINoGlow"), (ring.Item1.fill, ring.Item1.material));
         Assert.Contains("[Game] HUD NotesCounter: 2<size=50%> MISS | 0", host.Output);
+
+        // Bombs, one let by and one hit, and a wall are no notes: the notes left still come down to none.
+        string withBombsAndAWall = $"{{ \"songName\": \"{_song}\", \"songLength\": 5, \"notes\": [ {{ \"time\": 1, \"player\": \"goodCut\" }}, {{ \"time\": 1.5, \"bomb\": true, \"player\": \"miss\" }}, {{ \"time\": 2, \"player\": \"goodCut\" }}, {{ \"time\": 2.5, \"bomb\": true, \"player\": \"badCut\" }}, {{ \"time\": 3, \"player\": \"miss\" }} ], \"obstacles\": [ {{ \"time\": 2, \"duration\": 1 }} ] }}";
+        var bombs = AtLevelEnd(host, withBombsAndAWall, () => (Ring("NotesCounter"), Hud("Container/NotesCounter/FG").GetComponent<Image>().fillAmount));
+        Assert.Equal(("1<size=50%> MISS", "0"), (bombs.Item1.text1, bombs.Item1.text2));
+        Assert.Equal(1f, bombs.Item2);
     }
 
     [Fact]

@@ -57,7 +57,7 @@ public class GameplayCoreInstaller : MonoBehaviour
         // The song plays faster at a higher song speed; the music's pitch is shifted back by 1 / speed.
         this._audioManager.musicPitch = 1f / songSpeedMul;
         audioTimeSyncController.Init(AudioClip.Create(level.songName, (int)(level.songLength * 44100), 2, 44100, false), songSpeedMul, _audioManager);
-        Dictionary<NoteData, LevelFile.PlayerAction> playerActions = level.notes.ToDictionary(n => new NoteData(n.time) { gameplayType = n.bomb ? NoteData.GameplayType.Bomb : NoteData.GameplayType.Normal }, n => n.player);
+        Dictionary<NoteData, LevelFile.PlayerAction> playerActions = level.notes.ToDictionary(n => new NoteData(n.time, n.bomb ? ColorType.None : ColorType.ColorA) { gameplayType = n.bomb ? NoteData.GameplayType.Bomb : NoteData.GameplayType.Normal }, n => n.player);
         BeatmapData beatmapData = new BeatmapData(playerActions.Keys.Concat<BeatmapDataItem>(level.obstacles.Select(o => new ObstacleData(o.time, o.duration))).Concat(level.rotations.Select(r => new SpawnRotationBeatmapEventData(r.time, r.rotation))));
         beatmapObjectManager.Init(audioTimeSyncController, playerActions);
         gameEnergyCounter.Init(beatmapObjectManager);

@@ -318,10 +318,10 @@ namespace FensaVio
                         .GetField<BeatmapCallbacksController, GameSongController>("_beatmapCallbacksController")
                         .GetField<IReadonlyBeatmapData, BeatmapCallbacksController>("_beatmapData");
 
-                    // Only scorable items are kept: normal notes, arc heads and tails, and burst
-                    // sliders. The result is sorted by time.
+                    // Only scorable items are kept: normal notes, arc heads and tails (bombs, which
+                    // have no colour, left out), and burst sliders. The result is sorted by time.
                     allBeatmapDataItemsField = beatmapDataField!.allBeatmapDataItems
-                        .Where(x => x is NoteData
+                        .Where(x => x is NoteData && ((NoteData)x).colorType != ColorType.None
                             && (((NoteData)x).scoringType == NoteData.ScoringType.Normal
                             || ((NoteData)x).scoringType == NoteData.ScoringType.ArcHead
                             || ((NoteData)x).scoringType == NoteData.ScoringType.ArcTail)

@@ -34,8 +34,7 @@ namespace FensaVio
             _comboController = BeatSaberObjects.comboController;
             _comboController.comboBreakingEventHappenedEvent += _comboController_comboBreakingEventHappenedEvent;
 
-            // Every beatmap data item counts as a note, so the total can include items that never
-            // fire cut or miss events.
+            // Only notes and burst slices count, bombs and walls left out, as in the tallies.
             _allNotes = BeatSaberObjects.allBeatmapDataItems.Count;
 
             _initialText1.SetText("NOTES");
