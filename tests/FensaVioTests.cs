@@ -216,6 +216,16 @@ public class FensaVioTests : IDisposable
     }
 
     [Fact]
+    public void ANegativeNumberBelowOneKeepsItsSign()
+    {
+        TMP_Text text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+        text.SetText(-0.5f, "", " m", 2);
+        Assert.Equal("-0.50 m", text.text);
+        text.SetText(-0.25d, 2);
+        Assert.Equal("-0.25", text.text);
+    }
+
+    [Fact]
     public void AFullComboGlowsTheNotesRingTheComboAndAtEightTimesTheMultiplier()
     {
         using HostRun host = new HostRun();

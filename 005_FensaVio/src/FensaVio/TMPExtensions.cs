@@ -298,10 +298,6 @@ namespace FensaVio
             num2str_p += precision;
             num2str[num2str_p++] = '.';
 
-            // When the integer part is 0, the minus sign is dropped, so -0.5 shows as "0.50".
-            if (integ == 0u)
-                neg = false;
-
             num2strc(integ);
 
             if (neg)
@@ -332,9 +328,6 @@ namespace FensaVio
             }
             num2str_p += precision;
             num2str[num2str_p++] = '.';
-
-            if (integ == 0ul)
-                neg = false;
 
             num2strc(integ);
 
