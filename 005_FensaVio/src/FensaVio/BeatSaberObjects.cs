@@ -136,7 +136,7 @@ namespace FensaVio
             get
             {
                 if (energyBarSpriteField == null)
-                    energyBarSpriteField = gameEnergyUIPanel.GetField<Image, GameEnergyUIPanel>("_energyBar")?.sprite;
+                    energyBarSpriteField = gameEnergyUIPanel?.GetField<Image, GameEnergyUIPanel>("_energyBar")?.sprite;
                 return energyBarSpriteField;
             }
         }
@@ -312,15 +312,14 @@ namespace FensaVio
                 if (_gameSongController == null || beatmapDataField == null)
                 {
                     _gameSongController = Object.FindObjectOfType<GameSongController>();
-                    // There are no null checks here, so accessing this outside a level, where no
-                    // GameSongController exists, throws instead of returning null.
+                    // Outside a level, where no GameSongController exists, both are null.
                     beatmapDataField = _gameSongController
-                        .GetField<BeatmapCallbacksController, GameSongController>("_beatmapCallbacksController")
-                        .GetField<IReadonlyBeatmapData, BeatmapCallbacksController>("_beatmapData");
+                        ?.GetField<BeatmapCallbacksController, GameSongController>("_beatmapCallbacksController")
+                        ?.GetField<IReadonlyBeatmapData, BeatmapCallbacksController>("_beatmapData");
 
                     // Only scorable items are kept: normal notes, arc heads and tails (bombs, which
                     // have no colour, left out), and burst sliders. The result is sorted by time.
-                    allBeatmapDataItemsField = beatmapDataField!.allBeatmapDataItems
+                    allBeatmapDataItemsField = beatmapDataField?.allBeatmapDataItems
                         .Where(x => x is NoteData && ((NoteData)x).colorType != ColorType.None
                             && (((NoteData)x).scoringType == NoteData.ScoringType.Normal
                             || ((NoteData)x).scoringType == NoteData.ScoringType.ArcHead
@@ -331,7 +330,7 @@ namespace FensaVio
 
                     // The loop walks backwards so that RemoveAt and Insert only shift entries that
                     // have already been processed.
-                    for (int i = allBeatmapDataItemsField.Count - 1; i >= 0; i--)
+                    for (int i = (allBeatmapDataItemsField?.Count ?? 0) - 1; i >= 0; i--)
                     {
                         if (allBeatmapDataItemsField[i] is NoteData noteData)
                         {
