@@ -107,10 +107,9 @@ namespace FensaVio {
         }
         public float LastNoteToTime(int lastNote) {
             List<BeatmapDataItem> allItems = BeatSaberObjects.allBeatmapDataItems;
-            // The stored note count is 1-based, so note n maps to item n-1. The last item never
-            // matches because Count must be greater than lastNote. Zero means "no time", and the
-            // caller treats it that way.
-            if(lastNote > 0 && allItems.Count > lastNote) {
+            // The stored note count is 1-based, so note n maps to item n-1, up to the last item.
+            // Zero means "no time", and the caller treats it that way.
+            if(lastNote > 0 && allItems.Count >= lastNote) {
                 return allItems[lastNote - 1].time;
             }
             return 0;
@@ -141,8 +140,9 @@ namespace FensaVio {
             }
         }
         private static int SegmentIndex(float x) {
-            // This is clamped so that percent 1.0 maps to the last segment (89) instead of 90.
-            return (int)Mathf.Min(x * segmentCount, segmentCount - 1);
+            // This is clamped so that percent 1.0 maps to the last segment (89) instead of 90, and a
+            // negative percent before the song starts to the first.
+            return (int)Mathf.Clamp(x * segmentCount, 0, segmentCount - 1);
         }
         private static List<float> GetNPS() {
             List<float> retList = new List<float>();
