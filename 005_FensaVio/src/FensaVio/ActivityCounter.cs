@@ -126,7 +126,7 @@ namespace FensaVio
         {
             try
             {
-                var response = await client.GetAsync(PluginConfig.instance.activityCounterPulsoidApiUrl);
+                using var response = await client.GetAsync(PluginConfig.instance.activityCounterPulsoidApiUrl);
                 var result = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
@@ -139,8 +139,6 @@ namespace FensaVio
                         this.hrCnt = _responseModel.bpm;
                     }
                 }
-
-                response = null;
             }
             catch (Exception e)
             {
