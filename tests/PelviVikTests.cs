@@ -193,6 +193,29 @@ public class PelviVikTests
     }
 
     [Fact]
+    public void ALookupOnANullObjectIsAMissAndARootIsFoundByNameWithInactiveObjects()
+    {
+        using HostRun host = new HostRun();
+        object field = null, property = null;
+        Assert.False(GameObjects.FindField(null, "_headTransform", out field));
+        Assert.False(GameObjects.InitializeField(null, "_headTransform", ref field));
+        Assert.False(GameObjects.FindProperty(null, "practiceSettings", out property));
+        Assert.False(GameObjects.InitializeProperty(null, "practiceSettings", ref property));
+        Assert.True(GameObjects.FindGameObject("MenuTransitionsHelper", out GameObject root, true));
+        Assert.Same(UnityEngine.Object.FindObjectOfType<MenuTransitionsHelper>().gameObject, root);
+    }
+
+    [Fact]
+    public void ACopiedEngineComponentStaysOnItsNewObject()
+    {
+        using HostRun host = new HostRun();
+        FrameLoop.Step();
+        GameObject first = new GameObject("first"), second = new GameObject("second");
+        Assert.Same(first, BeatSaber.mainCamera.CopyComponent(typeof(Camera), first).gameObject);
+        Assert.Same(second, BeatSaber.mainCamera.CopyComponent<Camera>(second).gameObject);
+    }
+
+    [Fact]
     public void TheTargetTypeOfADeserializedPersistentCallIsCleared()
     {
         using HostRun host = new HostRun();

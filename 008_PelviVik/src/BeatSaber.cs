@@ -494,10 +494,6 @@ namespace PelviVik
 					_practiceSettingsInjected = true;
 					_standardLevelScenesTransitionSetupData.practiceSettings = new PracticeSettings();
 				}
-				else
-				{
-					_practiceSettingsInjected = false;
-				}
 			}
 		}
 

@@ -35,9 +35,7 @@ namespace PelviVik
                 field = default;
                 if (!silent)
                 {
-                    // If obj is null, obj.GetType() throws here inside the catch, so a null obj
-                    // ends in an exception instead of false.
-                    Logger.Debug(nameof(FindField) + ": " + obj.GetType().Name + "." + fieldName + " not found");
+                    Logger.Debug(nameof(FindField) + ": " + obj?.GetType().Name + "." + fieldName + " not found");
                 }
                 return false;
             }

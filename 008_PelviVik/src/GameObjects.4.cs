@@ -35,7 +35,7 @@ namespace PelviVik
                 property = default;
                 if (!silent)
                 {
-                    Logger.Debug(nameof(FindProperty) + ": " + obj.GetType().Name + "." + propertyName + " not found");
+                    Logger.Debug(nameof(FindProperty) + ": " + obj?.GetType().Name + "." + propertyName + " not found");
                 }
                 return false;
             }

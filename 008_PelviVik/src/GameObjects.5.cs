@@ -34,8 +34,10 @@ namespace PelviVik
             }
             if (material == null)
             {
-                // This message ignores silent, so a miss is always logged.
-                Logger.Debug("FindMaterial: \"" + name + "\" not found");
+                if (!silent)
+                {
+                    Logger.Debug("FindMaterial: \"" + name + "\" not found");
+                }
                 return false;
             }
             return true;

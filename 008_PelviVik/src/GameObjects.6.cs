@@ -32,8 +32,10 @@ namespace PelviVik
             }
             if (sprite == null)
             {
-                // This message ignores silent, so a miss is always logged.
-                Logger.Debug("FindSprite: \"" + name + "\" not found");
+                if (!silent)
+                {
+                    Logger.Debug("FindSprite: \"" + name + "\" not found");
+                }
                 return false;
             }
             return true;

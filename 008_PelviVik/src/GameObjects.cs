@@ -140,8 +140,11 @@ namespace PelviVik
             for (int i = 0; i < roots.Length; i++)
             {
                 var root = roots[i];
-                // Roots themselves are never matched by name here, only their descendants. A bare
-                // root name is found only through GameObject.Find.
+                if (root.name == name && (includeInactive || root.activeInHierarchy))
+                {
+                    gameObject = root;
+                    return true;
+                }
                 if (LinearSearchChildren(name, root.transform, out gameObject, includeInactive))
                 {
                     return true;
@@ -223,7 +226,7 @@ namespace PelviVik
             }
 
             // GameObject.Find returns active objects only, so it serves as a fast path just when
-            // inactive objects are excluded. It also matches roots, which LinearSearch does not.
+            // inactive objects are excluded.
             if (!includeInactive)
             {
                 gameObject = GameObject.Find(name);

@@ -116,8 +116,8 @@ public static class Reflection
 		Component copy = destination.AddComponent(overridingType);
 		Type originalType = originalTypeOverride ?? original.GetType();
 		// Walks up the type chain so private fields declared in base classes are copied too; it
-		// stops before MonoBehaviour and skips Unity's own base fields.
-		while (originalType is not null && originalType != typeof(MonoBehaviour))
+		// stops at MonoBehaviour or any Unity base type above it and skips Unity's own base fields.
+		while (originalType is not null && !originalType.IsAssignableFrom(typeof(MonoBehaviour)))
 		{
 			// Each call copies only the fields declared or visible on that level.
 			InternalCopyComponent(originalType, original, copy);
@@ -136,7 +136,7 @@ public static class Reflection
 		Type originalType = originalTypeOverride ?? original.GetType();
 		// Same walk as the non-generic overload; the fields are written into a component of type
 		// T.
-		while (originalType is not null && originalType != typeof(MonoBehaviour))
+		while (originalType is not null && !originalType.IsAssignableFrom(typeof(MonoBehaviour)))
 		{
 			InternalCopyComponent(originalType, original, copy);
 			originalType = originalType.BaseType;

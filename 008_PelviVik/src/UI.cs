@@ -46,11 +46,7 @@ namespace PelviVik
 			Type.GetType("BeatSaberMarkupLanguage.Util.NotifiableSingleton`1, BSML") ?? Type.GetType("BeatSaberMarkupLanguage.Components.NotifiableSingleton`1, BSML");
 		private static readonly Type gameplaySetupType = Type.GetType("BeatSaberMarkupLanguage.GameplaySetup.GameplaySetup, BSML");
 		private static readonly Type gameplaySetupSingletonType = notifiableSingletonType.MakeGenericType(new Type[] { gameplaySetupType });
-		/// <summary>
-		/// Instance is read from the base type of the notifiable singleton, not from the closed
-		/// type itself.
-		/// </summary>
-		private static readonly object gameplaySetupInstance = gameplaySetupSingletonType.BaseType.GetProperty("instance").GetValue(null);
+		private static readonly object gameplaySetupInstance = gameplaySetupSingletonType.GetProperty("instance").GetValue(null);
 		/// <summary>
 		/// The exact signature is required, to pick one overload by parameter types.
 		/// </summary>

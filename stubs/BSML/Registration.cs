@@ -17,8 +17,11 @@ namespace BeatSaberMarkupLanguage.Util
         public static T instance => _instance ??= new T();
     }
 
-    public class NotifiableSingleton<T> : PersistentSingleton<T> where T : new()
+    public class NotifiableSingleton<T> where T : new()
     {
+        private static T _instance;
+
+        public static T instance => _instance ??= new T();
     }
 }
 
