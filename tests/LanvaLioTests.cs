@@ -415,6 +415,97 @@ public class LanvaLioTests
         Assert.Equal(1f, shownSaber.y, 3);
     }
 
+    /// <summary>Moves the player's head each frame of play to x = offset + song time.</summary>
+    private static void TrackHead(float offset)
+    {
+        Transform head = BeatSaber.gameplayGameObject.transform.Find("Head");
+        Later.EachFrame(() =>
+        {
+            if (!BeatSaber.inPause)
+            {
+                head.position = new Vector3(offset + SongTime, 1.7f, 0f);
+            }
+            return false;
+        });
+    }
+
+    [Fact]
+    public void PosesRecordedAtDoubleSpeedAreShownWhereTheHeadWasAtEachTimeSteppedTo()
+    {
+        using HostRun host = new HostRun();
+        var offsets = new System.Collections.Generic.List<float>();
+        int pause = 0;
+        Action track = () => TrackHead(0f);
+        BeatSaber.gameSceneLoadedEvent += track;
+        try
+        {
+            // At twice the speed a frame of play can pass two slots of the recording; the one skipped is filled in.
+            PlayPausing(host, Level.Replace("\"pauses\": [ { \"time\": 2.2, \"after\": 0.5,", "\"pauses\": [ { \"time\": 0.5, \"after\": 0.2, \"then\": \"continue\" }, { \"time\": 3, \"after\": 1.5,"), () =>
+            {
+                SwitchRewinderOn();
+                if (pause++ == 0)
+                {
+                    Control<SliderWithButtonsSetting>("timeScaleSlider").slider.Drag(2f);
+                    return;
+                }
+                // Back past the newest frame of the recording, which has none after it to blend with.
+                Control<Button>("back100msButton").Press();
+                Later.EachFrame(() =>
+                {
+                    offsets.Add(BeatSaber.playerTransforms.headWorldPos.x - SongTime);
+                    Control<Button>("back10msButton").Press();
+                    return offsets.Count == 50;
+                });
+            });
+        }
+        finally
+        {
+            BeatSaber.gameSceneLoadedEvent -= track;
+        }
+        // At each time stepped to, the head is shown where it was then, filled-in slots too.
+        Assert.Equal(50, offsets.Count);
+        Assert.All(offsets, off => Assert.InRange(off, -0.005f, 0.005f));
+    }
+
+    [Fact]
+    public void NoPoseOfAnEarlierPlayIsShownWhereTheRecordingWasSteppedOver()
+    {
+        using HostRun host = new HostRun();
+        float offset = 100f;
+        Action track = () => TrackHead(offset);
+        BeatSaber.gameSceneLoadedEvent += track;
+        float shown = 0f, live = 0f;
+        try
+        {
+            host.Play(Level.Replace("\"pauses\"", "\"none\""));
+            offset = 0f;
+            int pause = 0;
+            // Stepped from 1 s to 2 s and played on to 2.5 s, then stepped back to 1.5 s, which this play did not record.
+            PlayPausing(host, Level.Replace("\"pauses\": [ { \"time\": 2.2,", "\"pauses\": [ { \"time\": 1, \"after\": 0.2, \"then\": \"continue\" }, { \"time\": 2.5,"), () =>
+            {
+                SwitchRewinderOn();
+                if (pause++ == 0)
+                {
+                    Control<Button>("forward1000msButton").Press();
+                    return;
+                }
+                live = BeatSaber.gameplayGameObject.transform.Find("Head").position.x;
+                Control<Button>("back1000msButton").Press();
+                Later.EachFrame(() =>
+                {
+                    shown = BeatSaber.playerTransforms.headWorldPos.x;
+                    return true;
+                });
+            });
+        }
+        finally
+        {
+            BeatSaber.gameSceneLoadedEvent -= track;
+        }
+        Assert.Equal(live, shown);
+        Assert.InRange(shown, 2.4f, 2.6f);
+    }
+
     [Fact]
     public void APracticeLevelStartsWithTheRewinderOnWhenSoSetAndTheUIIsNotBlockedByTheTrack()
     {
@@ -464,6 +555,57 @@ public class LanvaLioTests
             Control<ToggleSetting>("disableRestrictions").Value = false;
         }
         Assert.Equal(new[] { "1.75 at 0", "2.5 at 90", "1.75 at 0", "2.5 at 90" }, spawned);
+    }
+
+    [Fact]
+    public void SteppingBackWhilePausedUndoesTheTurnOfTheTrackAfterThatTimeAndSteppingOnTurnsItAgain()
+    {
+        using HostRun host = new HostRun();
+        MenuButtons.instance.Click("LanvaLio");
+        Control<ToggleSetting>("disableRestrictions").Value = true;
+        float[] turned = null;
+        Func<float> turn = () => PelviVik.Reflection.GetField<float>(BeatSaber.beatmapObjectSpawnController, "_rotation");
+        try
+        {
+            // Paused at 1.5 s, the turn at 1.8 s has come, as the notes come half a second ahead.
+            PlayPausing(host, "{ \"songLength\": 3, \"notes\": [ { \"time\": 1, \"player\": \"goodCut\" }, { \"time\": 2.5, \"player\": \"goodCut\" } ], \"rotations\": [ { \"time\": 1.8, \"rotation\": 90 } ], \"pauses\": [ { \"time\": 1.5, \"after\": 0.5, \"then\": \"continue\" } ] }", () =>
+            {
+                SwitchRewinderOn();
+                float paused = turn();
+                Control<Button>("back1000msButton").Press();
+                float back = turn();
+                Control<Button>("forward1000msButton").Press();
+                turned = new[] { paused, back, turn() };
+            });
+        }
+        finally
+        {
+            MenuButtons.instance.Click("LanvaLio");
+            Control<ToggleSetting>("disableRestrictions").Value = false;
+        }
+        Assert.Equal(new[] { 90f, 0f, 90f }, turned);
+    }
+
+    [Fact]
+    public void ALevelWithoutASaberManagerLeavesTheRewinderOutAndTheOtherLevelHandlersRun()
+    {
+        using HostRun host = new HostRun();
+        Action noSabers = () => UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<SaberManager>());
+        bool laterHandlerRan = false;
+        Action laterHandler = () => laterHandlerRan = true;
+        BeatSaber.gameSceneActiveEvent += noSabers;
+        BeatSaber.gameSceneLoadedEvent += laterHandler;
+        try
+        {
+            host.Play("{ \"songLength\": 2, \"notes\": [ { \"time\": 1, \"player\": \"goodCut\" } ] }");
+        }
+        finally
+        {
+            BeatSaber.gameSceneActiveEvent -= noSabers;
+            BeatSaber.gameSceneLoadedEvent -= laterHandler;
+        }
+        Assert.True(laterHandlerRan);
+        Assert.Contains("Failed initializing RewinderManager", host.Output);
     }
 
     /// <summary>Runs a step each frame in the level until it says it is done.</summary>

@@ -94,7 +94,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
             return false;
         }
         // When the buffer is reused, its size stays as is and only the lookup cache is reset. In
-        // both branches frames and notes are logically cleared below.
+        // both branches frames and notes are cleared below.
         if (reuseBuffer)
         {
             _lastNoteIndex = -1;
@@ -110,6 +110,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
                 _frames = new FrameRecord[frameCount];
             }
         }
+        Array.Clear(_frames, 0, _frames.Length);
         _lastFrameIndex = -1;
         // Starting the min at int.MaxValue and the max at -1 makes every range check fail until a
         // frame is written.
@@ -204,13 +205,13 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
         if (frame > _lastFrameIndex && frame - _lastFrameIndex <= 10 && _lastFrameIndex != -1 && _frames[_lastFrameIndex] != null)
         {
             int previousFrame = _lastFrameIndex;
-            float previousScaled = previousFrame * FramesPerSecond;
+            float previousScaled = previousFrame;
             _lastFrameIndex++;
             while (_lastFrameIndex <= frame)
             {
-                float t = (frame - previousScaled) / (exactFrame - previousScaled);
+                float t = (_lastFrameIndex - previousScaled) / (exactFrame - previousScaled);
                 _frames[_lastFrameIndex] = new FrameRecord();
-                _frames[_lastFrameIndex].Time = _lastFrameIndex / FramesPerSecond;
+                _frames[_lastFrameIndex].Time = (float)_lastFrameIndex / FramesPerSecond;
                 if (_headTransform != null)
                 {
                     _frames[_lastFrameIndex].HeadPose = new Pose(Vector3.LerpUnclamped(_frames[previousFrame].HeadPose.position, _headTransform.position, t), Quaternion.LerpUnclamped(_frames[previousFrame].HeadPose.rotation, _headTransform.rotation, t));
@@ -233,7 +234,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
         // whatever they held before, null or older data.
         _lastFrameIndex = frame;
         _frames[_lastFrameIndex] = new FrameRecord();
-        _frames[_lastFrameIndex].Time = _lastFrameIndex / FramesPerSecond;
+        _frames[_lastFrameIndex].Time = (float)_lastFrameIndex / FramesPerSecond;
         if (_headTransform != null)
         {
             _frames[_lastFrameIndex].HeadPose = new Pose(_headTransform.position, _headTransform.rotation);
@@ -316,7 +317,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
         {
             frameIndex--;
         }
-        if (frameIndex < 0 || frameIndex < _minFrameIndex || frameIndex > _maxFrameIndex)
+        if (frameIndex < 0 || frameIndex < _minFrameIndex || frameIndex >= _maxFrameIndex)
         {
             return false;
         }

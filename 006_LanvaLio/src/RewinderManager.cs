@@ -109,8 +109,8 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
         _audioTimeSyncController = BeatSaber.audioTimeSyncController;
         _replayPoseActive = false;
         _saberManager = BeatSaber.saberManager;
-        _leftSaber = _saberManager.leftSaber;
-        _rightSaber = _saberManager.rightSaber;
+        _leftSaber = _saberManager != null ? _saberManager.leftSaber : null;
+        _rightSaber = _saberManager != null ? _saberManager.rightSaber : null;
         _leftSaberTransform = _leftSaber != null ? _leftSaber.gameObject.transform : null;
         _rightSaberTransform = _rightSaber != null ? _rightSaber.gameObject.transform : null;
 

@@ -37,7 +37,7 @@ namespace LanvaLio
         public virtual bool noFailOnRewind { get; set; } = Defaults.noFailOnRewind;
         public virtual bool replayEnabled { get; set; } = Defaults.replayEnabled;
         public virtual bool reviewEnabled { get; set; } = Defaults.reviewEnabled;
-        public virtual bool rewindKeyWithoutPause { get; set; } = Defaults.replayEnabled;
+        public virtual bool rewindKeyWithoutPause { get; set; } = Defaults.rewindKeyWithoutPause;
         public virtual float rewindKeySpeed { get; set; } = Defaults.rewindKeySpeed;
         public virtual float rewindKeySpeed2 { get; set; } = Defaults.rewindKeySpeed2;
         /// <summary>

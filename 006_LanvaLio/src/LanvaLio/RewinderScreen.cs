@@ -494,7 +494,7 @@ namespace LanvaLio
                 }
                 else
                 {
-                    _beatmapCallbacksUpdater?.Resume();
+                    _beatmapCallbacksUpdater?.Pause();
                     BeatSaber.beatmapObjectManager.HideAllBeatmapObjects(true);
                     BeatSaber.beatmapObjectManager.PauseAllBeatmapObjects(true);
                 }

@@ -27,9 +27,9 @@ namespace LanvaLio.HarmonyPatches
         {
             if (!MonoBehaviourSingleton<RewinderManager>.instance.IsRewinderActive) return true;
 
-            // A step backward or a repeat of the same time fires nothing here and skips the undo
-            // pass as well.
-            if (songTime <= ____prevSongTime) return false;
+            // A repeat of the same time fires and undoes nothing; a step backward goes on to the
+            // undo pass.
+            if (songTime == ____prevSongTime) return false;
 
             ____songTime = songTime;
             ____processingCallbacks = true;
@@ -59,8 +59,6 @@ namespace LanvaLio.HarmonyPatches
                         callbacksInTime.lastProcessedNode = linkedListNode;
                     }
                 }
-                ____prevSongTime = songTime;
-                ____processingCallbacks = false;
             }
 
             // Walks back from the last processed item, replaying each event's previous value or
@@ -94,6 +92,8 @@ namespace LanvaLio.HarmonyPatches
                     callbacksInTime.lastProcessedNode = linkedListNode;
                 }
             }
+            ____prevSongTime = songTime;
+            ____processingCallbacks = false;
             return false;
         }
     }

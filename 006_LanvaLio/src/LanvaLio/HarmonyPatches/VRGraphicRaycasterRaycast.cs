@@ -9,10 +9,11 @@ namespace LanvaLio.HarmonyPatches
     {
         /// <summary>
         /// While the rewinder is active, these layers are removed from the blocking mask so
-        /// gameplay objects do not stop UI pointer raycasts.
+        /// gameplay objects do not stop UI pointer raycasts; the postfix puts the mask back.
         /// </summary>
-        private static void Prefix(ref LayerMask ____blockingMask)
+        private static void Prefix(ref LayerMask ____blockingMask, out LayerMask __state)
         {
+            __state = ____blockingMask;
             if (MonoBehaviourSingleton<RewinderManager>.instance.IsRewinderActive)
             {
                 ____blockingMask &= ~(1 << Layers.Note);
@@ -23,5 +24,7 @@ namespace LanvaLio.HarmonyPatches
                 ____blockingMask &= ~(1 << 30);
             }
         }
+
+        private static void Postfix(ref LayerMask ____blockingMask, LayerMask __state) => ____blockingMask = __state;
     }
 }
