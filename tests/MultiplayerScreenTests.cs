@@ -334,13 +334,13 @@ public sealed class MultiplayerScreenTests : IDisposable
     }
 
     /// <summary>The host picks a short level the game has in the level browser and starts it; a player who is given ("Carol") never loads it and keeps the room warming up.</summary>
-    private MultiplayerPRoomMainView StartTheRoomSong(string holder)
+    private MultiplayerPRoomMainView StartTheRoomSong(string holder, string levelFile = """{ "songName": "Room Song", "songLength": 2.0, "notes": [ { "time": 0.5, "player": "goodCut" }, { "time": 1.0, "player": "goodCut" } ] }""")
     {
         BeatmapCharacteristicSO standard = Resources.FindObjectsOfTypeAll<BeatmapCharacteristicSO>().First(c => c.serializedName == "Standard");
         BeatmapKey key = new BeatmapKey("RoomSong", standard, BeatmapDifficulty.Expert);
         BeatmapLevel level = new BeatmapLevel("RoomSong", "Room Song", key)
         {
-            levelData = Newtonsoft.Json.JsonConvert.DeserializeObject<LevelFile>("""{ "songName": "Room Song", "songLength": 2.0, "notes": [ { "time": 0.5, "player": "goodCut" }, { "time": 1.0, "player": "goodCut" } ] }""")
+            levelData = Newtonsoft.Json.JsonConvert.DeserializeObject<LevelFile>(levelFile)
         };
         BeatmapLevelsModel.Levels.Add(level);
         MultiplayerPRoomMainView roomView = HostARoom();
@@ -417,5 +417,19 @@ public sealed class MultiplayerScreenTests : IDisposable
         Assert.True(Resources.FindObjectsOfTypeAll<PlayerDataModel>().First().playerData.GetOrCreatePlayerLevelStatsData(ref key).highScore > 0);
         results._continueButton.Press();
         Assert.IsType<MultiplayerPRoomMainView>(MultiplayerPViewFlowCoordinator.Instance().topViewController);
+    }
+
+    [Fact]
+    public void APlayerWhoFailsTheSharedSongIsShownFailedWithTheirAccuracyOnTheScoreboard()
+    {
+        StartTheRoomSong(null, """{ "songName": "Room Song", "songLength": 4.0, "notes": [ { "time": 0.3, "player": "goodCut" }, { "time": 0.5, "player": "goodCut" }, { "time": 0.7, "player": "goodCut" }, { "time": 1.0, "player": "miss" }, { "time": 1.2, "player": "miss" }, { "time": 1.4, "player": "miss" }, { "time": 1.6, "player": "miss" } ] }""");
+        WaitFor(() => MultiplayerPViewFlowCoordinator.Instance().topViewController is ResultsViewController, 15);
+        ((ResultsViewController)MultiplayerPViewFlowCoordinator.Instance().topViewController)._continueButton.Press();
+        CVVList scoreboard = Resources.FindObjectsOfTypeAll<MultiplayerPRoomScoreBoard>().Single().GetComponentInChildren<CVVList>(true);
+        string row = null;
+        WaitFor(() => NetworkManager.SelfPlayer.Failed && (row = scoreboard.Items.Cast<TextListItem>().SingleOrDefault()?.Text)?.Contains("FAILED") == true);
+
+        Assert.InRange(NetworkManager.SelfPlayer.Accuracy, 0.1f, 0.9f);
+        Assert.Contains($"<color=#f3945b>{NetworkManager.SelfPlayer.Accuracy * 100f:#,0.##}%", row);
     }
 }

@@ -427,7 +427,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
                 // Shown only when the circular index distance from the local player is at most
                 // half of AmountToDisplay; with 10, up to 5 players on each side get avatars and
                 // the rest are removed.
-                bool    l_Display   = Mathf.Min(Mathf.Abs(l_SelfPlayerIndex - l_LI), l_SelfPlayerIndex + l_PlayersCount - l_LI) <= JsonConfig<MPConfig>.Instance.Avatar.AmountToDisplay / 2;
+                bool    l_Display   = Mathf.Min(Mathf.Abs(l_SelfPlayerIndex - l_LI), l_PlayersCount - Mathf.Abs(l_SelfPlayerIndex - l_LI)) <= JsonConfig<MPConfig>.Instance.Avatar.AmountToDisplay / 2;
                 // Seat angles start at 3π/2 and step by 2π / player count; with 4 players the
                 // seats sit at 3π/2 + π/2, + π and + 3π/2, all taken mod 2π.
                 float   OAngle      = (l_FPi + l_BAngle * l_I) % l_2Pi;
@@ -489,9 +489,8 @@ namespace BeatSaberPlus_Multiplayer.Managers
                 // a depth through s_ArenaLinePlacementOffsetDepth, so the first players fill the
                 // middle columns. Each further row of 8 rises by 1 and moves 1.5 back.
                 Vector3 l_OPosition             = (l_Line * l_LineStep) + new Vector3(l_PlacementOffset * l_AvatarWidthMargin, 0.0f, s_ArenaLinePlacementOffsetDepth[l_IInLine]);
-                // Uses <= on a zero-based index, so AmountToDisplay + 1 players count as displayed
-                // here.
-                bool l_HasControllers           = l_I <= JsonConfig<MPConfig>.Instance.Avatar.AmountToDisplay;
+                // Zero-based index, so exactly AmountToDisplay players count as displayed here.
+                bool l_HasControllers           = l_I < JsonConfig<MPConfig>.Instance.Avatar.AmountToDisplay;
                 // Columns 4 to 7 are shifted right by l_AvatarDistance, which leaves a 12-unit gap
                 // in the middle for the local player.
                 if (l_PlacementOffset >= l_PositionsCount / 2)
@@ -520,9 +519,9 @@ namespace BeatSaberPlus_Multiplayer.Managers
                 {
                     l_AvatarO.SetNameVisibile(p_NameVisible);
                     l_AvatarO.SetSabersVisible(l_SabersVisible);
-                    // In instant mode the avatar animates for p_AnimateTime. Otherwise the time is
-                    // 0, so the coroutine snaps it straight to the target.
-                    StartCoroutine(Coroutine_Relocate(l_AvatarO, p_Position, p_Rotation, m_UpdateAvatarInstant ? p_AnimateTime : 0.0f));
+                    // In instant mode the time is 0, so the coroutine snaps the avatar straight to
+                    // the target. Otherwise it animates for p_AnimateTime.
+                    StartCoroutine(Coroutine_Relocate(l_AvatarO, p_Position, p_Rotation, m_UpdateAvatarInstant ? 0.0f : p_AnimateTime));
                 }
                 else
                     RemoveAvatar(l_AvatarO.PlayerLUID);

@@ -74,6 +74,7 @@ namespace BeatSaberPlus_Multiplayer.Network {
 
                 }
                 m_Client = null;
+                Connected = false;
             }
 
             if (m_Client == null) {

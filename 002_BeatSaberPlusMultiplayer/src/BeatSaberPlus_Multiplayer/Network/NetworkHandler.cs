@@ -53,9 +53,9 @@ namespace BeatSaberPlus_Multiplayer.Network
 
         internal void ConnectToServer(string p_Host, ushort p_Port)
         {
-            // A running loop is stopped and joined first, so only one network thread ever uses the
-            // shared queues.
-            if (m_ThreadCond)
+            // A previous loop, running or still cleaning up after a disconnect, is stopped and
+            // joined first, so only one network thread ever uses the shared queues.
+            if (m_Thread != null)
             {
                 m_ThreadCond = false;
                 if (m_Thread != null && m_Thread.IsAlive)

@@ -70,6 +70,10 @@ namespace BeatSaberPlus_Multiplayer.UI
                 {
                     Logger.Instance.Error("[BeatSaberPlus_Multiplayer.UI][MultiplayerLevelInfo.Show] Failed to CreateFloatingPlayer");
                     Logger.Instance.Error(exc);
+                    // A half-built screen is dropped, so the next Show builds it again.
+                    if (m_FloatingScreen)
+                        UnityEngine.GameObject.Destroy(m_FloatingScreen.gameObject);
+                    m_FloatingScreen = null;
                 }
             }
 

@@ -51,6 +51,10 @@ namespace BeatSaberPlus_Multiplayer.UI
                 {
                     Logger.Instance.Error("[BeatSaberPlus_Multiplayer.UI][MultiplayerLevelInfo.Show] Failed to CreateFloatingPlayer");
                     Logger.Instance.Error(exc);
+                    // A half-built screen is dropped, so the next Show builds it again.
+                    if (m_FloatingScreen)
+                        UnityEngine.GameObject.Destroy(m_FloatingScreen.gameObject);
+                    m_FloatingScreen = null;
                 }
             }
 
@@ -72,7 +76,7 @@ namespace BeatSaberPlus_Multiplayer.UI
         internal static void Destroy()
         {
             if (m_FloatingScreen)
-                UnityEngine.GameObject.Destroy(m_FloatingScreen);
+                UnityEngine.GameObject.Destroy(m_FloatingScreen.gameObject);
             // Cleared even when the screen was already gone, so the next Show builds a new one.
             m_FloatingScreen = null;
         }

@@ -364,7 +364,7 @@ namespace BeatSaberPlus_Multiplayer.UI
                 }
 
                 // This flags are only mutable in our self player
-                m_SpectateToggle.SetValue(self.Spectate, true);
+                m_SpectateToggle.SetValue(self?.Spectate ?? false, true);
                 m_SpectateToggle.SetInteractable(roomData.State == ERoomState.SelectingSong);
                 // When the room forbids arena mode, the toggle is locked and shown off. Otherwise
                 // it keeps whatever value the player last chose.

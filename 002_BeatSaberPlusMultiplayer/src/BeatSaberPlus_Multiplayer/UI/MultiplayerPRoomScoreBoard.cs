@@ -40,10 +40,11 @@ namespace BeatSaberPlus_Multiplayer.UI
             {
                 while (NetworkManager.ScoreBoard_ToAdd.TryDequeue(out var item))
                 {
+                    // The list and the tracked copy hold each item only once, so an item queued
+                    // twice is not added twice.
+                    if (m_AllItems.Contains(item)) continue;
                     m_List.Element.AddListItem(item);
-                    // The tracked copy holds each item only once, so an item queued twice is not
-                    // tracked twice.
-                    if (!m_AllItems.Contains(item)) m_AllItems.Add(item);
+                    m_AllItems.Add(item);
                 }
                 while (NetworkManager.ScoreBoard_ToRemove.TryDequeue(out var item))
                 {

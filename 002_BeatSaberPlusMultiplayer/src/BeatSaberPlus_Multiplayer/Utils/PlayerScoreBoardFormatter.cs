@@ -49,9 +49,8 @@ namespace BeatSaberPlus_Multiplayer.Utils
             var l_RoomData              = NetworkManager.RoomData;
             var l_RoomStateReady        = l_RoomData.State == ERoomState.Playing;
             var l_PlayerStateReady      = p_Player.State == EPlayerState.Finished;
-            // A NaN accuracy counts as 0. The ratio is scaled to a percent: 0.95 gives 95, and a
-            // failed player is multiplied by 200, so 0.45 gives 90.
-            var l_PlayerAccuracy        = (float.IsNaN(p_Player.Accuracy) ? 0f : p_Player.Accuracy) * (p_Player.Failed ? 200f : 100f);
+            // A NaN accuracy counts as 0. The ratio is scaled to a percent: 0.95 gives 95.
+            var l_PlayerAccuracy        = (float.IsNaN(p_Player.Accuracy) ? 0f : p_Player.Accuracy) * 100f;
             var l_FreeMods              = (l_RoomData.RoomFlags & ERoomFlag.FreeModifiers) != 0;
             var l_MultiplayerTournament = l_RoomData.RoomType == ERoomType.Tournament;
 

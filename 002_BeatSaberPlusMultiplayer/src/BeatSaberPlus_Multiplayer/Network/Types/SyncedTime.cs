@@ -41,9 +41,9 @@ namespace BeatSaberPlus_Multiplayer.Network.Types
         /// </summary>
         internal long ToLocaleTimeMS()
         {
-            // Adds the difference between receive and send clocks, the current peer latency and the
-            // stream sync latency. Target 10000, written 5000, read 5040, latency 20 and stream 0 gives 10060.
-            long latencyCorrection = m_ReadTimeMs - m_WriteTimeMs + Constants.CurrentPeerLatency + Constants.StreamSyncLatency;
+            // Adds the difference between receive and send clocks less the current peer latency (the
+            // transit), plus the stream sync latency. Target 10000, written 5000, read 5040, latency 20 and stream 0 gives 10020.
+            long latencyCorrection = m_ReadTimeMs - m_WriteTimeMs - Constants.CurrentPeerLatency + Constants.StreamSyncLatency;
             return m_TimeTargetMs + latencyCorrection;
         }
 
