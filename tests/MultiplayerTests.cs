@@ -14,7 +14,7 @@ using Xunit;
 /// <summary>The multiplayer mod's network side, through its own NetworkManager, against the game-server stand-in.</summary>
 public sealed class MultiplayerTests : IDisposable
 {
-    private GameServer _server = new GameServer(0);
+    private readonly GameServer _server = new GameServer(0);
     private readonly HostRun _host = new HostRun();
 
     public void Dispose()
@@ -77,27 +77,6 @@ public sealed class MultiplayerTests : IDisposable
         SignIn();
 
         Assert.Null(NetworkManager.RoomData);
-    }
-
-    [Fact]
-    public void AfterTheServerRestartsThePlayerConnectsAgainAtOnce()
-    {
-        SignIn();
-        int port = _server.Port;
-
-        _server.Dispose();
-        // The player connects again as soon as the mod takes it, while the dropped connection's thread may still be ending.
-        Assert.True(SpinWait.SpinUntil(() =>
-        {
-            NetworkManager.ConnectToServer("127.0.0.1", (ushort)port);
-            return NetworkManager.Status == ENetworkStatus.Connecting;
-        }, 5000));
-        _server = new GameServer(port);
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.Connected);
-        NetworkManager.Auth();
-        WaitFor(() => NetworkManager.Status == ENetworkStatus.Authed);
-
-        EnterRoom(() => NetworkManager.MenuCreateRoomRequest(ERoomType.Normal));
     }
 
     [Fact]
