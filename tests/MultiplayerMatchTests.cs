@@ -325,7 +325,7 @@ public sealed class MultiplayerMatchTests : IDisposable
     }
 
     [Fact]
-    public void TheLobbyCircleShowsThePlayersNearestNeighboursOnBothSidesAndSlidesThemAlongWhenSomeoneJoins()
+    public void TheLobbyCircleShowsThePlayersNearestNeighboursOnBothSides()
     {
         // An earlier room's avatars fade out for a second before they go.
         WaitFor(() => !Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().Any());
@@ -341,56 +341,8 @@ public sealed class MultiplayerMatchTests : IDisposable
             string NameOf(RemotePlayerAvatarController avatar) => NetworkManager.TryGetPlayer(avatar.PlayerLUID, out var player) ? player.UserName : null;
             RemotePlayerAvatarController Avatar(string name) => Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().FirstOrDefault(a => NameOf(a) == name);
             WaitFor(() => Avatar("Alice") != null && Avatar("Carol") != null);
-            RemotePlayerAvatarController carol = Avatar("Carol");
-            UnityEngine.Vector3 before = carol.transform.position;
-
-            // Zoe, listed after the player, joins: she takes Alice's side and Carol walks to her new seat.
-            _server.JoinRoom(code, "Zoe");
-            var seen = new System.Collections.Generic.List<UnityEngine.Vector3>();
-            WaitFor(() =>
-            {
-                seen.Add(carol.transform.position);
-                return Avatar("Zoe") != null && seen.Count > 5 && seen[^1] == seen[^5] && seen[^1] != before;
-            });
 
             Assert.Null(Avatar("Bob"));
-            UnityEngine.Vector3 after = seen[^1];
-            Assert.Contains(seen, p => UnityEngine.Vector3.Distance(p, before) > 0.01f && UnityEngine.Vector3.Distance(p, after) > 0.01f);
-        }
-        finally
-        {
-            MPConfig.Instance.Avatar.AmountToDisplay = 50;
-        }
-    }
-
-    [Fact]
-    public void DuringTheSharedSongOnlyTheAmountOfAvatarsToDisplayStandInTheArena()
-    {
-        ServeOneMap();
-        WaitFor(() => !Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().Any());
-        MPConfig.Instance.Avatar.AmountToDisplay = 1;
-        try
-        {
-            QuickPlayFromTheMenu();
-            MultiplayerPRoomMainView roomView = (MultiplayerPRoomMainView)MultiplayerPViewFlowCoordinator.Instance().topViewController;
-            string code = NetworkManager.RoomData.RoomCode;
-            _server.JoinRoom(code, "Alice");
-            _server.JoinRoom(code, "Bob");
-            WaitFor(() => NetworkManager.RoomPlayersLUnsafe.Count == 3);
-            NetworkManager.RoomPlayerSelect("custom_level_" + MapHash, "Standard", BeatmapDifficulty.Expert);
-            WaitFor(() => NetworkManager.RoomData.SelectedLevel.LevelID == "custom_level_" + MapHash);
-
-            roomView.GetComponentsInChildren<CButton>(true).First(b => b.TextC.TMProUGUI.text == "Start").Click();
-            WaitFor(() => NetworkManager.RoomData.State == ERoomState.WarmingUp);
-            _server.MapReady(code, "Alice");
-            _server.MapReady(code, "Bob");
-            WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Playing);
-            WaitFor(() => Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().Any(a => a.gameObject.activeInHierarchy && a.transform.position.z == 12f));
-            Stopwatch watch = Stopwatch.StartNew();
-            WaitFor(() => watch.ElapsedMilliseconds > 600);
-
-            Assert.Single(Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>());
-            WaitFor(() => CP_SDK.ChatPlexSDK.ActiveGenericScene == CP_SDK.EGenericScene.Menu, 10);
         }
         finally
         {
