@@ -325,6 +325,32 @@ public sealed class MultiplayerMatchTests : IDisposable
     }
 
     [Fact]
+    public void TheLobbyCircleShowsThePlayersNearestNeighboursOnBothSides()
+    {
+        // An earlier room's avatars fade out for a second before they go.
+        WaitFor(() => !Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().Any());
+        MPConfig.Instance.Avatar.AmountToDisplay = 2;
+        try
+        {
+            // The room lists its players by user ID, so the player ("<user>@<machine>") comes after Alice, Bob and Carol:
+            // around the circle Carol is on one side and Alice, the first, on the other; Bob sits across.
+            string code = _server.OpenRoom("Alice", false);
+            _server.JoinRoom(code, "Bob");
+            _server.JoinRoom(code, "Carol");
+            QuickPlayFromTheMenu();
+            string NameOf(RemotePlayerAvatarController avatar) => NetworkManager.TryGetPlayer(avatar.PlayerLUID, out var player) ? player.UserName : null;
+            RemotePlayerAvatarController Avatar(string name) => Resources.FindObjectsOfTypeAll<RemotePlayerAvatarController>().FirstOrDefault(a => NameOf(a) == name);
+            WaitFor(() => Avatar("Alice") != null && Avatar("Carol") != null);
+
+            Assert.Null(Avatar("Bob"));
+        }
+        finally
+        {
+            MPConfig.Instance.Avatar.AmountToDisplay = 50;
+        }
+    }
+
+    [Fact]
     public void ASharedSongTheMapServiceLacksOrThatNeedsAMissingModIsReportedToTheRoom()
     {
         ServeOneMap();
