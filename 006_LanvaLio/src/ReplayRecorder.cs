@@ -205,11 +205,10 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
         if (frame > _lastFrameIndex && frame - _lastFrameIndex <= 10 && _lastFrameIndex != -1 && _frames[_lastFrameIndex] != null)
         {
             int previousFrame = _lastFrameIndex;
-            float previousScaled = previousFrame;
             _lastFrameIndex++;
             while (_lastFrameIndex <= frame)
             {
-                float t = (_lastFrameIndex - previousScaled) / (exactFrame - previousScaled);
+                float t = (_lastFrameIndex - previousFrame) / (exactFrame - previousFrame);
                 _frames[_lastFrameIndex] = new FrameRecord();
                 _frames[_lastFrameIndex].Time = (float)_lastFrameIndex / FramesPerSecond;
                 if (_headTransform != null)
