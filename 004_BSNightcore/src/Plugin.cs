@@ -43,27 +43,26 @@ public static class NightcorePatch
 
     public static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> src)
     {
-        List<CodeInstruction> list = new List<CodeInstruction>(src);
-        for (int i = 0; i < list.Count; i++)
+        List<CodeInstruction> codes = new List<CodeInstruction>(src);
+        for (int i = 0; i < codes.Count; i++)
         {
-            CodeInstruction codeInstruction = list[i];
             #region Nightcore Speed
             // Matches "this.field, 1f, local, div", where 1 is divided by a local. The operand
-            // check on list[i + 2] keeps other Ldc_R4 constants from matching.
-            if (list[i].opcode == OpCodes.Ldarg_0 && list[i + 1].opcode == OpCodes.Ldfld && list[i + 2].opcode == OpCodes.Ldc_R4 && (float)list[i + 2].operand == 1 && list[i + 3].opcode == OpCodes.Ldloc_S && list[i + 4].opcode == OpCodes.Div)
+            // check on codes[i + 2] keeps other Ldc_R4 constants from matching.
+            if (codes[i].opcode == OpCodes.Ldarg_0 && codes[i + 1].opcode == OpCodes.Ldfld && codes[i + 2].opcode == OpCodes.Ldc_R4 && (float)codes[i + 2].operand == 1 && codes[i + 3].opcode == OpCodes.Ldloc_S && codes[i + 4].opcode == OpCodes.Div)
             {
                 // Turning the local load and the division into Nop leaves the constant 1f on the
                 // stack in place of 1 / local. The stack stays balanced and the instruction count
                 // and branch targets are unchanged.
-                list[i + 3].opcode = OpCodes.Nop;
-                list[i + 4].opcode = OpCodes.Nop;
+                codes[i + 3].opcode = OpCodes.Nop;
+                codes[i + 4].opcode = OpCodes.Nop;
                 // Only the first matching sequence in the method is rewritten.
                 break;
             }
 
             #endregion
         }
-        return list;
+        return codes;
     }
 
     public static void Init()
