@@ -22,9 +22,9 @@ internal static class ExternalLinks
     {
         if (line.StartsWith("https://"))
         {
-            int num = line.IndexOf('\0');
-            if (num != -1)
-                line = line.Substring(0, num);
+            int nulIndex = line.IndexOf('\0');
+            if (nulIndex != -1)
+                line = line.Substring(0, nulIndex);
             else
                 return "";
         }
