@@ -241,16 +241,16 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
         Reflection.SetField(_noteCutSoundEffectManager, "_prevNoteBTime", -1.0f);
     }
 
-    private void SetReplayPose(bool A)
+    private void SetReplayPose(bool active)
     {
-        if (_replayPoseActive == A)
+        if (_replayPoseActive == active)
             return;
 
-        _replayPoseActive = A;
+        _replayPoseActive = active;
 
         // Poses are saved once, on the switch into replay, because the guard above returns early
         // on repeated calls with the same value.
-        if (A)
+        if (active)
             SaveSaberPoses();
         else
             RestoreSaberPoses();
@@ -262,30 +262,30 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
         UpdateSaberVisibility();
     }
 
-    public void SetLowPassFilter(bool A)
+    public void SetLowPassFilter(bool lowPass)
     {
-        if (A)
+        if (lowPass)
             _mainAudioEffects.TriggerLowPass();
         else
             _mainAudioEffects.ResumeNormalSound();
     }
 
-    public void SeekSong(float A)
+    public void SeekSong(float songTime)
     {
         // Setting the field directly marks the scrub as started even before the rewinder has been
         // activated.
         _rewinding = true;
 
-        _audioTimeSyncController.SeekTo(GetScaledTime(A));
+        _audioTimeSyncController.SeekTo(GetScaledTime(songTime));
 
         ResetNoteCutSoundEffects();
     }
 
-    public void SeekAndResync(float A)
+    public void SeekAndResync(float songTime)
     {
-        _audioTimeSyncController.SeekTo(GetScaledTime(A));
+        _audioTimeSyncController.SeekTo(GetScaledTime(songTime));
 
-        MonoBehaviourSingleton<SpawnManager>.instance.ProcessCallbacks(A);
+        MonoBehaviourSingleton<SpawnManager>.instance.ProcessCallbacks(songTime);
 
         ResetNoteCutSoundEffects();
     }
@@ -300,7 +300,7 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
             _noteCutSoundEffectManager.HandleNoteWasSpawned(noteController);
     }
 
-    public void JumpToSongTime(float A)
+    public void JumpToSongTime(float songTime)
     {
         _rewinding = true;
 
@@ -315,10 +315,10 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
 
         // The song is stopped here, so only the stored time is written; the audio clip is not
         // moved until SeekAndResync or ResumeSong.
-        Reflection.SetField(_audioTimeSyncController, "_songTime", A);
+        Reflection.SetField(_audioTimeSyncController, "_songTime", songTime);
 
         // Spawned objects follow the new time with their time scale capped at _maxTimeScale.
-        MonoBehaviourSingleton<SpawnManager>.instance.UpdateAll(A, _maxTimeScale);
+        MonoBehaviourSingleton<SpawnManager>.instance.UpdateAll(songTime, _maxTimeScale);
     }
 
     public void FinishRewind()
@@ -368,7 +368,7 @@ internal class RewinderManager : MonoBehaviourSingleton<RewinderManager>
     /// Converts a song time to the audio clock by removing the start offset and dividing by the
     /// time scale, e.g. song time 12, start 2, scale 0.5 gives (12 - 2) / 0.5 = 20.
     /// </summary>
-    public float GetScaledTime(float A) => (A - Reflection.GetField<float>(_audioTimeSyncController, "_startSongTime")) / _audioTimeSyncController.timeScale;
+    public float GetScaledTime(float songTime) => (songTime - Reflection.GetField<float>(_audioTimeSyncController, "_startSongTime")) / _audioTimeSyncController.timeScale;
 
     private void Update()
     {
