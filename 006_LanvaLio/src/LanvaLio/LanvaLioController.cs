@@ -15,7 +15,7 @@ namespace LanvaLio
             private set;
         }
 
-        internal bool isInitialized;
+        internal bool reviewRequested;
         internal float scrubOffset;
         private FloatingScreen _floatingScreen;
         private bool initialized;
@@ -28,8 +28,8 @@ namespace LanvaLio
         private GameSongController _gameSongController;
         private PauseMenuManager _pauseMenuManager;
         private LevelBar _levelBar;
-        private static readonly Vector3 directionIndicatorOffset = new Vector3(-0.02f, -1.5f, -0.14f);
-        private static readonly float floatingScreenWidth = 150f;
+        private static readonly Vector3 levelBarOffset = new Vector3(-0.02f, -1.5f, -0.14f);
+        private static readonly float floatingScreenCurvatureRadius = 150f;
 
         /// <summary>
         /// Only ever called once, mainly used to initialize variables.
@@ -111,10 +111,10 @@ namespace LanvaLio
             var songKey = string.Format("{0}___{1}___{2}", beatmap.level.levelID, (int)beatmap.difficulty, beatmap.parentDifficultyBeatmapSet.beatmapCharacteristic.serializedName);
             var sameSong = songKey == _previousSong;
             _previousSong = songKey;
-            // A restart needs both the same map and the Review button, which sets isInitialized. It
+            // A restart needs both the same map and the Review button, which sets reviewRequested. It
             // then resumes from scrubOffset through FadeAudioRoutine.
-            var restart = sameSong && isInitialized;
-            isInitialized = false;
+            var restart = sameSong && reviewRequested;
+            reviewRequested = false;
             _audioTimeSyncController = BeatSaber.audioTimeSyncController;
             // Each step runs only if the previous one succeeded. On any failure `initialized`
             // stays false, so Update and the pause handlers do nothing.
@@ -196,7 +196,7 @@ namespace LanvaLio
         /// <summary>
         /// The level bar is positioned only once the pause menu shows it, so placement waits for it
         /// to become active. The panel then takes the bar's rotation, shifted by
-        /// directionIndicatorOffset.
+        /// levelBarOffset.
         /// </summary>
         private IEnumerator FollowLevelBarRoutine() {
             _pauseMenuManager = BeatSaber.pauseMenuManager;
@@ -207,7 +207,7 @@ namespace LanvaLio
                 yield break;
             }
             yield return new WaitUntil(() => _levelBar.isActiveAndEnabled);
-            var position = _levelBar.transform.position + directionIndicatorOffset;
+            var position = _levelBar.transform.position + levelBarOffset;
             _floatingScreen.transform.rotation = _levelBar.transform.rotation;
             _floatingScreen.transform.position = position;
         }
@@ -225,7 +225,7 @@ namespace LanvaLio
                 true,
                 Vector3.zero,
                 Quaternion.identity,
-                floatingScreenWidth,
+                floatingScreenCurvatureRadius,
                 false
             );
             floatingScreen.gameObject.SetActive(false);
@@ -246,8 +246,8 @@ namespace LanvaLio
         /// the opposite direction. Ids 1–4 take whichever stick is pushed further: left 0.3 and
         /// right -0.7 give -0.7. An unknown id reads 0, so it never scrubs.
         /// </summary>
-        private float GetJoystickInputVertical(int i) {
-            switch (i) {
+        private float GetRewindKeyInput(int key) {
+            switch (key) {
                 case 1:
                 case 2: {
                     var leftThumbstickVerticalValue2 = Inputs.leftThumbstickVerticalValue2;
@@ -328,8 +328,8 @@ namespace LanvaLio
                 MonoBehaviourSingleton<RewinderManager>.instance.SeekAndResync(RewinderScreen.instance.repeatFrom);
                 MonoBehaviourSingleton<SpawnManager>.instance.ClearPools();
             }
-            var rewindValue = GetJoystickInputVertical(PluginConfig.instance.rewindKey);
-            var rewindValue2 = GetJoystickInputVertical(PluginConfig.instance.rewindKey2);
+            var rewindValue = GetRewindKeyInput(PluginConfig.instance.rewindKey);
+            var rewindValue2 = GetRewindKeyInput(PluginConfig.instance.rewindKey2);
             float rewindSpeed;
             if (Mathf.Abs(rewindValue) > Mathf.Abs(rewindValue2))
             {

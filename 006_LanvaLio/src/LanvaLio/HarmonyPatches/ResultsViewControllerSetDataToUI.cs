@@ -93,7 +93,7 @@ namespace LanvaLio.HarmonyPatches
         {
             Reflection.InvokeMethod(_resultsViewController, "DisableResultEnvironmentController");
 
-            LanvaLioController.instance.isInitialized = true;
+            LanvaLioController.instance.reviewRequested = true;
 
             // Starts 0.2 s before the failure, e.g. a fail at 65.0 s resumes at 64.8 s.
             LanvaLioController.instance.scrubOffset = _failedAt - 0.2f;
