@@ -161,10 +161,9 @@ namespace LanvaLio
 
         public float SongTimeToStartTimeOffset(float songTime)
         {
-            float _startSongTime = Reflection.GetField<float>(_audioTimeSyncController, "_startSongTime");
             // Converts a song position into an offset from the song's start in real seconds.
             // Example: start 10 s, target 40 s at timeScale 1.5 gives (40 - 10) / 1.5 = 20 s.
-            return (songTime - _startSongTime) / _audioTimeSyncController.timeScale;
+            return (songTime - Reflection.GetField<float>(_audioTimeSyncController, "_startSongTime")) / _audioTimeSyncController.timeScale;
         }
 
         [UIValue("songTime")]
@@ -210,14 +209,13 @@ namespace LanvaLio
 
                     Reflection.SetField(_audioTimeSyncController, "_timeScale", value);
 
-                    AudioSource _audioSource = Reflection.GetField<AudioSource>(_audioTimeSyncController, "_audioSource");
-                    _audioSource.pitch = value;
+                    Reflection.GetField<AudioSource>(_audioTimeSyncController, "_audioSource").pitch = value;
                 }
             }
         }
 
         [UIAction("timeScaleFormatter")]
-        public string rewindKeyFormatter(float value)
+        public string timeScaleFormatter(float value)
         {
             // Shows the scale as a rounded percentage. Example: 0.85 displays "85% Speed".
             return String.Format("{0}% Speed", Mathf.RoundToInt(value * 100));
