@@ -11,8 +11,7 @@ internal class SettingsFlowCoordinator : HMUI.FlowCoordinator
 	{
 		// The null check keeps repeated calls from adding a second menu entry while one is already
 		// registered.
-		bool flag = SettingsFlowCoordinator.button == null;
-		if (flag)
+		if (SettingsFlowCoordinator.button == null)
 		{
 			SettingsFlowCoordinator.button = PelviVik.UI.RegisterButton(Plugin.title, new Action(SettingsFlowCoordinator.PresentSettingsFlow));
 		}
@@ -20,8 +19,7 @@ internal class SettingsFlowCoordinator : HMUI.FlowCoordinator
 
 	public static void UnregisterMenuButton()
 	{
-		bool flag = SettingsFlowCoordinator.button != null;
-		if (flag)
+		if (SettingsFlowCoordinator.button != null)
 		{
 			PelviVik.UI.UnregisterButton(SettingsFlowCoordinator.button);
 			// Clearing the field lets a later RegisterMenuButton call add the entry again.
@@ -38,15 +36,13 @@ internal class SettingsFlowCoordinator : HMUI.FlowCoordinator
 
 	protected override void DidActivate(bool firstActivation, bool addedToHierarchy, bool screenSystemEnabling)
 	{
-		bool flag = firstActivation;
 		// Title, back button and views are set only on the first activation, not on later
 		// re-entries.
-		if (flag)
+		if (firstActivation)
 		{
 			base.showBackButton = true;
 			base.SetTitle(Plugin.title, HMUI.ViewController.AnimationType.In);
-			bool flag2 = SettingViewController.instance == null;
-			if (flag2)
+			if (SettingViewController.instance == null)
 			{
 				BeatSaberUI.CreateViewController<SettingViewController>();
 			}
