@@ -146,7 +146,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
         if (_isRecording)
         {
             float songTime = _audioTimeSyncController.songTime;
-            NoteRecord lastFrame = new NoteRecord
+            NoteRecord noteRecord = new NoteRecord
             {
                 Time = songTime,
                 CutInfo = noteCutInfo,
@@ -175,7 +175,7 @@ internal class ReplayRecorder : MonoBehaviourSingleton<
                 }
                 _notes.RemoveAt(lastIndex);
             }
-            _notes.Add(lastFrame);
+            _notes.Add(noteRecord);
         }
     }
 
