@@ -37,7 +37,7 @@ namespace LanvaLio
             var component = GameObject.Instantiate(valueControllerTemplate, parent, false);
             component.name = "BSMLSliderSetting";
             var gameObject = component.gameObject;
-            var settingsInteractibleSelectionValueController = gameObject.AddComponent<SliderWithButtonsSetting>();
+            var sliderSetting = gameObject.AddComponent<SliderWithButtonsSetting>();
             // The cloned value picker is removed so the stepper slider added below takes its
             // place.
             GameObject.Destroy(gameObject.transform.Find("ValuePicker").gameObject);
@@ -49,19 +49,18 @@ namespace LanvaLio
             var stepperSlider = GameObject.Instantiate(sliderTemplate, gameObject.transform, false);
             stepperSlider.name = "BSMLSlider";
 
-            settingsInteractibleSelectionValueController.slider = stepperSlider;
-            var textslider = stepperSlider.GetComponentInChildren<TextMeshProUGUI>();
-            textslider.enableWordWrapping = false;
-            (settingsInteractibleSelectionValueController.slider.transform as RectTransform).anchorMin = new Vector2(1f, 0f);
-            (settingsInteractibleSelectionValueController.slider.transform as RectTransform).anchorMax = new Vector2(1f, 1f);
-            (settingsInteractibleSelectionValueController.slider.transform as RectTransform).sizeDelta = new Vector2(40, 0);
-            (settingsInteractibleSelectionValueController.slider.transform as RectTransform).pivot = new Vector2(1f, 0.5f);
-            (settingsInteractibleSelectionValueController.slider.transform as RectTransform).anchoredPosition = new Vector2(0f, 0f);
+            sliderSetting.slider = stepperSlider;
+            stepperSlider.GetComponentInChildren<TextMeshProUGUI>().enableWordWrapping = false;
+            (sliderSetting.slider.transform as RectTransform).anchorMin = new Vector2(1f, 0f);
+            (sliderSetting.slider.transform as RectTransform).anchorMax = new Vector2(1f, 1f);
+            (sliderSetting.slider.transform as RectTransform).sizeDelta = new Vector2(40, 0);
+            (sliderSetting.slider.transform as RectTransform).pivot = new Vector2(1f, 0.5f);
+            (sliderSetting.slider.transform as RectTransform).anchoredPosition = new Vector2(0f, 0f);
 
             // A missing button leaves the field null, and the interactable setter skips null
             // buttons.
-            settingsInteractibleSelectionValueController.incButton = stepperSlider.transform.Find("IncButton")?.gameObject.GetComponent<Button>();
-            settingsInteractibleSelectionValueController.decButton = stepperSlider.transform.Find("DecButton")?.gameObject.GetComponent<Button>();
+            sliderSetting.incButton = stepperSlider.transform.Find("IncButton")?.gameObject.GetComponent<Button>();
+            sliderSetting.decButton = stepperSlider.transform.Find("DecButton")?.gameObject.GetComponent<Button>();
 
             // Only the copied controller component is removed. Its game object and children, such
             // as NameText, stay in use.
@@ -72,9 +71,9 @@ namespace LanvaLio
 
             var text = nameText.GetComponent<TextMeshProUGUI>();
             text.text = "Default Text";
-            settingsInteractibleSelectionValueController.slider.valueSize = settingsInteractibleSelectionValueController.slider.valueSize - 6f;
+            sliderSetting.slider.valueSize = sliderSetting.slider.valueSize - 6f;
             gameObject.SetActive(true);
-            settingsInteractibleSelectionValueController.slider.separatorSize = 1f;
+            sliderSetting.slider.separatorSize = 1f;
 
             // Exposes the name text and its localization so attributes on the tag can reach them.
             var externalComponents = gameObject.AddComponent<ExternalComponents>().components;
@@ -85,7 +84,7 @@ namespace LanvaLio
 
             // Dragging is switched on through the private field because it is not set here any
             // other way.
-            Reflection.SetField<TextSlider, bool>(settingsInteractibleSelectionValueController.slider, "_enableDragging", true);
+            Reflection.SetField<TextSlider, bool>(sliderSetting.slider, "_enableDragging", true);
 
             return gameObject;
         }
