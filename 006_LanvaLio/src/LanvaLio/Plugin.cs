@@ -51,8 +51,7 @@ namespace LanvaLio
                     // second one.
                     if (pluginController == null)
                     {
-                        var managerObj = new GameObject("LanvaLioController");
-                        managerObj.AddComponent<LanvaLioController>();
+                        new GameObject("LanvaLioController").AddComponent<LanvaLioController>();
                     }
                 }
                 else
