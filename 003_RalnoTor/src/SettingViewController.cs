@@ -264,9 +264,9 @@ namespace RalnoTor
                     EnvironmentName.Legacy,
                 };
 
-                var environmentsListSO = Resources.FindObjectsOfTypeAll<EnvironmentOverrideSettingsPanelController>().FirstOrDefault();
+                var settingsPanelController = Resources.FindObjectsOfTypeAll<EnvironmentOverrideSettingsPanelController>().FirstOrDefault();
                 // Reads the panel's private _allEnvironments field by reflection.
-                var environmentInfos = environmentsListSO.GetField<EnvironmentsListSO, EnvironmentOverrideSettingsPanelController>("_allEnvironments").environmentInfos;
+                var environmentInfos = settingsPanelController.GetField<EnvironmentsListSO, EnvironmentOverrideSettingsPanelController>("_allEnvironments").environmentInfos;
                 foreach (var environmentInfo in environmentInfos)
                 {
                     if (environmentInfo.environmentName == "Fall Out Boy")
