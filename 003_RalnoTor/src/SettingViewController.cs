@@ -402,7 +402,7 @@ namespace RalnoTor
         /// Shows just the file name, e.g. "Music/menu.ogg" is shown as "menu".
         /// </summary>
         [UIAction("musicFileFormatter")]
-        private string textureFileFormatter(string value)
+        private string musicFileFormatter(string value)
         {
             return Path.GetFileNameWithoutExtension(value);
         }
