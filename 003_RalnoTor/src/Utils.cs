@@ -153,9 +153,8 @@ namespace RalnoTor
             button.ToggleWordWrapping(false);
             button.SetButtonTextSize(2f);
             button.SetButtonText(buttonText);
-            var buttonText2 = button.GetComponentInChildren<TextMeshProUGUI>();
             // Rich text lets the button label carry markup tags.
-            buttonText2.richText = true;
+            button.GetComponentInChildren<TextMeshProUGUI>().richText = true;
             return button;
         }
 
