@@ -9,7 +9,7 @@ namespace BeatSaberPlus_Multiplayer.Network {
     /// Client-only LiteNetLib listener that lives across scene loads; all callbacks run inside
     /// PollEvents, so on the Unity main thread during Update.
     /// </summary>
-    internal class ConnectionHandler : MonoBehaviour, INetEventListener {
+    internal class BSPConnectionHandler : MonoBehaviour, INetEventListener {
         internal bool Connected {
             get; private set;
         }
@@ -25,7 +25,7 @@ namespace BeatSaberPlus_Multiplayer.Network {
         private string m_Host;
         private ushort m_Port;
         private string m_ConnectionKey;
-        private NetworkManager m_PacketProcessor;
+        private BSPNetworkManager m_PacketProcessor;
         private NetManager m_Client;
         private NetPeer m_SelfPeer;
 
@@ -42,7 +42,7 @@ namespace BeatSaberPlus_Multiplayer.Network {
 
             DontDestroyOnLoad(gameObject);
         }
-        internal void Init(NetworkManager p_PacketProcessor, string p_ConnectionKey, int p_TickRate) {
+        internal void Init(BSPNetworkManager p_PacketProcessor, string p_ConnectionKey, int p_TickRate) {
             m_PacketProcessor = p_PacketProcessor;
             m_ConnectionKey = p_ConnectionKey;
 
