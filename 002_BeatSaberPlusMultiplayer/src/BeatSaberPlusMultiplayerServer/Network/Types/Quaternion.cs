@@ -81,56 +81,56 @@ namespace BeatSaberPlusMultiplayerServer.Network.Types
             }
 
             // For example, 0 maps to (0.707107 / 1.414214) × 1023 = 511 after truncation.
-            ushort a = ScaleFloatToUShort( withoutLargest.Item1, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
-            ushort b = ScaleFloatToUShort( withoutLargest.Item2, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
-            ushort c = ScaleFloatToUShort( withoutLargest.Item3, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
+            ushort s1 = ScaleFloatToUShort( withoutLargest.Item1, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
+            ushort s2 = ScaleFloatToUShort( withoutLargest.Item2, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
+            ushort s3 = ScaleFloatToUShort( withoutLargest.Item3, QuaternionMinRange, QuaternionMaxRange, 0, TenBitsMax );
 
-            // Layout from the high bit down: index in bits 31–30, then a, b and c in 10 bits each.
-            return ( uint )( largestIndex << 30 ) | ( ( uint )a << 20 ) | ( ( uint )b << 10 ) | c;
+            // Layout from the high bit down: index in bits 31–30, then s1, s2 and s3 in 10 bits each.
+            return ( uint )( largestIndex << 30 ) | ( ( uint )s1 << 20 ) | ( ( uint )s2 << 10 ) | s3;
         }
 
         public void DecompressQuaternion( uint p_Packed )
         {
-            ushort c = ( ushort )( p_Packed & TenBitsMax );
-            ushort b = ( ushort )( ( p_Packed >> 10 ) & TenBitsMax );
-            ushort a = ( ushort )( ( p_Packed >> 20 ) & TenBitsMax );
-            int index = ( int )( p_Packed >> 30 );
+            ushort s3 = ( ushort )( p_Packed & TenBitsMax );
+            ushort s2 = ( ushort )( ( p_Packed >> 10 ) & TenBitsMax );
+            ushort s1 = ( ushort )( ( p_Packed >> 20 ) & TenBitsMax );
+            int largestComponentIndex = ( int )( p_Packed >> 30 );
 
             // For example, 511 decodes to -0.707107 + 511 / 1023 × 1.414214 ≈ -0.000691.
-            float A = ScaleUShortToFloat( a, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
-            float B = ScaleUShortToFloat( b, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
-            float C = ScaleUShortToFloat( c, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
+            float c1 = ScaleUShortToFloat( s1, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
+            float c2 = ScaleUShortToFloat( s2, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
+            float c3 = ScaleUShortToFloat( s3, 0, TenBitsMax, QuaternionMinRange, QuaternionMaxRange );
             // Rebuilds the dropped component from the unit length. Rounding can make the argument
             // slightly negative, which gives NaN.
-            float D = ( float )Math.Sqrt( 1.0f - A * A - B * B - C * C );
+            float largestComponent = ( float )Math.Sqrt( 1.0f - c1 * c1 - c2 * c2 - c3 * c3 );
 
-            // The order of A, B and C must match the order LargestAbsoluteComponentIndex left
+            // The order of c1, c2 and c3 must match the order LargestAbsoluteComponentIndex left
             // after removing the largest component.
-            switch ( index )
+            switch ( largestComponentIndex )
             {
                 case 0:
-                    x = D;
-                    y = A;
-                    z = B;
-                    w = C;
+                    x = largestComponent;
+                    y = c1;
+                    z = c2;
+                    w = c3;
                     break;
                 case 1:
-                    x = A;
-                    y = D;
-                    z = B;
-                    w = C;
+                    x = c1;
+                    y = largestComponent;
+                    z = c2;
+                    w = c3;
                     break;
                 case 2:
-                    x = A;
-                    y = B;
-                    z = D;
-                    w = C;
+                    x = c1;
+                    y = c2;
+                    z = largestComponent;
+                    w = c3;
                     break;
                 default:
-                    x = A;
-                    y = B;
-                    z = C;
-                    w = D;
+                    x = c1;
+                    y = c2;
+                    z = c3;
+                    w = largestComponent;
                     break;
             }
         }
