@@ -129,28 +129,28 @@ namespace BeatSaberPlus_Multiplayer.Network.Types
         private int LargestAbsoluteComponentIndex(out (float, float, float) p_WithoutLargest)
         {
             var l_AbsoluteComponents = (Math.Abs(x), Math.Abs(y), Math.Abs(z), Math.Abs(w));
-            int l_LargestComponent = 0;
+            int l_LargestComponentIndex = 0;
             float l_LargestAbsoluteComponent = l_AbsoluteComponents.Item1;
             p_WithoutLargest = (y, z, w);
             if (l_AbsoluteComponents.Item2 > l_LargestAbsoluteComponent)
             {
-                l_LargestComponent = 1;
+                l_LargestComponentIndex = 1;
                 l_LargestAbsoluteComponent = l_AbsoluteComponents.Item2;
                 p_WithoutLargest = (x, z, w);
             }
             if (l_AbsoluteComponents.Item3 > l_LargestAbsoluteComponent)
             {
-                l_LargestComponent = 2;
+                l_LargestComponentIndex = 2;
                 l_LargestAbsoluteComponent = l_AbsoluteComponents.Item3;
                 p_WithoutLargest = (x, y, w);
             }
             if (l_AbsoluteComponents.Item4 > l_LargestAbsoluteComponent)
             {
-                l_LargestComponent = 3;
+                l_LargestComponentIndex = 3;
                 l_LargestAbsoluteComponent = l_AbsoluteComponents.Item4;
                 p_WithoutLargest = (x, y, z);
             }
-            return l_LargestComponent;
+            return l_LargestComponentIndex;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -175,8 +175,8 @@ namespace BeatSaberPlus_Multiplayer.Network.Types
         {
             int l_TargetRange = p_MaxTarget - p_MinTarget;
             float l_SourceRange = p_MaxValue - p_MinValue;
-            float l_ClampedValue = p_Value - p_MinValue;
-            return (ushort)(p_MinTarget + (ushort)((l_ClampedValue / l_SourceRange) * l_TargetRange));
+            float l_RelativeValue = p_Value - p_MinValue;
+            return (ushort)(p_MinTarget + (ushort)((l_RelativeValue / l_SourceRange) * l_TargetRange));
         }
         /// <summary>
         /// Inverse map: 0 gives -0.707107 and 1023 gives 0.707107. Zero is not exactly
@@ -187,8 +187,8 @@ namespace BeatSaberPlus_Multiplayer.Network.Types
         {
             float l_TargetRange = p_MaxTarget - p_MinTarget;
             ushort l_SourceRange = (ushort)(p_MaxValue - p_MinValue);
-            ushort l_ClampedValue = (ushort)(p_Value - p_MinValue);
-            return p_MinTarget + (((float)l_ClampedValue / l_SourceRange) * l_TargetRange);
+            ushort l_RelativeValue = (ushort)(p_Value - p_MinValue);
+            return p_MinTarget + (((float)l_RelativeValue / l_SourceRange) * l_TargetRange);
         }
     }
 }
