@@ -40,13 +40,13 @@ namespace BeatSaberPlus_Multiplayer.Network
 
         internal static void Start()
         {
-            NetworkManager.OnStatusChange += Instance_OnStatusChange;
-            NetworkManager.OnRoomJoined += Instance_OnRoomJoined;
-            NetworkManager.OnRoomPlayerJoined += Instance_OnRoomPlayerJoined;
-            NetworkManager.OnRoomPlayerUpdated += Instance_OnRoomPlayerUpdated;
-            NetworkManager.OnRoomPlayerLeaved += Instance_OnRoomPlayerLeaved;
-            NetworkManager.MT_OnRoomPlayerScoreUpdated += Instance_MT_OnRoomPlayerScoreUpdated;
-            NetworkManager.OnRoomUpdated += Instance_OnRoomUpdated;
+            NetworkManager.OnStatusChange += NetworkManager_OnStatusChange;
+            NetworkManager.OnRoomJoined += NetworkManager_OnRoomJoined;
+            NetworkManager.OnRoomPlayerJoined += NetworkManager_OnRoomPlayerJoined;
+            NetworkManager.OnRoomPlayerUpdated += NetworkManager_OnRoomPlayerUpdated;
+            NetworkManager.OnRoomPlayerLeaved += NetworkManager_OnRoomPlayerLeaved;
+            NetworkManager.MT_OnRoomPlayerScoreUpdated += NetworkManager_MT_OnRoomPlayerScoreUpdated;
+            NetworkManager.OnRoomUpdated += NetworkManager_OnRoomUpdated;
 
             UnityEngine.Application.quitting += Stop;
 
@@ -227,7 +227,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             }
         }
 
-        private static void Instance_OnStatusChange(ENetworkStatus p_Status)
+        private static void NetworkManager_OnStatusChange(ENetworkStatus p_Status)
         {
             // A close only emits a leave event if a join was seen, so repeated close statuses
             // produce a single leave.
@@ -250,7 +250,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             }
         }
 
-        private static void Instance_OnRoomJoined()
+        private static void NetworkManager_OnRoomJoined()
         {
             if (m_HavingClients == true)
             {
@@ -264,10 +264,10 @@ namespace BeatSaberPlus_Multiplayer.Network
             m_WasInRoom = true;
             lock (NetworkManager.RoomPlayersLUnsafe)
                 foreach (var l_Player in NetworkManager.RoomPlayersLUnsafe)
-                    Instance_OnRoomPlayerJoined(l_Player);
+                    NetworkManager_OnRoomPlayerJoined(l_Player);
         }
 
-        private static void Instance_OnRoomPlayerJoined(Types.PlayerData p_Player)
+        private static void NetworkManager_OnRoomPlayerJoined(Types.PlayerData p_Player)
         {
             if (m_HavingClients == false)
                 return;
@@ -286,7 +286,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             m_SendQueue.Enqueue(l_Event);
         }
 
-        private static void Instance_OnRoomPlayerUpdated(Types.PlayerData p_Player)
+        private static void NetworkManager_OnRoomPlayerUpdated(Types.PlayerData p_Player)
         {
             if (m_HavingClients == false)
                 return;
@@ -303,7 +303,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             m_SendQueue.Enqueue(l_Event);
         }
 
-        private static void Instance_OnRoomPlayerLeaved(Types.PlayerData p_Player)
+        private static void NetworkManager_OnRoomPlayerLeaved(Types.PlayerData p_Player)
         {
             if (m_HavingClients == false)
                 return;
@@ -323,7 +323,7 @@ namespace BeatSaberPlus_Multiplayer.Network
         /// The MT prefix suggests this may be raised off the main thread; it only touches the pool
         /// and the concurrent queue.
         /// </summary>
-        private static void Instance_MT_OnRoomPlayerScoreUpdated(Types.PlayerData p_Player)
+        private static void NetworkManager_MT_OnRoomPlayerScoreUpdated(Types.PlayerData p_Player)
         {
             if (m_HavingClients == false)
                 return;
@@ -346,7 +346,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             m_SendQueue.Enqueue(l_Event);
         }
 
-        private static void Instance_OnRoomUpdated()
+        private static void NetworkManager_OnRoomUpdated()
         {
             /* Check if the room state has changed */
             if (m_LastRoomState == NetworkManager.RoomData?.State)
