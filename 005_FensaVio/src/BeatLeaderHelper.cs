@@ -27,7 +27,7 @@ internal class BeatLeaderHelper
 	static FieldInfo modeNameField;
 	public static void Initialize()
 	{
-		if (!PluginConfig2.wtlIXtUubZCCzWNip87EEfwjFtRIQjLKzaoVll3cSwAi) {
+		if (!BeatLeaderGate.isOpen) {
 			return;
 		}
 		// The name includes the assembly, so this is null when the add-on is absent and the bridge

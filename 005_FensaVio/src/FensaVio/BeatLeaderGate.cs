@@ -1,10 +1,10 @@
 namespace FensaVio
 {
-    internal static class PluginConfig2
+    internal static class BeatLeaderGate
     {
         /// <summary>
         /// Must be true before the BeatLeader cache is looked up; nothing in this version sets it.
         /// </summary>
-        internal static bool wtlIXtUubZCCzWNip87EEfwjFtRIQjLKzaoVll3cSwAi;
+        internal static bool isOpen;
     }
 }
