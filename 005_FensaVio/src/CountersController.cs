@@ -320,7 +320,7 @@ internal class CountersController : MonoBehaviour
         foreach (DiffInfo item in diffInfos)
         {
             // Both names are lower-cased before comparing. If nothing matches,
-            // modifiersRatingAvailable keeps its previous value.
+            // hasModifierValues keeps its previous value.
             if (item.difficultyName.ToLower() == mapDifficulty && item.modeName.ToLower() == mapCharacteristic)
             {
                 modifiersMap = item.modifierValues;
@@ -539,40 +539,34 @@ internal class CountersController : MonoBehaviour
         {
             yield break;
         }
-        GameObject gameObject0 = new GameObject("BeatSaberRating");
-        gameObject0.AddComponent<BeatSaberRating>();
+        new GameObject("BeatSaberRating").AddComponent<BeatSaberRating>();
         if (PluginConfig.instance.accuracyCounter)
         {
-            GameObject gameObject1 = new GameObject("AccuracyCounter");
-            AccuracyCounter accuracyCounter = gameObject1.AddComponent<AccuracyCounter>();
+            AccuracyCounter accuracyCounter = new GameObject("AccuracyCounter").AddComponent<AccuracyCounter>();
             accuracyCounter.anchor = PluginConfig.instance.accuracyCounterAnchor;
             accuracyCounter.offset = PluginConfig.instance.accuracyCounterOffset;
         }
         if (PluginConfig.instance.progressCounter)
         {
-            GameObject gameObject2 = new GameObject("ProgressCounter");
-            ProgressCounter progressCounter = gameObject2.AddComponent<ProgressCounter>();
+            ProgressCounter progressCounter = new GameObject("ProgressCounter").AddComponent<ProgressCounter>();
             progressCounter.anchor = PluginConfig.instance.progressCounterAnchor;
             progressCounter.offset = PluginConfig.instance.progressCounterOffset;
         }
         if (PluginConfig.instance.notesCounter)
         {
-            GameObject gameObject3 = new GameObject("NotesCounter");
-            NotesCounter notesCounter = gameObject3.AddComponent<NotesCounter>();
+            NotesCounter notesCounter = new GameObject("NotesCounter").AddComponent<NotesCounter>();
             notesCounter.anchor = PluginConfig.instance.notesCounterAnchor;
             notesCounter.offset = PluginConfig.instance.notesCounterOffset;
         }
         if (PluginConfig.instance.ppCounter)
         {
-            GameObject gameObject4 = new GameObject("PPCounter");
-            PPCounter ppCounter = gameObject4.AddComponent<PPCounter>();
+            PPCounter ppCounter = new GameObject("PPCounter").AddComponent<PPCounter>();
             ppCounter.anchor = PluginConfig.instance.ppCounterAnchor;
             ppCounter.offset = PluginConfig.instance.ppCounterOffset;
         }
         if (PluginConfig.instance.activityCounter)
         {
-            GameObject gameObject5 = new GameObject("ActivityCounter");
-            ActivityCounter activityCounter = gameObject5.AddComponent<ActivityCounter>();
+            ActivityCounter activityCounter = new GameObject("ActivityCounter").AddComponent<ActivityCounter>();
             activityCounter.anchor = PluginConfig.instance.activityCounterAnchor;
             activityCounter.offset = PluginConfig.instance.activityCounterOffset;
         }
@@ -646,10 +640,8 @@ internal class CountersController : MonoBehaviour
                 SetPosition(_energyPanel.transform, PluginConfig.instance.energyAnchor, PluginConfig.instance.energyOffset);
             }
         }
-        Transform transform = FindChildRecursive(BeatSaberObjects.coreGameHUDController?.transform, "LeftPanel");
-        SetPanelBackgroundAlpha(transform, PluginConfig.instance.leftPanelBGAlpha);
-        Transform transform1 = FindChildRecursive(BeatSaberObjects.coreGameHUDController?.transform, "RightPanel");
-        SetPanelBackgroundAlpha(transform1, PluginConfig.instance.rightPanelBGAlpha);
+        SetPanelBackgroundAlpha(FindChildRecursive(BeatSaberObjects.coreGameHUDController?.transform, "LeftPanel"), PluginConfig.instance.leftPanelBGAlpha);
+        SetPanelBackgroundAlpha(FindChildRecursive(BeatSaberObjects.coreGameHUDController?.transform, "RightPanel"), PluginConfig.instance.rightPanelBGAlpha);
         // These dereference the combo text and multiplier circles without a null check. Their
         // original colors are saved here so the color loop can restore them.
         _comboTextColor = _comboText.color;
@@ -659,8 +651,7 @@ internal class CountersController : MonoBehaviour
         _multiplierGlowColor = PluginConfig.instance.glowColorForBuiltinMultiplier.ColorWithAlpha(glowAlpha);
         if (PluginConfig.instance.noSkewVanillaHud)
         {
-            ImageView[] componentsInChildren = BeatSaberObjects.coreGameHUDController.GetComponentsInChildren<ImageView>();
-            foreach (ImageView imageView in componentsInChildren)
+            foreach (ImageView imageView in BeatSaberObjects.coreGameHUDController.GetComponentsInChildren<ImageView>())
             {
                 // Setting the private "_skew" field does not redraw the image. Disabling and then
                 // enabling it forces the mesh to rebuild.
@@ -676,25 +667,24 @@ internal class CountersController : MonoBehaviour
                     rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x + 2.5f, rectTransform.offsetMax.y);
                 }
             }
-            CurvedTextMeshPro[] componentsInChildren2 = BeatSaberObjects.coreGameHUDController.GetComponentsInChildren<CurvedTextMeshPro>();
-            foreach (CurvedTextMeshPro text in componentsInChildren2)
+            foreach (CurvedTextMeshPro text in BeatSaberObjects.coreGameHUDController.GetComponentsInChildren<CurvedTextMeshPro>())
             {
                 text.fontStyle &= ~FontStyles.Italic;
                 if (text.transform.parent.name == "ScoreCanvas")
                 {
-                    RectTransform rectTransform2 = text.GetComponent<RectTransform>();
+                    RectTransform rectTransform = text.GetComponent<RectTransform>();
                     // Score texts are stretched across the full width with zero horizontal
                     // offsets, so their layout no longer depends on the removed skew.
-                    rectTransform2.anchorMin = new Vector2(0f, rectTransform2.anchorMin.y);
-                    rectTransform2.anchorMax = new Vector2(1f, rectTransform2.anchorMax.y);
-                    rectTransform2.offsetMin = new Vector2(0f, rectTransform2.offsetMin.y);
-                    rectTransform2.offsetMax = new Vector2(0f, rectTransform2.offsetMax.y);
+                    rectTransform.anchorMin = new Vector2(0f, rectTransform.anchorMin.y);
+                    rectTransform.anchorMax = new Vector2(1f, rectTransform.anchorMax.y);
+                    rectTransform.offsetMin = new Vector2(0f, rectTransform.offsetMin.y);
+                    rectTransform.offsetMax = new Vector2(0f, rectTransform.offsetMax.y);
                 }
                 else if (text.transform.parent.name == "SongProgressCanvas")
                 {
-                    RectTransform rectTransform3 = text.GetComponent<RectTransform>();
-                    rectTransform3.offsetMin = new Vector2(rectTransform3.offsetMin.x + 2.75f, rectTransform3.offsetMin.y);
-                    rectTransform3.offsetMax = new Vector2(rectTransform3.offsetMax.x + 2.75f, rectTransform3.offsetMax.y);
+                    RectTransform rectTransform = text.GetComponent<RectTransform>();
+                    rectTransform.offsetMin = new Vector2(rectTransform.offsetMin.x + 2.75f, rectTransform.offsetMin.y);
+                    rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x + 2.75f, rectTransform.offsetMax.y);
                 }
             }
         }
