@@ -26,10 +26,10 @@ namespace FensaVio
 {
     public class ActivityCounter : CircleCounterBase
     {
-        private int s_iHear = 0;
-        private int hrCnt = 0;
+        private int _heartRate = 0;
+        private int _pulsoidHeartRate = 0;
         private bool _enabled;
-        private int _cValue = 0;
+        private int _shownHeartRate = 0;
         protected Image _heartImage;
         protected TMP_Text _kCalText;
         protected TMP_Text _bpmText;
@@ -65,7 +65,7 @@ namespace FensaVio
                                                        new Vector3(-.24f, 0.02f, 0);
             // -1 differs from any reading, so the first pass always draws the display, even when
             // the rate is 0.
-            this._cValue = -1;
+            this._shownHeartRate = -1;
             this.StartCoroutine(GetHeartUpdateCoroutine());
             this.StartCoroutine(GetKcalUpdateCoroutine());
             if (PluginConfig.instance.activityCounterPulsoidApiUrl != string.Empty)
@@ -132,11 +132,11 @@ namespace FensaVio
                 {
                     JsonConvert.PopulateObject(result, _responseModel);
                     // Only readings measured within the last 10 seconds are taken. A stale or
-                    // unparsable timestamp leaves hrCnt at its previous value.
+                    // unparsable timestamp leaves _pulsoidHeartRate at its previous value.
                     if (DateTime.TryParse(_responseModel.measured_at, out var measured_at) &&
                         (DateTime.Now - measured_at).TotalSeconds < 10)
                     {
-                        this.hrCnt = _responseModel.bpm;
+                        this._pulsoidHeartRate = _responseModel.bpm;
                     }
                 }
             }
@@ -159,43 +159,43 @@ namespace FensaVio
                     if (DateTime.TryParse(_responseModel.measured_at, out var measured_at) &&
                 (DateTime.Now - measured_at).TotalSeconds < 10)
                     {
-                        hrCnt = _responseModel.bpm;
+                        _pulsoidHeartRate = _responseModel.bpm;
                         yield break;
                     }
                 }
             }
 
-            hrCnt = 0;
+            _pulsoidHeartRate = 0;
         }
 
         private IEnumerator GetHeartUpdateCoroutine()
         {
             while (true)
             {
-                var timeElapsed = Time.realtimeSinceStartup;
+                var passStartTime = Time.realtimeSinceStartup;
 
                 // A nonzero value from the online poll takes precedence. The local helper and the
-                // fitness trackers are read only while hrCnt is 0.
-                if (this.hrCnt == 0)
-                    this.s_iHear = this.GetHeartRate();
+                // fitness trackers are read only while _pulsoidHeartRate is 0.
+                if (this._pulsoidHeartRate == 0)
+                    this._heartRate = this.GetHeartRate();
                 else
-                    this.s_iHear = this.hrCnt;
+                    this._heartRate = this._pulsoidHeartRate;
 
-                if (this.s_iHear != this._cValue)
+                if (this._heartRate != this._shownHeartRate)
                 {
-                    this._cValue = this.s_iHear;
-                    if (this.s_iHear > 0)
+                    this._shownHeartRate = this._heartRate;
+                    if (this._heartRate > 0)
                     {
                         this._heartImage.material = BeatSaberObjects.uiGlow;
                         this._heartImage.color = Color.red.ColorWithAlpha(0.5f);
-                        _text1.SetText(this.s_iHear);
+                        _text1.SetText(this._heartRate);
                         // The leading unit is fully transparent (alpha 00) and the trailing one
                         // opaque, so the value sits between an invisible and a visible "bpm".
-                        this._bpmText.SetTextTwice(this.s_iHear, "<alpha=#00><size=50%>bpm <size=100%>",
+                        this._bpmText.SetTextTwice(this._heartRate, "<alpha=#00><size=50%>bpm <size=100%>",
                             "<alpha=#FF><size=50%> bpm");
                         // The ring fills in proportion to bpm/200, capped at full. For example,
                         // 150 bpm gives 0.75.
-                        this.SetFillPosition(Mathf.Min(1f, (float)this.s_iHear / 200));
+                        this.SetFillPosition(Mathf.Min(1f, (float)this._heartRate / 200));
                     }
                     else
                     {
@@ -206,12 +206,12 @@ namespace FensaVio
                         this.SetFillPosition(0f);
                     }
 
-                    this.SetFillColor(Colors.GetHeartRateColor(this.s_iHear));
+                    this.SetFillColor(Colors.GetHeartRateColor(this._heartRate));
                 }
 
                 // The icon pulses only after the initial fade-in and while a rate is known.
                 // Otherwise the loop ticks once per second.
-                if (this._crossFadeFinished && this.s_iHear > 0)
+                if (this._crossFadeFinished && this._heartRate > 0)
                 {
                     this._heartImage.CrossFadeAlpha(0, 0.1f, true);
                     yield return new WaitForSecondsRealtime(0.1f);
@@ -221,8 +221,7 @@ namespace FensaVio
                     // this pass. At 75 bpm that is 60/75 = 0.8 s, minus 0.2 s of fading, so about
                     // 0.6 s. The wait is clamped to 0–2 s, so a very low rate never stalls the
                     // loop for long.
-                    var num = Mathf.Clamp(60f / this.s_iHear - (Time.realtimeSinceStartup - timeElapsed), 0f, 2f);
-                    yield return new WaitForSecondsRealtime(num);
+                    yield return new WaitForSecondsRealtime(Mathf.Clamp(60f / this._heartRate - (Time.realtimeSinceStartup - passStartTime), 0f, 2f));
                     continue;
                 }
 
