@@ -27,7 +27,7 @@ namespace FensaVio
         private float _lastRelativeScore;
         private Color _lastFGColor;
 
-        private float currentPP, maxPP;
+        private float bestPP, bestAccuracy;
 
         private string _markerFormat = "<size=50%> pp";
 
@@ -136,10 +136,10 @@ namespace FensaVio
                 Plugin.LogDebug($"PPCounter: None");
             }
 
-            currentPP = 0;
-            // maxPP holds the personal-best accuracy as a 0 to 1 ratio, not pp; it positions the
+            bestPP = 0;
+            // bestAccuracy holds the personal-best accuracy as a 0 to 1 ratio, not pp; it positions the
             // cursor and is compared with the live ratio.
-            maxPP = AccuracyUtility.GetAccuracy(false);
+            bestAccuracy = AccuracyUtility.GetAccuracy(false);
             _showPP = !_showAccuracyInsteadOfPP || !PluginConfig.instance.showAccuracyOnNonRanked;
 
             if (_showPP) // Show PP
@@ -154,11 +154,11 @@ namespace FensaVio
                     {
                         // With the curve from known hashes, the best is re-scored against the
                         // unmodified maximum so modifiers do not inflate it.
-                        currentPP = CalcPercentage(AccuracyUtility.GetAccuracy(true));
+                        bestPP = CalcPercentage(AccuracyUtility.GetAccuracy(true));
                     }
                     else
                     {
-                        currentPP = CalcPercentage(maxPP);
+                        bestPP = CalcPercentage(bestAccuracy);
                     }
                 }
                 else if (_ppSource == 10) // BeatLeader
@@ -167,7 +167,7 @@ namespace FensaVio
                     // patch, so it stays zero unless that table was shown for this leaderboard.
                     if (FensaVio.HarmonyPatches.ScoresTableShowScores.playersPP.ContainsKey(LeaderboardData.instance.leaderboardId))
                     {
-                        currentPP = FensaVio.HarmonyPatches.ScoresTableShowScores.playersPP[LeaderboardData.instance.leaderboardId];
+                        bestPP = FensaVio.HarmonyPatches.ScoresTableShowScores.playersPP[LeaderboardData.instance.leaderboardId];
                     }
                 }
             }
@@ -179,7 +179,7 @@ namespace FensaVio
             }
 
             // With no stored best, no cursor or best value is drawn.
-            if (AccuracyUtility.GetAccuracy(false) <= 0 && currentPP <= 0)
+            if (AccuracyUtility.GetAccuracy(false) <= 0 && bestPP <= 0)
             {
                 _text2.SetText("- - - ", _markerFormat);
                 _cursor.enabled = false;
@@ -192,13 +192,13 @@ namespace FensaVio
                 return;
             }
 
-            SetCursorPosition(maxPP);
+            SetCursorPosition(bestAccuracy);
 
             if (_showPP)
             {
-                if (currentPP != 0)
+                if (bestPP != 0)
                 {
-                    _text2.SetText(currentPP, "", _markerFormat, 1);
+                    _text2.SetText(bestPP, "", _markerFormat, 1);
                     _cursor.enabled = true;
                 }
                 else
@@ -209,7 +209,7 @@ namespace FensaVio
             }
             else
             {
-                _text2.SetText(maxPP * 100, "", _markerFormat, 2);
+                _text2.SetText(bestAccuracy * 100, "", _markerFormat, 2);
                 _cursor.enabled = true;
             }
         }
@@ -242,9 +242,9 @@ namespace FensaVio
         /// <summary>
         /// Input is an accuracy ratio from 0 to 1; zero short-circuits so an empty play shows 0 pp.
         /// </summary>
-        private float CalcPercentage(float pp)
+        private float CalcPercentage(float accuracy)
         {
-            if (pp == 0)
+            if (accuracy == 0)
             {
                 return 0;
             }
@@ -253,9 +253,9 @@ namespace FensaVio
             {
                 if (_ssHasSSR)
                 {
-                    return PpCurves.CalculateForKnownMap(pp, LeaderboardData.instance.starRating);
+                    return PpCurves.CalculateForKnownMap(accuracy, LeaderboardData.instance.starRating);
                 }
-                return PpCurves.Calculate(pp, LeaderboardData.instance.starRating);
+                return PpCurves.Calculate(accuracy, LeaderboardData.instance.starRating);
             }
             else if (_ppSource == 10) // BeatLeader
             {
@@ -284,7 +284,7 @@ namespace FensaVio
                         }
                     }
                 }
-                return BeatLeaderPpCalculator.Calculate(pp, _blMultiplier, _blAccRating, _blPassRating, _blTechRating, LeaderboardData.instance.usingAllModifiers);
+                return BeatLeaderPpCalculator.Calculate(accuracy, _blMultiplier, _blAccRating, _blPassRating, _blTechRating, LeaderboardData.instance.usingAllModifiers);
             }
 
             return 0;
@@ -366,7 +366,7 @@ namespace FensaVio
                     // here.
                     var newFGColor = Colors.GetColorForScore(BeatSaberRating.relativeScore, BeatSaberRating.maxModifiedScore, out _);
                     if (PluginConfig.instance.fixedColorForLowAccuracy &&
-                        relativeScore <= maxPP)
+                        relativeScore <= bestAccuracy)
                     {
                         newFGColor = PluginConfig.instance.colorForLowAccuracy;
                     }
@@ -378,8 +378,8 @@ namespace FensaVio
 
                     // The ring glows only while the live ratio beats the personal best; a zero
                     // best never glows.
-                    if (maxPP != 0 &&
-                        relativeScore > maxPP)
+                    if (bestAccuracy != 0 &&
+                        relativeScore > bestAccuracy)
                     {
                         _fgCircle.color = _fgCircle.color.ColorWithAlpha(CircleCounterBase.glowAlpha);
                         _fgCircle.material = BeatSaberObjects.uiGlow;
