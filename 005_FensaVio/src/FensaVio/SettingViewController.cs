@@ -656,7 +656,7 @@ namespace FensaVio
         }
 
         [UIAction("ppSourceFormatter")]
-        private string LayerFormatter(int value)
+        private string ppSourceFormatter(int value)
         {
             switch (value)
             {
@@ -677,7 +677,7 @@ namespace FensaVio
         }
 
         [UIValue("ppSourceChoices")]
-        private List<object> _layerChoices = new List<object>() { 0, 1, 10, 11 };
+        private List<object> ppSourceChoices = new List<object>() { 0, 1, 10, 11 };
 
         [UIValue("ppSource")]
         public int ppSource
