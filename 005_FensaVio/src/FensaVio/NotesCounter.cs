@@ -61,12 +61,12 @@ namespace FensaVio
         }
 
 
-        private void BeatmapObjectManager_noteWasCutEvent(NoteController arg1, in NoteCutInfo arg2)
+        private void BeatmapObjectManager_noteWasCutEvent(NoteController noteController, in NoteCutInfo noteCutInfo)
         {
             UpdateCounter();
         }
 
-        private void BeatmapObjectManager_noteWasMissedEvent(NoteController obj)
+        private void BeatmapObjectManager_noteWasMissedEvent(NoteController noteController)
         {
             UpdateCounter();
         }

@@ -173,8 +173,7 @@ namespace FensaVio {
                     }
                     // Count divided by segment length gives notes per second. For example, 12
                     // items in a 180 s song (2 s segments) gives 6 NPS.
-                    var thing = notes / (totalSeconds / segmentCount);
-                    retList.Add(thing);
+                    retList.Add(notes / (totalSeconds / segmentCount));
                 }
             }
             return retList;
