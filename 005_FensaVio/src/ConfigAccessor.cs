@@ -13,9 +13,9 @@ internal static class ConfigAccessor
     /// GetType returns null and the next initializer throws, so every member then fails with
     /// TypeInitializationException.
     /// </summary>
-    private static readonly Type config = Type.GetType("IPA.Config.ConfigRuntime,IPA.Loader");
+    private static readonly Type configRuntimeType = Type.GetType("IPA.Config.ConfigRuntime,IPA.Loader");
 
-    private static readonly MethodInfo save = config.GetMethod(
+    private static readonly MethodInfo save = configRuntimeType.GetMethod(
         "Save",
         BindingFlags.Public | BindingFlags.Static
     );
@@ -39,18 +39,14 @@ internal static class ConfigAccessor
         {
             var parentProp = prop.Remove(prop.Length - 2, 2);
 
-            T val = ReflectionUtil.GetField<T, Vector3>(
+            return ReflectionUtil.GetField<T, Vector3>(
                 ReflectionUtil.GetProperty<Vector3, TObj>(obj, parentProp),
                 prop.Substring(prop.Length - 1, 1)
             );
-
-            return val;
         }
         else
         {
-            T val = ReflectionUtil.GetProperty<T, TObj>(obj, prop);
-
-            return val;
+            return ReflectionUtil.GetProperty<T, TObj>(obj, prop);
         }
     }
 
@@ -91,18 +87,14 @@ internal static class ConfigAccessor
         {
             var parentProp = prop.Remove(prop.Length - 2, 2);
 
-            T val = ReflectionUtil.GetField<T, Vector3>(
+            return ReflectionUtil.GetField<T, Vector3>(
                 ReflectionUtil.GetField<Vector3, TObj>(obj, parentProp),
                 prop.Substring(prop.Length - 1, 1)
             );
-
-            return val;
         }
         else
         {
-            T val = ReflectionUtil.GetField<T, TObj>(obj, prop);
-
-            return val;
+            return ReflectionUtil.GetField<T, TObj>(obj, prop);
         }
     }
 
@@ -232,14 +224,14 @@ internal static class ConfigAccessor
     /// </summary>
     internal static string FormatDesktopName(string text)
     {
-        string builder = text.Trim();
-        if (builder.Trim() == string.Empty)
+        string trimmed = text.Trim();
+        if (trimmed.Trim() == string.Empty)
         {
             return "(Desktop)";
         }
 
         // 7 is the length of "desktop", so only the trailing digits are parsed.
-        if (builder.StartsWith("desktop", StringComparison.OrdinalIgnoreCase) && int.TryParse(builder.Remove(0, 7), out int res))
+        if (trimmed.StartsWith("desktop", StringComparison.OrdinalIgnoreCase) && int.TryParse(trimmed.Remove(0, 7), out int res))
         {
             return $"(Desktop{res})";
         }
