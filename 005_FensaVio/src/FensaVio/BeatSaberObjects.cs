@@ -67,30 +67,30 @@ namespace FensaVio
         #endregion
 
         #region Materials and Shaders
-        private static Material uiNoGlowMateiralField;
+        private static Material uiNoGlowMaterialField;
         public static Material uiNoGlow
         {
             get
             {
                 // The lookup is by material name, and the result can be null if no material with
                 // this name is loaded yet. In that case the search runs again on the next access.
-                if (uiNoGlowMateiralField == null)
-                    uiNoGlowMateiralField = Resources.FindObjectsOfTypeAll<Material>()
+                if (uiNoGlowMaterialField == null)
+                    uiNoGlowMaterialField = Resources.FindObjectsOfTypeAll<Material>()
                         .Where(x => x.name == "UINoGlow").FirstOrDefault();
-                return uiNoGlowMateiralField;
+                return uiNoGlowMaterialField;
             }
         }
 
-        private static Material uiGlowMateiralField;
+        private static Material uiGlowMaterialField;
         public static Material uiGlow
         {
             get
             {
                 // Created once with Shader.Find and kept for the session, not searched for among
                 // loaded materials.
-                if (uiGlowMateiralField == null)
-                    uiGlowMateiralField = new Material(Shader.Find("UI/Default"));
-                return uiGlowMateiralField;
+                if (uiGlowMaterialField == null)
+                    uiGlowMaterialField = new Material(Shader.Find("UI/Default"));
+                return uiGlowMaterialField;
             }
         }
 

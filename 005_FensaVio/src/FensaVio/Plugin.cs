@@ -26,16 +26,16 @@ namespace FensaVio {
         internal static string ReadMeLink { get; private set; }
         internal static string SourceLink { get; private set; }
         protected static IPALogger _log;
-        private static bool _advanced = false;
+        private static bool _active = false;
         /// <summary>
         /// Setting the same value twice does nothing, so features are initialized once per
         /// off-to-on switch and shut down once per on-to-off switch.
         /// </summary>
         internal static bool Active {
-            get { return _advanced; }
+            get { return _active; }
             set {
-                if(_advanced != value) {
-                    _advanced = value;
+                if(_active != value) {
+                    _active = value;
 
                     if(value) {
                         FeatureManager.Initialize();
