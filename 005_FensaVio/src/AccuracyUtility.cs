@@ -38,13 +38,13 @@ internal class AccuracyUtility
 
         // The best is the greater of the game's stored high score and the separately tracked best
         // score.
-        int maxPossibleScore = Mathf.Max(
+        int bestScore = Mathf.Max(
             _playerDataModel.playerData.GetPlayerLevelStatsData(selectedBeatmap.level.levelID, selectedBeatmap.difficulty, selectedBeatmap.parentDifficultyBeatmapSet.beatmapCharacteristic).highScore,
             RecordStore.GetBestScore(selectedBeatmap));
 
         if (maxScore != 0)
         {
-            return (float)maxPossibleScore / maxScore;
+            return (float)bestScore / maxScore;
         }
         else
         {
