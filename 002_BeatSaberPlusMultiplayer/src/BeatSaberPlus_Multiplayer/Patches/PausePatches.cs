@@ -18,7 +18,7 @@ namespace BeatSaberPlus_Multiplayer.Patches
     /// </summary>
     [HarmonyPatch(typeof(PauseController))]
     [HarmonyPatch("PauseGameOnStartupIfItShouldBePaused")]
-    class PPauseControllerC : PauseController
+    class PPauseController : PauseController
     {
         static internal bool Prefix()
         {
@@ -31,7 +31,7 @@ namespace BeatSaberPlus_Multiplayer.Patches
 
     [HarmonyPatch(typeof(PauseMenuManager))]
     [HarmonyPatch("ShowMenu")]
-    class PPauseMenuManagerA : PauseMenuManager
+    class PPauseMenuManagerShowMenu : PauseMenuManager
     {
         /// <summary>
         /// Replaces ShowMenu during a shared match so the pause menu opens while the song keeps
@@ -97,7 +97,7 @@ namespace BeatSaberPlus_Multiplayer.Patches
 
     [HarmonyPatch(typeof(PauseMenuManager))]
     [HarmonyPatch("MenuButtonPressed")]
-    class PPauseMenuManagerB : PauseMenuManager
+    class PPauseMenuManagerMenuButtonPressed : PauseMenuManager
     {
         /// <summary>
         /// Leaving a shared match hides this menu and forwards the menu press to PauseController
@@ -129,7 +129,7 @@ namespace BeatSaberPlus_Multiplayer.Patches
 
     [HarmonyPatch(typeof(PauseMenuManager))]
     [HarmonyPatch("ContinueButtonPressed")]
-    class PPauseMenuManagerC : PauseMenuManager
+    class PPauseMenuManagerContinueButtonPressed : PauseMenuManager
     {
         /// <summary>
         /// Resumes without the stock resume so play continues at the match's current time.
