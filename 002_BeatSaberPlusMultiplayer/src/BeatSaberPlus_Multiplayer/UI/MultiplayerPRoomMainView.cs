@@ -432,29 +432,29 @@ namespace BeatSaberPlus_Multiplayer.UI
             lock (NetworkManager.RoomPlayersLUnsafe)
                 m_RoomPlayersBuffer.AddRange(NetworkManager.RoomPlayersLUnsafe);
 
-            int c = m_RoomPlayersBuffer.Count;
-            for (int I = 0; I < c; ++I)
+            int playerCount = m_RoomPlayersBuffer.Count;
+            for (int i = 0; i < playerCount; ++i)
             {
-                PlayerData current = m_RoomPlayersBuffer[I];
+                PlayerData current = m_RoomPlayersBuffer[i];
 
                 // Are we present in our list?
-                bool found = true;
+                bool isNew = true;
                 {
-                    // Here found means the LUID is absent from m_Players. It becomes false when a
+                    // Here isNew means the LUID is absent from m_Players. It becomes false when a
                     // match exists, and a new item is created only while it stays true.
-                    int c1 = m_Players.Count;
-                    for (int j = 0; j < c1; ++j)
+                    int itemCount = m_Players.Count;
+                    for (int j = 0; j < itemCount; ++j)
                     {
                         if (m_Players[j].PlayerLUID == current.LUID)
                         {
-                            found = false;
+                            isNew = false;
                             break;
                         }
                     }
                 }
 
                 // Not found - create new item
-                if (found)
+                if (isNew)
                 {
                     // A new item is refreshed right away. The removal pass below refreshes it
                     // again, since it is now in the room snapshot.
@@ -471,13 +471,13 @@ namespace BeatSaberPlus_Multiplayer.UI
             int count = m_Players.Count;
             // This loop bounds by count rather than m_Players.Count because it adjusts count
             // itself when an item is removed.
-            for (int I = 0; I < count; ++I)
+            for (int i = 0; i < count; ++i)
             {
-                PlayerListItem current = m_Players[I];
+                PlayerListItem current = m_Players[i];
 
                 // Are we present in room?
                 bool found = false;
-                for (int j = 0; j < c; ++j)
+                for (int j = 0; j < playerCount; ++j)
                 {
                     if (m_RoomPlayersBuffer[j].LUID == current.PlayerLUID)
                     {
@@ -492,7 +492,7 @@ namespace BeatSaberPlus_Multiplayer.UI
                     m_PlayerList.RemoveListItem(current);
                     m_Players.Remove(current);
 
-                    --I;
+                    --i;
                     --count;
 
                     continue;
@@ -562,12 +562,12 @@ namespace BeatSaberPlus_Multiplayer.UI
             if (ChatPlexSDK.ActiveGenericScene != EGenericScene.Menu)
                 return;
 
-            int c = m_Players.Count;
-            for (int I = 0; I < c; ++I)
+            int count = m_Players.Count;
+            for (int i = 0; i < count; ++i)
             {
                 // There is no break, so every item with this LUID is refreshed.
-                if (m_Players[I].PlayerLUID == p_PlayerData.LUID)
-                    RefreshPlayer(m_Players[I]);
+                if (m_Players[i].PlayerLUID == p_PlayerData.LUID)
+                    RefreshPlayer(m_Players[i]);
             }
         }
 

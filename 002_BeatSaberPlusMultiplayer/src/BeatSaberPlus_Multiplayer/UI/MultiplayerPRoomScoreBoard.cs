@@ -56,8 +56,8 @@ namespace BeatSaberPlus_Multiplayer.UI
 
                 // Entries whose player is no longer known to the network manager are dropped from
                 // both the list and the tracked copy.
-                var l = m_AllItems.Count;
-                for (int i = 0; i < l; ++i)
+                var count = m_AllItems.Count;
+                for (int i = 0; i < count; ++i)
                     if (!NetworkManager.TryGetPlayer(m_AllItems[i].PlayerLUID, out var _))
                     {
                         m_List.Element.RemoveListItem(m_AllItems[i]);
@@ -66,7 +66,7 @@ namespace BeatSaberPlus_Multiplayer.UI
                         // the loop would read past the end.
                         m_AllItems.RemoveAt(i);
                         --i;
-                        --l;
+                        --count;
                     }
             }
 
