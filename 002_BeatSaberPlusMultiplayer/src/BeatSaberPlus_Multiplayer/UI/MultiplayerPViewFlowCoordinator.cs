@@ -330,7 +330,7 @@ namespace BeatSaberPlus_Multiplayer.UI
 				return;
 			}
 
-			PlayerDataModel m_PlayerDataModel = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First();
+			PlayerDataModel l_PlayerDataModel = Resources.FindObjectsOfTypeAll<PlayerDataModel>().First();
 
 			bool l_IsNewHighscore = false;
 			BeatmapKey l_BeatmapKey;
@@ -340,27 +340,27 @@ namespace BeatSaberPlus_Multiplayer.UI
 			if (p_Results.levelEndStateType == LevelCompletionResults.LevelEndStateType.Cleared && p_Results.goodCutsCount >= 1)
 			{
 				l_BeatmapKey = p_TransitionData.beatmapKey;
-				PlayerLevelStatsData l_PlayerLevelStatsData = m_PlayerDataModel.playerData.GetOrCreatePlayerLevelStatsData(ref l_BeatmapKey);
+				PlayerLevelStatsData l_PlayerLevelStatsData = l_PlayerDataModel.playerData.GetOrCreatePlayerLevelStatsData(ref l_BeatmapKey);
 				// This is read before ProcessScore, because after ProcessScore the stored high
 				// score may already equal this run's score.
 				l_IsNewHighscore = l_PlayerLevelStatsData.highScore < p_Results.modifiedScore;
 
-				m_PlayerDataModel.playerData.playerAllOverallStatsData.UpdateSoloFreePlayOverallStatsData(p_Results, p_TransitionData.beatmapKey.difficulty);
+				l_PlayerDataModel.playerData.playerAllOverallStatsData.UpdateSoloFreePlayOverallStatsData(p_Results, p_TransitionData.beatmapKey.difficulty);
 				// The key is copied again before each call that takes it by ref, because those
 				// calls receive a reference to the local copy, never to the transition data.
 				l_BeatmapKey = p_TransitionData.beatmapKey;
-				l_PlayerLevelStatsData = m_PlayerDataModel.playerData.GetOrCreatePlayerLevelStatsData(ref l_BeatmapKey);
+				l_PlayerLevelStatsData = l_PlayerDataModel.playerData.GetOrCreatePlayerLevelStatsData(ref l_BeatmapKey);
 
 				l_BeatmapKey = p_TransitionData.beatmapKey;
 				LevelCompletionResultsHelper.ProcessScore(
 					ref l_BeatmapKey,
-					m_PlayerDataModel.playerData,
+					l_PlayerDataModel.playerData,
 					l_PlayerLevelStatsData,
 					p_Results,
 					p_TransitionData.transformedBeatmapData,
 					m_PlatformLeaderboardViewController.leaderboardsModel
 				);
-				m_PlayerDataModel.Save();
+				l_PlayerDataModel.Save();
 			}
 
 			l_BeatmapKey = p_TransitionData.beatmapKey;
@@ -459,7 +459,7 @@ namespace BeatSaberPlus_Multiplayer.UI
 		/// <summary>
 		/// Choosing a pack clears the level and key, which also removes the right-hand leaderboard.
 		/// </summary>
-		private void HandleLevelSelection_SelectPack(LevelSelectionNavigationController a, BeatmapLevelPack p_Pack)
+		private void HandleLevelSelection_SelectPack(LevelSelectionNavigationController p_LevelSelectionNavigationController, BeatmapLevelPack p_Pack)
 		{
 			LevelSelectionChanged(
 				p_Pack,
@@ -467,7 +467,7 @@ namespace BeatSaberPlus_Multiplayer.UI
 				null
 			);
 		}
-		private void HandleLevelSelection_ActionButton(LevelSelectionNavigationController a)
+		private void HandleLevelSelection_ActionButton(LevelSelectionNavigationController p_LevelSelectionNavigationController)
 		{
 			BeatmapLevel l_Level = m_LevelSelectionNavigationController.beatmapLevel;
 			BeatmapKey l_Key = m_LevelSelectionNavigationController.beatmapKey;
@@ -561,7 +561,7 @@ namespace BeatSaberPlus_Multiplayer.UI
             }
 		}
 
-		private void HandleLevelSelection_ChangeLevelDetailContent(LevelSelectionNavigationController a, StandardLevelDetailViewController.ContentType p_ContentType)
+		private void HandleLevelSelection_ChangeLevelDetailContent(LevelSelectionNavigationController p_LevelSelectionNavigationController, StandardLevelDetailViewController.ContentType p_ContentType)
 		{
 			// The leaderboard is shown only when the level is owned and ready; any other content
 			// state clears the selection.
