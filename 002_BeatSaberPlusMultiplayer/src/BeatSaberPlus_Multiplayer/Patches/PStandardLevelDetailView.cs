@@ -107,30 +107,30 @@ namespace BeatSaberPlus_Multiplayer.Patches
             {
                 // The image component type is given by Override_UnityComponent_Image, so it is
                 // cast back to Image below.
-                var mGameObject = new GameObject(typeof(t_ModalType).FullName, typeof(RectTransform), typeof(t_ModalType), Override_UnityComponent_Image);
-                var mModal = mGameObject.GetComponent<t_ModalType>();
+                var modalObject = new GameObject(typeof(t_ModalType).FullName, typeof(RectTransform), typeof(t_ModalType), Override_UnityComponent_Image);
+                var modal = modalObject.GetComponent<t_ModalType>();
 
-                mModal.RTransform.SetParent(m_ModalContainer!.RTransform, false);
+                modal.RTransform.SetParent(m_ModalContainer!.RTransform, false);
 
                 // Anchors 0..1 with zero sizeDelta stretch the modal over the whole container.
-                mModal.RTransform.anchorMin = new Vector2(0f, 0f);
-                mModal.RTransform.anchorMax = new Vector2(1f, 1f);
-                mModal.RTransform.pivot = new Vector2(0.5f, 0.5f);
-                mModal.RTransform.anchoredPosition = new Vector2(0f, 0f);
-                mModal.RTransform.sizeDelta = new Vector2(0f, 0f);
+                modal.RTransform.anchorMin = new Vector2(0f, 0f);
+                modal.RTransform.anchorMax = new Vector2(1f, 1f);
+                modal.RTransform.pivot = new Vector2(0.5f, 0.5f);
+                modal.RTransform.anchoredPosition = new Vector2(0f, 0f);
+                modal.RTransform.sizeDelta = new Vector2(0f, 0f);
 
-                var mImage = mGameObject.GetComponent(Override_UnityComponent_Image) as Image;
-                mImage!.material = Override_GetUIMaterial!.Invoke();
-                mImage.raycastTarget = true;
-                mImage.pixelsPerUnitMultiplier = 1f;
-                mImage.type = Image.Type.Sliced;
-                mImage.sprite = GetUIRoundBGSprite!.Invoke();
-                mImage.color = ColorU.WithAlpha(Color.black, 0.8f);
+                var image = modalObject.GetComponent(Override_UnityComponent_Image) as Image;
+                image!.material = Override_GetUIMaterial!.Invoke();
+                image.raycastTarget = true;
+                image.pixelsPerUnitMultiplier = 1f;
+                image.type = Image.Type.Sliced;
+                image.sprite = GetUIRoundBGSprite!.Invoke();
+                image.color = ColorU.WithAlpha(Color.black, 0.8f);
 
                 // Created inactive; ShowModal uses activeSelf to decide whether it is already
                 // shown.
-                mModal.gameObject.SetActive(false);
-                return mModal;
+                modal.gameObject.SetActive(false);
+                return modal;
             }
             public override void ShowModal(IModal p_Modal)
             {
