@@ -95,9 +95,9 @@ namespace BeatSaberPlus_Multiplayer.Managers
             if (l_Notes)
                 l_Notes.gameObject.SetActive(p_Default);
 
-            Transform l_PoleOfNotes = l_MenuEnvironment.transform.Find("PileOfNotes");
-            if (l_PoleOfNotes)
-                l_PoleOfNotes.gameObject.SetActive(p_Default);
+            Transform l_PileOfNotes = l_MenuEnvironment.transform.Find("PileOfNotes");
+            if (l_PileOfNotes)
+                l_PileOfNotes.gameObject.SetActive(p_Default);
 
             Transform l_MenuFogRing = l_MenuEnvironment.transform.Find("MenuFogRing");
             if (l_MenuFogRing)
@@ -132,10 +132,10 @@ namespace BeatSaberPlus_Multiplayer.Managers
             }
 
             // Move menu song player to avoid overlay
-            GameObject l_NalulinaSongPlayer = Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(x => x.name == "RalnoTorSongPlayer");
-            if (l_NalulinaSongPlayer)
+            GameObject l_RalnoTorSongPlayer = Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(x => x.name == "RalnoTorSongPlayer");
+            if (l_RalnoTorSongPlayer)
             {
-                l_NalulinaSongPlayer.transform.localPosition = p_Default ? Vector3.zero : new Vector3(0.0f, 7.5f, 0.0f);
+                l_RalnoTorSongPlayer.transform.localPosition = p_Default ? Vector3.zero : new Vector3(0.0f, 7.5f, 0.0f);
             }
 
             // Set last, so Update starts enforcing the panel scale only after a non-default patch,
