@@ -20,8 +20,8 @@ namespace BeatSaberPlus_Multiplayer.Components
 
         private void LateUpdate()
         {
-            // The bool cast also treats a destroyed origin as missing.
-            if ((bool)m_Origin)
+            // The bool test also treats a destroyed origin as missing.
+            if (m_Origin)
                 m_Transform.SetPositionAndRotation(m_Origin.position, m_Origin.rotation);
         }
     }

@@ -194,7 +194,7 @@ namespace BeatSaberPlus_Multiplayer.Managers
                             l_Text.text = $"<color=red>Map starting in <color=yellow><b>{Math.Max(1000, l_CurrentTimeToStart) / 1000}</b>";
                             // Waits a full second, or only the remaining part when less than one
                             // second is left, using real time because the game is paused.
-                            yield return new WaitForSecondsRealtime((float)(Math.Min(l_CurrentTimeToStart, 1000) / 1000f));
+                            yield return new WaitForSecondsRealtime(Math.Min(l_CurrentTimeToStart, 1000) / 1000f);
                             l_CurrentTimeToStart = Mathf.Min(30000, (int)(MapStartTime.Value - DateTime.Now).TotalMilliseconds);
                         }
                     }
