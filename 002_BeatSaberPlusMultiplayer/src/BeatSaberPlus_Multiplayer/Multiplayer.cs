@@ -387,8 +387,7 @@ namespace BeatSaberPlus_Multiplayer
                 {
                     // A fresh list snapshot is built, so readers of the previous blob never see it
                     // change.
-                    var l_Blob = m_LiveChannels.Select(x => ValueTuple.Create(x.Key, x.Value)).ToList();
-                    m_LiveChannelsBlob = l_Blob;
+                    m_LiveChannelsBlob = m_LiveChannels.Select(x => ValueTuple.Create(x.Key, x.Value)).ToList();
 
                     // The new list is sent only while in a room.
                     if (NetworkManager.RoomData != null)

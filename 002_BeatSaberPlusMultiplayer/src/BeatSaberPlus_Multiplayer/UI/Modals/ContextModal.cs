@@ -73,7 +73,7 @@ namespace BeatSaberPlus_Multiplayer.UI.Modals
         {
             // Closes immediately when the player is no longer in the room, leaving m_PlayerLUID
             // unchanged.
-            if (!NetworkManager.TryGetPlayer(p_PlayerLUID, out PlayerData l_TargetPlayer))
+            if (!NetworkManager.TryGetPlayer(p_PlayerLUID, out _))
             {
                 VController.CloseModal(this);
                 return;
