@@ -1,4 +1,5 @@
 using BeatSaberPlus_Multiplayer.Models.LoadBalancer;
+using BeatSaberPlus_Multiplayer.Network.Packets;
 using BeatSaberPlus_Multiplayer.Network.Types;
 using BeatSaberPlus_Multiplayer.UI.Data;
 using CP_SDK.Network;
@@ -291,7 +292,7 @@ namespace BeatSaberPlus_Multiplayer.UI.Modals
 
 			// Every keystroke in the search box lands here, so any earlier request is cancelled
 			// first and only the latest one keeps a live token.
-			GlobalClient.GetAsync($"{Constants.LoadBalancerEndpoint}/?version={16}&findRoom={Uri.EscapeDataString(m_SearchInput.Element.GetValue())}", m_CancellationToken.Token, (p_Result) =>
+			GlobalClient.GetAsync($"{Constants.LoadBalancerEndpoint}/?version={CMsgAuth.PROTOCOL_VERSION}&findRoom={Uri.EscapeDataString(m_SearchInput.Element.GetValue())}", m_CancellationToken.Token, (p_Result) =>
 			{
 				// The callback runs off the Unity main thread, so all UI work below is queued onto
 				// it through MTMainThreadInvoker.
