@@ -808,30 +808,30 @@ namespace PelviVik
 
 		private static int GetModifierFlags(GameplayModifiers modifiers)
 		{
-			int num = 0;
+			int flags = 0;
 			if (modifiers != null)
 			{
 				// Packs the modifiers into one int for the debug log. energyType uses bits 0-3,
 				// obstacle type uses bits 8-11 and songSpeed uses bits 18-21, each masked to 4
 				// bits. The booleans each set a single bit. For example, energyType 1 with
 				// instaFail gives 1 | 64 = 65. A null modifiers value gives 0.
-				num |= ((int)modifiers.energyType & 15);
-				num |= (modifiers.instaFail ? 64 : 0);
-				num |= (modifiers.failOnSaberClash ? 128 : 0);
-				num |= (((int)modifiers.enabledObstacleType & 15) << 8);
-				num |= (modifiers.noBombs ? 8192 : 0);
-				num |= (modifiers.noArrows ? 4194304 : 0);
-				num |= (modifiers.noFailOn0Energy ? 8388608 : 0);
-				num |= (modifiers.zenMode ? 33554432 : 0);
-				num |= (modifiers.ghostNotes ? 131072 : 0);
-				num |= (((int)modifiers.songSpeed & 15) << 18);
-				num |= (modifiers.disappearingArrows ? 65536 : 0);
-				num |= (modifiers.fastNotes ? 16384 : 0);
-				num |= (modifiers.strictAngles ? 32768 : 0);
-				num |= (modifiers.proMode ? 16777216 : 0);
-				num |= (modifiers.smallCubes ? 67108864 : 0);
+				flags |= ((int)modifiers.energyType & 15);
+				flags |= (modifiers.instaFail ? 64 : 0);
+				flags |= (modifiers.failOnSaberClash ? 128 : 0);
+				flags |= (((int)modifiers.enabledObstacleType & 15) << 8);
+				flags |= (modifiers.noBombs ? 8192 : 0);
+				flags |= (modifiers.noArrows ? 4194304 : 0);
+				flags |= (modifiers.noFailOn0Energy ? 8388608 : 0);
+				flags |= (modifiers.zenMode ? 33554432 : 0);
+				flags |= (modifiers.ghostNotes ? 131072 : 0);
+				flags |= (((int)modifiers.songSpeed & 15) << 18);
+				flags |= (modifiers.disappearingArrows ? 65536 : 0);
+				flags |= (modifiers.fastNotes ? 16384 : 0);
+				flags |= (modifiers.strictAngles ? 32768 : 0);
+				flags |= (modifiers.proMode ? 16777216 : 0);
+				flags |= (modifiers.smallCubes ? 67108864 : 0);
 			}
-			return num;
+			return flags;
 		}
 
 		internal static void OnLevelInit(ScenesTransitionSetupDataSO setupData, string mode, IPreviewBeatmapLevel previewLevel, IDifficultyBeatmap beatmap, GameplayModifiers modifiers, PracticeSettings practice)

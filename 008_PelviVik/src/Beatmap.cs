@@ -51,9 +51,9 @@ namespace PelviVik
         [Obsolete]
         public static bool IsRotationMap(IReadonlyBeatmapData beatmapData)
         {
-            foreach (BeatmapDataItem allBeatmapDataItem in beatmapData.allBeatmapDataItems)
+            foreach (BeatmapDataItem item in beatmapData.allBeatmapDataItems)
             {
-                if (allBeatmapDataItem is SpawnRotationBeatmapEventData rotationEvent && rotationEvent.rotation != 0)
+                if (item is SpawnRotationBeatmapEventData rotationEvent && rotationEvent.rotation != 0)
                 {
                     return true;
                 }
@@ -64,9 +64,9 @@ namespace PelviVik
 
         public static bool HasRotationEvent(IReadonlyBeatmapData beatmapData)
         {
-            foreach (BeatmapDataItem allBeatmapDataItem in beatmapData.allBeatmapDataItems)
+            foreach (BeatmapDataItem item in beatmapData.allBeatmapDataItems)
             {
-                if (allBeatmapDataItem is SpawnRotationBeatmapEventData rotationEvent && rotationEvent.rotation != 0)
+                if (item is SpawnRotationBeatmapEventData rotationEvent && rotationEvent.rotation != 0)
                 {
                     return true;
                 }
@@ -97,11 +97,11 @@ namespace PelviVik
                         if (eventTypeGetter == null)
                             eventTypeGetter = PropertyAccessor<object, string>.GetGetter(customEventDataType, "eventType");
 
-                        object obj2 = item;
-                        string text = eventTypeGetter(ref obj2);
+                        object eventData = item;
+                        string eventType = eventTypeGetter(ref eventData);
                         // Either event type counts as track animation, and the first match returns
                         // at once.
-                        if (text == "AnimateTrack" || text == "AssignPlayerToTrack")
+                        if (eventType == "AnimateTrack" || eventType == "AssignPlayerToTrack")
                             return true;
                     }
                 }
@@ -121,14 +121,14 @@ namespace PelviVik
             ExtraSongData.DifficultyData difficulty = RetrieveDifficultyData(difficultyBeatmap);
             // Each link may be null when SongCore has no extra data for this difficulty. Comparing
             // with true turns a null result into false.
-            return difficulty?.additionalDifficultyData?._requirements?.Any((string A) => A == "Noodle Extensions") == true;
+            return difficulty?.additionalDifficultyData?._requirements?.Any((string requirement) => requirement == "Noodle Extensions") == true;
         }
 
         public static bool IsNoodleMap(IDifficultyBeatmap difficultyBeatmap)
         {
             // The requirement is checked only when both SongCore and the add-on are enabled, so a
             // chart that requires the add-on still reports false without it.
-            if (PluginManager.EnabledPlugins.Any((PluginMetadata A) => A.Name == "SongCore") && PluginManager.EnabledPlugins.Any((PluginMetadata A) => A.Name == "NoodleExtensions"))
+            if (PluginManager.EnabledPlugins.Any((PluginMetadata plugin) => plugin.Name == "SongCore") && PluginManager.EnabledPlugins.Any((PluginMetadata plugin) => plugin.Name == "NoodleExtensions"))
             {
                 return RequiresNoodleExtensions(difficultyBeatmap);
             }
@@ -139,12 +139,12 @@ namespace PelviVik
         private static bool RequiresChroma(IDifficultyBeatmap difficultyBeatmap)
         {
             ExtraSongData.DifficultyData difficulty = RetrieveDifficultyData(difficultyBeatmap);
-            return difficulty?.additionalDifficultyData?._requirements?.Any((string A) => A == "Chroma") == true;
+            return difficulty?.additionalDifficultyData?._requirements?.Any((string requirement) => requirement == "Chroma") == true;
         }
 
         public static bool IsChromaMap(IDifficultyBeatmap difficultyBeatmap)
         {
-            if (PluginManager.EnabledPlugins.Any((PluginMetadata A) => A.Name == "SongCore") && PluginManager.EnabledPlugins.Any((PluginMetadata A) => A.Name == "Chroma"))
+            if (PluginManager.EnabledPlugins.Any((PluginMetadata plugin) => plugin.Name == "SongCore") && PluginManager.EnabledPlugins.Any((PluginMetadata plugin) => plugin.Name == "Chroma"))
             {
                 return RequiresChroma(difficultyBeatmap);
             }
@@ -154,7 +154,7 @@ namespace PelviVik
 
         public static bool IsCustomNoteSelected()
         {
-            if (PluginManager.EnabledPlugins.Any((PluginMetadata A) => A.Name == "CustomNotes"))
+            if (PluginManager.EnabledPlugins.Any((PluginMetadata plugin) => plugin.Name == "CustomNotes"))
                 return IsCustomNoteSelectedReally();
             return false;
         }

@@ -182,9 +182,9 @@ namespace PelviVik
                 // The Color is boxed on purpose so FieldInfo.SetValue changes that boxed instance.
                 // On an unboxed struct it would change a temporary copy. The unbox below reads the
                 // changed value.
-                object obj2 = Reflection.GetProperty<Color>(obj, propertyName.Remove(propertyName.Length - 2, 2));
-                typeof(Color).GetField(propertyName.Substring(propertyName.Length - 1, 1)).SetValue(obj2, value);
-                var color = (Color)obj2;
+                object boxedColor = Reflection.GetProperty<Color>(obj, propertyName.Remove(propertyName.Length - 2, 2));
+                typeof(Color).GetField(propertyName.Substring(propertyName.Length - 1, 1)).SetValue(boxedColor, value);
+                var color = (Color)boxedColor;
                 Reflection.SetProperty<object, Color>(obj, propertyName.Remove(propertyName.Length - 2, 2), color);
                 return;
             }
@@ -220,9 +220,9 @@ namespace PelviVik
             {
                 // Boxing here has the same purpose as in SetProperty: the component change must
                 // land on the instance that is written back.
-                object obj2 = Reflection.GetField<Color>(obj, fieldName.Remove(fieldName.Length - 2, 2));
-                typeof(Color).GetField(fieldName.Substring(fieldName.Length - 1, 1)).SetValue(obj2, value);
-                var color = (Color)obj2;
+                object boxedColor = Reflection.GetField<Color>(obj, fieldName.Remove(fieldName.Length - 2, 2));
+                typeof(Color).GetField(fieldName.Substring(fieldName.Length - 1, 1)).SetValue(boxedColor, value);
+                var color = (Color)boxedColor;
                 Reflection.SetField<object, Color>(obj, fieldName.Remove(fieldName.Length - 2, 2), color);
                 return;
             }

@@ -150,15 +150,15 @@ public static class Reflection
 	public static string ToCompilerGeneratedBackingField(string propertyName)
 		=> "<" + propertyName + ">k__BackingField";
 
-	private static void InternalCopyComponent(Type A, Component a, Component b)
+	private static void InternalCopyComponent(Type type, Component original, Component copy)
 	{
-		FieldInfo[] fields = A.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		for (int i = 0; i < fields.Length; i++)
 		{
 			FieldInfo field = fields[i];
 			// Copies by assignment, so reference type fields end up shared between original and
 			// copy.
-			field.SetValue(b, field.GetValue(a));
+			field.SetValue(copy, field.GetValue(original));
 		}
 	}
 }
