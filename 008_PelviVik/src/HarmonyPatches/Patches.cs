@@ -153,9 +153,9 @@ namespace PelviVik.HarmonyPatches
 
 				// Whichever banner is active in the hierarchy receives the text. The failed banner
 				// is the fallback.
-				GameObject ____clearedFailedGO = ____clearedBannerGo.activeInHierarchy ? ____clearedBannerGo : ____failedBannerGo;
+				GameObject clearedFailedBannerGo = ____clearedBannerGo.activeInHierarchy ? ____clearedBannerGo : ____failedBannerGo;
 
-				CurvedTextMeshPro curvedText = ____clearedFailedGO.GetComponentInChildren<CurvedTextMeshPro>();
+				CurvedTextMeshPro curvedText = clearedFailedBannerGo.GetComponentInChildren<CurvedTextMeshPro>();
 
 				// Works the same with multiple mods
 				string disabledModNames = string.Join(", ", PelviVik.BeatSaber.submissionDisabledMods);
@@ -174,7 +174,7 @@ namespace PelviVik.HarmonyPatches
 					curvedText.text += "  \r\n" + "<color=#ff0000ff><size=50%><b>" + "Score Submission Disabled by: " + disabledModNames;
 					curvedText.color = Color.white;
 					curvedText.enableWordWrapping = false;
-					____clearedFailedGO.transform.Find("BG").gameObject?.SetActive(false);
+					clearedFailedBannerGo.transform.Find("BG").gameObject?.SetActive(false);
 				}
 			}
 			catch (System.Exception ex)
