@@ -570,14 +570,14 @@ namespace PelviVik
 		public static string gameVersion
 		{
 			get;
-		} = global::IPA.Utilities.UnityGame.GameVersion.ToString();
+		} = UnityGame.GameVersion.ToString();
 
 		public static string unityVersion
 		{
 			// The Unity version string is chosen by comparing the running game version with a
 			// fixed threshold.
 			get;
-		} = (global::IPA.Utilities.UnityGame.GameVersion < new global::IPA.Utilities.AlmostVersion("1.29.4")) ? "2019.4.28f1" : "2021.3.16f1";
+		} = (UnityGame.GameVersion < new AlmostVersion("1.29.4")) ? "2019.4.28f1" : "2021.3.16f1";
 
 		public void OnPluginConfigChanged()
 		{
@@ -685,8 +685,7 @@ namespace PelviVik
 			{
 				// At transition start the active scene is still the one being left, so its name
 				// tells which dismiss event to raise.
-				Scene activeScene = SceneManager.GetActiveScene();
-				string name = activeScene.name;
+				string name = SceneManager.GetActiveScene().name;
 				if (name == _menuSceneName)
 				{
 					OnMenuSceneDismiss();

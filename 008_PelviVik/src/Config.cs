@@ -140,8 +140,7 @@ namespace PelviVik
                 {
                     return Reflection.GetField<T>((Vector2)type.GetField(fieldName.Remove(fieldName.Length - 2, 2)).GetValue(null), fieldName.Substring(fieldName.Length - 1, 1));
                 }
-                T defaultValue = default(T);
-                return defaultValue;
+                return default(T);
             }
 
             if (fieldName.EndsWith("_r") || fieldName.EndsWith("_g") || fieldName.EndsWith("_b") || fieldName.EndsWith("_a"))

@@ -37,7 +37,7 @@ public class MonoBehaviourSingleton<T> : MonoBehaviour
 	{
 		// Unity's overloaded equality also treats a destroyed object as null here.
 		if (_instance == null)
-			_instance = (_applicationIsQuitting) ? null : _instance = MonoBehaviourRegistry.GetOrCreate<T>();
+			_instance = (_applicationIsQuitting) ? null : MonoBehaviourRegistry.GetOrCreate<T>();
 		return _instance;
 	}
 
