@@ -14,8 +14,7 @@ namespace PelviVik {
             if ( idx != -1 ) {
                 s = s.Substring ( 0, idx );
             }
-            var tS = s.Trim ();
-            return tS;
+            return s.Trim ();
         }
 
         static private bool InitializeEmbeddedLinks () {
