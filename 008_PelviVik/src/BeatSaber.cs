@@ -570,14 +570,14 @@ namespace PelviVik
 		public static string gameVersion
 		{
 			get;
-		} = global::IPA.Utilities.UnityGame.GameVersion.ToString();
+		} = UnityGame.GameVersion.ToString();
 
 		public static string unityVersion
 		{
 			// The Unity version string is chosen by comparing the running game version with a
 			// fixed threshold.
 			get;
-		} = (global::IPA.Utilities.UnityGame.GameVersion < new global::IPA.Utilities.AlmostVersion("1.29.4")) ? "2019.4.28f1" : "2021.3.16f1";
+		} = (UnityGame.GameVersion < new AlmostVersion("1.29.4")) ? "2019.4.28f1" : "2021.3.16f1";
 
 		public void OnPluginConfigChanged()
 		{
@@ -685,8 +685,7 @@ namespace PelviVik
 			{
 				// At transition start the active scene is still the one being left, so its name
 				// tells which dismiss event to raise.
-				Scene activeScene = SceneManager.GetActiveScene();
-				string name = activeScene.name;
+				string name = SceneManager.GetActiveScene().name;
 				if (name == _menuSceneName)
 				{
 					OnMenuSceneDismiss();
@@ -808,30 +807,30 @@ namespace PelviVik
 
 		private static int GetModifierFlags(GameplayModifiers modifiers)
 		{
-			int num = 0;
+			int flags = 0;
 			if (modifiers != null)
 			{
 				// Packs the modifiers into one int for the debug log. energyType uses bits 0-3,
 				// obstacle type uses bits 8-11 and songSpeed uses bits 18-21, each masked to 4
 				// bits. The booleans each set a single bit. For example, energyType 1 with
 				// instaFail gives 1 | 64 = 65. A null modifiers value gives 0.
-				num |= ((int)modifiers.energyType & 15);
-				num |= (modifiers.instaFail ? 64 : 0);
-				num |= (modifiers.failOnSaberClash ? 128 : 0);
-				num |= (((int)modifiers.enabledObstacleType & 15) << 8);
-				num |= (modifiers.noBombs ? 8192 : 0);
-				num |= (modifiers.noArrows ? 4194304 : 0);
-				num |= (modifiers.noFailOn0Energy ? 8388608 : 0);
-				num |= (modifiers.zenMode ? 33554432 : 0);
-				num |= (modifiers.ghostNotes ? 131072 : 0);
-				num |= (((int)modifiers.songSpeed & 15) << 18);
-				num |= (modifiers.disappearingArrows ? 65536 : 0);
-				num |= (modifiers.fastNotes ? 16384 : 0);
-				num |= (modifiers.strictAngles ? 32768 : 0);
-				num |= (modifiers.proMode ? 16777216 : 0);
-				num |= (modifiers.smallCubes ? 67108864 : 0);
+				flags |= ((int)modifiers.energyType & 15);
+				flags |= (modifiers.instaFail ? 64 : 0);
+				flags |= (modifiers.failOnSaberClash ? 128 : 0);
+				flags |= (((int)modifiers.enabledObstacleType & 15) << 8);
+				flags |= (modifiers.noBombs ? 8192 : 0);
+				flags |= (modifiers.noArrows ? 4194304 : 0);
+				flags |= (modifiers.noFailOn0Energy ? 8388608 : 0);
+				flags |= (modifiers.zenMode ? 33554432 : 0);
+				flags |= (modifiers.ghostNotes ? 131072 : 0);
+				flags |= (((int)modifiers.songSpeed & 15) << 18);
+				flags |= (modifiers.disappearingArrows ? 65536 : 0);
+				flags |= (modifiers.fastNotes ? 16384 : 0);
+				flags |= (modifiers.strictAngles ? 32768 : 0);
+				flags |= (modifiers.proMode ? 16777216 : 0);
+				flags |= (modifiers.smallCubes ? 67108864 : 0);
 			}
-			return num;
+			return flags;
 		}
 
 		internal static void OnLevelInit(ScenesTransitionSetupDataSO setupData, string mode, IPreviewBeatmapLevel previewLevel, IDifficultyBeatmap beatmap, GameplayModifiers modifiers, PracticeSettings practice)
