@@ -58,7 +58,7 @@ namespace BeatSaberPlus_Multiplayer.Network
             if (m_Thread != null)
             {
                 m_ThreadCond = false;
-                if (m_Thread != null && m_Thread.IsAlive)
+                if (m_Thread.IsAlive)
                     m_Thread.Join();
 
                 m_Thread = null;
